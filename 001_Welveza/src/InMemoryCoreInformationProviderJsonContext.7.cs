@@ -1,0 +1,7 @@
+using System.Text.Json.Serialization;
+
+namespace Welveza;
+
+internal partial class InMemoryCoreInformationProviderJsonContext : JsonSerializerContext
+{
+}

@@ -1,0 +1,78 @@
+namespace BrimerelFisher.CommonCore.Xtraction;
+
+/// <summary>
+/// Distribution methodology for mapping initial resolutions.
+/// </summary>
+public enum ResolutionDistribution
+{
+    /// <summary>
+    /// Every m/z bin has the same resolution, as specified.
+    /// </summary>
+    Constant = 0,
+    /// <summary>
+    /// The resolution varies as the ratio of the m/z bin value to the reference mass (the resolution parameter).
+    /// </summary>
+    MassRatio = 1,
+    /// <summary>
+    /// The resolution varies as the ratio of the reference mass to the m/z bin value.
+    /// </summary>
+    ReverseMassRatio = 2,
+    /// <summary>
+    /// The resolution varies as the square root of the ratio of the reference mass to the m/z bin value.
+    /// </summary>
+    SquareRootReverseMassRatio = 3
+}
+
+/// <summary>
+/// Content of a given spectral peak.
+/// </summary>
+public enum SpectrumContentType
+{
+    /// <summary>
+    /// No content was specified.
+    /// </summary>
+    None = 0,
+    /// <summary>
+    /// Peaks contain position and intensity.
+    /// </summary>
+    PositionIntensity = 1,
+    /// <summary>
+    /// Peaks contain position, intensity, and resolution.
+    /// </summary>
+    PositionIntensityResolution = 2,
+    /// <summary>
+    /// Peaks contain position, intensity, and noise baseline. Not supported by the instrument.
+    /// </summary>
+    PositionIntensityNoiseBaseline = 3,
+    /// <summary>
+    /// Peaks contain position, intensity, resolution, and noise baseline. Not supported by the instrument.
+    /// </summary>
+    PositionIntensityResolutionNoiseBaseline = 4,
+    /// <summary>
+    /// Peaks contain position, and noise baseline. Not supported by the instrument.
+    /// </summary>
+    PositionNoiseBaseline = 5,
+    /// <summary>
+    /// Peaks contain position, intensity, and peak weight (meaning not specified) values.
+    /// </summary>
+    PositionIntensityPeakWeight = 6,
+    /// <summary>
+    /// Peaks contain position, intensity, peak weight (meaning not specified) and signal-to-noise values.
+    /// </summary>
+    PositionIntensityPeakWeightNoiseRatio = 7
+}
+
+/// <summary>
+/// Specifies the of monomer alphabet to be used in a sequencing substitution problem.
+/// </summary>
+public enum SubstitutionType
+{
+    /// <summary>
+    /// Amino acid monomers are to be used.
+    /// </summary>
+    Peptide = 0,
+    /// <summary>
+    /// Nucleotide monomers are to be used.
+    /// </summary>
+    Nucleotide = 1,
+}

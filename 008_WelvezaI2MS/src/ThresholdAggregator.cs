@@ -1,0 +1,280 @@
+namespace Welveza.I2MS;
+
+using System.Collections.Concurrent;
+using System.ComponentModel;
+using System.Reflection;
+
+/// <summary>
+/// This type fans each call out to every wrapped aggregator in array order, so one rejection can be
+/// tallied by several aggregators at once.
+/// </summary>
+public class MultipleThresholdAggregator(params IThresholdAggregator[] aggregators) : IThresholdAggregator
+{
+    private readonly IThresholdAggregator[] _aggregators = aggregators;
+
+    /// <inheritdoc/>
+    public void Increment(ThresholdEvent ionCreated, int amount = 1)
+    {
+        foreach (var aggregator in _aggregators)
+        {
+            aggregator.Increment(ionCreated, amount);
+        }
+    }
+
+    /// <inheritdoc/>
+    public void Increment(ThresholdEvent ionCreated, ISingleIon rejectedIon, int amount = 1)
+    {
+        foreach (var aggregator in _aggregators)
+        {
+            aggregator.Increment(ionCreated, rejectedIon, amount);
+        }
+    }
+
+    /// <inheritdoc/>
+    public void Increment(ThresholdEvent ionCreated, RejectedIon rejectedIon, int amount = 1)
+    {
+        foreach (var aggregator in _aggregators)
+        {
+            aggregator.Increment(ionCreated, rejectedIon, amount);
+        }
+    }
+}
+
+/// <summary>
+/// Class to represent the event that causes an ion to no longer be considered.
+/// </summary>
+/// <remarks>
+/// Note: Any additions to this enum must also be added below to ThresholdAggregator class
+/// and an attribute added to the field.
+/// </remarks>
+public enum ThresholdEvent
+{
+    /// <summary>Rejection due to a reversed Transient time - default if not timming error found</summary>
+    [Threshold(Name = "Failed to Filter Data", Description = "Transient could possibly correspond to an orbitrap. Transient Time = Stop Time - Start Time < 0.")]
+    FailedToFilterData,
+
+    /// <summary>
+    /// The integer value of each member indexes ThresholdAggregator's 100-slot tally array.
+    /// Reordering members moves the counts, and charge assignment is detected by comparing ordinal
+    /// order.
+    /// </summary>
+    [Threshold(Name = "Ion created", Description = "Candidate ion")]
+    IonCreated,
+
+    [Threshold(Name = "Failed", Description = "Failed to be created")]
+    Failed,
+
+    [Threshold(Name = "Failed Min SNR Filter",
+        Description = "Rejected because count doesn't exceed its minimum response level")]
+    FailedMinSnrFilter,
+
+    [Threshold(Name = "Failed Charge R filter", Description = "Rejected because R2 minimum is less than linear fit")]
+    FailedChargeRFilter,
+
+    [Threshold(Name = "Failed Mass R filter", Description = "Rejected because R2 mass error mean > 0")]
+    FailedMassRFilter,
+
+    //-----------------------------------------------
+    // Beyond this point ions get assigned a charge.
+    [Threshold(Name = "Failed Min Charge", Description = "Rejected because below minimum charge")]
+    FailedMinimumCharge,
+
+    [Threshold(Name = "Failed Min Theo iso Matches",
+        Description = "Rejected because the number of isotopes is smaller than the minimum requirement")]
+    FailedTheoIsoMatchesFilter,
+
+    [Threshold(Name = "Failed Min Exp iso Matches",
+        Description = "Rejected because the number of experimental isotopes is smaller than the minimum requirement")]
+    FailedExpIsoMatchesFilter,
+
+    [Threshold(Name = "Failed Min Charge R2 Filter",
+        Description = "Rejected because the charge R2 estimate is less than minimum level")]
+    FailedChargeR2Filter,
+
+    [Threshold(Name = "Failed Max Charge Error", Description = "Rejected because exceeding maximum charge error")]
+    FailedChargeErrorFilter,
+
+    [Threshold(Name = "Failed Mass R2 Filter",     Description = "Rejected because R2 Mass estimate is less than minimum level")]
+    FailedMassR2Filter,
+
+    [Threshold(Name = "Failed Charge Weight Filter", Description = "Rejected because the Isotope fit weight is less than minimum level")]
+    FailedChargeWFilter,
+
+    [Threshold(Name = "Failed Isotope Abundance Filter", Description = "Rejected because abundance (intensity) is less than minimum allowed")]
+    FailedAbundanceFilter,
+
+    //-----------------------------------------------
+    // Distinct ions above have the same mass (assigned same mass).
+    [Threshold(Name = "Failed Charge Bin Duplicate", Description = "Rejected because it's below a mass (theo+exp) peak max intensity threshold")]
+    FailedChargeBinDuplicateFilter
+}
+
+/// <summary>
+/// An aggregator of and state for threshold events.
+/// </summary>
+public interface IThresholdAggregator
+{
+    /// <summary>
+    /// Increment event.
+    /// </summary>
+    /// <param name="ionCreated">The event.</param>
+    /// <param name="amount">The number to increment by.</param>
+    void Increment(ThresholdEvent ionCreated, int amount = 1);
+
+    /// <summary>
+    /// Increment event
+    /// </summary>
+    /// <param name="ionCreated">The event</param>
+    /// <param name="rejectedIon">The Ion</param>
+    /// <param name="amount">The number to increment by.</param>
+    void Increment(ThresholdEvent ionCreated, ISingleIon rejectedIon, int amount = 1);
+
+    /// <summary>
+    /// Increment event
+    /// </summary>
+    /// <param name="thresholdEvent">The event</param>
+    /// <param name="rejectedIon">The Ion</param>
+    /// <param name="amount">The number to increment by.</param>
+    void Increment(ThresholdEvent thresholdEvent, RejectedIon rejectedIon, int amount = 1);
+}
+
+/// <summary>
+/// Custom attribute for events
+/// </summary>
+/// <remarks>Used to create meaningful CSV/XLSX headers</remarks>
+[AttributeUsage(AttributeTargets.Field)]
+public class ThresholdAttribute : System.Attribute
+{
+    public string Name { get; set; }
+
+    public string Description { get; set; }
+
+    public string Parameter { get; set; }
+
+    public static string GetName(ThresholdEvent thresholdEvent)
+    {
+        return GetAttributeValue<string>(thresholdEvent, att => att.Name ?? Enum.GetName(typeof(ThresholdEvent), thresholdEvent) ?? "Unknown");
+    }
+
+    public static string GetDescription(ThresholdEvent thresholdEvent)
+    {
+        return GetAttributeValue<string>(thresholdEvent, att => att.Description ?? Enum.GetName(typeof(ThresholdEvent), thresholdEvent) ?? "Unknown");
+    }
+
+    public static string GetParameter(ThresholdEvent thresholdEvent)
+    {
+        // Parameter is never set on any shown member, so this returns null for all of them.
+        return GetAttributeValue<string>(thresholdEvent, att => att.Parameter);
+    }
+
+    private static T GetAttributeValue<T>(ThresholdEvent thresholdEvent, Func<ThresholdAttribute, T> func)
+    {
+        var name = Enum.GetName(typeof(ThresholdEvent), thresholdEvent);
+        if (name != null)
+        {
+            FieldInfo? field = typeof(ThresholdEvent).GetField(name);
+            if (field != null &&
+                Attribute.GetCustomAttribute(field, typeof(ThresholdAttribute)) is ThresholdAttribute thresAttr)
+            {
+                return func(thresAttr);
+            }
+        }
+
+        // Every enum member must carry ThresholdAttribute. Without it, or for a value that is not
+        // defined, GetName and GetDescription throw instead of falling back.
+        throw new Exception("Error accessing custom Threshold Attribute.");
+    }
+}
+
+/// <summary>
+/// Tracks the number of thresholds met
+/// </summary>
+public class ThresholdAggregator(bool diagnosticMode = true) : IThresholdAggregator
+{
+    private ThresholdEvent _firstChargeAssigningThresholdEvent = ThresholdEvent.FailedMinimumCharge;
+    /// <summary>
+    /// The tally array is fixed at 100 slots, so an event whose integer value is 100 or more throws
+    /// when incremented.
+    /// </summary>
+    private int[] _agg = new int[100];
+    public ConcurrentBag<RejectedIon> RejectedIons { get; init; } = new();
+    public bool DiagnosticMode { get; } = diagnosticMode;
+
+    /// <inheritdoc/>
+    public void Increment(ThresholdEvent ionCreated, int amount = 1)
+        => Interlocked.Add(ref _agg[(int)ionCreated], amount);
+
+    /// <inheritdoc/>
+    public void Increment(ThresholdEvent ionCreated, ISingleIon rejectedIon, int amount = 1)
+    {
+        Increment(ionCreated, amount);
+        // Rejected ions are kept only in diagnostic mode, but the count is always tallied.
+        if (DiagnosticMode)
+            RejectedIons.Add(new RejectedIon(rejectedIon, ionCreated));
+    }
+
+    /// <inheritdoc/>
+    public void Increment(ThresholdEvent ionCreated, RejectedIon rejectedIon, int amount = 1)
+    {
+        Increment(ionCreated, amount);
+        if (DiagnosticMode)
+        {
+            // This overwrites the event on the passed instance, so the same object is reused and
+            // not copied.
+            rejectedIon.RejectionEvent = ionCreated;
+            RejectedIons.Add(rejectedIon);
+        }
+    }
+
+    /// <summary>
+    /// Get the tally for a event
+    /// </summary>
+    /// <param name="ionCreated">The event</param>
+    /// <returns>The number of Ions that passed or failed the event</returns>
+    public int GetCount(ThresholdEvent ionCreated) => _agg[(int)ionCreated];
+
+    /// <summary>
+    /// Whether the event is at or after the first charge-assigning event.
+    /// </summary>
+    /// <param name="ionCreated">The event</param>
+    /// <returns>True if the event happened after Charge detection</returns>
+    public bool GetIsChargeAssignment(ThresholdEvent ionCreated)
+    {
+        // The result depends on enum declaration order: everything declared from
+        // FailedMinimumCharge on counts as charge assignment.
+        return (int)ionCreated >= (int)_firstChargeAssigningThresholdEvent;
+    }
+
+    /// <summary>
+    /// Get the number of ions that didn't make it to the end
+    /// </summary>
+    /// <returns>Number of Ions filtered</returns>
+    public int GetTotalIonsFiltered()
+    {
+        var total = 0;
+        // The loop skips slot 0 and the last slot. With the shown enum this leaves out
+        // FailedToFilterData but includes IonCreated in the sum.
+        for (var i = 1; i < _agg.Length - 1; i++)
+            total += _agg[i];
+        return total;
+    }
+
+    public ThresholdAggregator Clone()
+    {
+        // The new bag holds the same ion objects, so a RejectedIon changed in one aggregator shows
+        // in the clone as well.
+        var agg = new ThresholdAggregator(this.DiagnosticMode) { RejectedIons = this.CloneBag(RejectedIons) };
+        Array.Copy(_agg,agg._agg,_agg.Length);
+        return agg;
+    }
+
+    private ConcurrentBag<T> CloneBag<T>(ConcurrentBag<T> bag)
+    {
+        var bag2 = new ConcurrentBag<T>();
+        foreach (var item in bag)
+        {
+            bag2.Add(item);
+        }
+        return bag2;
+    }
+}

@@ -1,0 +1,18 @@
+namespace Welveza.I2MS.Transients
+{
+    /// <summary>
+    /// An enum to represent the format of STORI bytes.
+    /// </summary>
+    public enum StoriBytesFormat
+    {
+        /// <summary>
+        /// The bytes are a flat buffer.
+        /// </summary>
+        FlatBuffer = 0,
+
+        /// <summary>
+        /// The bytes are embedded in a raw file.
+        /// </summary>
+        EmbeddedRaw = 1,
+    }
+}

@@ -1,0 +1,15 @@
+using BrimerelFisher.CommonCore.PeakDetect;
+
+namespace Welveza.Brimerel
+{
+    public class IcisPeakPicker : BrimerelPeakPickerBase
+    {
+        /// <summary>
+        /// Peak picker using the ICIS integrator from CommonCore PeakDetect.
+        /// </summary>
+        public IcisPeakPicker()
+            : base(new ICIS())
+        {
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Welveza.Oso.Messages;
+
+/// <summary>
+/// Carries no data; receiving it alone means the heatmap annotations should be cleared.
+/// </summary>
+public record HeatmapResetAnnotationsMessage();

@@ -1,0 +1,18 @@
+using Welveza.SpectralProcessing;
+
+namespace Welveza.Oso.ViewModels;
+
+/// <summary>
+/// A row for the mass list, holding a flat copy of mass and intensity taken when it is created.
+/// </summary>
+public class DeconResult
+{
+    public DeconResult(IInferredNeutralMass inferredNeutralMass)
+    {
+        Mass = inferredNeutralMass.Mass;
+        Intensity = inferredNeutralMass.Intensity;
+    }
+
+    public double Mass { get; set; }
+    public double Intensity { get; set; }
+}

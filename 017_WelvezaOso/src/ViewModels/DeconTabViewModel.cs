@@ -1,0 +1,272 @@
+using System.Collections.ObjectModel;
+using CommunityToolkit.Mvvm.Input;
+using Welveza.MassSpectrometry;
+using Welveza.SpectralProcessing;
+using Welveza.SpectralProcessing.Deconvolution;
+using Welveza.SpectralViewing.ViewModels;
+using Welveza.Brimerel;
+using TopDownProteomics.Chemistry;
+using TopDownProteomics.MassSpectrometry;
+using TopDownProteomics.Tools;
+
+namespace Welveza.Oso.ViewModels;
+
+public class DeconTabViewModel : ChildObservableObject
+{
+    #region Labeled Observable Properties
+
+    public const string MassResultsPropertyName = "MassResults";
+    private ObservableCollection<DeconResult> _massResults;
+
+    public const string SelectedMassResultPropertyName = "SelectedMassResult";
+    private DeconResult _selectedMassResult;
+
+    public const string SpectrumChartViewModelPropertyName = "SpectrumChartViewModel";
+    private SpectralChartViewModel _spectrumChartViewModel;
+
+    #endregion
+
+    #region Constructors
+
+    public DeconTabViewModel() : base(null, "Test Decon", "") { }
+
+    public DeconTabViewModel(
+        MainViewModel mainViewModel,
+        string tabName,
+        string imageSource
+    ) : base(mainViewModel, tabName, imageSource)
+    {
+        InitializeCommands();
+    }
+
+    #endregion
+
+    private void InitializeCommands()
+    {
+        RunXtractCommand = new RelayCommand(RunXtract);
+    }
+
+    public RelayCommand RunXtractCommand { get; set; }
+
+    private async void RunXtract()
+    {
+        // The spectrum is fetched on the UI thread; only the deconvolution itself runs in the
+        // background. A failure here ends in an async void method, so nothing awaits or catches
+        // it.
+        var masses = await RunXtract(MainViewModel.GetCurrentSpectrum(true));
+        // A new collection replaces the old one rather than being filled in place, so the setter
+        // raises a single change notification.
+        MassResults = new ObservableCollection<DeconResult>(masses.Select(x => new DeconResult(x)));
+
+        // Fits are drawn from the raw inferred masses, not from the DeconResult rows, because the
+        // rows keep only mass and intensity, not the charge states.
+        await AddFitAnnotations(masses, SpectrumChartViewModel, MainViewModel.InformationProvider);
+    }
+
+    public static async Task<ICollection<IInferredNeutralMass>?> RunXtract(
+        IMzSpectrum spectrum,
+        int startCharge = 1,
+        int endCharge = 1)
+    {
+        // Both centroiding and deconvolution run on a pool thread so the UI stays responsive; the
+        // parameter is reassigned inside the lambda only.
+        return await Task.Run(
+            () =>
+            {
+                // centroid it if it's profile spectrum
+                if (spectrum is IProfileSpectrum profileSpectrum)
+                {
+                    Centroider centroider = new Centroider();
+                    spectrum = centroider.CalculateCentroidData(profileSpectrum);
+                }
+
+                // Xtract requires a spectrum that has sampled noise to run
+                double[] arbitraryNoise = Enumerable.Repeat(2e6, spectrum.Length).ToArray();
+
+                spectrum = new CentroidSpectrum(
+                    spectrum.GetMz(),
+                    spectrum.GetIntensity(),
+                    arbitraryNoise,
+                    spectrum.SampledNoise);
+
+                XtractParameters xtractParameters = new XtractParameters();
+                // The mass window is taken from the spectrum's own first and last m/z, so the
+                // whole spectrum is always searched.
+                xtractParameters.SetParameter(XtractParameters.StartMass, spectrum.FirstMz);
+                xtractParameters.SetParameter(XtractParameters.EndMass, spectrum.LastMz);
+                // With the defaults of 1 and 1, only singly charged species are considered.
+                xtractParameters.SetParameter(XtractParameters.StartCharge, startCharge);
+                xtractParameters.SetParameter(XtractParameters.EndCharge, endCharge);
+                xtractParameters.SetParameter(XtractParameters.ResolutionAt400, 200_000);
+                xtractParameters.SetParameter(
+                    XtractParameters.AnalyzerType,
+                    "Analyzer_Sector");
+
+                Xtract deconvoluter = new Xtract(xtractParameters);
+
+                return deconvoluter.InferMass(spectrum);
+            });
+    }
+
+    public static async Task<ICollection<IInferredNeutralMass>?> RunThrash(
+        IMzSpectrum spectrum,
+        ICoreInformationProvider informationProvider,
+        int startCharge = 1,
+        int endCharge = 1)
+    {
+        return await Task.Run(
+            () =>
+            {
+                // centroid it if it's profile spectrum
+                if (spectrum is IProfileSpectrum profileSpectrum)
+                {
+                    Centroider centroider = new Centroider();
+                    spectrum = centroider.CalculateCentroidData(profileSpectrum);
+                }
+
+                var parameters = new ThrashParameters();
+
+                // Only the upper charge bound is applied; startCharge is accepted but never passed
+                // on.
+                parameters.SetParameter(ThrashParameters.MaximumCharge, endCharge);
+                parameters.SetParameter(ThrashParameters.MaximumMass, 200_000);
+                parameters.SetParameter(ThrashParameters.SignalToNoiseCutoff, 3);
+                parameters.SetParameter(ThrashParameters.MinimumRL, 0.9);
+                parameters.SetParameter(ThrashParameters.AveragineToleranceInPpm, 3.0);
+
+                // The averagine table covers masses 100 to 200000, matching MaximumMass above, so
+                // every candidate mass has an entry.
+                var averagineCache = PrecomputedAveragineCache.CreateAndFill(
+                    informationProvider,
+                    100,
+                    200_000);
+
+                Thrash thrash = new Thrash(parameters, averagineCache);
+
+                // The awaited result can be null, per the nullable return type.
+                var results = thrash.InferMass(spectrum, default);
+
+                return results;
+            });
+    }
+
+    public static async Task AddFitAnnotations(
+        ICollection<IInferredNeutralMass> results,
+        SpectralChartViewModel viewModel,
+        ICoreInformationProvider informationProvider)
+    {
+        // Isotope distributions are generated off the UI thread; only the final hand-off to the
+        // chart runs on the caller's context.
+        var annotations = await Task.Run(
+            () =>
+            {
+                var chain = new List<ISpectralAnnotation>(results.Count);
+
+                // 1.007276466 is the proton mass, used here and again when each distribution is
+                // charged.
+                Mercury7 generator = new Mercury7(1.0e-5, 1.007276466);
+
+                foreach (var result in results)
+                {
+                    // One averagine distribution is built per neutral mass and reused for every
+                    // charge state of that mass.
+                    var generalIsotopicDistr = AveragineUtility.GetAveragineDistribution(
+                        generator,
+                        result.Mass,
+                        informationProvider);
+
+                    foreach (var resultChargeState in result.ChargeStates)
+                    {
+                        var isotopeFractionResult = generalIsotopicDistr.CreateChargedDistribution(resultChargeState.Charge, 1.007276466);
+
+                        // Theoretical relative abundances are scaled by the summed observed
+                        // intensity. For example, a fraction of 0.3 with SumIntensity 1e6 becomes
+                        // 3e5.
+                        double[] yvalues = [.. isotopeFractionResult.GetIntensity().Select(x => x * result.SumIntensity)];
+
+                        chain.Add(
+                            new SpectralAnnotation(
+                                isotopeFractionResult.GetMz().ToArray(),
+                                yvalues));
+                    }
+                }
+
+                return chain;
+            });
+
+        viewModel.AddIsotopicFitAnnotations(annotations);
+    }
+
+    #region Event Handling
+
+    private void ZoomToDeconResult(DeconResult result)
+    {
+        // A neutral mass is passed as the m/z of charge 1, so the zoom centres on the mass value
+        // itself.
+        SpectrumChartViewModel?.ZoomToChargeStates(
+            [
+                new IsotopicallyResolvedChargeStatePosition(1, result.Mass)
+            ], false);
+    }
+
+    private record SpectralAnnotation(IList<double> XValues, IList<double> YValues) : ISpectralAnnotation;
+
+    #endregion
+
+    #region Public Observable Properties
+
+    private record IsotopicallyResolvedChargeStatePosition(int Charge, double MonoisotopicMz)
+        : IIsotopicallyResolvedChargeStatePosition
+    {
+        public IMzIntensityData GetTheoreticalIsotopeFit()
+        {
+            // Zooming needs only the position, so no theoretical fit is supplied.
+            throw new NotSupportedException();
+        }
+    }
+
+    public ObservableCollection<DeconResult> MassResults
+    {
+        get => _massResults;
+        set
+        {
+            if (_massResults == value)
+                return;
+
+            _massResults = value;
+            OnPropertyChanged(MassResultsPropertyName);
+        }
+    }
+
+    public DeconResult SelectedMassResult
+    {
+        get => _selectedMassResult;
+        set
+        {
+            if (_selectedMassResult == value)
+                return;
+
+            _selectedMassResult = value;
+            OnPropertyChanged(SelectedMassResultPropertyName);
+
+            // Clearing the selection leaves the chart's zoom as it is.
+            if (_selectedMassResult != null)
+                ZoomToDeconResult(_selectedMassResult);
+        }
+    }
+
+    public SpectralChartViewModel SpectrumChartViewModel
+    {
+        get => _spectrumChartViewModel;
+        set
+        {
+            if (_spectrumChartViewModel == value)
+                return;
+
+            _spectrumChartViewModel = value;
+            OnPropertyChanged(SpectrumChartViewModelPropertyName);
+        }
+    }
+
+    #endregion
+}

@@ -1,0 +1,11 @@
+namespace Welveza.Oso.ViewModels;
+
+/// <summary>
+/// Adds nothing; it exists so the view can pick a template by type.
+/// </summary>
+public class ExcludeDoubleFilterViewModel : ExcludeFilterViewModel
+{
+    public ExcludeDoubleFilterViewModel()
+    {
+    }
+}

@@ -1,0 +1,14 @@
+namespace BrimerelFisher.CommonCore.PlotCore
+{
+    /// <summary>
+    /// IPeaksTraceData Interface
+    /// </summary>
+    public interface IPeaksTraceData : Interfaces.IXYData
+    {
+        /// <summary>
+        /// Gets IPeakPoint
+        /// </summary>
+        Models.PeaksPoint this[int point]{ get;}
+    }
+
+}

@@ -1,0 +1,22 @@
+namespace BrimerelFisher.CommonCore.PlotCore;
+
+/// <summary>
+/// Describes the rendering style of a font.
+/// </summary>
+public enum PlotFontStyles
+{
+    /// <summary>
+    /// Normal rendering
+    /// </summary>
+    Normal,
+
+    /// <summary>
+    /// Oblique rendering
+    /// </summary>
+    Oblique,
+
+    /// <summary>
+    /// Italic rendering
+    /// </summary>
+    Italic
+}
