@@ -1,0 +1,28 @@
+using BrimerelFisher.CommonCore.Basics;
+using Xunit;
+
+namespace BrimerelFisher.CommonCore.Basics.Tests
+{
+    public class CalculatorTests
+    {
+        [Fact]
+        public void MassAndMzRoundTripForACharge()
+        {
+            // 1000 Da at 2+: (1000 + 2 * 1.00727663) / 2 = 501.00727663
+            double mz = Calculator.MassToMtoz(1000.0, 2, true);
+            Assert.Equal(501.00727663, mz, 8);
+            Assert.Equal(1000.0, Calculator.MtozToMass(mz, 2, true), 8);
+            Assert.Equal(2, Calculator.ChargeByMassMz(1000.0, mz, true));
+            // negative mode: (1000 - 2 * 1.00727663) / 2
+            Assert.Equal(498.99272337, Calculator.MassToMtoz(1000.0, 2, false), 8);
+        }
+
+        [Fact]
+        public void NonPositiveMzAndZeroChargeAreGuarded()
+        {
+            Assert.Equal(0.0, Calculator.MtozToMass(0.0, 3, true));
+            Assert.Equal(1234.5, Calculator.MassToMtoz(1234.5, 0, true));
+            Assert.Equal(0, Calculator.ChargeByMassMz(1000.0, Formula.ProtonMass, true));
+        }
+    }
+}
