@@ -37,6 +37,7 @@ public class ElementForJson : IElement
         // Only Isotopes is set here, so IsotopesForJson stays null on an element read back from
         // JSON.
         Isotopes = isotopesForJson;
+        IsotopesForJson = isotopesForJson;
     }
 
     public int AtomicNumber { get; set; }

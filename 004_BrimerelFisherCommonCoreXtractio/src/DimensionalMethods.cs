@@ -20,7 +20,23 @@ public enum ResolutionDistribution
     /// <summary>
     /// The resolution varies as the square root of the ratio of the reference mass to the m/z bin value.
     /// </summary>
-    SquareRootReverseMassRatio = 3
+    SquareRootReverseMassRatio = 3,
+    /// <summary>
+    /// FT-ICR analyzer: resolution falls as the reverse mass ratio.
+    /// </summary>
+    Analyzer_FT = ReverseMassRatio,
+    /// <summary>
+    /// Orbitrap analyzer: resolution falls as the square root of the reverse mass ratio.
+    /// </summary>
+    Analyzer_OT = SquareRootReverseMassRatio,
+    /// <summary>
+    /// Sector analyzer: constant resolution.
+    /// </summary>
+    Analyzer_Sector = Constant,
+    /// <summary>
+    /// Quadrupole analyzer: constant peak width, so resolution grows with the mass ratio.
+    /// </summary>
+    Analyzer_Quad = MassRatio
 }
 
 /// <summary>
@@ -32,6 +48,14 @@ public enum SpectrumContentType
     /// No content was specified.
     /// </summary>
     None = 0,
+    /// <summary>
+    /// No content was specified.
+    /// </summary>
+    NoContent = None,
+    /// <summary>
+    /// The content is not known; such a spectrum is not processed.
+    /// </summary>
+    UnkownContentType = None,
     /// <summary>
     /// Peaks contain position and intensity.
     /// </summary>
@@ -59,7 +83,11 @@ public enum SpectrumContentType
     /// <summary>
     /// Peaks contain position, intensity, peak weight (meaning not specified) and signal-to-noise values.
     /// </summary>
-    PositionIntensityPeakWeightNoiseRatio = 7
+    PositionIntensityPeakWeightNoiseRatio = 7,
+    /// <summary>
+    /// Label peaks: position, intensity, resolution, noise and baseline.
+    /// </summary>
+    LabelPeaks = PositionIntensityResolutionNoiseBaseline
 }
 
 /// <summary>
@@ -75,4 +103,8 @@ public enum SubstitutionType
     /// Nucleotide monomers are to be used.
     /// </summary>
     Nucleotide = 1,
+    /// <summary>
+    /// The original monomers are kept.
+    /// </summary>
+    Original = 2,
 }

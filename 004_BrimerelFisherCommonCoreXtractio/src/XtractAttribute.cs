@@ -610,5 +610,33 @@ namespace BrimerelFisher.CommonCore.Xtraction
             return (m_optionalFlags & (int)OptionalSetFlags.IgnorePeakResolution) > 0;
          }
       }
+
+
+      /// <summary>
+      /// Bits of <see cref="OptionalSets"/> read by the engine (bit 4 is the peak shift of the
+      /// intensity subtraction).
+      /// </summary>
+      [Flags]
+      public enum Optional
+      {
+         ReferenceTuned = 1,
+         NoOffsetAdjustment = 2,
+         ExtendedChargePattern = 8,
+         NoChargeCorrection = 16,
+         SmoothDeviation = 32,
+         KeepTunedWeight = 64,
+         NoRestMonoIntCompensation = 128,
+         SelfAdapteRemainderThreshold = 256
+      }
+
+
+      /// <summary>
+      /// Bits of <see cref="OptionalSets"/> read by the settings themselves.
+      /// </summary>
+      [Flags]
+      public enum OptionalSetFlags
+      {
+         IgnorePeakResolution = 512
+      }
    }
 }

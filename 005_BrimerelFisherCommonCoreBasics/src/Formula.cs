@@ -41,7 +41,11 @@ namespace BrimerelFisher.CommonCore.Basics
             /// <summary>
             /// Potassium
             /// </summary>
-            K = 19
+            K = 19,
+            /// <summary>
+            /// Proton: the same adduct as hydrogen
+            /// </summary>
+            Proton = H
         }
 
         /// <summary>

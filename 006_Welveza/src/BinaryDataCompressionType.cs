@@ -12,6 +12,26 @@ namespace Welveza
         NumpressSlof = 4,
         NumpressLinearZlib = 5,
         NumpressPicZlib = 6,
-        NumpressSlofZlib = 7
+        NumpressSlofZlib = 7,
+
+        // Names the callers use for the members above.
+        NoCompression = None,
+        Unspecified = None,
+        ZLib = Zlib,
+        ZlibCompression = Zlib,
+        NumpressPIC = NumpressPic,
+        NumpressSLOF = NumpressSlof,
+        NumpressLinearZLib = NumpressLinearZlib,
+        NumpressZlibLinear = NumpressLinearZlib,
+        NumpressPicZLib = NumpressPicZlib,
+        NumpressZlibPIC = NumpressPicZlib,
+        NumpressSlofZLib = NumpressSlofZlib,
+        NumpressZlibSLOF = NumpressSlofZlib,
+        MSNumpressLinearPrediction = NumpressLinear,
+        MSNumpressPositiveInteger = NumpressPic,
+        MSNumpressShortLoggedFloat = NumpressSlof,
+        MSNumpressLinearPredictionZlib = NumpressLinearZlib,
+        MSNumpressPositiveIntegerZlib = NumpressPicZlib,
+        MSNumpressShortLoggedFloatZlib = NumpressSlofZlib
     }
 }

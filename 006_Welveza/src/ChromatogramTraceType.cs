@@ -16,6 +16,15 @@ namespace Welveza
         Algorithmic = 4,
 
         // Optical traces
-        UvVis = 5
+        UvVis = 5,
+
+        // Names the callers use for the members above.
+        TotalIon = TIC,
+        TotalIonChromatogram = TIC,
+        BasePeakChromatogram = BasePeak,
+        SelectedMzRange = MzRange,
+        SelectedIonChromatogram = MzRange,
+        Targeted = MzRange,
+        UltraViolet = UvVis
     }
 }

@@ -7,6 +7,6 @@ namespace Welveza
     /// </summary>
     public interface IDualMass
     {
-        double GetMass(MassType massType);
+        double GetMass(MassType massType = MassType.Monoisotopic);
     }
 }

@@ -7,6 +7,10 @@ namespace Welveza
     {
         DataDependent = 0,
         NozzleSkimmer = 1,
-        PrecursorOnly = 2
+        PrecursorOnly = 2,
+
+        Unknown = 3,
+        TopDown = NozzleSkimmer,
+        BottomUp = PrecursorOnly
     }
 }

@@ -6,6 +6,17 @@ namespace Welveza
     public enum MassUnit
     {
         Da = 0,
-        ppm = 1
+        ppm = 1,
+
+        // Names the callers use: a dalton (or thomson on the m/z axis) and parts per million.
+        Dalton = Da,
+        Daltons = Da,
+        DaltonOrThomson = Da,
+        Thompsons = Da,
+        Mass = Da,
+        Mz = Da,
+        PartsPerMillion = ppm,
+        PPM = ppm,
+        Ppm = ppm
     }
 }

@@ -7,6 +7,9 @@ namespace Welveza
     {
         Profile = 0,
         Centroid = 1,
-        Any = 2
+        Any = 2,
+
+        Overlapping = 3,
+        Centroided = Centroid
     }
 }

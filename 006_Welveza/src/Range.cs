@@ -41,12 +41,20 @@ namespace Welveza
         }
 
         /// <summary>
+        /// Is the value between the minimum and maximum values
+        /// </summary>
+        public bool ContainsValue(T value)
+        {
+            // Both bounds are inclusive, so a range contains its own ends.
+            return Minimum.CompareTo(value) <= 0 && value.CompareTo(Maximum) <= 0;
+        }
+
+        /// <summary>
         /// Contains the candidate range
         /// </summary>
         public bool ContainsRange(Range<T> range)
         {
-            // ContainsValue is defined elsewhere in this partial struct, and its bound
-            // inclusiveness decides whether touching ranges count as contained.
+            // ContainsValue is inclusive, so touching ranges count as contained.
             return IsValid() && range.IsValid() && ContainsValue(range.Minimum) && ContainsValue(range.Maximum);
         }
     }

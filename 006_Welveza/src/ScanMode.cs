@@ -8,6 +8,8 @@ namespace Welveza
         Unknown = 0,
         Full,
         SIM,
-        SRM
+        SRM,
+
+        Targeted
     }
 }

@@ -1,4 +1,3 @@
-using Welveza.Core;
 using System.Collections.Generic;
 
 namespace Welveza.OpenXml

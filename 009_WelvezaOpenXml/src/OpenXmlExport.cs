@@ -2,6 +2,9 @@ using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Office2010.Excel;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
+using Color = DocumentFormat.OpenXml.Spreadsheet.Color;
+using DifferentialFormats = DocumentFormat.OpenXml.Spreadsheet.DifferentialFormats;
+using WorkbookProperties = DocumentFormat.OpenXml.Spreadsheet.WorkbookProperties;
 using Welveza.OpenXml;
 using Welveza.Tools;
 using System;
@@ -287,8 +290,8 @@ public class OpenXmlExport
             FormatId = 1U,
         };
 
-        _ = cellFormats.Append(defaultStyle);
-        _ = cellFormats.Append(headerStyle);
+        cellFormats.Append(defaultStyle);
+        cellFormats.Append(headerStyle);
 
         for (int i = 0; i < headers.Count; i++)
         {
@@ -311,7 +314,7 @@ public class OpenXmlExport
                 dataStyle.ApplyNumberFormat = true;
             }
 
-            _ = cellFormats.Append(dataStyle);
+            cellFormats.Append(dataStyle);
             cellFormats.Count++;
         }
 
@@ -329,16 +332,16 @@ public class OpenXmlExport
         var stylesheetExtensionList1 = CreateStylesheetExtensionList();
 
         // The children are appended in the element order the stylesheet schema requires.
-        _ = stylesheet.Append(numberingFormats);
-        _ = stylesheet.Append(fonts);
-        _ = stylesheet.Append(fills);
-        _ = stylesheet.Append(borders);
-        _ = stylesheet.Append(cellStyleFormats);
-        _ = stylesheet.Append(cellFormats);
-        _ = stylesheet.Append(cellStyles);
-        _ = stylesheet.Append(differentialFormats);
-        _ = stylesheet.Append(tableStyles);
-        _ = stylesheet.Append(stylesheetExtensionList1);
+        stylesheet.Append(numberingFormats);
+        stylesheet.Append(fonts);
+        stylesheet.Append(fills);
+        stylesheet.Append(borders);
+        stylesheet.Append(cellStyleFormats);
+        stylesheet.Append(cellFormats);
+        stylesheet.Append(cellStyles);
+        stylesheet.Append(differentialFormats);
+        stylesheet.Append(tableStyles);
+        stylesheet.Append(stylesheetExtensionList1);
         workbookStylesPart1.Stylesheet = stylesheet;
     }
 
@@ -361,8 +364,8 @@ public class OpenXmlExport
             FormatId = 1U,
         };
 
-        _ = cellStyle.Append(defaultStyle);
-        _ = cellStyle.Append(headerStyle);
+        cellStyle.Append(defaultStyle);
+        cellStyle.Append(headerStyle);
 
         return cellStyle;
     }
@@ -372,12 +375,12 @@ public class OpenXmlExport
         StylesheetExtensionList stylesheetExtensionList1 = new StylesheetExtensionList();
 
         StylesheetExtension stylesheetExtension1 = new StylesheetExtension { Uri = "{EB79DEF2-80B8-43e5-95BD-54CBDDF9020C}" };
-        _ = stylesheetExtension1.AddNamespaceDeclaration("x14", "http://schemas.microsoft.com/office/spreadsheetml/2009/9/main");
+        stylesheetExtension1.AddNamespaceDeclaration("x14", "http://schemas.microsoft.com/office/spreadsheetml/2009/9/main");
         SlicerStyles slicerStyles1 = new SlicerStyles { DefaultSlicerStyle = "SlicerStyleLight1" };
 
-        _ = stylesheetExtension1.Append(slicerStyles1);
+        stylesheetExtension1.Append(slicerStyles1);
 
-        _ = stylesheetExtensionList1.Append(stylesheetExtension1);
+        stylesheetExtensionList1.Append(stylesheetExtension1);
         return stylesheetExtensionList1;
     }
 
@@ -403,8 +406,8 @@ public class OpenXmlExport
             BorderId = 0U,
         };
 
-        _ = result.Append(defaultStyle);
-        _ = result.Append(headerStyle);
+        result.Append(defaultStyle);
+        result.Append(headerStyle);
 
         return result;
     }
@@ -421,13 +424,13 @@ public class OpenXmlExport
         var bottomBorder = new BottomBorder();
         var diagonalBorder = new DiagonalBorder();
 
-        _ = border.Append(leftBorder);
-        _ = border.Append(rightBorder);
-        _ = border.Append(topBorder);
-        _ = border.Append(bottomBorder);
-        _ = border.Append(diagonalBorder);
+        border.Append(leftBorder);
+        border.Append(rightBorder);
+        border.Append(topBorder);
+        border.Append(bottomBorder);
+        border.Append(diagonalBorder);
 
-        _ = result.Append(border);
+        result.Append(border);
 
         return result;
     }
@@ -443,8 +446,8 @@ public class OpenXmlExport
             PatternType = PatternValues.None,
         };
 
-        _ = fill.Append(patternFill);
-        _ = result.Append(fill);
+        fill.Append(patternFill);
+        result.Append(fill);
 
         return result;
     }
@@ -462,11 +465,11 @@ public class OpenXmlExport
         var dataFontFamilyNumbering = new FontFamilyNumbering { Val = 2 };
         var dataFontScheme = new FontScheme { Val = FontSchemeValues.Minor };
 
-        _ = dataFont.Append(dataFontSize);
-        _ = dataFont.Append(dataColor);
-        _ = dataFont.Append(dataFontName);
-        _ = dataFont.Append(dataFontFamilyNumbering);
-        _ = dataFont.Append(dataFontScheme);
+        dataFont.Append(dataFontSize);
+        dataFont.Append(dataColor);
+        dataFont.Append(dataFontName);
+        dataFont.Append(dataFontFamilyNumbering);
+        dataFont.Append(dataFontScheme);
 
         var headerFont = new Font();
         var headerBold = new Bold();
@@ -476,15 +479,15 @@ public class OpenXmlExport
         var headerFamily = new FontFamilyNumbering { Val = 2 };
         var headerScheme = new FontScheme { Val = FontSchemeValues.Minor };
 
-        _ = headerFont.Append(headerBold);
-        _ = headerFont.Append(headerSize);
-        _ = headerFont.Append(headerColor);
-        _ = headerFont.Append(headerName);
-        _ = headerFont.Append(headerFamily);
-        _ = headerFont.Append(headerScheme);
+        headerFont.Append(headerBold);
+        headerFont.Append(headerSize);
+        headerFont.Append(headerColor);
+        headerFont.Append(headerName);
+        headerFont.Append(headerFamily);
+        headerFont.Append(headerScheme);
 
-        _ = result.Append(dataFont);
-        _ = result.Append(headerFont);
+        result.Append(dataFont);
+        result.Append(headerFont);
 
         return result;
     }
@@ -518,7 +521,7 @@ public class OpenXmlExport
 
         var sheetView = new SheetView { TabSelected = true, WorkbookViewId = 0U };
 
-        _ = sheetViews.Append(sheetView);
+        sheetViews.Append(sheetView);
 
         var sheetFormatProperties = new SheetFormatProperties { DefaultRowHeight = 15D, DyDescent = 0.25D };
 
@@ -537,7 +540,7 @@ public class OpenXmlExport
             SheetId = newSheetId,
         };
 
-        _ = workbookPart.Workbook?.Sheets?.Append(sheetsEntry);
+        workbookPart.Workbook?.Sheets?.Append(sheetsEntry);
 
         var sheetData = new SheetData();
         // The spans cover columns 1 to headers.Count, e.g. "1:3" for three headers.
@@ -555,7 +558,7 @@ public class OpenXmlExport
         for (int i = 0; i < headers.Count; i++)
         {
             ExportColumn head = headers[i];
-            _ = cols.Append(new Column
+            cols.Append(new Column
             {
                 Min = (UInt32Value)(uint)(i + 1),
                 Max = (UInt32Value)(uint)(i + 1),
@@ -574,11 +577,11 @@ public class OpenXmlExport
 
             var headerCellValue = new CellValue { Text = headers[i].Header };
 
-            _ = headerCell.Append(headerCellValue);
-            _ = headerRow.Append(headerCell);
+            headerCell.Append(headerCellValue);
+            headerRow.Append(headerCell);
         }
 
-        _ = sheetData.Append(headerRow);
+        sheetData.Append(headerRow);
 
         for (int j = 0; j < data.Count; j++)
         {
@@ -618,7 +621,7 @@ public class OpenXmlExport
                     // and the column's style.
                     text = "0";
 
-                    _ = cell.Append(cellFormula);
+                    cell.Append(cellFormula);
                 }
 
                 // Parsing uses the current culture, while the value is written with the invariant
@@ -656,20 +659,20 @@ public class OpenXmlExport
 
                 var cellValue = new CellValue { Text = text };
 
-                _ = cell.Append(cellValue);
-                _ = row.Append(cell);
+                cell.Append(cellValue);
+                row.Append(cell);
             }
 
-            _ = sheetData.Append(row);
+            sheetData.Append(row);
         }
 
         // The worksheet children are appended in the order the schema requires, with the dimension
         // first and the sheet data last.
-        _ = worksheet1.Append(sheetDimension);
-        _ = worksheet1.Append(sheetViews);
-        _ = worksheet1.Append(sheetFormatProperties);
-        _ = worksheet1.Append(cols);
-        _ = worksheet1.Append(sheetData);
+        worksheet1.Append(sheetDimension);
+        worksheet1.Append(sheetViews);
+        worksheet1.Append(sheetFormatProperties);
+        worksheet1.Append(cols);
+        worksheet1.Append(sheetData);
         worksheetPart.Worksheet = worksheet1;
     }
 

@@ -42,6 +42,20 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             _indexToData = indexToData;
         }
 
+        /// <inheritdoc />
+        public override double TraceMinimumXdata()
+        {
+            if (_data == null || _dataLength <= 0 || _indexToData == null) return 0;
+            return _indexToData.Convert(0);
+        }
+
+        /// <inheritdoc />
+        public override double TraceMaximumXdata()
+        {
+            if (_data == null || _dataLength <= 0 || _indexToData == null) return 0;
+            return _indexToData.Convert(_dataLength - 1);
+        }
+
         public FloatTrace()
         {
             _endIndex = -1;

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Drawing;
 using System.Text;
-using BrimerelFisher.CommonCore.Shared.Architecture.DesignByContract;
 
 namespace BrimerelFisher.CommonCore.MassSpecPlot
 {
@@ -550,6 +549,82 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         public virtual void Draw(Graphics graphics)
         {
             GraphPlotBaseDraw(graphics);
+        }
+
+        /// <summary>
+        /// Pushes the plot settings into the graph and draws the tiled graph (headings, border and
+        /// the graph inside them).
+        /// </summary>
+        /// <param name="graphics">The drawing surface</param>
+        protected void GraphPlotBaseDraw(Graphics graphics)
+        {
+            if (graphics == null || _graph == null)
+            {
+                return;
+            }
+
+            int traceCount = _graph.GetTraceCount();
+
+            _graph.TraceTopTitleLines = TraceTopTitleLines;
+            _graph.CenterTraceTopTitle = CenterTraceTopTitle;
+            _graph.AxisNameColor = _axisNameColor;
+            _graph.AxisLineColor = _axisLineColor;
+            _graph.AxisValueColor = _axisValueColor;
+            _graph.AxisLineThickness = _axisLineThickness;
+            _graph.HorizontalGridLines = _horizontalGridlines;
+            _graph.VerticalGridLines = _verticalGridlines;
+            _graph.AmplifyLineColor = _amplifyLineColor;
+            _graph.AmplifyTextColor = _amplifyTextColor;
+            _graph.GlobalYAxisLabel = _globalYAxisLabel;
+            _graph.RectangleRegion = RectangleRegion;
+
+            _graphSplit.Graph = _graph;
+
+            // Suppressed plots get the layout settings, but nothing is drawn.
+            if (IsSuppressed)
+            {
+                return;
+            }
+
+            // Scaling runs first because it reports segmented traces, which have no split X axis.
+            bool segmented = false;
+            if (SharedNormalMode)
+            {
+                _graph.SetScalingMode(YAxisMinimum, _yAxisMaximum, _normalMode, out segmented);
+            }
+            _graph.TracesScaledSame = _scaleAllSame;
+            AssignFont(GraphFont);
+            _graph.Amplifier = _amplifier;
+            _graphSplit.NumberOfSplits = !segmented && _isXaxisSplit ? NumberOfXAxisSplits : 1;
+
+            // At most 1000 traces get axis names.
+            for (int trace = 0; trace < Math.Min(1000, traceCount); trace++)
+            {
+                UpdateAxisNames(trace);
+            }
+
+            // Offsets are passed as 0 when their flag is off, so the stored character counts
+            // survive toggling.
+            _graph.SetSpacing(_offsetXaxis ? _xaxisOffsetInCharacters : 0.0, _offsetYaxis ? _yaxisOffsetInCharacters : 0.0, _topGapChars, _rightGapChars, _topGapPixelAdjustment);
+            _graph.SetXRange(_xStart, _xEnd, _alternateStart, _alternateEnd);
+
+            if (!_noProcessBox)
+            {
+                DrawProcessBox();
+            }
+            DrawTiledGraph(graphics);
+        }
+
+        /// <summary>
+        /// Gives the graph the X and Y axis names for one trace: its custom units, else the
+        /// relative or absolute Y name as its scale is percent or not.
+        /// </summary>
+        /// <param name="trace">The trace index.</param>
+        private void UpdateAxisNames(int trace)
+        {
+            NameIndex index = TraceHasPercentYScale(trace) ? NameIndex.RelativeNameIndex : NameIndex.AbsoluteNameIndex;
+            string yName = HasCustomAxisName(trace) ? CustomAxisName(trace) : _yAxisName[(int)index];
+            _graph.SetAxisNames(AxisNameIfShown(_xAxisName, XNameFrequency), AxisNameIfShown(yName, YNameFrequency), trace);
         }
 
         /// <summary>
@@ -1713,7 +1788,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// <param name="axis"></param>
         /// <param name="cursorInputType"></param>
         /// <param name="rightAxisToTop"></param>
-        protected void SetRightOfTrace(GraphEnums.RightOfTrace rightOfTrace, double width, double gapFromGraph, Axis axis, CursorRegion.CursorInputType cursorInputType, bool rightAxisToTop)
+        protected void SetRightOfTrace(GraphEnums.RightOfTrace rightOfTrace, double width, double gapFromGraph, Axis axis = null, CursorRegion.CursorInputType cursorInputType = CursorRegion.CursorInputType.CursorNone, bool rightAxisToTop = false)
         {
             if (_graph != null)
             {

@@ -70,7 +70,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                     localLabelTable.Sort(SortByPriority);
                     for (int index2 = 0; index2 < labelsPerRegion; index2++)
                     {
-                        compactTable.Add((localLabelTable[index2] as ApexLabelCandidate));
+                        compactTable.Add(localLabelTable[index2]);
                     }
                 }
             }

@@ -287,10 +287,10 @@ internal class SpectrumTrace : PeaksTrace
             switch (style)
             {
                 case Style.Profile:
-                    this[index].DrawConnected(pDC, _profileColor);
+                    ((PeaksTrace)this[index]).DrawConnected(pDC, _profileColor);
                     break;
                 case Style.Stick:
-                    this[index].DrawLines(pDC, _regularColor, _saturatedColor, _referenceColor, _exceptionColor);
+                    ((PeaksTrace)this[index]).DrawLines(pDC, _regularColor, _saturatedColor, _referenceColor, _exceptionColor);
                     break;
             }
         }

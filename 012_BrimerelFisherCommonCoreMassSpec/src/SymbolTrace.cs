@@ -285,7 +285,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
 			// do not draw outside the frame of the control
 			graphics.IntersectClip(this.LabelRectangleRegion);
 
-			using (Pen pen = new Pen(outlineColor, (float)this.DrawnRectangle.GetPenWidth(graphics)))
+			using (Pen pen = new Pen(outlineColor, (float)DrawnRectangle.GetPenWidth(graphics)))
 				using (Brush brush = new SolidBrush(fillColor)) {
 					TraceBase.ScalingInfo scaleState = this.GetScalingMode();
 					double intensityRange = scaleState.IntensityRange;

@@ -976,8 +976,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
         longestWidth += LabelDecimals + 6;
       }
 
-      CalculateLabelGaps(graphics, heightInChars, longestWidth, labelAboveGraph, offset: 0.0, 
-        boxed: Boxed, rotate: Rotate, containsSubscript: containsSubscript);
+      CalculateLabelGaps(graphics, heightInChars, longestWidth, labelAboveGraph, initialRightLabelGap: 0.0, 
+        boxed: Boxed, rotated: Rotate, labelHasSubscript: containsSubscript);
     }
 
     /// <summary>

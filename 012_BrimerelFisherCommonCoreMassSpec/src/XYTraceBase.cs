@@ -351,7 +351,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 				textLabelMarkers.ClashBox = base.ClashBox;
 				textLabelMarkers.Rotate = false;
 				textLabelMarkers.DrawFont = font;
-				textLabelMarkers.SetProtection(one: true, all: true);
+				textLabelMarkers.SetProtection(protectTrace: true, protectLabel: true);
 				textLabelMarkers.Boxed = false;
 				textLabelMarkers.Draw(graphics);
 			}
@@ -566,7 +566,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 				Collision = base.Collision,
 				ClashBox = base.ClashBox
 			};
-			labelList.SetProtection(one: true, all: true);
+			labelList.SetProtection(protectTrace: true, protectLabel: true);
 			labelList.MaxShift = (int)(_labelOffset * bigO.Width);
 			labelList.Rotate = _rotateLabels;
 			labelList.DrawFont = DrawFont;
@@ -802,7 +802,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 						LowDataPixel = base.RectangleRegion.Bottom,
 						ScaleFactor = intensityToPixel
 					};
-					TraceMarker.Draw(graphics, onTop: false, xScale, yScale, Amplifier, TraceNumber);
+					TraceMarker.Draw(graphics, behind: true, xScale, yScale, Amplifier, TraceNumber);
 				}
 				if (useAmplifier && Amplifier != null)
 				{
@@ -851,7 +851,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 						LowDataPixel = base.RectangleRegion.Bottom,
 						ScaleFactor = intensityToPixel
 					};
-					TraceMarker.Draw(graphics, onTop: false, xScale2, yScale2, Amplifier, TraceNumber);
+					TraceMarker.Draw(graphics, behind: false, xScale2, yScale2, Amplifier, TraceNumber);
 				}
 				DrawAnnotations(graphics, massToPixel, intensityToPixel, scaleFrom);
 				CreateDetectedAnnotations(graphics, massToPixel, intensityToPixel, scaleFrom);
@@ -923,7 +923,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 			labelList.RectangleRegion = LabelRectangleRegion;
 			labelList.Collision = base.Collision;
 			labelList.ClashBox = base.ClashBox;
-			labelList.SetProtection(one: true, all: true);
+			labelList.SetProtection(protectTrace: true, protectLabel: true);
 			labelList.MaxShift = (int)(LabelOffset * bigO.Width);
 			labelList.Rotate = RotateLabels;
 		}
@@ -1025,7 +1025,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 					};
 					if (TraceMarker != null)
 					{
-						TraceMarker.Draw(graphics, onTop: true, xScale, yScale, Amplifier, TraceNumber);
+						TraceMarker.Draw(graphics, behind: true, xScale, yScale, Amplifier, TraceNumber);
 					}
 					if (Amplifier != null)
 					{
@@ -1073,7 +1073,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 					}
 					if (TraceMarker != null)
 					{
-						TraceMarker.Draw(graphics, onTop: false, xScale, yScale, Amplifier, TraceNumber);
+						TraceMarker.Draw(graphics, behind: false, xScale, yScale, Amplifier, TraceNumber);
 					}
 					GenerateAnnotations(graphics, dataToPixel, intensityToPixel, startIntensity, bigO);
 					if (LabelMarkers)

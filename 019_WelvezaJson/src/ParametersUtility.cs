@@ -12,7 +12,7 @@ namespace Welveza.Json
     public static class ParametersUtility
     {
         [RequiresUnreferencedCode("Parameter system relies on reflection.")]
-        public static void Serialize(string parametersFilePath, IList<ParametersBase> parameters)
+        public static void Serialize(this string parametersFilePath, IList<ParametersBase> parameters)
         {
             // These settings must match the ones used in Deserialize, because the "$type" names
             // written here are what the binder resolves on load.
@@ -35,7 +35,7 @@ namespace Welveza.Json
         }
 
         [RequiresUnreferencedCode("Parameter system relies on reflection.")]
-        public static IList<ParametersBase> Deserialize(string parametersFilePath)
+        public static IList<ParametersBase> Deserialize(this string parametersFilePath)
         {
             using (FileStream fs = new(parametersFilePath, FileMode.Open, FileAccess.Read))
             {
@@ -91,7 +91,7 @@ namespace Welveza.Json
             return (T?)parameters.SingleOrDefault(x => x.GetType() == typeof(T) && x.Name != null && x.Name.Contains(nameContains));
         }
 
-        public static T? GetParametersOfType<T>(IList<ParametersBase> parameters) where T : ParametersBase
+        public static T? GetParametersOfType<T>(this IList<ParametersBase> parameters) where T : ParametersBase
         {
             return (T?)parameters.SingleOrDefault(x => x.GetType() == typeof(T));
         }

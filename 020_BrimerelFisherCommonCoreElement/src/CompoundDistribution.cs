@@ -227,7 +227,7 @@ namespace BrimerelFisher.CommonCore.Element
                     {
                         var isotopeCompactor = new IsotopeCompactor(MayUseThreads);
                         var mergeRange = Math.Min(mono.Mass * (_isotopeMergeTolerance / DynamicRangeLimitDefault), 0.03);
-                        maxIonCombinations = isotopeCompactor.CompactCloseElementMasses(list, maxIonCombinations, mergeRange, tinyMass: mono.Mass, totalAbundanceCutoff: monoIsotopicLimit);
+                        maxIonCombinations = isotopeCompactor.CompactCloseElementMasses(list, maxIonCombinations, mergeRange, monoMass: mono.Mass, cutoff: monoIsotopicLimit);
                     }
                 }
 

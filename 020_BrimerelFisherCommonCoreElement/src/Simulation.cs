@@ -23,7 +23,11 @@ namespace BrimerelFisher.CommonCore.Element
         {
             Pattern,
             Profile,
-            Centroid
+            Centroid,
+            /// <summary>
+            /// The profile is built, then centroided: the same output as Centroid.
+            /// </summary>
+            ProfileCentroid = Centroid
         }
 
         #endregion

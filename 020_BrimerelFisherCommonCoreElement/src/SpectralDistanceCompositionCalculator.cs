@@ -105,7 +105,7 @@ namespace BrimerelFisher.CommonCore.Element {
                 if (massTolerance.Mode is ToleranceMode.Amu) {
                     returnValue = mass / (massTolerance.Value * 2);
                 }
-                else if (massTolerance.Mode is ToleranceMode.mmu) {
+                else if (massTolerance.Mode is ToleranceMode.Mmu) {
                     returnValue = mass / (massTolerance.Value * 2 / 1000);
                 }
                 else {

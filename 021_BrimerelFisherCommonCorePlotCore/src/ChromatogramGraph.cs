@@ -331,7 +331,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             trace.Thickness = GetTraceThickness(traceIndex);
             trace.TraceDashStyle = GetTraceDashStyle(traceIndex);
 
-            trace.TraceStyle = (XYPlotStyle == XYGraphBase.Style.PointPlot) ? ChromatogramTrace.Style.Points : ChromatogramTrace.Style.Continuous;
+            trace.TraceStyle = (XYPlotStyle == XYGraphBase.Style.Stick) ? ChromatogramTrace.Style.Stick : ChromatogramTrace.Style.PointToPoint;
 
             trace.ApexLabelColor = ApexLabelColor;
             trace.ApexLabelLineColor = ApexLabelLineColor;

@@ -29,7 +29,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             this._high = high;
         }
 
-        public static implicit operator DoubleRange(Range range)
+        public static implicit operator DoubleRange(BrimerelFisher.CommonCore.Data.Business.Range range)
         {
             // A null Range converts to the default range, which is 0 to 0 and so counts as empty
             // under IsEmpty.

@@ -49,7 +49,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <summary>
         /// The shape of the rectangle.
         /// </summary>
-        public PlotRectangle RectangleRegion { get; set; }
+        public PlotRectangle RectangleRegion { get; set; } = new PlotRectangle();
 
         /// <summary>
         /// Updates the drawn rectangle's size to parameter

@@ -3091,7 +3091,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="dataEndX"></param>
         /// <param name="alternateDataStart"></param>
         /// <param name="alternateDataEnd"></param>
-        protected void SetXRange(double dataStartX, double dataEndX, double alternateDataStart, double alternateDataEnd)
+        protected void SetXRange(double dataStartX, double dataEndX, double alternateDataStart = 0, double alternateDataEnd = 0)
         {
             _graph?.SetXRange(dataStartX, dataEndX, alternateDataStart, alternateDataEnd);
         }
@@ -3146,7 +3146,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="axis"></param>
         /// <param name="cursorInputType"></param>
         /// <param name="rightAxisToTop"></param>
-        protected void SetRightOfTrace(RightOfTrace rightOfTrace, double width, double gapFromGraph, Axis? axis, CursorRegion.CursorInputType cursorInputType, bool rightAxisToTop)
+        protected void SetRightOfTrace(RightOfTrace rightOfTrace, double width, double gapFromGraph = 0, Axis? axis = null, CursorRegion.CursorInputType cursorInputType = CursorRegion.CursorInputType.CursorNone, bool rightAxisToTop = false)
         {
             _graph?.SetRightOfTrace(rightOfTrace, width, gapFromGraph, axis, cursorInputType, rightAxisToTop);
         }

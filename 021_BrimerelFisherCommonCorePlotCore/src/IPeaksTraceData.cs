@@ -8,7 +8,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <summary>
         /// Gets IPeakPoint
         /// </summary>
-        Models.PeaksPoint this[int point]{ get;}
+        PeaksPoint this[int point]{ get;}
     }
 
 }

@@ -18,5 +18,10 @@ public enum LabelLocation
     /// <summary>
     /// Place the label closer to the peak by the height of the label.
     /// </summary>
-    Above
+    Above,
+
+    /// <summary>
+    /// No location chosen; treated as Above.
+    /// </summary>
+    Unset
 }

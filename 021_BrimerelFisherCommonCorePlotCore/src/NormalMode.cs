@@ -7,6 +7,11 @@ namespace BrimerelFisher.CommonCore.PlotCore;
 public enum NormalMode
 {
     PercentBase,
+
+    /// <summary>
+    /// The name GraphSplit uses for PercentBase.
+    /// </summary>
+    Percentage = PercentBase,
     Absolute,
     AutoZero,
     MinMax = AutoZero,

@@ -11,6 +11,11 @@ public enum PlotFontStyles
     Normal,
 
     /// <summary>
+    /// Normal rendering, under the name the SVG render uses
+    /// </summary>
+    Regular = Normal,
+
+    /// <summary>
     /// Oblique rendering
     /// </summary>
     Oblique,

@@ -221,7 +221,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="y">The relative vertical position.</param>
         /// <param name="color">The color.</param>
         /// <param name="clip">if set to <c>true</c> [clip].</param>
-        public void Add(string text, double x, double y, PlotColor color, bool clip) {
+        public void Add(string text, double x, double y, PlotColor color, bool clip = false) {
             if (null == text) {
                 throw new ArgumentNullException("text");
             }
@@ -307,7 +307,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="gapRight">The gap right.</param>
         /// <param name="color">The color.</param>
         /// <param name="clip">if set to <c>true</c> [clip].</param>
-        public void Append(string text, double gapRight, PlotColor color, bool clip) {
+        public void Append(string text, double gapRight, PlotColor color, bool clip = false) {
             if (null == text) {
                 throw new ArgumentNullException("text");
             }

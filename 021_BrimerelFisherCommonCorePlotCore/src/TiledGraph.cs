@@ -1,4 +1,3 @@
-using BrimerelFisher.CommonCore.PlotCore.Extensions;
 using BrimerelFisher.CommonCore.PlotCore.Interfaces;
 
 namespace BrimerelFisher.CommonCore.PlotCore;

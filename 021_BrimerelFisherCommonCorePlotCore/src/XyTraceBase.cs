@@ -9,7 +9,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
     using System.Threading.Tasks;
 
     using BrimerelFisher.CommonCore.PlotCore.Interfaces;
-    using PlotRectangle = BrimerelFisher.CommonCore.PlotCore.PlotRectangle;
 
     /// <summary>
     /// A class providing trace display functionality for all hierarchy requiring XY data.

@@ -227,6 +227,8 @@ namespace Welveza.Proteomics
             return string.Format("{0} {1}-{2}", Type, StartIndex, EndIndex);
         }
 
+        public int CompareTo(object obj) => CompareTo((IIndexedModificationIdentifier)obj);
+
         /// <summary>
         /// Orders by position and breaks ties by modification id. A null other throws.
         /// </summary>

@@ -183,8 +183,8 @@ public  class SlidingObservableCandidateProteoformProvider : IObservableTargetSe
 
         public override void EnsureDefaultValues()
         {
-            // Default is 1000 ppm; setEvenIfDefault false keeps a value that was already set.
-            SetParameter(PrecursorWindowToleranceKey, Tolerance.Create(1000, MassUnit.PPM), setEvenIfDefault: false);
+            // Default is 1000 ppm; overwriteValue false keeps a value that was already set.
+            SetParameter(PrecursorWindowToleranceKey, Tolerance.Create(1000, MassUnit.PPM), overwriteValue: false);
         }
     }
 }

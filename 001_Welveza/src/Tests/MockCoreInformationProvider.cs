@@ -212,7 +212,7 @@ namespace Welveza.Tests
                             42.010565, 42.04, new[] { 'K' }, ModificationTerminalSpecificity.Anywhere, aceType);
                         break;
                     case 75:
-                        mod = new(modificationSetId, id, "N6,N6-dimethyl-L-lysine", "C2H",
+                        mod = new(modificationSetId, id, "N6,N6-dimethyl-L-lysine", "C2H4",
                             28.0313, 28.05, new[] { 'K' },
                             ModificationTerminalSpecificity.Anywhere, aceType);
                         break;

@@ -47,6 +47,8 @@ public class IndexedModification : IIndexedModification
 
     #region Implementation of IComparable<in IIndexedModificationIdentifier>
 
+    public int CompareTo(object obj) => CompareTo(obj as IIndexedModificationIdentifier);
+
     public int CompareTo(IIndexedModificationIdentifier other)
     {
         // A null other sorts after this one.

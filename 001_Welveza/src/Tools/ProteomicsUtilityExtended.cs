@@ -46,7 +46,7 @@ namespace Welveza.Tools
         /// <param name="aminoAcids"></param>
         /// <param name="infoProvider"></param>
         /// <returns></returns>
-        public static IDualMass GetProteoformMassFromAminoAcids(Memory<IResidue> aminoAcids, ICoreInformationProvider infoProvider)
+        public static IDualMass GetProteoformMassFromAminoAcids(this Memory<IResidue> aminoAcids, ICoreInformationProvider infoProvider)
         {
             return GetProteoformMassFromAminoAcids(aminoAcids, infoProvider, 0, aminoAcids.Length - 1);
         }

@@ -16,11 +16,11 @@ namespace Welveza.Proteomics
         /// <summary>
         /// Lower mass bound over the possible modifications.
         /// </summary>
-        double GetMinimumMass(TopDownProteomics.Chemistry.MassType massType);
+        double GetMinimumMass(TopDownProteomics.Chemistry.MassType massType = TopDownProteomics.Chemistry.MassType.Monoisotopic);
         /// <summary>
         /// Upper mass bound over the possible modifications.
         /// </summary>
-        double GetMaximumMass(TopDownProteomics.Chemistry.MassType massType);
+        double GetMaximumMass(TopDownProteomics.Chemistry.MassType massType = TopDownProteomics.Chemistry.MassType.Monoisotopic);
         /// <summary>
         /// The Contains flags tell which termini and features the subsequence keeps.
         /// </summary>

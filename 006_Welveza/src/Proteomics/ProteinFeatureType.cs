@@ -30,6 +30,26 @@ namespace Welveza.Proteomics
         /// Custom mass and custom formula residues are kept separate from ModifiedResidue.
         /// </summary>
         ModifiedResidueCustomMass = 12,
-        ModifiedResidueCustomFormula = 13
+        ModifiedResidueCustomFormula = 13,
+
+        MatureChain = 14,
+        InitiatorMethionine = 15,
+        UniprotIsoformSequenceDifference = 16,
+
+        // Names the callers use for the members above.
+        Variant = SequenceVariation,
+        Snp = MonomerSubstitution,
+        Ptm = ModifiedResidue,
+        Modification = ModifiedResidue,
+        InDel = InsertionOrDeletion,
+        Disulfide = DisulfideBond,
+        SignalPeptide = Signal,
+        TransitPeptide = Transit,
+        CustomModificationMass = ModifiedResidueCustomMass,
+        CustomMassModification = ModifiedResidueCustomMass,
+        SubstitutionWithMonoisotopicMass = ModifiedResidueCustomMass,
+        CustomModificationChemicalFormula = ModifiedResidueCustomFormula,
+        CustomFormulaModification = ModifiedResidueCustomFormula,
+        SubstitutionWithElementalFormula = ModifiedResidueCustomFormula
     }
 }

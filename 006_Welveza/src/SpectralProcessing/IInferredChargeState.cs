@@ -22,5 +22,12 @@ namespace Welveza.SpectralProcessing
         /// Null when no ppm shift was applied.
         /// </summary>
         double? AppliedPpmShift { get; }
+        /// <summary>
+        /// For one charge state on its own, the average intensity is its intensity and the
+        /// feature's charge range is just its charge; implementers that track a feature override these.
+        /// </summary>
+        double AverageIntensity => Intensity;
+        int HighestChargeStateInFeature => Charge;
+        int LowestChargeStateInFeature => Charge;
     }
 }

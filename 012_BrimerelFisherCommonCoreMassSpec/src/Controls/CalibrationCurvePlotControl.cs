@@ -4,9 +4,6 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using BrimerelFisher.CommonCore.Data;
 using BrimerelFisher.CommonCore.Data.Business;
-using BrimerelFisher.CommonCore.MassSpecPlot.Annotation;
-using BrimerelFisher.CommonCore.MassSpecPlot.PlotUI.CalibrationCurvePlot;
-using BrimerelFisher.CommonCore.Qa.SchemaHandlerDataContracts;
 
 namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
 {

@@ -7,11 +7,6 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
     using System.Drawing.Printing;
     using System.Windows.Forms;
 
-    using BrimerelFisher.CommonCore.MassSpecPlot.Annotation;
-    using BrimerelFisher.CommonCore.MassSpecPlot.Defaults;
-    using BrimerelFisher.CommonCore.MassSpecPlot.GraphBase;
-    using BrimerelFisher.CommonCore.MassSpecPlot.Markers;
-    using BrimerelFisher.CommonCore.MassSpecPlot.XYPlot;
 
     /// <summary>
     /// A control to contain an XYGraph and provide acess to its functions

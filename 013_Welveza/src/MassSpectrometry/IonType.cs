@@ -15,7 +15,7 @@ public class IonType : IIonType, IDualMass,
     [JsonConstructor]
     public IonType(string id, string shortName, IonPair ionPair,
         Terminus terminus, double monoisotopicShift, double averageShift,
-        string baseAdditionFormula, string baseSubtractFormula,
+        string baseAdditionFormula = null, string baseSubtractFormula = null,
         string? customAdditionFormula = null, string? customSubtractFormula = null)
     {
         Id = id;

@@ -273,7 +273,7 @@ namespace Welveza.Tools
         /// Counts proteoform variants. Each site contributes (options + 1), because it may also be
         /// unmodified. Each terminus contributes (count + 1) in the same way.
         /// </summary>
-        public static int GetProteoformCount(ICandidateIsoformSequence sequence, int nTerminalModificationCount = 0, int cTerminalModificationCount = 0)
+        public static int GetProteoformCount(this ICandidateIsoformSequence sequence, int nTerminalModificationCount = 0, int cTerminalModificationCount = 0)
         {
             var possibleModCount = 1;
 

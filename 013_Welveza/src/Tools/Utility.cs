@@ -1,5 +1,4 @@
 using Welveza.Biochemistry;
-using Welveza.Chemistry;
 using System;
 using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
@@ -92,7 +91,7 @@ namespace Welveza.Tools
         /// <typeparam name="T">Type of </typeparam>
         /// <param name="array">Any struct</param>
         /// <returns>Converted array</returns>
-        public static byte[] ConvertToByteArray<T>(T[] array) where T : struct
+        public static byte[] ConvertToByteArray<T>(this T[] array) where T : struct
         {
             // The byte length is element count times the marshalled size, e.g. 3 doubles give 24
             // bytes. Buffer.BlockCopy only accepts arrays of primitive types.
@@ -127,7 +126,7 @@ namespace Welveza.Tools
         /// <param name="array">Input array</param>
         /// <param name="converter">Converter function</param>
         /// <returns>Converted items</returns>
-        public static TOutput[] ConvertAll<TInput, TOutput>(TInput[] array, Func<TInput, TOutput> converter)
+        public static TOutput[] ConvertAll<TInput, TOutput>(this TInput[] array, Func<TInput, TOutput> converter)
         {
             TOutput[] arrayOut = new TOutput[array.Length];
 

@@ -87,7 +87,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Interfaces
         /// <param name="validPoints">Number of valid points.</param>
         /// <param name="strokeAsBrush">StrokeAs brush flag.</param>
         /// <param name="closeFigure">flag to close the figure</param>
-        void DrawFastFigure(PlotBrush brush, IRenderPen pen, PlotPoint[] points, int validPoints, bool strokeAsBrush, bool closeFigure = false);
+        void DrawFastFigure(PlotBrush brush, IRenderPen pen, PlotPoint[] points, int validPoints, bool strokeAsBrush = false, bool closeFigure = false);
 
         /// <summary>
         /// Handles the drawing of a rectangle.

@@ -9,5 +9,10 @@ public enum MarkerAction
     Add,
     RemoveAll,
     RemoveOverlappingRange,
-    RemoveContainedInRange
+    RemoveContainedInRange,
+
+    /// <summary>
+    /// No action.
+    /// </summary>
+    None
 }

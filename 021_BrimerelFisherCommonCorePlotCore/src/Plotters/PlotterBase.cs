@@ -10,7 +10,6 @@ using BrimerelFisher.CommonCore.PlotCore.Renderers;
 
 namespace BrimerelFisher.CommonCore.PlotCore.Plotters
 {
-    using TiledGraph = Internal.Canvas;
 
     /// <summary>
     /// Class abstract base class for all 2D plotters

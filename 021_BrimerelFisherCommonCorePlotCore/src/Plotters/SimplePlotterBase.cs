@@ -15,8 +15,6 @@ using System.Xml.Linq;
 
 namespace BrimerelFisher.CommonCore.PlotCore.Plotters
 {
-    using TiledGraph = Internal.Canvas;
-    using static BrimerelFisher.CommonCore.PlotCore.TiledGraph.DataPartial;
 
     /// <summary>
     /// Class abstract base class for all 2D plotters
@@ -850,7 +848,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
             // A null attribute is ignored.
             if (attribute != null)
             {
-                AnnotationManager.AnnotationUpdate(annotationAttribute: attribute);
+                AnnotationManager.AnnotationUpdate(attribute);
             }
         }
 
@@ -914,8 +912,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
         /// <param name="toTop">boolean signifying whether to scale the header to as close top.</param>
         /// <param name="toBottom">boolean signifying whether to scale the header to as close bottom.</param>
         public virtual void SetHeading(HeadingManager.HeaderPosition headerPosition, TextBlock textBlock,
-                                        bool toTop,
-                                        bool toBottom)
+                                        bool toTop = false,
+                                        bool toBottom = false)
         {
             if (HeaderManager != null)
             {

@@ -6,7 +6,6 @@ using System.Linq;
 using System.IO;
 using BrimerelFisher.CommonCore.Data.Interfaces;
 using BrimerelFisher.CommonCore.PlotCore.Properties;
-using BrimerelFisher.CommonCore.PlotCore.Utilities;
 using BrimerelFisher.CommonCore.PlotCore.Interfaces;
 
 namespace BrimerelFisher.CommonCore.PlotCore.Plotters

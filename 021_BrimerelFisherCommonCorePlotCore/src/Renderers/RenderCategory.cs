@@ -15,5 +15,10 @@ public enum RenderCategory
     RotatedString,
     FirstTile,
     NextTile,
-    FastFigure
+    FastFigure,
+    RectangleExact,
+    Ellipse,
+    Text,
+    Clip,
+    Lines
 }

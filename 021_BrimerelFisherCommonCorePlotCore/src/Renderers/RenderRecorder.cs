@@ -256,7 +256,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     /// <param name="rect">Points defining the figure</param>
     public void DrawRectangle(PlotBrush brush, IPlotPen pen, PlotRectangle rect)
     {
-        RenderList.Add(new RenderRectangle { Brush = brush, Pen = pen, Rectangle = rect});
+        RenderList.Add(new RenderRectangle { Brush = brush, Pen = pen, Rectangle = rect, Category = RenderCategory.OutlineRectangle });
     }
     
     /// <summary>
@@ -267,7 +267,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     /// <param name="rect">Points defining the figure</param>
     public void DrawRectangleExact(PlotBrush brush, IPlotPen pen, PlotRectangleExact rect)
     {
-        RenderList.Add(new RenderRectangleExact { Brush = brush, Pen = pen, Rectangle = rect});
+        RenderList.Add(new RenderRectangleExact { Brush = brush, Pen = pen, Rectangle = rect, Category = RenderCategory.RectangleExact });
     }
 
     /// <summary>
@@ -277,6 +277,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     {
         RenderList.Add(new RenderEllipse
         {
+            Category = RenderCategory.Ellipse,
             Brush = brush, Pen = pen, Point = point, HorizontalAxis = horizontalAxis, 
             VerticalAxis = verticalAxis
         });
@@ -295,6 +296,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     {
         RenderList.Add(new StringRender()
         {
+            Category = RenderCategory.RotatedString,
             Text = text, Font = font, Brush = textBrush, X = x, Y = y
         });
     }
@@ -308,7 +310,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     {
         // The clip push is stored as a plain item; whoever replays the list keeps the stack, so
         // each PushClip needs a later PopClip.
-        RenderList.Add(new ClipRegion { Region = clipGeometry });
+        RenderList.Add(new ClipRegion { Region = clipGeometry, Category = RenderCategory.Clip });
     }
 
     /// <summary>
@@ -316,7 +318,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     /// </summary>
     public void PopClip()
     {
-        RenderList.Add(new PopClip());
+        RenderList.Add(new PopClip() { Category = RenderCategory.Clip });
     }
 
     /// <summary>
@@ -336,6 +338,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     {
         RenderList.Add(new RenderText
         {
+            Category = RenderCategory.Text,
             Text = text,
             Font = font,
             Brush = textBrush,
@@ -394,6 +397,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     {
         RenderList.Add(new RenderSimpleLine
         {
+            Category = RenderCategory.SimpleLine,
             Pen = pen,
             First = first,
             Second = second
@@ -407,6 +411,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     {
         RenderList.Add(new RenderLines
         {
+            Category = RenderCategory.Lines,
             Pen = pen,
             Lines = lines
         });
@@ -420,7 +425,7 @@ public class RenderRecorder : IPlotRender, ITileRender, IDisposable
     /// <param name="rect">Points defining the figure</param>
     public void DrawRectangle(PlotBrush brush, IRenderPen pen, PlotRectangle rect)
     {
-        RenderList.Add(new RenderRectangle { Brush = brush, Pen = pen, Rectangle = rect});
+        RenderList.Add(new RenderRectangle { Brush = brush, Pen = pen, Rectangle = rect, Category = RenderCategory.OutlineRectangle });
     }
 
     /// <summary>

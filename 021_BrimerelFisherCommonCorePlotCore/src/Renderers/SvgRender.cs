@@ -10,7 +10,7 @@ using BrimerelFisher.CommonCore.PlotCore.Renderers.SvgElements;
 namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 {
 	[SuppressMessage("Microsoft.Design", "CA1063:Implement IDisposable Correctly")]
-	public class SvgRender : IPlotRender
+	public class SvgRender : IPlotRender, IDisposable
 	{
 		/// <summary>
 		/// baseline-shift percentages: negative values lower the text, positive values raise it.
@@ -265,7 +265,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 
 			// Reading with clearAttributeValues true empties the element's attributes, so the same
 			// values are not written twice, as attributes and as style.
-			foreach (var attribute in element.GetAttributeValues(includePresentation: true, clearAttributeValues: clearStyleAttributes))
+			foreach (var attribute in element.GetAttributeValues(styleAttributesOnly: true, clearStyleAttributes: clearStyleAttributes))
 			{
 				if (builder.Length > 0)
 					builder.Append(';');
@@ -402,7 +402,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 			// Iterates over a snapshot because runs are removed from items inside the loop.
 			foreach (var element in items.ToArray())
 			{
-				if (element is SvgPath path)
+				var path = element as SvgPath;
+				if (path != null)
 				{
 					if (first == null)
 					{

@@ -55,6 +55,8 @@ namespace Welveza.KernelDensityEstimation.Binner
             }
         }
 
+        public void AddKernel(IKernel kernel, double intensity = 1) => BinKernel(kernel, intensity);
+
         public double[] GetXValues()
         {
             var binCount = _binCount;
