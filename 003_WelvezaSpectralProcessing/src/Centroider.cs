@@ -91,8 +91,8 @@ namespace Welveza.SpectralProcessing
       // Each group becomes its own profile spectrum with copied arrays, so changing a group leaves
       // the source spectrum unchanged.
       return this.GroupPeaks(mz, intensity, tolerance).Select(x => new ProfileSpectrum(
-        mzs: this.GetArray(mz, x.StartIndex, x.EndIndex - x.StartIndex + 1),
-        intensities: this.GetArray(intensity, x.StartIndex, x.EndIndex - x.StartIndex + 1)
+        mz: this.GetArray(mz, x.StartIndex, x.EndIndex - x.StartIndex + 1),
+        intensity: this.GetArray(intensity, x.StartIndex, x.EndIndex - x.StartIndex + 1)
      ));
     }
 

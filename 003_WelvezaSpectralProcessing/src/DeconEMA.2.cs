@@ -6,8 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TopDownProteomics.MassSpectrometry;
-using Welveza.Core;
-using Welveza.Interfaces;
 
 namespace Welveza.SpectralProcessing
 {

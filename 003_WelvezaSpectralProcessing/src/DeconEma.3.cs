@@ -1,6 +1,4 @@
 #nullable disable
-using Welveza.Interfaces;
-using Welveza.Interfaces.Extended;
 using Welveza.Tools;
 using System;
 using System.Collections.Generic;

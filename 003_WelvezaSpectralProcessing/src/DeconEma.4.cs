@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using TopDownProteomics.MassSpectrometry;
 using System.Collections.Generic;
 using System.Linq;
-using Welveza.Interfaces;
 using Welveza.MassSpectrometry;
 using Welveza.Tools;
 using TopDownProteomics.Chemistry;

@@ -20,6 +20,11 @@ public partial class DeconEma : IAnalysisToInferMass
             set => _topPeakMZs = value;
         }
 
+        /// <summary>
+        /// Intensity of the most intense peak in PeakList; 0 when it is empty.
+        /// </summary>
+        public double TopPeakIntensity => _peakList.Count == 0 ? 0 : _peakList.Max(x => x.Intensity);
+
         public DeconResult()
         {
             _peakList = new MSPeakCollection();
@@ -103,7 +108,7 @@ public partial class DeconEma : IAnalysisToInferMass
                 {
                     var currentIntensity = peak.Intensity / peak.Charge;
                     intensitySum += currentIntensity;
-                    var mass = peak.Mz.ConvertMzToMass(peak.Charge);
+                    var mass = ProteomicsUtility.ConvertMzToMass(peak.Mz, peak.Charge);
                     massSum += mass * currentIntensity;
                 }
 
@@ -261,7 +266,8 @@ public partial class DeconEma : IAnalysisToInferMass
         Denatured,
         Native,
         TargetingOnly,
-        TargetingAndDenatured
+        TargetingAndDenatured,
+        TopDownHarmonicSpacingPrecursorHarmonicCheck
     }
 }
 

@@ -119,7 +119,7 @@ public class NonLinedUpDataAverager : ICentroidAverager
             cancellationToken.ThrowIfCancellationRequested();
             runningTotalIntensity += intensity[j];
             // The group keeps the smallest resolution seen, the widest peak width.
-            minResolution.ReplaceIfLess(resolution[j]);
+            MathUtility.ReplaceIfLess(resolution[j], ref minResolution);
             runningMzIntensityProduct += mz[j] * intensity[j];
             runningMz += mz[j];
             groupSize++;

@@ -20,16 +20,16 @@ public class SampledNoiseAverager
         {
             double mz = mzSpectra.Average(s => s.FirstMz);
             double baseline = mzSpectra.Average(s => s.GetBaseline()[0]);
-            double noiseLevel = mzSpectra.Average(s => s.GetIntensity()[0]);
-            noiseLevel -= baseline;
+            double singleNoiseLevel = mzSpectra.Average(s => s.GetIntensity()[0]);
+            singleNoiseLevel -= baseline;
             // Averaging n scans shrinks noise by sqrt(n), so only the part above the baseline is
             // scaled.
-            noiseLevel /= Math.Sqrt(mzSpectra.Count);
-            noiseLevel += baseline;
+            singleNoiseLevel /= Math.Sqrt(mzSpectra.Count);
+            singleNoiseLevel += baseline;
 
             // SampledNoise takes (mz, baseline, level) elsewhere in this file, but here level is
             // passed second and baseline third.
-            return new SampledNoise(new[] { mz }, new[] { noiseLevel }, new[] { baseline });
+            return new SampledNoise(new[] { mz }, new[] { singleNoiseLevel }, new[] { baseline });
         }
 
         // The spectrum with the smallest spacing constant sets the step. Spectra of length 1 are

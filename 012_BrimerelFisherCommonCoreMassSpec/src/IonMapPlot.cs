@@ -554,6 +554,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             _highMass = (int)(_lowMass + (numberOfTraces - 1) * MassBandwidth);
             if (_highMass > _endMass && _endMass > _lowMass)
                 _highMass = endMass;
+            // The precursor limits of the data bound the zoom, as in MapPlot.SetTraces.
+            XAxisDataMin = Math.Min(XAxisDataMin, scanTime[0]);
+            XAxisDataMax = Math.Max(XAxisDataMax, scanTime[scanTime.Length - 1]);
             CreateTracesFromData(numberOfScans, data, traceType, xType, countOfEmptyTraces);
         }
 

@@ -102,7 +102,9 @@ public abstract class Tolerance : ITolerance
 
 	public override string ToString()
 	{
-		return $"{Value}{Unit}";
+		// The unit is written by its short name, which Create(string) parses back; MassUnit has
+		// several names for each value, so the enum's own name is not used.
+		return $"{Value}{(Unit == MassUnit.ppm ? "ppm" : "Da")}";
 	}
 
 	/// <summary>

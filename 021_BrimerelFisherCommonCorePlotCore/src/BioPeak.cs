@@ -1,6 +1,8 @@
 using System.Text;
 using BrimerelFisher.CommonCore.PlotCore.Properties;
 
+using BrimerelFisher.CommonCore.PlotCore.Interfaces;
+
 namespace BrimerelFisher.CommonCore.PlotCore
 {
     /// <summary>
@@ -100,6 +102,26 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// Gets or sets the label.
         /// </summary>
         public string Label { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Gets or sets the width of the line drawn for the peak.
+        /// </summary>
+        public double Thickness { get; set; } = 1;
+
+        /// <summary>
+        /// Gets or sets the dash style of the line drawn for the peak; null is solid.
+        /// </summary>
+        public PlotDashStyle TraceDashStyle { get; set; }
+
+        /// <summary>
+        /// Gets or sets the culture the mass is written in.
+        /// </summary>
+        public IFormatProvider FormatProvider { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the first label line is drawn as a formula (sub and superscripts).
+        /// </summary>
+        public bool UseFormulaFormat { get; set; }
 
 #endregion
 
@@ -367,10 +389,15 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="formulaFlags">The flags for formulas.</param>
         /// <param name="decimalPlaces">The number of decimal places to show.</param>
         /// <returns>The label created for this peak.</returns>
-        internal TextLabel CreateLabel(string[] lineList, StringBuilder text, StringBuilder massFormat, bool[] formulaFlags, double decimalPlaces)
+        internal TextLabel CreateLabel(string[] lineList, StringBuilder text, StringBuilder massFormat, bool[] formulaFlags, double decimalPlaces, PlotColor[] peakColors)
         {
             // lineList must hold at least two entries; the second always gets the mass.
             TextLabel textLabel = new TextLabel();
+            // A coloured peak has its label in the colour of its slot.
+            if (ShowColor && peakColors != null && ColorIndex >= 0 && ColorIndex < peakColors.Length)
+            {
+                textLabel.TextColor = peakColors[ColorIndex];
+            }
             //Empty out the string-builder
 
             text.Length = 0;
@@ -391,14 +418,14 @@ namespace BrimerelFisher.CommonCore.PlotCore
             //Setting the Mass on second linelabel
             text.Length = 0;
             // massFormat receives the apex mass as {0} and the decimal places as {1}.
-            text.AppendFormat(massFormat.ToString(), Apex.Mass, decimalPlaces);
+            text.AppendFormat(FormatProvider, massFormat.ToString(), Apex.Mass, decimalPlaces);
             lineList[1] = text.ToString();
             textLabel.AddNewLabel(new PeakLabel
             {
                 LineList = lineList,
                 Lines = 2,
-                XAnchor = TextLabel.XAnchor.LeftX,
-                YAnchor = TextLabel.YAnchor.BottomY,
+                XAnchor = XAnchor.LeftX,
+                YAnchor = YAnchor.BottomY,
                 TextAlign = TextLabel.TextAlign.AlignLeft,
                 AboveGraph = true,
                 Position = Apex.Mass,

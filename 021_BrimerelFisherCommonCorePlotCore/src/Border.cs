@@ -124,13 +124,13 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         }
                     }
 
-                    var pen = new PlotPen(new PlotSolidColorBrush(_color), GetPenWidth(graphics));
+                    var dotPen = new PlotPen(new PlotSolidColorBrush(_color), GetPenWidth(graphics));
                     {
-                        pen.DashStyle = PlotDashStyle.Dot;
+                        dotPen.DashStyle = PlotDashStyle.Dot;
                         // Only the innermost ring is dotted, at Width - 1; with Width 0 this is -1
                         // and DrawRect grows the rectangle outward by one pixel.
                         var i = Width - 1;
-                        DrawRect(graphics, pen, RectangleRegion.Left + i, RectangleRegion.Top + i, RectangleRegion.Right - i, RectangleRegion.Bottom - i);
+                        DrawRect(graphics, dotPen, RectangleRegion.Left + i, RectangleRegion.Top + i, RectangleRegion.Right - i, RectangleRegion.Bottom - i);
                     }
                 }
             }

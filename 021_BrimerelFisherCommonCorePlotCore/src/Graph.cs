@@ -38,7 +38,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             this.GlobalYAxisLabel = true;
             this._rightOfTrace = RightOfTrace.Blank;
             this._extraXAxes = true;
-            this._backdropColor = PlotColor.FromArgb(255, 255, 255);
+            this._backdropColor = PlotColor.FromRgb(255, 255, 255);
             this._screenPercentageAllowed = 60;
             this._splitTitleLineCount = 1;
             this._doTracesStackUp = true;
@@ -69,7 +69,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             this.GlobalYAxisLabel = true;
             this._rightOfTrace = RightOfTrace.Blank;
             this._extraXAxes = true;
-            this._backdropColor = PlotColor.FromArgb(255, 255, 255);
+            this._backdropColor = PlotColor.FromRgb(255, 255, 255);
             this._screenPercentageAllowed = 50;
             this._splitTitleLineCount = 1;
             this._doTracesStackUp = true;
@@ -104,7 +104,55 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <summary>
         /// Thickness in pixels of axes and tick lines.
         /// </summary>
-        public int AxisLineThickness { get; set; }
+        public float AxisLineThickness { get; set; }
+
+        /// <summary>
+        /// Gets or sets the culture of the numbers drawn.
+        /// </summary>
+        public IFormatProvider FormatProvider { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether Draw only lays the graph out and draws nothing.
+        /// </summary>
+        public bool LayoutOnly { get; set; }
+
+        /// <summary>
+        /// Gets or sets the space kept round large text labels, in characters.
+        /// </summary>
+        public double LargeTextLabelPad { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether only every other grid line is drawn.
+        /// </summary>
+        public bool SparseGridLines { get; set; }
+
+        /// <summary>
+        /// Gets or sets the grid line colour; transparent uses the axis colour lightened.
+        /// </summary>
+        public PlotColor AxisGridLineColor { get; set; }
+
+        /// <summary>
+        /// Gets or sets whether the grid line at zero is drawn in AxisGridLineZeroColor and AxisGridZeroLineThickness.
+        /// </summary>
+        public bool AxisGridLinesEnhanceZero { get; set; }
+        public PlotColor AxisGridLineZeroColor { get; set; }
+        public float AxisGridZeroLineThickness { get; set; }
+
+        /// <summary>
+        /// Gets or sets the list the traces add the markers they draw to.
+        /// </summary>
+        public List<GraphicMarkerBase> RenderedMarkers { get; set; }
+
+        /// <summary>
+        /// Gets or sets how an axis with no data is scaled.
+        /// </summary>
+        public EmptyScaleMode EmptyScaleHandling { get; set; }
+
+        /// <summary>
+        /// Gets or sets where the X axis is placed and whether the Y axis has a scale.
+        /// </summary>
+        public AxisLocation AxisLocation { get; set; }
+        public AxisScale AxisHasScale { get; set; }
 
 
         /// <summary>
@@ -359,7 +407,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
         // Our legend being used...
 
-        private PlotRectangle _plotRectangle;
+        private PlotRectangle _plotRectangle = new PlotRectangle();
 
         private Axis _rightAxis;
 
@@ -400,6 +448,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         private double _traceTopTitleGapFromTop = 0.5;
         private bool _updatePlotRectangle = true;
 
+        private bool _showNormalizeValue = true;
+
         #endregion private members
 
         /// <summary>
@@ -415,8 +465,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// </summary>
         public void Dispose()
         {
-            this._theXAxis.Dispose();
-            this._yaxis.Dispose();
+            
+            
             GC.SuppressFinalize(this);
         }
 
@@ -444,7 +494,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             ClashBox clashbox = new ClashBox();
             // All spacing below is in units of this measured test character; integer truncation of
             // its size affects every pixel position derived from it.
-            PlotSize sizeOfString = EnhancedStringDisplay.MeasureStringExact(graphics, Resource1.TestCharacter, this.DrawFont);
+            PlotSize sizeOfString = EnhancedStringDisplay.MeasureStringExact(graphics, Properties.Resources.TestCharacter, this.DrawFont);
             PlotSize singleChar = new PlotSize((int)sizeOfString.Width, (int)sizeOfString.Height);
             bool fixedTitleFontSize = false;
             bool permitFolding = true;
@@ -479,7 +529,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 this.EstimateXAxisWidth(verticalArrangement, xYAxis, pixelYAxisOffset, pixelSpaceRight, pixelRightDataSpace, ref singleChar, out xXAxisLeft, out xXAxisRight, out pixelsFromLabelsToRightData);
                 this._theXAxis.XStart = xXAxisLeft;
                 this._theXAxis.XEnd = xXAxisRight;
-                xaxisHeight = this._theXAxis.GetHeight(graphics, singleChar.Height);
+                xaxisHeight = this._theXAxis.GetHeight(graphics, (int)singleChar.Height);
             }
             else
             {
@@ -495,7 +545,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             if (this._amplify != null && this._amplify.Filled())
             {
                 // room for the amplifier text above the traces
-                verticalArrangement.TraceAreaTopY += singleChar.Height;
+                verticalArrangement.TraceAreaTopY += (int)singleChar.Height;
             }
             if (!this.FitTraces(ref singleChar, ref xaxisEnabled, out xXAxisLeft, out xXAxisRight, ref yaxisEnabled, verticalArrangement, ref rightDataEnabled, pixelYAxisOffset, pixelSpaceRight, ref pixelRightDataSpace, xYAxis, ref yXAxis))
             {
@@ -675,7 +725,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // automatic width.
             double save = Math.Abs(_rightWidth);
             bool decision = true;
-            PlotSize sizeOfString = graphics.MeasureString(Resource1.TestCharacter, DrawFont);
+            PlotSize sizeOfString = graphics.MeasureStringExact(Properties.Resources.TestCharacter, DrawFont);
             PlotSize characterSize = new PlotSize((int)sizeOfString.Width, (int)sizeOfString.Height);
             int heightInPixels = this.RectangleRegion.Bottom - this.RectangleRegion.Top; // pixels...
             int widthInPixels = this.RectangleRegion.Right - this.RectangleRegion.Left; // pixels...
@@ -695,7 +745,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             int horizontal;
             if (characterSize.Width != 0)
             {
-                horizontal = widthInPixels / characterSize.Width;
+                horizontal = (int)(widthInPixels / characterSize.Width);
             }
             else
             {
@@ -774,7 +824,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 // space for the names...
                 pixelsForYaxis = (int)(this._yaxisWidth * Convert.ToDouble(sizeOfSingleCharacter.Width)) // Max labels on Y axis size
-                                                   + sizeOfSingleCharacter.Width; // for the name...
+                                                   + (int)sizeOfSingleCharacter.Width; // for the name...
                 if (this._yaxisName != null)
                 {
                     // Only name 0 is used for the overall width; one more character is reserved
@@ -782,7 +832,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     _yaxis.SetName(this._yaxisName[0], this._yaxisWidth + 1.3, 1);
                     if (this._yaxisName[0] != null)
                     {
-                        pixelsForYaxis += sizeOfSingleCharacter.Width;
+                        pixelsForYaxis += (int)sizeOfSingleCharacter.Width;
                     }
                 }
             }
@@ -894,8 +944,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 {
                     CursorRegion region = new CursorRegion(type, secondType, traceItem[segmentIndex].TraceMinimumXdata(), traceItem[segmentIndex].TraceMaximumXdata(), startOfRange, endOfRange, traceItem.TraceType, operationalBase, traceItem.Name, currentTraceIndex)
                     {
-                        Outer = outerRect,
-                        Inner = cursorRect,
+                        Outer = new PlotRectangle(outerRect),
+                        Inner = new PlotRectangle(cursorRect),
                         Skew = 0,
                         TraceId = traceItem.TraceId
                     };
@@ -957,8 +1007,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 CursorRegion region = new CursorRegion(secondType, type, rangeStart, rangeEnd, valueRangeLow, valueRangeHigh, traceItem.TraceType, 1, traceItem.Name, currentTraceIndex)
                 {
-                    Outer = outerRect,
-                    Inner = cursorRect,
+                    Outer = new PlotRectangle(outerRect),
+                    Inner = new PlotRectangle(cursorRect),
                     Skew = skew
                 };
                 traceItem.PlottedRegion = region;
@@ -969,8 +1019,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 // segments....
                 CursorRegion region = new CursorRegion(secondType, type, traceItem[segmentIndex].TraceMinimumXdata(), traceItem[segmentIndex].TraceMaximumXdata(), valueRangeLow, valueRangeHigh, traceItem.TraceType, 1, this._traceList[0].Name, currentTraceIndex)
                 {
-                    Outer = outerRect,
-                    Inner = cursorRect,
+                    Outer = new PlotRectangle(outerRect),
+                    Inner = new PlotRectangle(cursorRect),
                     Skew = skew
                 };
                 traceItem[segmentIndex].PlottedRegion = region;
@@ -980,11 +1030,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
         private void CreateTraceCursorRegions(TraceVerticalArrangement verticalArrangement, int tracePositionIndex, int currentTraceIndex, TraceBase traceItem, int segmentIndex, int fullWidthEachSegment, int widthOfAxisEachSegment, int traceTop, int traceBottom, Scaling scaling, PlotSize singleChar, PlotRectangle traceRectangleRegion, bool rightDataEnabled, double rangeStart, double rangeEnd)
          {
-            PlotRectangle cursorRect = traceRectangleRegion; // to store our cursor placement...
+            PlotRectangle cursorRect = new PlotRectangle(traceRectangleRegion); // to store our cursor placement...
             PlotRectangle outerRect;
             if (!traceItem.DoSegmentedDisplay())
             {
-                outerRect = this.RectangleRegion;
+                outerRect = new PlotRectangle(this.RectangleRegion);
                 // With overlaid traces and titles or scaling on the right, the right data column
                 // has its own regions, so the trace region stops short of it.
                 if (rightDataEnabled) // right data splitting is interfering with the segmented data...
@@ -1000,7 +1050,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
             else
             {
-                outerRect = traceRectangleRegion;
+                outerRect = new PlotRectangle(traceRectangleRegion);
                 // twice the space of an axis at each end....
                 int sizeBreak = (fullWidthEachSegment - widthOfAxisEachSegment) / 2 - 2;
                 if (sizeBreak > 0)
@@ -1014,11 +1064,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 // but don't do this for the labels or the scale...
                 if (segmentIndex == 0)
                 {
-                    outerRect = DrawnRectangle.UpdateLeft(outerRect, this.RectangleRegion.X);
+                    outerRect.UpdateLeft(this.RectangleRegion.X);
                 }
                 if (segmentIndex == traceItem.NumberOfSegments - 1)
                 {
-                    outerRect = DrawnRectangle.UpdateRight(outerRect, this.RectangleRegion.Right);
+                    outerRect.UpdateRight(this.RectangleRegion.Right);
                 }
             } // segmented...
 
@@ -1046,7 +1096,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         {
             if (this._amplify != null)
             {
-                PlotRectangle rect = this.RectangleRegion;
+                PlotRectangle rect = new PlotRectangle(this.RectangleRegion);
                 rect.X = amplifierLeft;
                 rect.Width = amplifierWidth;
 
@@ -1055,7 +1105,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 if (verticalArrangement.TotalStagger != 0)
                 {
                     this._amplify.Skew = this._skew;
-                    rect = DrawnRectangle.UpdateBottom(rect, verticalArrangement.TraceAreaBottomY - verticalArrangement.TraceHeightInPixels + verticalArrangement.PixelSpaceAbove);
+                    rect.UpdateBottom(verticalArrangement.TraceAreaBottomY - verticalArrangement.TraceHeightInPixels + verticalArrangement.PixelSpaceAbove);
                 }
                 else
                 {
@@ -1075,8 +1125,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         {
             if (this._amplify != null)
             {
-                using (PlotBrush textBrush = new PlotSolidColorBrush(this.AmplifyTextColor))
-                using (PlotPen pen = new PlotPen(this.AmplifyLineColor))
+                PlotBrush textBrush = new PlotSolidColorBrush(this.AmplifyTextColor);
+                PlotPen pen = new PlotPen(new PlotSolidColorBrush(this.AmplifyLineColor));
                 {
                     this._amplify.DrawFont = this.DrawFont;
                     this._amplify.TextBrush = textBrush;
@@ -1101,8 +1151,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         }// for each segment...
                     }
                     // reset the brush to the usual black...
-                    this._amplify.TextBrush = Brushes.Black;
-                    this._amplify.LinePen = Pens.Black;
+                    this._amplify.TextBrush = PlotBrush.Black;
+                    this._amplify.LinePen = new PlotPen(PlotBrush.Black);
                 }
             }
         }
@@ -1129,7 +1179,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     // marks the bottom of the traces.
                     if (this._drawXaxis)
                     {
-                        graphics.DrawLine(Pens.Black, xXAxisLeft, yTraceAreaBottom + 1, xXAxisRight, yTraceAreaBottom + 1);
+                        graphics.DrawLine(new PlotPen(PlotBrush.Black), new PlotPoint(xXAxisLeft, yTraceAreaBottom + 1), new PlotPoint(xXAxisRight, yTraceAreaBottom + 1));
                     }
                 }
             }
@@ -1153,7 +1203,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     {
                         if (this._drawXaxis)
                         {
-                            graphics.DrawLine(Pens.Black, xXAxisLeft + xXfullWidthEachSegment * segmentSequence, yTraceAreaBottom + 1, xXAxisLeft + xXfullWidthEachSegment * segmentSequence + xXWidthOfAxisEachSegment, yTraceAreaBottom + 1);
+                            graphics.DrawLine(new PlotPen(PlotBrush.Black), new PlotPoint(xXAxisLeft + xXfullWidthEachSegment * segmentSequence, yTraceAreaBottom + 1), new PlotPoint(xXAxisLeft + xXfullWidthEachSegment * segmentSequence + xXWidthOfAxisEachSegment, yTraceAreaBottom + 1));
                         } // draw the line across the bottom to indicate cutoffs....
                     } // to make the separation bottom area clear...
                 }
@@ -1294,7 +1344,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
             // one pixel right of the axis labels (to be filled in...)
             int pixelsRightDataCorner = this.RectangleRegion.Right - pixelRightDataSpace; // For right data, start here if there are axis labels
-            using (PlotFont smallFont = new PlotFont(this.DrawFont.FontFamily, this.DrawFont.PlotSize * 0.75F, this.DrawFont.Style))
+            PlotFont smallFont = new PlotFont(this.DrawFont.Face, this.DrawFont.Size * 0.75F);
             {
                 double minimumTractBase;
                 int heightTitleInPixels;
@@ -1332,7 +1382,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             fontScale = Math.Max(0.6, fontScale);
                             // show the required traces....
                             int top = this.FindTopOfFirstTrace();  // start along the trace list here.....
-                            string stringSplitChars = string.IsNullOrEmpty(_delimiters) ? Resource1.StringSplitChars : _delimiters;  // returns stored delimiters...
+                            string stringSplitChars = string.IsNullOrEmpty(_delimiters) ?  " " : _delimiters;  // returns stored delimiters...
                             // Walks traces top to bottom on screen; transpose maps the screen slot
                             // back to a list index when stacking down.
                             for (int showIndex = this._traceList.Count - 1; showIndex >= 0; showIndex--)
@@ -1340,7 +1390,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                                 // if we are stacking up, we start at the bottom...
                                 int transpose = this._doTracesStackUp ? showIndex : this._traceList.Count - showIndex - 1;
                                 TraceBase traceItem = this._traceList[transpose];
-                                PlotRectangle rectangleTrace = traceItem.LabelRectangleRegion;
+                                PlotRectangle rectangleTrace = new PlotRectangle(traceItem.LabelRectangleRegion);
                                 // Text goes no higher than its own trace's top, but can be pushed
                                 // below it by the text above.
                                 if (rectangleTrace.Top > top)
@@ -1365,19 +1415,19 @@ namespace BrimerelFisher.CommonCore.PlotCore
                                 };
                                 rectangleOutput.Width = RectangleRegion.Right - rectangleOutput.X;
 
-                                int xStringStart = pixelRightDataSpace - sizeOfSingleCharacter.Width / 2; // un-expand it from the half size above..
-                                if (this._rightOfTrace == RightOfTrace.Scaling)
+                                int xStringStart = pixelRightDataSpace - (int)sizeOfSingleCharacter.Width / 2; // un-expand it from the half size above..
+                                if (this._rightOfTrace == RightOfTrace.Scaling && this._showNormalizeValue)
                                 {
                                     // Scaling
                                     minimumTractBase = this.GetNormalizingLevel().ScalingInfoArray[transpose]._scaleBase;
                                     BaseFormat outputString = new BaseFormat(minimumTractBase);
-                                    using (PlotSolidColorBrush brush = new PlotSolidColorBrush(traceItem.TraceColor))
+                                    PlotSolidColorBrush brush = new PlotSolidColorBrush(traceItem.TraceColor);
                                     {
                                         // perform on display string, since it is the same.....
                                         string str = MaxLabel + " " + outputString.ValueAsString();
                                         EnhancedStringDisplay setOne = new EnhancedStringDisplay(str, stringSplitChars, graphics,
-                                            xStringStart, sizeOfSingleCharacter.Height, 1, true, false, 0, false, false,
-                                            false, smallFont, true);
+                                            xStringStart, (int)sizeOfSingleCharacter.Height, 1, true, false, 0, false, false,
+                                            false, false, smallFont, true);
                                         setOne.StringFont = smallFont;
                                         setOne.Xstart = pixelsRightDataCorner;
                                         setOne.Ystart = top;
@@ -1390,9 +1440,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
                                 if ((this._rightOfTrace == RightOfTrace.Scaling) || ((this._rightOfTrace == RightOfTrace.TraceTitle) && (!string.IsNullOrEmpty(traceItem.Title))))
                                 {
                                     // Trace title
-                                    using (PlotSolidColorBrush brush = new PlotSolidColorBrush(traceItem.TraceColor))
+                                    PlotSolidColorBrush brush = new PlotSolidColorBrush(traceItem.TraceColor);
                                     {
-                                        EnhancedStringDisplay setOne = new EnhancedStringDisplay(traceItem.Title ?? string.Empty, stringSplitChars, graphics, xStringStart, sizeOfSingleCharacter.Height, 1, true, false/* don't center for right axis*/, 0, false, false, false, smallFont, true);
+                                        EnhancedStringDisplay setOne = new EnhancedStringDisplay(traceItem.Title ?? string.Empty, stringSplitChars, graphics, xStringStart, (int)sizeOfSingleCharacter.Height, 1, true, false/* don't center for right axis*/, 0, false, false, false, false, smallFont, true);
                                         setOne.Xstart = pixelsRightDataCorner;
                                         setOne.Ystart = top;
                                         setOne.StringFont = smallFont;
@@ -1406,7 +1456,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                                     {
                                         // The region covers from the first text line down to the
                                         // last.
-                                        rectangleOutput = DrawnRectangle.UpdateBottom(rectangleOutput, top - heightTitleInPixels);
+                                        rectangleOutput.UpdateBottom(top - heightTitleInPixels);
                                         this._cursorInput.Add(new CursorRegion(CursorRegion.CursorInputType.CursorNone, CursorRegion.CursorInputType.CursorNone, 0, 1, 0, 1, traceItem.TraceType, 1, traceItem.Name, transpose) { Outer = rectangleOutput, Inner = rectangleOutput, TraceId = traceItem.TraceId });
                                     }
                                 }
@@ -1516,6 +1566,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     renderTrace.LabelRectangleRegion = outerRectangle;
                     renderTrace.RectangleRegion = rectangleTraceLabel;
                     renderTrace.Collision = collision;
+                    renderTrace.RenderedMarkers = this.RenderedMarkers;
+                    if (renderTrace is XyTraceBase xyTrace && this.FormatProvider != null)
+                    {
+                        xyTrace.FormatProvider = this.FormatProvider;
+                    }
                     renderTrace.ClashBox = clashbox;
                     renderTrace.Amplifier = _amplify;
                     renderTrace.TraceNumber = currentTraceIndex;
@@ -1557,7 +1612,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             int top;
             int testLeft;
             int testRight;
-            PlotRectangle rect = this.RectangleRegion;
+            PlotRectangle rect = new PlotRectangle(this.RectangleRegion);
             testRight = rect.Right - pixelRightDataSpace; // For right data, start here if there are axis labels
             testLeft = xAxisLeft;
             // Titles start at the top trace and move down; each stays inside its trace and below
@@ -1569,7 +1624,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 // if we are stacking up, we start at the bottom...
                 int transpose = this._doTracesStackUp ? showIndex : this._traceList.Count - showIndex - 1;
                 TraceBase traceItem = this._traceList[transpose];
-                PlotRectangle rectangleTrace = traceItem.LabelRectangleRegion;
+                PlotRectangle rectangleTrace = new PlotRectangle(traceItem.LabelRectangleRegion);
                 if (rectangleTrace.Top > top)
                 {
                     top = rectangleTrace.Top;
@@ -1588,15 +1643,15 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 // Display the title...
                 if (!string.IsNullOrEmpty(traceItem.TopTitle))
                 {
-                    using (PlotSolidColorBrush brush = new PlotSolidColorBrush(traceItem.TraceColor))
+                    PlotSolidColorBrush brush = new PlotSolidColorBrush(traceItem.TraceColor);
                     {
                         string topTitle = traceItem.TopTitle;
-                        EnhancedStringDisplay setOne = new EnhancedStringDisplay(topTitle, string.Empty, graphics, width, sizeOfSingleCharacter.Height, 1, true, true, top + 1, this.CenterTraceTopTitle, false, false, DrawFont, true);
+                        EnhancedStringDisplay setOne = new EnhancedStringDisplay(topTitle, string.Empty, graphics, width, (int)sizeOfSingleCharacter.Height, 1, true, true, top + 1, this.CenterTraceTopTitle, false, false, false, DrawFont, true);
                         setOne.StringFont = this.DrawFont;
                         setOne.Xstart = testLeft;
                         setOne.Ystart = top;
                         setOne.DisplaySplit(brush);
-                        EnhancedStringDisplay measure = new EnhancedStringDisplay(topTitle, string.Empty, graphics, width, sizeOfSingleCharacter.Height, 1, true, true, top + 1, this.CenterTraceTopTitle, false, false, DrawFont, true);
+                        EnhancedStringDisplay measure = new EnhancedStringDisplay(topTitle, string.Empty, graphics, width, (int)sizeOfSingleCharacter.Height, 1, true, true, top + 1, this.CenterTraceTopTitle, false, false, false, DrawFont, true);
                         measure.StringFont = this.DrawFont;
                         measure.Xstart = testLeft;
                         measure.Ystart = top;
@@ -1764,10 +1819,14 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 if (!this._yaxis.SetupOnly) // real!
                 {
                     // Grid lines use the axis colour lightened by 50.
-                    using (PlotPen gridPen = new PlotPen(DrawnRectangle.GetHighlightColor(this.AxisLineColor, 50)))
+                    PlotPen gridPen = new PlotPen(new PlotSolidColorBrush(this.AxisGridLineColor.A == 0 ? DrawnRectangle.GetHighlightColor(this.AxisLineColor, 50) : this.AxisGridLineColor));
                     {
-                        AxisGridLinePlotter plotter = new AxisGridLinePlotter(graphics, gridPen);
-                        plotter.DrawGridLines(this._theXAxis, this._yaxis, this.HorizontalGridLines, this.VerticalGridLines);
+                        // The zero line is drawn with its own colour and thickness when enhanced.
+                        PlotPen zeroPen = this.AxisGridLinesEnhanceZero
+                            ? new PlotPen(new PlotSolidColorBrush(this.AxisGridLineZeroColor), DrawnRectangle.GetPenWidth(graphics, this.AxisGridZeroLineThickness))
+                            : null;
+                        AxisGridLinePlotter plotter = new AxisGridLinePlotter(graphics, gridPen, zeroPen);
+                        plotter.DrawGridLines(this._theXAxis, this._yaxis, this.HorizontalGridLines, this.VerticalGridLines, this.SparseGridLines, this.AxisGridLinesEnhanceZero);
                     }
                 }
             }
@@ -1779,7 +1838,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         {
             // The gap is cast to int before multiplying, so fractional gaps round down, e.g. 1.5
             // gives 1 character.
-            pixelsFromLabelsToRightData = (int)this._rightGapFromGraph * singleChar.Width;
+            pixelsFromLabelsToRightData = (int)(this._rightGapFromGraph * singleChar.Width);
             // This also determines if we can fit the y axis pieces
             if (verticalArrangement.AreTracesOverlaid)
             {
@@ -1862,7 +1921,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             return verticalDecision && horizontalDecision;
         }
 
-        private Scaling GetNormalizingLevel()
+        internal Scaling GetNormalizingLevel()
         {
             double maximum = 0;
             double minimum = 0;
@@ -1951,13 +2010,13 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="segmentAxisWidthInPixels">Outgoing segment axis width in pixels</param>
         private void GetSegmentSpacing(IPlotRender graphics, int xaxisLeft, int xaxisRight, int segmentCount, out int segmentWidthInPixels, out int segmentAxisWidthInPixels)
         {
-            PlotSize sizeFloat = graphics.MeasureString(Resource1.TestCharacter, DrawFont);
+            PlotSize sizeFloat = graphics.MeasureStringExact(Properties.Resources.TestCharacter, DrawFont);
             PlotSize characterSize = new PlotSize((int)sizeFloat.Width, (int)sizeFloat.Height);
             // Splits the axis width evenly; the axis in each segment is 2.5 characters narrower to
             // leave a gap.
             segmentWidthInPixels = (xaxisRight - xaxisLeft + 1) / segmentCount;
             // segmentCount must be at least 1.
-            segmentAxisWidthInPixels = segmentWidthInPixels - 5 * characterSize.Width / 2;
+            segmentAxisWidthInPixels = segmentWidthInPixels - 5 * (int)characterSize.Width / 2;
         }
 
         private int InitializePixelRightDataSpace(IPlotRender graphics, PlotSize rSingleChar, ref bool bRightDataEnabled, ref bool bFixedTitleFontSize, ref bool bPermitFolding)
@@ -2033,9 +2092,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
         private void PlotAxisBaseline(IPlotRender graphics, int traceBottom, int traceLeft, int traceRight)
         {
-            using PlotPen penTheAxisLine = new PlotPen(this.AxisLineColor, (float)DrawnRectangle.GetPenWidth(graphics, AxisLineThickness));
+            PlotPen penTheAxisLine = new PlotPen(new PlotSolidColorBrush(this.AxisLineColor), DrawnRectangle.GetPenWidth(graphics, AxisLineThickness));
             int yTraceBottom = traceBottom + 1;
-            graphics.DrawLine(penTheAxisLine, traceLeft, yTraceBottom, traceRight, yTraceBottom);
+            graphics.DrawLine(penTheAxisLine, new PlotPoint(traceLeft, yTraceBottom), new PlotPoint(traceRight, yTraceBottom));
         }
 
         private void PlotBackdrop(IPlotRender graphics, int xYAxis, int yBackdropBottom, int pixelsPerTrace, int totalStagger, int traceOffsetHeight, int xXAxisLeft, int xXAxisRight)
@@ -2043,7 +2102,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // A slanted panel from the y axis back along the stagger, then a rectangle behind the
             // traces, drawn from below the first trace up to the last.
             PlotPoint[] shape = new PlotPoint[4];
-            using (PlotBrush brushToUse = new PlotSolidColorBrush(this._backdropColor))
+            PlotBrush brushToUse = new PlotSolidColorBrush(this._backdropColor);
             {
                 shape[0].X = xYAxis;
                 shape[0].Y = yBackdropBottom;
@@ -2053,16 +2112,16 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 shape[2].Y = shape[1].Y - traceOffsetHeight;
                 shape[3].X = xYAxis + totalStagger;
                 shape[3].Y = yBackdropBottom - traceOffsetHeight;
-                graphics.FillPolygon(brushToUse, shape, FillMode.Alternate);
-                graphics.DrawPolygon(Pens.Black, shape);
+                graphics.DrawFastFigure(brushToUse, new PlotPen(PlotBrush.Black), shape, shape.Length, false, true);
+                
                 // Right rectangle...
                 PlotRectangle rectangleBottomRight = new PlotRectangle();
                 rectangleBottomRight.X = xXAxisLeft + totalStagger;
                 rectangleBottomRight.Width = xXAxisRight + totalStagger - rectangleBottomRight.X;
-                rectangleBottomRight.Y = shape[2].Y;
-                rectangleBottomRight.Height = shape[3].Y - rectangleBottomRight.Y;
-                graphics.FillRectangle(brushToUse, rectangleBottomRight);
-                graphics.DrawRectangle(Pens.Black, rectangleBottomRight);
+                rectangleBottomRight.Y = (int)shape[2].Y;
+                rectangleBottomRight.Height = (int)shape[3].Y - rectangleBottomRight.Y;
+                graphics.DrawRectangle(brushToUse, new PlotPen(PlotBrush.Black), rectangleBottomRight);
+                
             }
         }
 
@@ -2203,6 +2262,40 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// Allows our y axis to be a percentage of the highest trace.
         /// </summary>
         /// <param name="hasPercentYScale">True if the y scale is shown as a percentage.</param>
+        /// <summary>
+        /// Mirror style: values below the X axis are labelled as positive values.
+        /// </summary>
+        public void SetAbsoluteYScale(bool absoluteScale)
+        {
+            this._yaxis.AbsoluteScale = absoluteScale;
+            foreach (var trace in this._traceList)
+            {
+                trace.AbsoluteScale = absoluteScale;
+            }
+        }
+
+        /// <summary>
+        /// Sets whether the normalization (scaling) value is written at the right of each trace.
+        /// </summary>
+        public void ShowNormalizeValue(bool show)
+        {
+            this._showNormalizeValue = show;
+        }
+
+        /// <summary>
+        /// The largest base (displayed maximum) of all traces; 0 with no traces.
+        /// </summary>
+        public double GetMaxDisplayedIntensity()
+        {
+            double result = 0;
+            for (int index = 0; index < this.GetTraceCount(); index++)
+            {
+                result = Math.Max(result, this.GetMaxForTrace(index));
+            }
+
+            return result;
+        }
+
         public void SetPercentYScale(Boolean hasPercentYScale)
         {
             if (_traceList != null)

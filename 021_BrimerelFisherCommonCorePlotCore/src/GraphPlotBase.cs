@@ -2826,6 +2826,17 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
         }
 
+        /// <summary>
+        /// Gives the graph the X and Y axis names for one trace: its custom units, else the
+        /// relative or absolute Y name as its scale is percent or not.
+        /// </summary>
+        private void UpdateAxisNames(int trace)
+        {
+            NameIndex index = TraceHasPercentYScale(trace) ? NameIndex.RelativeNameIndex : NameIndex.AbsoluteNameIndex;
+            string yName = HasCustomAxisName(trace) ? CustomAxisName(trace) : _nameForYAxis[(int)index];
+            _graph.SetAxisNames(AxisNameIfShown(_nameOfXAxis, XNameFrequency), AxisNameIfShown(yName, YNameFrequency), trace);
+        }
+
         private void InitializeGraph()
         {
             _graph.TraceTopTitleLines = TraceTopTitleLines;

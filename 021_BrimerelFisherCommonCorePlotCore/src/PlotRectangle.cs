@@ -22,6 +22,14 @@ namespace BrimerelFisher.CommonCore.PlotCore
             Height = height;
         }
 
+        /// <summary>
+        /// A copy of another rectangle.
+        /// </summary>
+        public PlotRectangle(PlotRectangle other) : this(other.X, other.Y, other.Width, other.Height)
+        {
+            CustomDpi = other.CustomDpi;
+        }
+
         public PlotRectangle(PlotPoint topLeft, PlotPoint bottomRight)
             : this((int)topLeft.X, (int)topLeft.Y, (int)(bottomRight.X - topLeft.X), (int)(bottomRight.Y - topLeft.Y))
         {

@@ -475,11 +475,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
             if (localStyle == SpectrumStyle.ShadeStyle)
             {
                 var nominalMap = new NominalMap();
-                SetSuperTrace(nominalMap, TraceGrouping.Batch, 0);
+                SetSuperTrace(nominalMap, Graph.TraceGrouping.Batch, 0);
             }
             else
             {
-                SetSuperTrace(null, TraceGrouping.All, 1);
+                SetSuperTrace(null, Graph.TraceGrouping.All, 1);
             }
 
             // Labelling gaps, axes, joining and the extra X axes follow the configured

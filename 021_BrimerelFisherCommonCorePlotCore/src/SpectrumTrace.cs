@@ -457,7 +457,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
     public void FillBandTable(double[] bandTable)
     {
       int numPeaks = DataToPlot.Length; // number of points to plot
-      ScalingMode scaleMode = GetScalingMode();
+      ScalingInfo scaleMode = GetScalingMode();
       double unitsRangeAmu = scaleMode.IntensityRange;      // mz
       if (unitsRangeAmu <= 0)
       {

@@ -1671,7 +1671,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             IPeakColorSelector nonHighlightingPeakColorTable = (nonHighlightPeakColorTable != null && nonHighlightPeakColorTable.IsInitialized)
                 ? nonHighlightPeakColorTable
                 : null;
-            var plotter = new ConnectedLinePlotter(XyData, graphics, lineDrawable, locallyAmplifiedTrace, Amplifier, startIntensity, intensityToPixel, dataToPixel,
+            var plotter = new ConnectedLinePlotter(XyData, graphics, lineDrawable, locallyAmplifiedTrace, Amplifier, startIntensity, dataToPixel, intensityToPixel,
                 nonHighlightingPeakColorTable, labeler)
             {
                 RectangleRegion = RectangleRegion,

@@ -83,7 +83,7 @@ public static class BinarySpectrumUtility
                         resolution = new double[mz.Length];
                     }
 
-                    return new FullCentroidSpectrum( mz, intensity, baseline, containsNoise, resolution, sampledNoise );
+                    return new FullCentroidSpectrum( mz, intensity, containsNoise, baseline, resolution, sampledNoise );
                 }
 
                 return new CentroidSpectrum( mz, intensity, resolution, sampledNoise );

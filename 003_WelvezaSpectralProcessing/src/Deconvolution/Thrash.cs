@@ -1,7 +1,4 @@
 using Welveza.MassSpectrometry;
-using Welveza.PrecursorFileTypes;
-using Welveza.SpectralProcessing.FileTypeConversion;
-using Welveza.SpectralProcessing.SignalProcessing;
 using Welveza.Tools;
 using TopDownProteomics.IO.MzML;
 using TopDownProteomics.MassSpectrometry;

@@ -17,25 +17,25 @@ public class IsotopicValidationParameters : ParametersBase
     public IsotopicValidationParameters(double maxPpmError, double subsPpmError, double minPeakInt, double intensityClusterTolerance = 0.35, double intensityClusterMinFoundPeaksRatio = 0.50, double maxAllowedIntensityScalar = 2)
     {
         // Constructor values are forced in, overwriting anything already stored under these keys.
-        SetParameter(MaxPpmError, maxPpmError, force: true);
-        SetParameter(SubsPpmError, subsPpmError, force: true);
-        SetParameter(MinPeakInt, minPeakInt, force: true);
+        SetParameter(MaxPpmError, maxPpmError, overwriteValue: true);
+        SetParameter(SubsPpmError, subsPpmError, overwriteValue: true);
+        SetParameter(MinPeakInt, minPeakInt, overwriteValue: true);
 
-        SetParameter(IntensityClusterTolerance, intensityClusterTolerance, force: true);
-        SetParameter(IntensityClusterMinFoundPeaksRatio, intensityClusterMinFoundPeaksRatio, force: true);
-        SetParameter(MaxAllowedIntensityScalar, maxAllowedIntensityScalar, force: true);
+        SetParameter(IntensityClusterTolerance, intensityClusterTolerance, overwriteValue: true);
+        SetParameter(IntensityClusterMinFoundPeaksRatio, intensityClusterMinFoundPeaksRatio, overwriteValue: true);
+        SetParameter(MaxAllowedIntensityScalar, maxAllowedIntensityScalar, overwriteValue: true);
     }
 
     public override void EnsureDefaultValues()
     {
         // Non-forced defaults fill only keys that are still unset, so values set by the
         // constructor survive.
-        SetParameter(MaxPpmError, 10, force: false);
-        SetParameter(SubsPpmError, 4, force: false);
-        SetParameter(MinPeakInt, 100, force: false);
+        SetParameter(MaxPpmError, 10, overwriteValue: false);
+        SetParameter(SubsPpmError, 4, overwriteValue: false);
+        SetParameter(MinPeakInt, 100, overwriteValue: false);
         
-        SetParameter(IntensityClusterTolerance, 0.35, force: false);
-        SetParameter(IntensityClusterMinFoundPeaksRatio, 0.50, force: false);
-        SetParameter(MaxAllowedIntensityScalar, 2, force: false); 
+        SetParameter(IntensityClusterTolerance, 0.35, overwriteValue: false);
+        SetParameter(IntensityClusterMinFoundPeaksRatio, 0.50, overwriteValue: false);
+        SetParameter(MaxAllowedIntensityScalar, 2, overwriteValue: false); 
     }
 }

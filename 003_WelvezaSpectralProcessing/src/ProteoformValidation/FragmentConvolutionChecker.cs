@@ -97,9 +97,9 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
             if (convolutedGroup.Count == 1)
             {
                 var originalResult = convolutedGroup.Single();
-                var convolutedGroupResult = new ConvolutedGroupResult(originalResult);
-                convolutedGroupResult.Results.Add(new IonResult(originalResult, originalResult, convolutedGroupResult));
-                return convolutedGroupResult;
+                var singleGroupResult = new ConvolutedGroupResult(originalResult);
+                singleGroupResult.Results.Add(new IonResult(originalResult, originalResult, singleGroupResult));
+                return singleGroupResult;
             }
 
             // This is the union of all peaks in the group, sorted by m/z. Each row of the fit is

@@ -7,7 +7,6 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
     using System.Drawing.Printing;
     using System.Windows.Forms;
 
-
     /// <summary>
     /// A control to contain an XYGraph and provide acess to its functions
     /// This control actually contains an XYGraphPlot.  This control provides

@@ -490,7 +490,7 @@ namespace BrimerelFisher.CommonCore.Data.Business
 
         /// <summary>
         /// Throws <see cref="ArgumentException"/> when a parameter is out of its range: charge 0,
-        /// negative result count, non-positive tolerance, RDB limits in the wrong order, resolution
+        /// negative result count, non-positive mass tolerance (negative MS/MS tolerance), RDB limits in the wrong order, resolution
         /// or samples per peak not positive, element limits in the wrong order or negative.
         /// </summary>
         public void Validate()
@@ -498,7 +498,7 @@ namespace BrimerelFisher.CommonCore.Data.Business
             if (Charge == 0) throw new ArgumentException("Charge must not be 0.", nameof(Charge));
             if (KeepBest < 0) throw new ArgumentException("KeepBest must not be negative.", nameof(KeepBest));
             if (!(MassToleranceValue > 0)) throw new ArgumentException("Mass tolerance must be positive.", nameof(MassToleranceValue));
-            if (!(MsMsMassToleranceValue > 0)) throw new ArgumentException("MS/MS mass tolerance must be positive.", nameof(MsMsMassToleranceValue));
+            if (MsMsMassToleranceValue < 0) throw new ArgumentException("MS/MS mass tolerance must not be negative.", nameof(MsMsMassToleranceValue));
             if (MinRdbLimit > MaxRdbLimit) throw new ArgumentException("MinRdbLimit is above MaxRdbLimit.", nameof(MinRdbLimit));
             if (Resolution <= 0) throw new ArgumentException("Resolution must be positive.", nameof(Resolution));
             if (SamplesPerPeak <= 0) throw new ArgumentException("SamplesPerPeak must be positive.", nameof(SamplesPerPeak));

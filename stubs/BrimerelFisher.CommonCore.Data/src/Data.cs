@@ -177,6 +177,8 @@ namespace BrimerelFisher.CommonCore.Data
         Reference = 16,
         Modified = 32,
         Locked = 64,
+        /// <summary>Alias of <see cref="Locked"/> (both names are used).</summary>
+        Lock = Locked,
     }
 }
 

@@ -91,7 +91,6 @@ namespace BrimerelFisher.CommonCore.Data.FilterEnums
         ElectroSpray = 3,
         AtmosphericPressureChemicalIonization = 4,
         NanoSpray = 5,
-        ThermoSpray = 6,
         FieldDesorption = 7,
         MatrixAssistedLaserDesorptionIonization = 8,
         GlowDischarge = 9,

@@ -103,7 +103,7 @@ namespace BrimerelFisher.CommonCore.RawFileReader
     /// Parser of filter text such as "FTMS + p NSI d Full ms2 831.6206@hcd27.00 [80.0000-1324.0000]".
     /// Tokens (space separated, any order before the MS order): analyzer (FTMS, ITMS, TOF, TOFMS,
     /// ASTMS, TQMS, SQMS, SECTOR), polarity (+, -), data type (p, c), ionization (EI, CI, FAB, ESI,
-    /// APCI, NSI, TSP, FD, MALDI, GD, PSI, CNSI), scan mode (Full, Zoom, SIM, SRM, CRM, Q1MS, Q3MS),
+    /// APCI, NSI, FD, MALDI, GD, PSI, CNSI), scan mode (Full, Zoom, SIM, SRM, CRM, Q1MS, Q3MS),
     /// "sid=energy", the flag "d" (dependent scan), then the MS order (ms, ms2 ... ms10), the
     /// precursors (mass@activation energy, activations may repeat: 781.36@cid35.00@cid35.00;
     /// activations cid, mpd, ecd, pqd, etd, hcd, sa, ptr, netd, nptr, uvpd, ir) and mass ranges
@@ -124,7 +124,7 @@ namespace BrimerelFisher.CommonCore.RawFileReader
             { "EI", IonizationModeType.ElectronImpact }, { "CI", IonizationModeType.ChemicalIonization },
             { "FAB", IonizationModeType.FastAtomBombardment }, { "ESI", IonizationModeType.ElectroSpray },
             { "APCI", IonizationModeType.AtmosphericPressureChemicalIonization }, { "NSI", IonizationModeType.NanoSpray },
-            { "TSP", IonizationModeType.ThermoSpray }, { "FD", IonizationModeType.FieldDesorption },
+            { "FD", IonizationModeType.FieldDesorption },
             { "MALDI", IonizationModeType.MatrixAssistedLaserDesorptionIonization }, { "GD", IonizationModeType.GlowDischarge },
             { "PSI", IonizationModeType.PaperSprayIonization }, { "CNSI", IonizationModeType.CardNanoSprayIonization },
         };

@@ -77,12 +77,14 @@ namespace BrimerelFisher.CommonCore.PeakDetect
     /// <summary>
     /// Finds peaks in a chromatogram. The signal is smoothed with a moving average; the noise is
     /// the robust (median absolute deviation) spread of the point to point differences of the raw
-    /// signal, divided by sqrt(2); the baseline is a running minimum of the smoothed signal. Every
-    /// local maximum of the smoothed signal whose height over the baseline reaches
-    /// <see cref="MinimumSignalToNoise"/> times the noise is a candidate apex; its edges are where
-    /// the smoothed signal falls back to the baseline (plus one noise) or reaches a valley before
-    /// the next apex. Area is the trapezoid area of the raw signal above the straight line joining
-    /// the two edge points; a Gaussian is fitted from the apex and the half height width.
+    /// signal, divided by sqrt(2); the baseline is a running minimum of the smoothed signal over a
+    /// quarter of the trace. Every local maximum of the smoothed signal whose height over the
+    /// baseline exceeds <see cref="MinimumSignalToNoise"/> times the noise is a candidate apex; its
+    /// edges are where the smoothed signal falls back to the baseline (plus one noise), or a valley
+    /// after which it climbs again by more than that threshold. Area is the trapezoid area of the
+    /// raw signal above the line joining the edge baselines (the signal at a baseline edge, a
+    /// perpendicular drop to the baseline at a valley); a Gaussian is fitted from the apex and the
+    /// half height width.
     /// </summary>
     public abstract class Integrator
     {
@@ -106,7 +108,7 @@ namespace BrimerelFisher.CommonCore.PeakDetect
             double[] y = signal.IntensityArray;
             double[] smooth = Smooth(y, Math.Max(1, SmoothingPoints | 1));
             double noise = EstimateNoise(y);
-            double[] baseline = RunningMinimum(smooth, Math.Max(5, n / 10));
+            double[] baseline = RunningMinimum(smooth, Math.Max(5, n / 4));
             double threshold = MinimumSignalToNoise * noise;
 
             // Candidate apexes: local maxima of the smoothed signal (a plateau counts once).
@@ -120,6 +122,7 @@ namespace BrimerelFisher.CommonCore.PeakDetect
             }
 
             int lastRight = 0;
+            var lastRightEdge = EdgeType.BaselineEdge;
             for (int k = 0; k < apexes.Count; k++)
             {
                 int apex = apexes[k];
@@ -130,39 +133,53 @@ namespace BrimerelFisher.CommonCore.PeakDetect
                 while (left > lastRight && left > 0)
                 {
                     if (smooth[left] <= baseline[left] + noise) break;
-                    if (smooth[left - 1] > smooth[left]) { leftEdge = EdgeType.ValleyEdge; break; }
+                    if (smooth[left - 1] > smooth[left] && RiseBeyond(smooth, left, -1) > threshold) { leftEdge = EdgeType.ValleyEdge; break; }
                     left--;
                 }
+                if (left == lastRight && lastRight > 0 && lastRightEdge == EdgeType.ValleyEdge) leftEdge = EdgeType.ValleyEdge;
 
                 int right = apex;
                 var rightEdge = EdgeType.BaselineEdge;
                 while (right < n - 1)
                 {
                     if (smooth[right] <= baseline[right] + noise) break;
-                    if (smooth[right + 1] > smooth[right]) { rightEdge = EdgeType.ValleyEdge; break; }
+                    if (smooth[right + 1] > smooth[right] && RiseBeyond(smooth, right, 1) > threshold) { rightEdge = EdgeType.ValleyEdge; break; }
                     right++;
                 }
 
                 if (right - left + 1 < MinimumPeakPoints) continue;
 
-                var peak = BuildPeak(signal, left, right, leftEdge, rightEdge, noise);
+                var peak = BuildPeak(signal, left, right, leftEdge, rightEdge, noise, baseline);
                 if (peak.NoiseResult == NoiseClassification.CalculatedRatio && peak.SignalToNoise < MinimumSignalToNoise) continue;
                 if (peak.Apex.HeightAboveBaseline <= 0) continue;
                 peaks.Add(peak);
                 lastRight = right;
+                lastRightEdge = rightEdge;
             }
 
             return peaks;
         }
 
-        private static Peak BuildPeak(Signal signal, int left, int right, EdgeType leftEdge, EdgeType rightEdge, double noise)
+        /// <summary>How far the smoothed signal climbs from index i when walking in the direction step.</summary>
+        private static double RiseBeyond(double[] smooth, int i, int step)
+        {
+            int j = i;
+            while (j + step >= 0 && j + step < smooth.Length && smooth[j + step] >= smooth[j]) j += step;
+            return smooth[j] - smooth[i];
+        }
+
+        private static Peak BuildPeak(Signal signal, int left, int right, EdgeType leftEdge, EdgeType rightEdge, double noise, double[] baseline)
         {
             double[] t = signal.TimeArray;
             double[] y = signal.IntensityArray;
+            // A baseline edge sits on the signal; at a valley the peak is cut by a perpendicular
+            // drop to the estimated baseline.
+            double baseLeft = leftEdge == EdgeType.ValleyEdge ? Math.Min(y[left], baseline[left]) : y[left];
+            double baseRight = rightEdge == EdgeType.ValleyEdge ? Math.Min(y[right], baseline[right]) : y[right];
             double BaselineAt(double time)
             {
-                if (t[right] == t[left]) return y[left];
-                return y[left] + (y[right] - y[left]) * (time - t[left]) / (t[right] - t[left]);
+                if (t[right] == t[left]) return baseLeft;
+                return baseLeft + (baseRight - baseLeft) * (time - t[left]) / (t[right] - t[left]);
             }
 
             int apex = left;

@@ -104,6 +104,14 @@ namespace SciChart.Charting.Visuals.Annotations
     /// <summary>A rectangle from (X1, Y1) to (X2, Y2).</summary>
     public class BoxAnnotation : AnnotationBase
     {
+        public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register(
+            nameof(CornerRadius), typeof(CornerRadius), typeof(BoxAnnotation), new PropertyMetadata(default(CornerRadius)));
+
+        public CornerRadius CornerRadius
+        {
+            get => (CornerRadius)GetValue(CornerRadiusProperty);
+            set => SetValue(CornerRadiusProperty, value);
+        }
     }
 }
 

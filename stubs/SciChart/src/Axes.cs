@@ -7,8 +7,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SciChart.Charting.Numerics.CoordinateCalculators;
-using SciChart.Charting.Numerics.TickProviders;
-using SciChart.Charting.Visuals.Axes.LabelProviders;
 using SciChart.Data.Model;
 using SciChart.Charting.Visuals.Axes;
 
@@ -71,6 +69,8 @@ namespace SciChart.Charting.Visuals.Axes
 
     public class AxisCollection : ObservableCollection<IAxis>
     {
+        /// <summary>The axis with the default Id, else the first one (null when empty).</summary>
+        public IAxis Default => this.FirstOrDefault(a => a.Id == AxisBase.DefaultAxisId) ?? this.FirstOrDefault();
     }
 
     public abstract class AxisBase : Control, IAxis
@@ -101,12 +101,6 @@ namespace SciChart.Charting.Visuals.Axes
 
         public static readonly DependencyProperty DrawMajorGridLinesProperty = DependencyProperty.Register(
             nameof(DrawMajorGridLines), typeof(bool), typeof(AxisBase), new PropertyMetadata(true));
-
-        public static readonly DependencyProperty LabelProviderProperty = DependencyProperty.Register(
-            nameof(LabelProvider), typeof(LabelProviderBase), typeof(AxisBase), new PropertyMetadata(null));
-
-        public static readonly DependencyProperty TickProviderProperty = DependencyProperty.Register(
-            nameof(TickProvider), typeof(NumericTickProvider), typeof(AxisBase), new PropertyMetadata(null));
 
         public string Id
         {
@@ -156,18 +150,6 @@ namespace SciChart.Charting.Visuals.Axes
         {
             get => (bool)GetValue(DrawMajorGridLinesProperty);
             set => SetValue(DrawMajorGridLinesProperty, value);
-        }
-
-        public LabelProviderBase LabelProvider
-        {
-            get => (LabelProviderBase)GetValue(LabelProviderProperty);
-            set => SetValue(LabelProviderProperty, value);
-        }
-
-        public NumericTickProvider TickProvider
-        {
-            get => (NumericTickProvider)GetValue(TickProviderProperty);
-            set => SetValue(TickProviderProperty, value);
         }
 
         public ISciChartSurface ParentSurface { get; set; }

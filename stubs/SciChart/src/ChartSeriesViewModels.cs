@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
+using System.Windows;
 using System.Windows.Media;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Annotations;
@@ -76,10 +77,22 @@ namespace SciChart.Charting.Model.ChartSeries
         public IPointMarker PointMarker { get => Get<IPointMarker>(); set => Set(value); }
 
         public IPaletteProvider PaletteProvider { get => Get<IPaletteProvider>(); set => Set(value); }
+
+        public IPointMarker SelectedPointMarker { get => Get<IPointMarker>(); set => Set(value); }
+
+        public double Opacity { get => Get(1.0); set => Set(value); }
+
+        public bool AntiAliasing { get => Get<bool>(); set => Set(value); }
+
+        public bool IsSelected { get => Get<bool>(); set => Set(value); }
+
+        /// <summary>Any object the caller attaches to the series.</summary>
+        public object Tag { get => Get<object>(); set => Set(value); }
     }
 
     public class LineRenderableSeriesViewModel : BaseRenderableSeriesViewModel
     {
+        public double[] StrokeDashArray { get => Get<double[]>(); set => Set(value); }
     }
 
     public class XyScatterRenderableSeriesViewModel : BaseRenderableSeriesViewModel
@@ -88,10 +101,14 @@ namespace SciChart.Charting.Model.ChartSeries
 
     public class MountainRenderableSeriesViewModel : BaseRenderableSeriesViewModel
     {
+        public Brush Fill { get => Get<Brush>(); set => Set(value); }
+
+        public double ZeroLineY { get => Get<double>(); set => Set(value); }
     }
 
     public class ColumnRenderableSeriesViewModel : BaseRenderableSeriesViewModel
     {
+        public double DataPointWidth { get => Get<double>(); set => Set(value); }
     }
 
     public class ImpulseRenderableSeriesViewModel : BaseRenderableSeriesViewModel
@@ -114,6 +131,8 @@ namespace SciChart.Charting.Model.ChartSeries
 
         bool IsEditable { get; set; }
 
+        bool IsHidden { get; set; }
+
         string XAxisId { get; set; }
 
         string YAxisId { get; set; }
@@ -131,9 +150,19 @@ namespace SciChart.Charting.Model.ChartSeries
 
         public bool IsEditable { get => Get<bool>(); set => Set(value); }
 
+        public bool IsHidden { get => Get<bool>(); set => Set(value); }
+
         public string XAxisId { get => Get(AxisBase.DefaultAxisId); set => Set(value); }
 
         public string YAxisId { get => Get(AxisBase.DefaultAxisId); set => Set(value); }
+
+        public Color Stroke { get => Get<Color>(); set => Set(value); }
+
+        public double StrokeThickness { get => Get(1.0); set => Set(value); }
+
+        public Brush Foreground { get => Get<Brush>(); set => Set(value); }
+
+        public Brush Background { get => Get<Brush>(); set => Set(value); }
 
         public AnnotationCoordinateMode CoordinateMode { get => Get<AnnotationCoordinateMode>(); set => Set(value); }
 
@@ -149,6 +178,10 @@ namespace SciChart.Charting.Model.ChartSeries
         public string Text { get => Get<string>(); set => Set(value); }
 
         public double FontSize { get => Get(12.0); set => Set(value); }
+
+        public HorizontalAnchorPoint HorizontalAnchorPoint { get => Get<HorizontalAnchorPoint>(); set => Set(value); }
+
+        public VerticalAnchorPoint VerticalAnchorPoint { get => Get<VerticalAnchorPoint>(); set => Set(value); }
     }
 
     public class LineAnnotationViewModel : BaseAnnotationViewModel
@@ -161,6 +194,11 @@ namespace SciChart.Charting.Model.ChartSeries
 
     public class VerticalLineAnnotationViewModel : BaseAnnotationViewModel
     {
+        public bool ShowLabel { get => Get<bool>(); set => Set(value); }
+
+        public object LabelValue { get => Get<object>(); set => Set(value); }
+
+        public object Tooltip { get => Get<object>(); set => Set(value); }
     }
 
     public class NumericAxisViewModel : ChartViewModelBase
@@ -174,5 +212,29 @@ namespace SciChart.Charting.Model.ChartSeries
         public AutoRange AutoRange { get => Get<AutoRange>(); set => Set(value); }
 
         public string AxisTitle { get => Get<string>(); set => Set(value); }
+
+        public AxisAlignment AxisAlignment { get => Get<AxisAlignment>(); set => Set(value); }
+
+        public bool DrawMajorBands { get => Get<bool>(); set => Set(value); }
+
+        public bool DrawMajorGridLines { get => Get(true); set => Set(value); }
+
+        public bool DrawMinorGridLines { get => Get(true); set => Set(value); }
+
+        public bool DrawMinorTicks { get => Get(true); set => Set(value); }
+
+        public ScientificNotation ScientificNotation { get => Get<ScientificNotation>(); set => Set(value); }
+
+        /// <summary>Format string of the tick labels.</summary>
+        public string TextFormatting { get => Get<string>(); set => Set(value); }
+
+        public double FontSize { get => Get(12.0); set => Set(value); }
+
+        public double TitleFontSize { get => Get(12.0); set => Set(value); }
+
+        public Visibility Visibility { get => Get(Visibility.Visible); set => Set(value); }
+
+        /// <summary>Resource key of the style the view applies to the axis.</summary>
+        public string StyleKey { get => Get<string>(); set => Set(value); }
     }
 }

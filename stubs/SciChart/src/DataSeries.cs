@@ -77,8 +77,6 @@ namespace SciChart.Charting.Model.DataSeries
         where TX : IComparable
         where TY : IComparable
     {
-        private int _suspendCount;
-
         protected DataSeriesBase(int capacity)
         {
             XValues = new List<TX>(capacity);
@@ -112,9 +110,6 @@ namespace SciChart.Charting.Model.DataSeries
 
         public ISciChartSurface ParentSurface { get; set; }
 
-        /// <summary>True while a SuspendUpdates scope is open.</summary>
-        public bool IsSuspended => _suspendCount > 0;
-
         public virtual void Clear()
         {
             XValues.Clear();
@@ -122,11 +117,20 @@ namespace SciChart.Charting.Model.DataSeries
             Metadata.Clear();
         }
 
-        public IDisposable SuspendUpdates()
+        /// <summary>Empties the series; with releaseMemory its storage is given back too.</summary>
+        public void Clear(bool releaseMemory)
         {
-            _suspendCount++;
-            return new Scope(() => _suspendCount--);
+            Clear();
+            if (releaseMemory)
+            {
+                XValues.TrimExcess();
+                YValues.TrimExcess();
+                Metadata.TrimExcess();
+            }
         }
+
+        /// <summary>A scope for a batch of changes: nothing is drawn, so there is no redraw to hold back.</summary>
+        public IDisposable SuspendUpdates() => new Scope();
 
         public void InvalidateParentSurface(RangeMode rangeMode, bool hasDataSeriesChanged = false)
         {
@@ -191,17 +195,8 @@ namespace SciChart.Charting.Model.DataSeries
 
         private sealed class Scope : IDisposable
         {
-            private Action _onDispose;
-
-            public Scope(Action onDispose)
-            {
-                _onDispose = onDispose;
-            }
-
             public void Dispose()
             {
-                _onDispose?.Invoke();
-                _onDispose = null;
             }
         }
     }

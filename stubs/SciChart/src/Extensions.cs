@@ -2,6 +2,7 @@
 // SciChart.Charting.Model.Filters).
 using System;
 using System.Collections.Generic;
+using System.Windows.Media;
 using SciChart.Charting.Model.DataSeries;
 
 namespace SciChart.Core.Extensions
@@ -16,6 +17,29 @@ namespace SciChart.Core.Extensions
                 action(item);
             }
         }
+    }
+
+    public static class CollectionExtensions
+    {
+        /// <summary>Removes every item that matches.</summary>
+        public static void RemoveWhere<T>(this ICollection<T> items, Func<T, bool> match)
+        {
+            foreach (var item in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(items, match)))
+            {
+                items.Remove(item);
+            }
+        }
+    }
+
+    public static class BrushExtensions
+    {
+        /// <summary>The colour of a solid brush (of the first stop of a gradient; transparent otherwise).</summary>
+        public static Color ExtractColor(this Brush brush) => brush switch
+        {
+            SolidColorBrush solid => solid.Color,
+            GradientBrush gradient when gradient.GradientStops.Count > 0 => gradient.GradientStops[0].Color,
+            _ => Colors.Transparent
+        };
     }
 
     public static class ComparableExtensions

@@ -49,9 +49,9 @@ namespace SciChart.Charting.Visuals.RenderableSeries
             set
             {
                 _dataSeries = value;
-                if (_dataSeries is not null && ParentSurface is not null)
+                if (_dataSeries is not null && _parentSurface is not null)
                 {
-                    _dataSeries.ParentSurface = ParentSurface;
+                    _dataSeries.ParentSurface = _parentSurface;
                 }
             }
         }
@@ -83,7 +83,20 @@ namespace SciChart.Charting.Visuals.RenderableSeries
             }
         }
 
-        public ISciChartSurface ParentSurface { get; set; }
+        private ISciChartSurface _parentSurface;
+
+        public ISciChartSurface ParentSurface
+        {
+            get => _parentSurface;
+            set
+            {
+                _parentSurface = value;
+                if (_dataSeries is not null)
+                {
+                    _dataSeries.ParentSurface = value;
+                }
+            }
+        }
 
         public Color Stroke { get; set; }
 

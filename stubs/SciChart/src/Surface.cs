@@ -9,6 +9,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
@@ -72,8 +73,6 @@ namespace SciChart.Charting.Visuals
             RenderableSeries = new ObservableCollection<IRenderableSeries>();
             RenderableSeries.CollectionChanged += OnRenderableSeriesChanged;
             ModifierSurface = new ChartModifierSurface();
-            Annotations = new AnnotationCollection();
-            Background = Brushes.Transparent;
         }
 
         public IAxis XAxis
@@ -92,6 +91,7 @@ namespace SciChart.Charting.Visuals
 
         public ObservableCollection<IRenderableSeries> RenderableSeries { get; }
 
+        /// <summary>Null until one is set.</summary>
         public AnnotationCollection Annotations
         {
             get => (AnnotationCollection)GetValue(AnnotationsProperty);
@@ -120,26 +120,39 @@ namespace SciChart.Charting.Visuals
 
         public void ZoomExtents()
         {
-            if (XAxis is not null)
+            foreach (var axis in YAxes.Prepend(XAxis))
             {
-                XAxis.VisibleRange = XAxis.GetMaximumRange();
+                var range = axis?.GetMaximumRange();
+                if (range is not null && range.IsDefined)
+                {
+                    axis.VisibleRange = range;
+                }
             }
+        }
 
-            foreach (var axis in YAxes)
-            {
-                axis.VisibleRange = axis.GetMaximumRange();
-            }
+        /// <summary>Fills the surface with a transparent rectangle, so it takes mouse input while showing nothing.</summary>
+        protected override void OnRender(DrawingContext drawingContext)
+        {
+            drawingContext.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
         }
 
         /// <summary>Writes a blank image (or empty XPS) of the surface's size: the stand-in draws nothing.</summary>
         public void ExportToFile(string fileName, ExportType exportType, bool useXamlRenderSurface)
         {
-            using var stream = File.Create(fileName);
-            ExportToStream(stream, exportType, useXamlRenderSurface);
+            using var file = File.Create(fileName);
+            ExportToStream(exportType, useXamlRenderSurface).CopyTo(file);
         }
 
-        /// <summary>Writes a blank image (or empty XPS) of the surface's size: the stand-in draws nothing.</summary>
-        public void ExportToStream(Stream stream, ExportType exportType, bool useXamlRenderSurface)
+        /// <summary>A blank image (or empty XPS) of the surface's size, from the start: the stand-in draws nothing.</summary>
+        public Stream ExportToStream(ExportType exportType, bool useXamlRenderSurface)
+        {
+            var stream = new MemoryStream();
+            Write(stream, exportType);
+            // ToArray still works once the XPS package has closed the stream.
+            return new MemoryStream(stream.ToArray());
+        }
+
+        private void Write(Stream stream, ExportType exportType)
         {
             int width = Math.Max(1, (int)Math.Ceiling(ActualWidth));
             int height = Math.Max(1, (int)Math.Ceiling(ActualHeight));

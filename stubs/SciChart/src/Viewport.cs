@@ -20,6 +20,7 @@ namespace SciChart.Charting.ViewportManagers
 {
     public interface IViewportManager
     {
+        /// <summary>True inside a SuspendUpdates scope, and while no surface is attached.</summary>
         bool IsSuspended { get; }
 
         void AttachSciChartSurface(ISciChartSurface surface);
@@ -32,6 +33,8 @@ namespace SciChart.Charting.ViewportManagers
 
         void AnimateZoomExtents(TimeSpan duration);
 
+        void AnimateZoomExtentsY(TimeSpan duration);
+
         void BeginInvoke(Action action, DispatchPriority priority = DispatchPriority.Background);
     }
 
@@ -41,10 +44,11 @@ namespace SciChart.Charting.ViewportManagers
 
         public ISciChartSurface ParentSurface { get; private set; }
 
-        public bool IsSuspended => _suspendCount > 0;
+        public bool IsSuspended => _suspendCount > 0 || ParentSurface is null;
 
         public void AttachSciChartSurface(ISciChartSurface surface) => ParentSurface = surface;
 
+        /// <summary>Marks the manager suspended until the returned scope is disposed.</summary>
         public IDisposable SuspendUpdates()
         {
             _suspendCount++;
@@ -69,7 +73,11 @@ namespace SciChart.Charting.ViewportManagers
         {
             foreach (var axis in ParentSurface?.YAxes ?? new Visuals.Axes.AxisCollection())
             {
-                axis.VisibleRange = axis.GetMaximumRange();
+                var range = axis.GetMaximumRange();
+                if (range.IsDefined)
+                {
+                    axis.VisibleRange = range;
+                }
             }
         }
 

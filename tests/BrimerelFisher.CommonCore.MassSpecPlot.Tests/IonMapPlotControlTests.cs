@@ -1,0 +1,98 @@
+using System.Collections.ObjectModel;
+using BrimerelFisher.CommonCore.MassSpecPlot.Controls;
+using Xunit;
+
+namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
+{
+    public class IonMapPlotControlTests
+    {
+        /// <summary>
+        /// Three MS2 scans, precursors 400, 500 and 600, each with a product at 150 and one 100
+        /// below its precursor (a neutral loss of 100).
+        /// </summary>
+        private sealed class ThreePrecursors : IonMapDataSourceBase
+        {
+            private static readonly double[] Precursors = { 400, 500, 600 };
+            private readonly GraphicsScan[] _scans = new GraphicsScan[3];
+
+            public ThreePrecursors()
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    var peaks = new PeaksPointArray();
+                    peaks.PointsArray(new[]
+                    {
+                        new PeaksPoint { Position = 150, Intensity = 10 * (i + 1) },
+                        new PeaksPoint { Position = Precursors[i] - 100, Intensity = 1000 },
+                    });
+                    _scans[i] = new GraphicsScan(1) { ScanNumber = i + 1, StartTime = i, LowMass = 100, HighMass = 600, BasePeakIntensity = 1000 };
+                    _scans[i].SetReadings(peaks, 2, 0);
+                    _scans[i].SetSegmentMassRange(100, 600, 0);
+                }
+
+                FirstSpectrum = 0;
+                LastSpectrum = 2;
+                Scans = 3;
+                MassSpecData = true;
+            }
+
+            public override double Bandwidth { get; set; } = 1;
+
+            public override bool PassesFilter(int scan) => true;
+
+            public override GraphicsScan GetIndex(int scan) => _scans[scan];
+
+            public override GraphicsScan GetScan(int scan) => _scans[scan];
+
+            public override PrecursorMasses GetPrecursorMasses(GraphicsScan scan)
+            {
+                var masses = new PrecursorMasses { MSOrder = 2 };
+                masses.SetPrecursorMassTable(new ReadOnlyCollection<double>(new[] { Precursors[Array.IndexOf(_scans, scan)] }));
+                return masses;
+            }
+        }
+
+        [Fact]
+        public void DrawsZoomsHitTestsPrintsAndBuildsSpectra()
+        {
+            using (var control = new IonMapPlotControl())
+            {
+                // The host hands the map the control's cursor input, as the spectrum control does.
+                control.Map.AssignCursorInput(control.CursorTranslator);
+                control.Map.PrepareData(new ThreePrecursors());
+                Assert.True(Plot.DrawnPixels(control.Draw) > 1000);
+                Assert.Equal(400.0, control.Map.GetPrecursorRange().Low);
+                Assert.Equal(600.0, control.Map.GetPrecursorRange().High);
+
+                // The map area spans the precursor range from its left edge to its right edge.
+                CursorRegion region = Plot.Centre(control.CursorTranslator);
+                Assert.NotNull(region);
+                Assert.Equal(400.0, region.XdataValue(region.Inner.Left, region.Inner.Top), 0);
+                Assert.Equal(600.0, region.XdataValue(region.Inner.Right, region.Inner.Top), 0);
+
+                Assert.True(control.ZoomInX());
+                Assert.Equal(450.0, control.Map.GetPrecursorRange().Low);
+                Assert.Equal(550.0, control.Map.GetPrecursorRange().High);
+                Assert.True(Plot.DrawnPixels(control.PrintPageHandler, 2 * Plot.Width, 2 * Plot.Height) > 1000);
+                control.ResetScaling();
+                Assert.Equal(400.0, control.Map.GetPrecursorRange().Low);
+                Assert.Equal(600.0, control.Map.GetPrecursorRange().High);
+
+                // A product scan is the nearest precursor's scan; a precursor scan and a neutral
+                // loss scan put every product within one unit of the mass at its precursor.
+                Assert.Equal(2, control.Map.CreateProductScan(520).ScanNumber);
+                PeaksPointArray precursorsOf150 = control.Map.CreatePrecursorScan(150.5).GetReadings(0);
+                Assert.Equal(new double[] { 400, 500, 600 }, precursorsOf150.PointsArray().Select(p => p.Position));
+                Assert.Equal(new double[] { 10, 20, 30 }, precursorsOf150.PointsArray().Select(p => p.Intensity));
+                GraphicsScan losses = control.Map.CreateNeutralLossScan(100);
+                Assert.Equal(new double[] { 400, 500, 600 }, losses.GetReadings(0).PointsArray().Select(p => p.Position));
+
+                using (var spectrum = new IonMapSpectrumPlotControl())
+                {
+                    spectrum.SetScan(losses);
+                    Assert.True(Plot.DrawnPixels(spectrum.Draw) > 1000);
+                }
+            }
+        }
+    }
+}
