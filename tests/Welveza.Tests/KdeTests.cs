@@ -30,7 +30,7 @@ public class KdeTests
     {
         var binner = new FixedSampleRateBinner(0.1, 0, 10, 4);
         Assert.Equal(100, binner.GetXValues().Length);
-        binner.AddKernel(new NormalKernel(50, 0.1));
+        binner.BinKernel(new NormalKernel(50, 0.1));
         Assert.All(binner.GetYValues(), y => Assert.Equal(0, y));
     }
 }

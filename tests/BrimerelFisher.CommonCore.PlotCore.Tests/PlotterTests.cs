@@ -1,0 +1,176 @@
+using System.Collections.ObjectModel;
+using System.Text.RegularExpressions;
+using BrimerelFisher.CommonCore.Data;
+using BrimerelFisher.CommonCore.Data.Interfaces;
+using BrimerelFisher.CommonCore.PlotCore;
+using BrimerelFisher.CommonCore.PlotCore.Plotters;
+using BrimerelFisher.CommonCore.PlotCore.Renderers;
+using Xunit;
+
+namespace BrimerelFisher.CommonCore.PlotCore.Tests
+{
+    public class PlotterTests
+    {
+        private static readonly CrudeTextMetricProvider Metrics = new CrudeTextMetricProvider();
+
+        private static ChromatogramPlotter Chromatogram()
+        {
+            var plotter = new ChromatogramPlotter();
+            plotter.AddChromatogramTrace(0, new double[] { 0, 1, 2, 3, 4 }, new double[] { 0, 10, 100, 10, 0 });
+            return plotter;
+        }
+
+        /// <summary>
+        /// The path of the figure drawn with the most points.
+        /// </summary>
+        private static PlotPoint[] TracePoints(RenderRecorder recorder) =>
+            recorder.RenderList.OfType<FastFigureRender>().OrderByDescending(f => f.Points.Length).First().Points;
+
+        [Fact]
+        public void ChromatogramDrawsTraceAxisTitlesAndApexLabelToSvg()
+        {
+            string svg = Chromatogram().RenderSvgString(400, 300, Metrics);
+
+            Assert.Contains(">RT(min)</text>", svg);
+            Assert.Contains(">Relative Intensity</text>", svg);
+            // The apex at 2 minutes is labelled with its retention time.
+            Assert.Contains(">2.00</text>", svg);
+            // The five data points make one path of a move and four lines.
+            Assert.Matches(new Regex(@"<path d=""M[\d.]+,[\d.]+(L[\d.]+,[\d.]+){4}"""), svg);
+        }
+
+        [Fact]
+        public void ChromatogramScalesTheApexToTheTopAndZeroToTheAxis()
+        {
+            var recorder = new RenderRecorder(400, 300, Metrics);
+            Chromatogram().Draw(recorder, 400, 300);
+            PlotPoint[] points = TracePoints(recorder);
+
+            Assert.Equal(5, points.Length);
+            // Times 0..4 are evenly spaced across the axis, to the whole pixel.
+            double step = (points[4].X - points[0].X) / 4;
+            Assert.True(step > 10);
+            Assert.InRange(points[2].X, points[0].X + 2 * step - 1, points[0].X + 2 * step + 1);
+            // 10 of 100 is a tenth of the height from the base (screen Y grows downward).
+            double height = points[0].Y - points[2].Y;
+            Assert.True(height > 100);
+            Assert.Equal(points[0].Y - height / 10, points[1].Y, 0);
+            Assert.Equal(points[0].Y, points[4].Y);
+        }
+
+        [Fact]
+        public void ChromatogramDrawsToHtmlCanvas()
+        {
+            string html = Chromatogram().RenderHtmlString(400, 300);
+
+            Assert.Contains("<canvas", html);
+            Assert.Contains("fillText(\"RT(min)\"", html);
+            Assert.Contains("fillText(\"2.00\"", html);
+        }
+
+        [Fact]
+        public void SpectrumDrawsSticksInProportionAndLabelsThem()
+        {
+            var points = PeaksPointArray.FromArrays(new double[] { 50000, 100000 }, new double[] { 300.0, 500.0 });
+            var scan = new GraphicsScan(1);
+            scan.SetReadings(points, points.Length, 0);
+            scan.SetSegmentMassRange(200, 600, 0);
+            var plotter = new SpectrumPlotter();
+            plotter.CreateSpectrum(scan);
+
+            string svg = plotter.RenderSvgString(400, 300, Metrics);
+
+            Assert.Contains(">m/z</text>", svg);
+            Assert.Contains(">300.00</text>", svg);
+            Assert.Contains(">500.00</text>", svg);
+            // Two sticks from the base: the 50% one is half as tall as the 100% one.
+            Match sticks = Regex.Match(svg, @"<path d=""M([\d.]+),([\d.]+)L\1,([\d.]+)M([\d.]+),\2L\4,([\d.]+)""");
+            Assert.True(sticks.Success, svg);
+            double baseY = double.Parse(sticks.Groups[2].Value);
+            double half = baseY - double.Parse(sticks.Groups[3].Value);
+            double full = baseY - double.Parse(sticks.Groups[5].Value);
+            Assert.Equal(full / 2, half, 0);
+        }
+
+        [Fact]
+        public void SpectrumLabelsOnlyTheTallerOfTwoClashingPeaks()
+        {
+            var points = PeaksPointArray.FromArrays(new double[] { 100000, 60000 }, new double[] { 400.00, 400.05 });
+            var scan = new GraphicsScan(1);
+            scan.SetReadings(points, points.Length, 0);
+            scan.SetSegmentMassRange(200, 600, 0);
+            var plotter = new SpectrumPlotter();
+            plotter.CreateSpectrum(scan);
+
+            string svg = plotter.RenderSvgString(400, 300, Metrics);
+
+            Assert.Contains(">400.00</text>", svg);
+            Assert.DoesNotContain(">400.05</text>", svg);
+        }
+
+        [Fact]
+        public void XyPlotterDrawsItsPointsToRecordedCalls()
+        {
+            var plotter = new XyPlotter();
+            plotter.AddTraces(new[] { new double[] { 1, 2, 3, 4 } }, new[] { new double[] { 10, 40, 20, 30 } }, 1);
+            var recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+
+            PlotPoint[] points = TracePoints(recorder);
+
+            Assert.Equal(4, points.Length);
+            // On a scale from zero, 40 lies twice as far above 20 as 20 lies above 10.
+            Assert.True(points[1].Y < points[3].Y && points[3].Y < points[2].Y && points[2].Y < points[0].Y);
+            Assert.InRange(points[2].Y - points[1].Y, 2 * (points[0].Y - points[2].Y) - 1, 2 * (points[0].Y - points[2].Y) + 1);
+        }
+
+        [Fact]
+        public void CalibrationCurveDrawsTitlesAndHitTestsItsPoints()
+        {
+            var plotter = new CalibrationCurvePlotter();
+            plotter.CreateCalibrationCurve(new Curve(), "ng/mL", "Caffeine", RegressionMethod.FirstOrder, Weighting.Equal, true, false);
+
+            string svg = plotter.RenderSvgString(600, 400, Metrics);
+
+            Assert.Contains(">Area</text>", svg);
+            Assert.Contains("Caffeine", svg);
+            Assert.Contains("0.9990", svg);
+
+            // The middle included point (5, 50) lies on the centre of the fitted line from (0, 0) to (10, 100).
+            Match line = Regex.Match(svg, @"<path d=""M([\d.]+),([\d.]+)L([\d.]+),([\d.]+)"" class=""s\d+"" />\s*</g>");
+            Assert.True(line.Success, svg);
+            double x = (double.Parse(line.Groups[1].Value) + double.Parse(line.Groups[3].Value)) / 2;
+            double y = (double.Parse(line.Groups[2].Value) + double.Parse(line.Groups[4].Value)) / 2;
+            var hit = plotter.HitTest(new PlotPoint(x, y));
+            Assert.True(hit.Hit);
+            Assert.Equal("L2", hit.Key);
+            Assert.Equal(5, hit.Amount);
+            Assert.Equal(50, hit.Response);
+
+            // Half way between two points there is nothing to hit.
+            Assert.False(plotter.HitTest(new PlotPoint(x - (x - double.Parse(line.Groups[1].Value)) * 0.3, y)).Hit);
+        }
+
+        private sealed class Point : ICalibrationCurvePointAccess
+        {
+            public double Amount { get; init; }
+            public double Response { get; init; }
+            public string Key { get; init; }
+            public string PeakKey { get; init; }
+        }
+
+        private sealed class Curve : ICalibrationCurveDataAccess
+        {
+            private static ReadOnlyCollection<ICalibrationCurvePointAccess> Points(params Point[] points) => new ReadOnlyCollection<ICalibrationCurvePointAccess>(points);
+
+            public string Equation => "Y = 10X";
+            public double RSquared => 0.999;
+            public bool IsInternalStandard => false;
+            public ReadOnlyCollection<ICalibrationCurvePointAccess> FittedLinePoints => Points(new Point { Amount = 0, Response = 0 }, new Point { Amount = 10, Response = 100 });
+            public ReadOnlyCollection<ICalibrationCurvePointAccess> IncludedPoints => Points(new Point { Amount = 2, Response = 20, Key = "L1" }, new Point { Amount = 5, Response = 50, Key = "L2" }, new Point { Amount = 8, Response = 80, Key = "L3" });
+            public ReadOnlyCollection<ICalibrationCurvePointAccess> ExcludedPoints => Points(new Point { Amount = 6, Response = 30, Key = "X1" });
+            public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalIncludedPoints => Points();
+            public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalExcludedPoints => Points();
+        }
+    }
+}
