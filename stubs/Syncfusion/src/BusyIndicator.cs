@@ -8,8 +8,17 @@ namespace Syncfusion.Windows.Tools.Controls
 {
     public class BusyIndicator : ContentControl
     {
-        public event CancelEventHandler CancelClick;
+        // No overlay is shown, so neither event can happen: handlers are accepted and not kept.
+        public event CancelEventHandler CancelClick
+        {
+            add { }
+            remove { }
+        }
 
-        public event RoutedEventHandler Closed;
+        public event RoutedEventHandler Closed
+        {
+            add { }
+            remove { }
+        }
     }
 }
