@@ -6,8 +6,6 @@ using System.Runtime.Versioning;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Components.WebAssembly.Http;
-using Welveza.TopDownProteomics;
-using Welveza.TopDownProteomics.IO;
 
 namespace Welveza.IO;
 

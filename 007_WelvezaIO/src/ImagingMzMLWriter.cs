@@ -1,4 +1,3 @@
-using Welveza.Interfaces;
 using System;
 using System.Globalization;
 using System.IO;

@@ -5,7 +5,7 @@ using BrimerelFisher.CommonCore.Data.FilterEnums;
 using BrimerelFisher.CommonCore.Data.Interfaces;
 using BrimerelFisher.CommonCore.RawFileReader;
 using Welveza.SpectralProcessing;
-using Range = Welveza.MassSpectrometry.Range;
+using Range = Welveza.Range;
 
 namespace Welveza.Brimerel
 {

@@ -222,6 +222,11 @@ namespace Welveza.Brimerel
             return InjectionModeType.Unknown;
         }
 
+        public Task<ICollection<IScanFilterRules>> GetScanFilters(ITolerance precursorTolerance = null, ITolerance otherTolerances = null, CancellationToken cancellationToken = default)
+        {
+            return InstrumentDataFileReaderUtility.GetScanFilters(this, precursorTolerance, otherTolerances, cancellationToken);
+        }
+
         public IAsyncEnumerable<IScanInfo> GetScanInfos(IScanFilterRules scanFilter = null, CancellationToken cancellationToken = default)
         {
             return InstrumentDataFileReaderUtility.GetScanInfos(this, scanFilter, cancellationToken);

@@ -87,8 +87,7 @@ namespace Welveza.Json.Tests
             var old = Assert.IsType<ReaderParameters>(loaded[0]);
             Assert.Equal(3.0, old.GetParameter<double>("Gain"));
             Assert.Equal("fast", old.GetParameter("Mode"));
-            Assert.IsNotType<ReaderParameters>(loaded[1]);
-            Assert.IsNotType<AssignerParameters>(loaded[1]);
+            Assert.Equal("UnknownParameters", loaded[1].GetType().Name);
             Assert.Equal("gone", loaded[1].Name);
             Assert.Equal("1", loaded[1].GetParameter("X"));
         }

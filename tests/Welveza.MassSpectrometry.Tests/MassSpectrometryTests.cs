@@ -18,10 +18,8 @@ namespace Welveza.MassSpectrometry.Tests
 
         private static readonly ICoreInformationProvider Provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
 
-        private static TheoreticalNamedFragment Terminal(IList<TheoreticalChargedIon> ions, Terminus terminus, int length, int charge)
-            => ions.Where(x => x.Charge == charge)
-                .SelectMany(x => x.Fragment.NamedFragments)
-                .Single(x => x.IonType?.Terminus == terminus && x.Length == length);
+        private static double Mz(IList<TheoreticalChargedIon> ions, Terminus terminus, int length, int charge)
+            => ions.Single(x => x.Charge == charge && x.Fragment.NamedFragments.Any(f => f.IonType?.Terminus == terminus && f.Length == length)).MonoisotopicMz;
 
         [Fact]
         public void PeptideFragmentsIntoChargedBAndYIonsAtHandWorkedMz()
@@ -38,11 +36,11 @@ namespace Welveza.MassSpectrometry.Tests
             Assert.True(ions.Zip(ions.Skip(1)).All(x => x.First.ChargedIsotopicDistribution.FirstMz <= x.Second.ChargedIsotopicDistribution.FirstMz));
 
             // b2 (PE) 1+: P + E + proton; y2 (DE) 1+ and 2+: D + E + water + z protons, over z.
-            Assert.Equal(P + E + Proton, ions.Single(x => x.Charge == 1 && x.Fragment == Terminal(ions, Terminus.N, 2, 1).TheoreticalChemicalFragment).MonoisotopicMz, 4);
-            Assert.Equal(D + E + Water + Proton, ions.Single(x => x.Charge == 1 && x.Fragment == Terminal(ions, Terminus.C, 2, 1).TheoreticalChemicalFragment).MonoisotopicMz, 4);
-            Assert.Equal((D + E + Water + 2 * Proton) / 2, ions.Single(x => x.Charge == 2 && x.Fragment == Terminal(ions, Terminus.C, 2, 2).TheoreticalChemicalFragment).MonoisotopicMz, 4);
+            Assert.Equal(P + E + Proton, Mz(ions, Terminus.N, 2, 1), 4);
+            Assert.Equal(D + E + Water + Proton, Mz(ions, Terminus.C, 2, 1), 4);
+            Assert.Equal((D + E + Water + 2 * Proton) / 2, Mz(ions, Terminus.C, 2, 2), 4);
             // y6 (EPTIDE): E + P + T + I + D + E + water.
-            Assert.Equal(E + P + T + I + D + E + Water + Proton, ions.Single(x => x.Charge == 1 && x.Fragment == Terminal(ions, Terminus.C, 6, 1).TheoreticalChemicalFragment).MonoisotopicMz, 4);
+            Assert.Equal(E + P + T + I + D + E + Water + Proton, Mz(ions, Terminus.C, 6, 1), 4);
         }
 
         [Fact]

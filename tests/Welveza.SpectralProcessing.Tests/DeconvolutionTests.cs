@@ -6,7 +6,6 @@ using TopDownProteomics.Tools;
 using Welveza.MassSpectrometry;
 using Welveza.SpectralProcessing.Deconvolution;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Welveza.SpectralProcessing.Tests
 {
@@ -15,8 +14,6 @@ namespace Welveza.SpectralProcessing.Tests
         private const double Mass = 5000.0;
         private static readonly ICoreInformationProvider Provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
         private static readonly Lazy<PrecomputedAveragineCache> Cache = new(() => PrecomputedAveragineCache.CreateAndFill(Provider, 100, 20_000));
-        private readonly ITestOutputHelper _out;
-        public DeconvolutionTests(ITestOutputHelper output) => _out = output;
 
         /// <summary>
         /// Profile spectrum of the averagine distribution of <see cref="Mass"/> at the given charges and
@@ -41,32 +38,75 @@ namespace Welveza.SpectralProcessing.Tests
             return new ProfileSpectrum(points.Keys.ToArray(), points.Values.ToArray(), noise);
         }
 
-        [Fact]
-        public void Scratch()
+        private static ICentroidSpectrum TwoChargeCentroids() => new Centroider().CalculateCentroidData(AveragineProfile((5, 100_000), (6, 60_000)));
+
+        /// <summary>The Decon tab's THRASH settings, with the mass range of the test cache.</summary>
+        private static ThrashParameters DeconTabParameters(int maximumCharge)
         {
-            var profile = AveragineProfile((5, 100_000), (6, 60_000));
-            var centroid = new Centroider().CalculateCentroidData(profile);
-            _out.WriteLine($"{centroid.Length} centroids {centroid.FirstMz}..{centroid.LastMz}");
             var parameters = new ThrashParameters();
-            parameters.SetParameter(ThrashParameters.MaximumCharge, 10);
+            parameters.SetParameter(ThrashParameters.MaximumCharge, maximumCharge);
             parameters.SetParameter(ThrashParameters.MaximumMass, 20_000);
             parameters.SetParameter(ThrashParameters.SignalToNoiseCutoff, 3);
             parameters.SetParameter(ThrashParameters.MinimumRL, 0.9);
             parameters.SetParameter(ThrashParameters.AveragineToleranceInPpm, 3.0);
-            foreach (var m in new Thrash(parameters, Cache.Value).InferMass(centroid))
-                _out.WriteLine($"thrash {m.Mass} {m.Intensity} {m.Score} z={string.Join(",", m.ChargeStates.Select(c => c.Charge))}");
-            var tp = new TopDownThrash.Parameters();
-            tp.SetParameter(TopDownThrash.Parameters.MaximumMass, 20_000);
-            foreach (var m in new TopDownThrash(tp, Cache.Value).InferMass(centroid))
-                _out.WriteLine($"tdthrash {m.Mass} {m.Intensity} {m.Score} z={string.Join(",", m.ChargeStates.Select(c => c.Charge))}");
-            foreach (var type in new[] { DeconEma.AnalysisDataType.Denatured, DeconEma.AnalysisDataType.Native })
-            foreach (IMzSpectrum sp in new IMzSpectrum[] { centroid, profile, AveragineProfile(Enumerable.Range(4, 6).Select(z => (z, 100_000 * Math.Exp(-(z - 6.5) * (z - 6.5) / 4))).ToArray()) })
-            {
-                var dp = new DeconParameters();
-                dp.SetParameter(DeconParameters.AnalysisDataType, type);
-                foreach (var m in new DeconEma(dp).InferMass(sp))
-                    _out.WriteLine($"deconema {type} {sp.GetType().Name} {m.Mass} {m.Intensity} {m.Score} z={string.Join(",", m.ChargeStates.Select(c => c.Charge))}");
-            }
+            return parameters;
+        }
+
+        private static IInferredNeutralMass Strongest(IEnumerable<IInferredNeutralMass> masses) => masses.OrderByDescending(m => m.Intensity).First();
+
+        [Fact]
+        public void ThrashGivesBackTheMonoisotopicMassFromBothChargeStates()
+        {
+            var masses = new Thrash(DeconTabParameters(10), Cache.Value).InferMass(TwoChargeCentroids());
+
+            var found = Strongest(masses);
+            Assert.Equal(Mass, found.Mass, 0.01);
+            Assert.Equal(new[] { 5, 6 }, found.ChargeStates.Select(c => c.Charge).Order());
+            // The 5+ monoisotopic peak sits at (M + 5 protons) / 5.
+            Assert.Equal((Mass + 5 * 1.007276466) / 5, found.ChargeStates.Single(c => c.Charge == 5).MonoisotopicMz.Value, 3);
+        }
+
+        [Fact]
+        public void ThrashSearchesOnlyTheAllowedChargesAndNeedsNoise()
+        {
+            var centroids = TwoChargeCentroids();
+            // With charges up to 5 the 6+ envelope cannot be assigned, so the mass rests on 5+ alone.
+            var found = Strongest(new Thrash(DeconTabParameters(5), Cache.Value).InferMass(centroids));
+            Assert.Equal(Mass, found.Mass, 0.01);
+            Assert.Equal(new[] { 5 }, found.ChargeStates.Select(c => c.Charge));
+            Assert.DoesNotContain(new Thrash(DeconTabParameters(5), Cache.Value).InferMass(centroids), m => m.ChargeStates.Any(c => c.Charge > 5));
+
+            var noiseless = new CentroidSpectrum(centroids.GetMz(), centroids.GetIntensity(), centroids.GetResolution());
+            Assert.Throws<TopDownException>(() => new Thrash(DeconTabParameters(10), Cache.Value).InferMass(noiseless));
+        }
+
+        [Fact]
+        public void TopDownThrashGivesBackTheMonoisotopicMassAndTakesOnlyCentroids()
+        {
+            var parameters = new TopDownThrash.Parameters();
+            parameters.SetParameter(TopDownThrash.Parameters.MaximumMass, 20_000);
+            var thrash = new TopDownThrash(parameters, Cache.Value);
+
+            var found = Strongest(thrash.InferMass(TwoChargeCentroids()));
+            Assert.Equal(Mass, found.Mass, 0.01);
+            Assert.Equal(new[] { 5, 6 }, found.ChargeStates.Select(c => c.Charge).Order());
+
+            Assert.Throws<TopDownException>(() => thrash.InferMass(AveragineProfile((5, 100_000))));
+        }
+
+        [Fact]
+        public void DeconEmaGivesBackTheAverageMassOfAChargeLadder()
+        {
+            // DeconEma assembles charge ladders, so the envelope spans 4+ to 9+.
+            var ladder = AveragineProfile(Enumerable.Range(4, 6).Select(z => (z, 100_000 * Math.Exp(-(z - 6.5) * (z - 6.5) / 4))).ToArray());
+            IIsotopicDistribution neutral = new Mercury7(1e-6).GetAveragineDistribution(Mass, Provider);
+            double averageMass = neutral.Masses.Zip(neutral.Intensities, (m, i) => m * i).Sum() / neutral.Intensities.Sum();
+
+            var found = Strongest(new DeconEma(new DeconParameters()).InferMass(ladder));
+            Assert.Equal(averageMass, found.Mass, 0.5);
+            Assert.Equal(Enumerable.Range(4, 6), found.ChargeStates.Select(c => c.Charge).Order());
+
+            Assert.Empty(new DeconEma().InferMass(new ProfileSpectrum(Array.Empty<double>(), Array.Empty<double>())));
         }
     }
 }

@@ -1,5 +1,4 @@
 using Welveza.Proteomics;
-using Welveza.Resources;
 
 namespace Welveza.IO.Fasta;
 
