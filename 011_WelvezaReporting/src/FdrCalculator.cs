@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
 using Welveza.Collections;
-using Welveza.Constants;
-using Welveza.Reporting.FdrStats;
 using Welveza.Reporting.Statistics;
 using Welveza.Tools;
 using TopDownProteomics;

@@ -72,7 +72,7 @@ namespace Welveza.Brimerel
             null,
             precursors: precursors,
             sourceFragmentationEnergy: sourceFragmentationEnergy,
-            polarity: filter.Polarity == PolarityType.Negative,
+            isNegativeMode: filter.Polarity == PolarityType.Negative,
             peakDataType: filter.ScanData == ScanDataType.Centroid ? PeakDataType.Centroid : PeakDataType.Profile);
         }
 

@@ -13,10 +13,11 @@ using BrimerelFisher.CommonCore.Data.Business;
 using BrimerelFisher.CommonCore.Data.FilterEnums;
 using BrimerelFisher.CommonCore.Data.Interfaces;
 using BrimerelFisher.CommonCore.RawFileReader;
-using Range = BrimerelFisher.CommonCore.Data.Business.Range;
 
 namespace Welveza.Brimerel
 {
+    using Range = BrimerelFisher.CommonCore.Data.Business.Range;
+
     public class RawFileReader : IInstrumentDataFileReaderExtended
     {
         private IRawDataExtended _rawFile;
@@ -112,7 +113,7 @@ namespace Welveza.Brimerel
             }
 
             double retentionTime = _rawFile.RetentionTimeFromScanNumber(scanNumber);
-            List<Range<double>> mzRanges = new List<Range<double>>();
+            List<Welveza.Range> mzRanges = new List<Welveza.Range>();
             // The overall start and end are the lowest low and highest high across all segments.
             // For example, ranges 100-500 and 400-1200 give 100-1200. The count check above
             // ensures at least one range, so the sentinel values never leak out.
@@ -121,7 +122,7 @@ namespace Welveza.Brimerel
             for (int i = 0; i < scanEvent.MassRangeCount; i++)
             {
                 IRangeAccess mzRange = scanEvent.GetMassRange(i);
-                mzRanges.Add(new Range<double>(mzRange.Low, mzRange.High));
+                mzRanges.Add(new Welveza.Range(mzRange.Low, mzRange.High));
                 if (mzRange.Low < startMz) startMz = mzRange.Low;
                 if (mzRange.High > endMz) endMz = mzRange.High;
             }
@@ -339,7 +340,7 @@ namespace Welveza.Brimerel
         /// come from the scan-level trailer, so every precursor in the scan gets the same values,
         /// and both are 0 when the trailer is missing.
         /// </summary>
-        internal static List<IScanPrecursor> GetScanPrecursors(IScanFilter scanFilter, ILogEntryAccess logData)
+        internal static List<IScanPrecursor> GetScanPrecursors(IScanFilter scanFilter, ILogEntryAccess logData = null)
         {
             // MSOrder of >= MS3DDA require multiple precursors
             var precursors = new List<IScanPrecursor>();
@@ -1010,7 +1011,7 @@ namespace Welveza.Brimerel
             for (int i = 0; i < _rawFile.InstrumentCount; i++)
             {
                 string text = _rawFile.GetInstrumentMethod(i);
-                if (!text.IsNullOrEmpty())
+                if (!string.IsNullOrEmpty(text))
                 {
                     methodText.Add(text);
                 }

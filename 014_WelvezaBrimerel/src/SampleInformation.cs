@@ -53,7 +53,7 @@ namespace Welveza.Brimerel
             Vial = sampleInformation.Vial;
             InjectionVolume = sampleInformation.InjectionVolume;
             Barcode = sampleInformation.Barcode;
-            BarcodeStatus = sampleInformation.BarcodeStatus;
+            BarcodeStatus = (BarcodeStatusType)sampleInformation.BarcodeStatus;
             CalibrationLevel = sampleInformation.CalibrationLevel;
             DilutionFactor = sampleInformation.DilutionFactor;
             InstrumentMethodFile = sampleInformation.InstrumentMethodFile;
@@ -63,7 +63,7 @@ namespace Welveza.Brimerel
             RowNumber = sampleInformation.RowNumber;
             Path = sampleInformation.Path;
             ProcessingMethodFile = sampleInformation.ProcessingMethodFile;
-            SampleType = sampleInformation.SampleType;
+            SampleType = (SampleType)sampleInformation.SampleType;
             SampleVolume = sampleInformation.SampleVolume;
             SampleWeight = sampleInformation.SampleWeight;
             UserText = sampleInformation.UserText;
@@ -152,7 +152,7 @@ namespace Welveza.Brimerel
                 Vial = Vial,
                 InjectionVolume = InjectionVolume,
                 Barcode = Barcode,
-                BarcodeStatus = BarcodeStatus,
+                BarcodeStatus = (BrimerelFisher.CommonCore.Data.Business.BarcodeStatusType)BarcodeStatus,
                 CalibrationLevel = CalibrationLevel,
                 DilutionFactor = DilutionFactor,
                 InstrumentMethodFile = InstrumentMethodFile,
@@ -162,7 +162,7 @@ namespace Welveza.Brimerel
                 RowNumber = RowNumber,
                 Path = Path,
                 ProcessingMethodFile = ProcessingMethodFile,
-                SampleType = SampleType,
+                SampleType = (BrimerelFisher.CommonCore.Data.Business.SampleType)SampleType,
                 SampleVolume = SampleVolume,
                 SampleWeight = SampleWeight,
                 UserText = UserText

@@ -14,6 +14,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         // Protected storage for all needed variables
         //
         private float[][] _peaksTable;
+        private MapDataSourceBase _dataSource;
+        private bool _dataChangeNeeded;
         /// <summary>
         /// One retention time per scan that passed the filter, in file order; column index of the
         /// peaks table.
@@ -529,12 +531,21 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
         }
 
+        /// <summary>
+        /// Marks the data to be read again from the last prepared source on the next Draw.
+        /// </summary>
+        public void DataChangeNeeded()
+        {
+            _dataChangeNeeded = true;
+        }
+
         public void PrepareData(MapDataSourceBase data)
         {
             if (data == null)
             {
                 return;
             }
+            _dataSource = data;
             // An empty file leaves the previous data and range untouched.
             if (data.Scans == 0)
             {
@@ -610,6 +621,12 @@ namespace BrimerelFisher.CommonCore.PlotCore
         ///
         public override void Draw(IPlotRender graphics)
         {
+            if (_dataChangeNeeded && _dataSource != null)
+            {
+                _dataChangeNeeded = false;
+                PrepareData(_dataSource);
+            }
+
             if ((_peaksTable != null) && (_scanTimeArray != null))
             {
                 //

@@ -26,9 +26,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
     public Map3DTrace()
     {
       _mapPlotStyle = MapDrawingStyle.Density;
-      _lineColor = PlotColor.FromArgb(0, 0, 0);
-      _edgeColor = PlotColor.FromArgb(255, 255, 255);
-      _solidColor = PlotColor.FromArgb(255, 255, 255);
+      _lineColor = PlotColor.FromRgb(0, 0, 0);
+      _edgeColor = PlotColor.FromRgb(255, 255, 255);
+      _solidColor = PlotColor.FromRgb(255, 255, 255);
       _enhanceDensity = true;
       _enhanceFactor = 3d;
       this.MaxEnlargement = 10;
@@ -201,11 +201,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
       float[][] amplified = new float[2][];
       PlotPoint[] parallelogram = new PlotPoint[4];
 
-      using PlotBrush fillBrush = new PlotSolidColorBrush(_solidColor);
+      PlotBrush fillBrush = new PlotSolidColorBrush(_solidColor);
 
       var firstTrace = (FloatTrace)this.Traces[0];
       firstTrace.GetData(out float[] scaledy, out numberOfPoints);
-      firstTrace.GetIndex(out int iFirst, out int iLast);
+      (int iFirst, int iLast) = firstTrace.GetIndexRange();
       // The first trace sets the point count for every trace, so all traces are assumed to share
       // the same scan index range.
       int RawPointsPerTrace = iLast - iFirst + 1;
@@ -214,7 +214,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         return;
       }
 
-      using var linePen = new PlotPen(_lineColor, (float)DrawnRectangle.GetPenWidth(graphics));
+      var linePen = new PlotPen(new PlotSolidColorBrush(_lineColor), DrawnRectangle.GetPenWidth(graphics));
       int nTraces = this.Traces.Count;
       PlotPoint[] rightSide = new PlotPoint[nTraces + 2];
       // Only the colored-separate and wireframe styles keep every raw point; the filled styles
@@ -227,7 +227,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
       int finalPoint = numberOfPoints - 1;
       firstTrace.ScaleXOffsets(scaledX);
 
-      int[] pointsDrawn;
+      float[] pointsDrawn;
       if (compress)
       {
         // After compression, scaledX holds one entry per merged group and RawPointsPerTrace
@@ -238,7 +238,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
       {
         pointsList[0] = new PlotPoint[RawPointsPerTrace];
         pointsList[1] = new PlotPoint[RawPointsPerTrace];
-        pointsDrawn = new int[RawPointsPerTrace];
+        pointsDrawn = new float[RawPointsPerTrace];
         amplified[0] = new float[RawPointsPerTrace];
         amplified[1] = new float[RawPointsPerTrace];
       }
@@ -317,7 +317,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
       var firstTrace = (FloatTrace)this.Traces[0];
       firstTrace.GetData(out float[] fData, out int numberOfPointsPlotted);
-      firstTrace.GetIndex(out int iFirst, out int iLast);
+      (int iFirst, int iLast) = firstTrace.GetIndexRange();
 
       int nRawPoints = iLast - iFirst + 1;
       if (numberOfPointsPlotted <= 0 || nRawPoints <= 0)
@@ -342,7 +342,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
       // The merge gap scales with the resolution, giving 2 pixels at 96 dpi (96 / 40 rounds
       // down to 2).
-      int minXgap = Math.Max(1, (int)(this.RectangleRegion.GetDpi() / 40f));
+      int minXgap = Math.Max(1, (int)(this.Traces[0].RectangleRegion.GetDpi() / 40f));
 
       var bitmapWidth = plotLimits.Width;
       // The bitmap has one pixel row per trace, so its height equals the trace count.
@@ -433,7 +433,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
       // Each trace's area stops at the top of the trace below it, so neighboring rows do not
       // overlap.
-      plotRect = DrawnRectangle.UpdateBottom(plotRect, belowRect.Top);
+      plotRect = new PlotRectangle(plotRect);
+      plotRect.UpdateBottom(belowRect.Top);
 
       currentTrace.AmplifyIntensity(amplified);
 
@@ -475,7 +476,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
           double relativePoint = (groupMaximum - toAxisTrim) / mulitplier;
           relativePoint = _colorScaler.ConvertToColor(relativePoint, out r, out g, out b);
 
-          PlotColor densityColor = PlotColor.FromArgb(r, g, b);
+          PlotColor densityColor = PlotColor.FromRgb((byte)r, (byte)g, (byte)b);
           if (this.EnhanceSize)
           {
             if (relativePoint >= bandMinimum && relativePoint <= bandMaximum)
@@ -536,11 +537,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
     private void DrawGridLines(IPlotRender g)
     {
-      using (PlotPen plotPen = new PlotPen(_lineColor, (float)DrawnRectangle.GetPenWidth(g)))
+      PlotPen plotPen = new PlotPen(new PlotSolidColorBrush(_lineColor), DrawnRectangle.GetPenWidth(g));
       {
         AxisGridLinePlotter gridLinePlotter = new AxisGridLinePlotter(g, plotPen);
 
-        gridLinePlotter.DrawGridLines(this.Xaxis, this.Yaxis, true, true);
+        gridLinePlotter.DrawGridLines(this.Xaxis, this.Yaxis, true, true, false, false);
       }
     }
 
@@ -548,8 +549,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
     {
       if ((_mapPlotStyle == MapDrawingStyle.HiddenLine)||(_mapPlotStyle == MapDrawingStyle.Shaded) || (_mapPlotStyle == MapDrawingStyle.ShadedLined))
       {
-        using PlotBrush edgeBrush = new PlotSolidColorBrush(_edgeColor);
-        graphics.FillPolygon(edgeBrush, rightSide);
+        PlotBrush edgeBrush = new PlotSolidColorBrush(_edgeColor);
+        graphics.DrawFastFigure(edgeBrush, (PlotPen)null, rightSide, rightSide.Length, false, true);
       }
     }
 
@@ -574,8 +575,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
       parallelogram[0].X = plt.Left + scaledX[0]; parallelogram[0].Y = plt.Bottom;
       parallelogram[1].X = plt.Left + scaledX[finalPoint]; parallelogram[1].Y = plt.Bottom;
 
-      using PlotBrush zeroBrush = new PlotSolidColorBrush(_colorScaler.ColorZero);
-      graphics.FillPolygon(zeroBrush, parallelogram);
+      PlotBrush zeroBrush = new PlotSolidColorBrush(_colorScaler.ColorZero);
+      graphics.DrawFastFigure(zeroBrush, (PlotPen)null, parallelogram, parallelogram.Length, false, true);
     }
 
 
@@ -584,19 +585,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
     /// points each merged group contains, and new point and amplified buffers are sized to the
     /// group count.
     /// </summary>
-    private static int CompressScale(IPlotRender graphics, ref int[] scaledX, PlotPoint[][] pointsList,
-            float[][] amplified, out int[] compressAtX, out int finalPoint, out int[] scaledY)
+    private int CompressScale(IPlotRender graphics, ref int[] scaledX, PlotPoint[][] pointsList,
+            float[][] amplified, out int[] compressAtX, out int finalPoint, out float[] scaledY)
     {
-      int minXgap;
-      if (graphics.PageUnit == GraphicsUnit.Pixel)
-      {
-        // At 96 dpi this gives a gap of 6 pixels (96 / 15 rounds down to 6).
-        minXgap = Math.Max(1, (int)(graphics.DpiX / 15f));
-      }
-      else
-      {
-        minXgap = Math.Max(1, 6);
-      }
+      // At 96 dpi this gives a gap of 6 pixels (96 / 15 rounds down to 6).
+      int minXgap = Math.Max(1, (int)(this.Traces[0].RectangleRegion.GetDpi() / 15f));
 
       var compressed = 0;
 
@@ -644,7 +637,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
       var pointsToPlot = compressed;
       finalPoint = pointsToPlot - 1;
-      scaledY = new int[pointsToPlot];
+      scaledY = new float[pointsToPlot];
 
       amplified[0] = new float[pointsToPlot];
       amplified[1] = new float[pointsToPlot];

@@ -66,17 +66,17 @@ namespace BrimerelFisher.CommonCore.PlotCore
       _elevation = 30.0;
       _skew = 30.0;
       _backdrop = true;
-      this.BackdropColor = PlotColor.FromArgb(192, 192, 192);
-      this.LineColor = PlotColor.FromArgb(128, 0, 0);
+      this.BackdropColor = PlotColor.FromRgb(192, 192, 192);
+      this.LineColor = PlotColor.FromRgb(128, 0, 0);
 
-      _heatMapColors[0] = PlotColor.FromArgb(255, 255, 255);
-      _heatMapColors[1] = PlotColor.FromArgb(255, 255, 64);
-      _heatMapColors[2] = PlotColor.FromArgb(210, 0, 210);
-      _heatMapColors[3] = PlotColor.FromArgb(32, 192, 32);
-      _heatMapColors[4] = PlotColor.FromArgb(192, 0, 0);
-      _heatMapColors[5] = PlotColor.FromArgb(0, 0, 0);
+      _heatMapColors[0] = PlotColor.FromRgb(255, 255, 255);
+      _heatMapColors[1] = PlotColor.FromRgb(255, 255, 64);
+      _heatMapColors[2] = PlotColor.FromRgb(210, 0, 210);
+      _heatMapColors[3] = PlotColor.FromRgb(32, 192, 32);
+      _heatMapColors[4] = PlotColor.FromRgb(192, 0, 0);
+      _heatMapColors[5] = PlotColor.FromRgb(0, 0, 0);
 
-      this.SolidColor = PlotColor.CadetBlue;
+      this.SolidColor = PlotColor.FromRgb(0x5F, 0x9E, 0xA0);
       this.ScaleAllSame = true;
       _massStep = 1.0;
 
@@ -200,6 +200,15 @@ namespace BrimerelFisher.CommonCore.PlotCore
       {
         return _heatMapColors;
       }
+    }
+
+    /// <summary>
+    /// Gets or sets the factory of the image the density layout is drawn into.
+    /// </summary>
+    public IImageFactory ImageCreator
+    {
+      get => _plot3d.ImageCreator;
+      set => _plot3d.ImageCreator = value;
     }
 
     public bool IsGrayscale
@@ -520,12 +529,12 @@ namespace BrimerelFisher.CommonCore.PlotCore
       {
         if (this.GraphFont != null)
         {
-          graphics.DrawString("No data to draw", this.GraphFont, Brushes.Black, new PlotPoint(10.0F, 10F));
+          graphics.DrawText("No data to draw", this.GraphFont, PlotBrush.Black, 10.0, 10.0);
         }
         return;
       }
 
-      using Axis SuperAxis = new Axis
+      Axis SuperAxis = new Axis
       {
         XStart = 0,
         YStart = 0,
@@ -550,12 +559,12 @@ namespace BrimerelFisher.CommonCore.PlotCore
       if (_nTraces > 1)
       {
         overlayXHeight = 0.0;
-        this.SetRightOfTrace(GraphEnums.RightOfTrace.Axis, 7, 0, SuperAxis, _rightAxisType, false);
+        this.SetRightOfTrace(RightOfTrace.Axis, 7, 0, SuperAxis, _rightAxisType, false);
       }
       else
       {
         overlayXHeight = 2.0;
-        this.SetRightOfTrace(GraphEnums.RightOfTrace.Blank, 0, 0, null, CursorRegion.CursorInputType.CursorNone, false);
+        this.SetRightOfTrace(RightOfTrace.Blank, 0, 0, null, CursorRegion.CursorInputType.CursorNone, false);
       }
 
       // The plot's settings are pushed to the renderer on every draw, so setting them on the

@@ -192,7 +192,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
                 // Re-assigns the cursor translator before each draw, in case CursorTranslator has
                 // been replaced since construction.
                 _mapPlot.AssignCursorInput(CursorTranslator);
-                _mapPlot.Draw(plotRender: graphics);
+                _mapPlot.Draw(graphics);
             }
         }
         /// <summary>
@@ -232,8 +232,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
         {
             // Passes updateRange false to both the check and the action, so they stay consistent
             // with each other.
-            if (_mapPlot.CanExpandHorizontal(updateRange: false))
-                if (_mapPlot.ExpandHorizontal(updateRange: false))
+            if (_mapPlot.CanExpandHorizontal(cropToDataRange: false))
+                if (_mapPlot.ExpandHorizontal(cropToDataRange: false))
                     return true;
             return false;
         }

@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using TopDownProteomics.MassSpectrometry;
+using TopDownProteomics.Proteomics;
+using TopDownProteomics.Tools;
+using Welveza.MassSpectrometry;
+using Welveza.SpectralProcessing.IsotopicValidation;
+using Welveza.SpectralProcessing.ProteoformValidation;
+using Xunit;
+
+namespace Welveza.SpectralProcessing.Tests
+{
+    public class ValidationTests
+    {
+        private static readonly ICoreInformationProvider Provider = InMemoryCoreInformationProvider.CreateFromEmbedded();
+        private static readonly Mercury7 Generator = new(1e-6);
+
+        /// <summary>
+        /// Centroid spectrum holding the given charged distributions, each scaled so its tallest
+        /// isotope has <paramref name="height"/>; noise 100 over a baseline of 0.
+        /// </summary>
+        private static CentroidSpectrum Theoretical(IEnumerable<IChargedIsotopicDistribution> distributions, double height)
+        {
+            var peaks = distributions
+                .SelectMany(d => d.GetMz().Zip(d.GetIntensity(), (mz, i) => (mz, i: height * i / d.GetIntensity().Max())))
+                .Where(p => p.i >= 1).OrderBy(p => p.mz).ToArray();
+            var noise = new SampledNoise(new[] { 0.0, 5000.0 }, new[] { 100.0, 100.0 }, new[] { 0.0, 0.0 });
+            return new CentroidSpectrum(peaks.Select(p => p.mz).ToArray(), peaks.Select(p => p.i).ToArray(), null, noise);
+        }
+
+        private static IsotopicDistributionQualityValidator Validator() => new(new IsotopicValidationParameters(10, 4, 100));
+
+        [Fact]
+        public void AMatchingDistributionValidatesWithAPerfectFitAndItsChargeStatesAreFound()
+        {
+            IIsotopicDistribution neutral = Generator.GetAveragineDistribution(2000, Provider);
+            var spectrum = Theoretical(new[] { neutral.CreateChargedDistribution(2), neutral.CreateChargedDistribution(3) }, 100_000);
+
+            IIsotopicValidationResult result = Validator().Validate(spectrum.GetFullCentroidData(), neutral.CreateChargedDistribution(2));
+            Assert.True(result.IsFragment);
+            Assert.Equal(1.0, result.FitScore, 3);
+            // Tallest theoretical isotope scaled to 100 000, over a noise of 100.
+            Assert.Equal(100_000 / neutral.CreateChargedDistribution(2).GetIntensity().Max(), result.FitScalar, 0);
+            Assert.Equal(1000, result.SignaltoNoise, 0);
+
+            // The neutral mass fans out over the charges whose whole pattern fits in the spectrum's
+            // m/z range (here limited to 1..4). The spectrum ends below the last (faint) 2+
+            // isotope, so 2+ is not tried until a small peak at 1500 m/z extends the range.
+            Assert.Equal(new[] { 3 }, FoundCharges(spectrum));
+            var extended = new CentroidSpectrum(spectrum.GetMz().Append(1500).ToArray(), spectrum.GetIntensity().Append(50).ToArray(), null, spectrum.SampledNoise);
+            Assert.Equal(new[] { 2, 3 }, FoundCharges(extended));
+
+            IEnumerable<int> FoundCharges(ICentroidSpectrum s) => Validator().Validate(s.GetFullCentroidData(), neutral, 1, 4)
+                .ChargeStateResults.Where(r => r is { IsFragment: true }).Select(r => r.TheoreticalChargedIsotopicDistribution.Charge).Order();
+        }
+
+        [Fact]
+        public void ADistributionAwayFromThePeaksOrOutsideTheSpectrumDoesNotValidate()
+        {
+            IIsotopicDistribution neutral = Generator.GetAveragineDistribution(2000, Provider);
+            var spectrum = Theoretical(new[] { neutral.CreateChargedDistribution(2) }, 100_000).GetFullCentroidData();
+
+            // 4+ falls inside the m/z range but on no peaks.
+            Assert.False(Validator().Validate(spectrum, neutral.CreateChargedDistribution(4))?.IsFragment ?? false);
+            // 1+ lies entirely above the last peak.
+            Assert.Null(Validator().Validate(spectrum, neutral.CreateChargedDistribution(1)));
+            Assert.Throws<InvalidDataException>(() => Validator().Validate(new CentroidSpectrum(Array.Empty<double>(), Array.Empty<double>(), null).GetFullCentroidData(), neutral.CreateChargedDistribution(2)));
+        }
+
+        [Fact]
+        public void ProteoformValidationFindsTheFragmentsPresentAtTheirCharges()
+        {
+            IIonType b = Provider.GetIonType(IonPair.BY, Terminus.N);
+            IIonType y = Provider.GetIonType(IonPair.BY, Terminus.C);
+            var fragmentation = TheoreticalFragmentation.CreateFromSequence("PEPTIDE", [b, y], Provider, minimumFragmentSize: 1, includeInternalFragments: false);
+            var ions = fragmentation.CreateSortedChargedIons(Generator, 1, 2, 0, 2000);
+            // Singly charged b3..b6 and y3..y6 are in the spectrum; no doubly charged ion is.
+            var present = ions.Where(i => i.Charge == 1 && i.Fragment.NamedFragments.Any(f => f.Length >= 3)).ToList();
+            var spectrum = Theoretical(present.Select(i => i.ChargedIsotopicDistribution), 50_000);
+
+            var results = new ProteoformValidator(Validator()).Validate(spectrum, fragmentation, Generator, 1, 2);
+
+            Assert.Equal(present.Select(i => i.Fragment).ToHashSet(), results.Select(r => r.TheoreticalIon).ToHashSet());
+            Assert.All(results, r => Assert.Equal(1, r.IsotopicValidationResults.Single().Charge));
+            Assert.All(results, r => Assert.True(r.IsotopicValidationResults.Single().IsotopicValidationResult.FitScore > 0.9));
+        }
+    }
+}
