@@ -33,7 +33,7 @@ public class FastaAccessionMapper : IAccessionMapper
             string uniprotId = null;
             if (spaceIndex > 0)
             {
-                uniprotId = entry.Description.Substring(0, spaceIndex - 1);
+                uniprotId = entry.Description.Substring(0, spaceIndex);
             }
             // EndIndex is inclusive: a match at 3 of length 5 gives StartIndex 3 and EndIndex 7.
             return new MinimalIsoformInfo(entry.AccessionNumber, entry.Sequence)

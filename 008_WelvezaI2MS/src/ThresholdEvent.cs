@@ -150,6 +150,18 @@ namespace Welveza.I2MS
         FailedNeighborThreshold = 23,
 
         /// <summary>
+        /// An ion was filtered before charge assignment because its time of death was too early.
+        /// </summary>
+        [ThresholdAttribute(Name = "Pre-Charge Assignment Minimum Time Of Death", Description = "An ion was filtered before charge assignment because its time of death was too early.")]
+        PreCA_MinimumTimeOfDeath = 24,
+
+        /// <summary>
+        /// An ion was filtered before charge assignment because its r² value was too low.
+        /// </summary>
+        [ThresholdAttribute(Name = "Pre-Charge Assignment r² Threshold", Description = "An ion was filtered before charge assignment because its r² value was too low.")]
+        PreCA_RSquaredThreshold = 25,
+
+        /// <summary>
         /// An ion was filtered by an unknown threshold. The threshold is likely unknown because the .dmt was created by a newer version of STORIboard.
         /// </summary>
         [ThresholdAttribute(Name = "Unknown Threshold", Description = "An ion was filtered by an unknown threshold. The threshold is likely unknown because the .dmt was created by a newer version of STORIboard.")]
@@ -160,5 +172,23 @@ namespace Welveza.I2MS
         /// </summary>
         [ThresholdAttribute(Name = "Charge Assigned", Description = "An ion was successfully given a charge.")]
         ChargeAssigned = 99,
+
+        /// <summary>
+        /// The count all ions start from (same value as <see cref="IonCreated"/>); it filters nothing.
+        /// </summary>
+        [ThresholdAttribute(Name = "Ion Created", Description = "An ion was created (usually read out of a file).")]
+        EventIgnored = IonCreated,
+
+        /// <summary>
+        /// The count of ions left at the end (same value as <see cref="ChargeAssigned"/>).
+        /// </summary>
+        [ThresholdAttribute(Name = "Charge Assigned", Description = "An ion was successfully given a charge.")]
+        AggregateCount = ChargeAssigned,
+
+        /// <summary>
+        /// A stored threshold whose name is not known (same value as <see cref="Unknown"/>).
+        /// </summary>
+        [ThresholdAttribute(Name = "Unknown Threshold", Description = "An ion was filtered by an unknown threshold. The threshold is likely unknown because the .dmt was created by a newer version of STORIboard.")]
+        EventNotSetForThreshold = Unknown,
     }
 }

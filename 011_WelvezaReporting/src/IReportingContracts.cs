@@ -148,25 +148,6 @@ public interface IHitExtendedInfo
 }
 
 /// <summary>
-/// Maps protein accessions to their current isoform; Initialize must run before any lookup.
-/// </summary>
-public interface IAccessionMapper
-{
-    void Initialize(IEnumerable<string> accessionsToInclude, CancellationToken cancellationToken, IProgress<double> progress);
-    IAccessionMapperIsoformInfo GetUpdatedProteinInformation(string accession, string sequence);
-}
-
-public interface IAccessionMapperIsoformInfo
-{
-    string Accession { get; }
-    string UniprotId { get; }
-    int TaxonId { get; }
-    string IsoformSequence { get; }
-    int StartIndex { get; }
-    int EndIndex { get; }
-}
-
-/// <summary>
 /// Turns search result files into result sets for the FDR, and hits of record back into full hits.
 /// </summary>
 public interface IResultSetGenerator

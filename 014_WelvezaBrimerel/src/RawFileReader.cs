@@ -27,12 +27,12 @@ namespace Welveza.Brimerel
 
         private const double NozzleSkimmerFragmentationEnergyThreshhold = 50;
 
-        public RawFileReader(string filePath, IAverager averagerOverride = null)
+        public RawFileReader(string filePath, IAverager averager = null)
         {
             _filePath = filePath;
             _rawFile = RawFileReaderAdapter.FileFactory(filePath);
             HandleRawFileOpened(filePath);
-            Averager = averagerOverride;
+            Averager = averager;
         }
 
         internal RawFileReader(IRawDataExtended rawDataPlus, IAverager averagerOverride = null)

@@ -6,10 +6,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
     using System.Diagnostics.CodeAnalysis;
 
     /// <summary>
-    /// This derived class of IBufferedLine provides a graphics system with points buffered to draw with GDI+
-    /// <para>
-    /// In this class we guarantee that a path will have at least 3 points or not be drawn - GDI+ on some machines will barf if there are fewer than 3 points in the path.
-    /// </para>
+    /// Buffers the points of a polyline (or of a path to fill) and draws them through an IPlotRender in
+    /// one call per run; each segment is also entered in the trace height record of the Collision.
     /// </summary>
     [SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable", Justification = "StyleCop made me do it!")]
     internal class BufferedLine : IBufferedLine

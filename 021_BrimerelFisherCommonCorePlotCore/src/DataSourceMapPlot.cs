@@ -51,7 +51,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         }
 
         //
-        // Default constructor to allow the use with WinForms
+        // Default constructor, as the map plotter creates it
         //
         public DataSourceMapPlot()
         {
@@ -129,6 +129,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // Band count comes from the bandwidth set on the line above, so the two lines must
             // stay in this order.
             _totalTraces = NumberOfTraces(new DoubleRange(exactMinMass, exactMaxMass));
+            if (data.MassSpecData)
+            {
+                // Mass spec bands start at the low edge of the first band.
+                _firstTraceStart = _lowMass;
+            }
 
             //
             // Allocate the tables needed
@@ -406,25 +411,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// </summary>
         private void ReadAllTraces(MapDataSourceBase data)
         {
-            if (_peaksTable == null)
-            {
-                return;
-            }
             if (data == null)
-            {
-                return;
-            }
-            // These tables exist only after an earlier ResetDataTables. On the first call they are
-            // null, so this method returns before reading.
-            if (_scanTimeArray == null)
-            {
-                return;
-            }
-            if (_scanPassedFilter == null)
-            {
-                return;
-            }
-            if (_scanRead == null)
             {
                 return;
             }
@@ -436,7 +423,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // This rebuilds every table and clears _scanRead, so each call reads all the scans
             // again.
             ResetDataTables(data);
-            if (_scanTimeArray.Length == 0)
+            if (_peaksTable == null || _scanTimeArray == null || _scanPassedFilter == null || _scanRead == null || _scanTimeArray.Length == 0)
             {
                 return;
             }

@@ -2,30 +2,49 @@ using System;
 using System.Linq;
 using Welveza.SpectralProcessing.PeakPicking;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Welveza.SpectralProcessing.Tests
 {
     public class PeakPickingTests
     {
-        private readonly ITestOutputHelper _out;
-        public PeakPickingTests(ITestOutputHelper o) => _out = o;
-
-        // Two minutes of trace every 0.6 s, on a flat background of 10.
+        // Two minutes of trace, one point every 0.01 min.
         private static readonly double[] Times = Enumerable.Range(0, 201).Select(i => i * 0.01).ToArray();
 
-        private static TimeScanIntensityData Chromatogram(params (double Time, double Height, double Sigma)[] peaks)
+        /// <summary>Gaussian peaks 3 points (0.03 min) wide on a flat background of 10.</summary>
+        private static TimeScanIntensityData Chromatogram(params (double Time, double Height)[] peaks)
         {
-            var intensities = Times.Select(t => 10 + peaks.Sum(p => p.Height * Math.Exp(-(t - p.Time) * (t - p.Time) / (2 * p.Sigma * p.Sigma)))).ToArray();
+            var intensities = Times.Select(t => 10 + peaks.Sum(p => p.Height * Math.Exp(-(t - p.Time) * (t - p.Time) / (2 * 0.03 * 0.03)))).ToArray();
             return new TimeScanIntensityData(Times, Enumerable.Range(1, Times.Length).ToArray(), intensities, ChromatogramTraceType.TIC);
         }
 
         [Fact]
-        public void Scratch()
+        public void PicksEachChromatogramPeakTallestFirstWithItsHeightAndArea()
         {
-            var peaks = new PwizPeakFinder(null, SavitzkyGolayFilter.Create(3, 2)).GetPeaks(Chromatogram((0.6, 1000, 0.03), (1.4, 400, 0.03)));
-            foreach (var p in peaks)
-                _out.WriteLine($"{p.RetentionTimeStart} {p.RetentionTimeEnd} {p.Area} {p.Height} {p.SignalToNoise}");
+            var peaks = new PwizPeakFinder(null, SavitzkyGolayFilter.Create(3, 2)).GetPeaks(Chromatogram((0.5, 1000), (1.5, 400)));
+
+            Assert.Equal(2, peaks.Count);
+            Assert.InRange(0.5, peaks[0].RetentionTimeStart, peaks[0].RetentionTimeEnd);
+            Assert.InRange(1.5, peaks[1].RetentionTimeStart, peaks[1].RetentionTimeEnd);
+            Assert.True(peaks[0].RetentionTimeEnd < peaks[1].RetentionTimeStart);
+            // The 7-point quadratic Savitzky-Golay weights (-2,3,6,7,6,3,-2)/21 on a Gaussian of
+            // sigma 3 points leave 0.9871 of its apex above the background.
+            Assert.Equal(0.9871 * 1000, peaks[0].Height, 1.0);
+            Assert.Equal(0.9871 * 400, peaks[1].Height, 1.0);
+            // Area over the background, in intensity times points: height * sigma * sqrt(2 pi).
+            Assert.Equal(1000 * 3 * Math.Sqrt(2 * Math.PI), peaks[0].Area, 1000 * 3 * Math.Sqrt(2 * Math.PI) * 0.01);
+            Assert.Equal(400 * 3 * Math.Sqrt(2 * Math.PI), peaks[1].Area, 400 * 3 * Math.Sqrt(2 * Math.PI) * 0.01);
+        }
+
+        [Fact]
+        public void PeakCountFollowsTheLimitAndAnEmptyTraceHasNone()
+        {
+            var parameters = new PeakPickingParameters();
+            parameters.SetParameter(PeakPickingParameters.MaxNumberOfPeaks, 1);
+            var tallest = new PwizPeakFinder(parameters).GetPeaks(Chromatogram((0.5, 1000), (1.5, 400)));
+            Assert.InRange(0.5, tallest.Single().RetentionTimeStart, tallest.Single().RetentionTimeEnd);
+
+            var empty = new TimeScanIntensityData(Array.Empty<double>(), Array.Empty<int>(), Array.Empty<double>(), ChromatogramTraceType.TIC);
+            Assert.Empty(new PwizPeakFinder().GetPeaks(empty));
         }
     }
 }

@@ -1,4 +1,3 @@
-using Welveza.SpectralViewing.Annotations;
 using Welveza.SpectralViewing.DataSelection;
 using Welveza.SpectralViewing.ViewModels;
 using System.Collections;

@@ -26,7 +26,6 @@ using SciChart.Core.Framework;
 using SciChart.Data.Model;
 using Welveza.SpectralViewing;
 using Welveza.Tools;
-using Welveza.Interfaces;
 using Welveza.IO.Mzml;
 using Welveza.MassSpectrometry;
 using Welveza.SpectralViewing.Controls;

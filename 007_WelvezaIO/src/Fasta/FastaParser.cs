@@ -15,7 +15,7 @@ public class FastaParser : IProteinEntryFileParser<FastaSequenceEntry>
     }
     
     /// <summary>
-    /// Only the entry count is real; organisms and lengths are left empty or zero.
+    /// Only the entry count is real; modifications, SNP and disulfide counts are left empty or zero.
     /// </summary>
     public IProteinDatabaseSummary GetSummary(string path, CancellationToken token = default) 
     {
@@ -53,9 +53,9 @@ public class FastaParser : IProteinEntryFileParser<FastaSequenceEntry>
 
         return new ProteinDatabaseSummary(
             totalEntries: count,
-            organisms: new List<string>(),
-            minLength: 0,
-            maxLength: 0);
+            modifications: new List<string>(),
+            snpCount: 0,
+            disulfideBondCount: 0);
     }
     
     public int GetEntryCount(string path, CancellationToken token = default)

@@ -433,7 +433,7 @@ namespace Welveza.IO.Mzml
         }
 
         private async Task<ITimeScanIntensityData> CalculateChromatogram(ChromatogramTraceType traceType,
-            IScanFilterRules? scanFilter = null, Range<double>? mzRange = null, CancellationToken token = default)
+            IScanFilterRules? filterRules = null, Range<double>? mzRange = null, CancellationToken token = default)
         {
             var scanLimits = new Range<int>(FirstScanNumber, LastScanNumber);
             var scans = new List<int>(LastScanNumber);
@@ -442,7 +442,7 @@ namespace Welveza.IO.Mzml
             var dataTypes = traceType == ChromatogramTraceType.SelectedMzRange
                 ? new DataArrayType[] { DataArrayType.MzArray, DataArrayType.IntensityArray }
                 : new DataArrayType[] { DataArrayType.IntensityArray };
-            await foreach (var spectrum in GetFilteredMzmlSpectrumElements(scanLimits, dataTypes, scanFilter, token))
+            await foreach (var spectrum in GetFilteredMzmlSpectrumElements(scanLimits, dataTypes, filterRules, token))
             {
                 scans.Add(spectrum.ScanNumber);
                 times.Add((double)(spectrum.RetentionTime ?? throw new TopDownException("Retention time is required for chromatograms.")));

@@ -19,7 +19,7 @@ namespace Welveza.IO.Mzml
         }
     }
 
-    public record MzmlCvParameter(string Accession, string Name, string Value, string CvRef) : MzmlParameter(Name, Value)
+    public record MzmlCvParameter(string Accession, string Name, string Value = "", string CvRef = "MS") : MzmlParameter(Name, Value)
     {
         public override void Write(MzmlWriter writer)
         {

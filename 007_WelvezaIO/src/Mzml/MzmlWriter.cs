@@ -410,8 +410,8 @@ namespace Welveza.IO.Mzml
         public void WriteCvParam(MzmlCvParameter cvParam)
         {
             WriteStartElement("cvParam");
-            // cvRef takes the accession as it stands, and null fields become empty strings.
-            WriteAttributeString("cvRef", cvParam.Accession ?? "");
+            // Null fields become empty strings.
+            WriteAttributeString("cvRef", cvParam.CvRef ?? "");
             WriteAttributeString("accession", cvParam.Accession ?? "");
             WriteAttributeString("name", cvParam.Name ?? "");
             WriteAttributeString("value", cvParam.Value ?? "");

@@ -1314,6 +1314,48 @@ namespace Welveza.IO.Raw
             return await GetAverageProfileScanData(scanRange, filter, cancellationToken);
         }
 
+        /// <summary>
+        /// A single scan is returned as it is; otherwise the centroid spectra of the scans in the
+        /// range that pass the filter are averaged.
+        /// </summary>
+        public async Task<ICentroidSpectrum> AverageCentroid(Range<int> scanRange, IScanFilterRules filter, CancellationToken cancellationToken = default, IProgress<double>? progress = null)
+        {
+            if (scanRange.Minimum == scanRange.Maximum)
+            {
+                return await GetCentroidScanData(scanRange.Minimum, cancellationToken);
+            }
+
+            var spectra = new List<ICentroidSpectrum>();
+            for (int scanNumber = scanRange.Minimum; scanNumber <= scanRange.Maximum; scanNumber++)
+            {
+                if (filter.PassesFilter(this._scanIndices[scanNumber - 1].CreateScanInfo(scanNumber, cancellationToken)))
+                {
+                    spectra.Add(await GetCentroidScanData(scanNumber, cancellationToken));
+                }
+            }
+
+            if (spectra.Count == 0)
+            {
+                throw new TopDownException("Average Spectrum could not be created");
+            }
+
+            return new NonLinedUpDataAverager().Average(spectra, cancellationToken);
+        }
+
+        /// <summary>
+        /// The isolation width of the scan's first precursor.
+        /// </summary>
+        public Task<double> GetIsolationWindowWidth(int scanNumber)
+        {
+            var precursors = this._scanIndices[scanNumber - 1].Precursors;
+            if (precursors == null || precursors.Count == 0)
+            {
+                throw new TopDownException("Cannot find isolation window because there are no precursor ions.");
+            }
+
+            return Task.FromResult(precursors[0].IsolationWidth);
+        }
+
         // This function is supposed to ready from the ScanEvent. But I need
         // the scan info. The scan info contains the time. Also the stream
         // doesn't contain the scaninfo, so I'll have to do that before processing.
@@ -1346,7 +1388,7 @@ namespace Welveza.IO.Raw
 
             await foreach ((BinaryReader reader, ScanIndexEvent rawScanIndex) in this.GetReaderAndScanEventForMultipleScanPacket(scanRange, cancellationToken))
             {
-                var scanInfo = rawScanIndex.CreateScanInfo(scanNumber, cancellationToken);
+                var scanInfo = rawScanIndex.CreateScanInfo(scanNumber++, cancellationToken);
                 if (!filter.PassesFilter(scanInfo))
                 {
                     continue;
@@ -2146,6 +2188,12 @@ namespace Welveza.IO.Raw
 
         public class GenericHeaderPair<T> : IGenericHeaderPair where T : IComparable<T>
         {
+            public GenericHeaderPair(GenericHeaderEntry headerEntry, T value)
+            {
+                HeaderEntry = headerEntry;
+                Value = value;
+            }
+
             public T Value { get; private set; }
             public GenericHeaderEntry HeaderEntry { get; }
             Object IGenericHeaderPair.Value => this.Value;

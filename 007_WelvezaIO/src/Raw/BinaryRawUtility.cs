@@ -40,7 +40,7 @@ internal static class BinaryRawUtility {
     /// <summary>
     /// Skips count values of T, so Skip&lt;double&gt;(3) moves forward 24 bytes.
     /// </summary>
-    public static void Skip<T>(this BinaryReader reader, int count) where T : unmanaged {
+    public static void Skip<T>(this BinaryReader reader, int count = 1) where T : unmanaged {
         reader.BaseStream.Seek((count * Unsafe.SizeOf<T>()), SeekOrigin.Current);
     }
 

@@ -1,6 +1,3 @@
-using Welveza.Core.Extended;
-using Welveza.Interfaces.Extended;
-using Welveza.I2MS.Interfaces;
 using System.Collections.Concurrent;
 
 namespace Welveza.I2MS.ChargeAssignment;

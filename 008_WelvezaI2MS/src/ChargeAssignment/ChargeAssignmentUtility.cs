@@ -1,4 +1,3 @@
-using Welveza.Interfaces.Extended;
 using Welveza.Tools;
 
 namespace Welveza.I2MS.ChargeAssignment;

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using Welveza.I2MS.ChargeFinder;
 using Welveza.I2MS.Kernel;
-using Welveza.Interfaces.Extended;
 
 namespace Welveza.I2MS.ChargeAssignment;
 

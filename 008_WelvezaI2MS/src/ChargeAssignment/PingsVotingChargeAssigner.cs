@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Welveza.Tools;
 using MathNet.Numerics.Distributions;
-using Welveza.Tools.Extensions;
 using MathNet.Numerics.Statistics;
 
 

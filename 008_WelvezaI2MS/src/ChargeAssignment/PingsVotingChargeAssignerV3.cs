@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using MathNet.Numerics;
 using MathNet.Numerics.Distributions;
 using Welveza.I2MS.ChargeFinder;
-using Welveza.Interfaces;
 using Welveza.Tools;
 
 namespace Welveza.I2MS.ChargeAssignment;

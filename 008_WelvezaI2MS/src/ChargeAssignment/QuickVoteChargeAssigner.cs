@@ -8,7 +8,7 @@ using MathNet.Numerics.Statistics;
 using Welveza.I2MS.ChargeFinder;
 using Welveza.Tools;
 using TopDownProteomics;
-using PingsVotingChargeAssigner;
+using static Welveza.I2MS.ChargeAssignment.PingsVotingChargeAssigner;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;

@@ -1,10 +1,7 @@
 using System.Collections.Concurrent;
-using Welveza.Database;
 using Welveza.I2MS.ChargeFinder;
 using Welveza.I2MS.Kernel;
 using Welveza.KernelDensityEstimation.Kernels;
-using Welveza.I2MS.StoriDataFilter;
-using Welveza.I2MS.StoriWindowFilter;
 using Welveza.Tools;
 
 namespace Welveza.I2MS.ChargeAssignment;

@@ -7,9 +7,6 @@ using Welveza.I2MS.ChargeAssignment;
 using Welveza.I2MS.Database.I2MS;
 using Welveza.I2MS.Kernel;
 using Welveza.I2MS.SpectrumCreation;
-using Welveza.Interfaces.Extended;
-using Welveza.Interfaces.Math;
-using Welveza.Interfaces.Utility;
 using Welveza.KernelDensityEstimation.Binner;
 using Welveza.MassSpectrometry;
 using Welveza.SpectralProcessing;
@@ -251,7 +248,7 @@ public class DmtDataFileReader : IInstrumentDataFileReaderExtended
         {
             // The resolution is fixed at 140000 at m/z 200 and scaled by the weight; the
             // bandwidth, and so the peak width, follows from it.
-            return new ResolutionBandwidthCalculator(resolutionAt200: 140000, 200, resolutionWeight);
+            return new ResolutionBandwidthCalculator(referenceRes: 140000, 200, resolutionWeight);
         }
 
         public static IProfileSpectrum CreateSpectrum(ParallelOptions po,
@@ -271,7 +268,7 @@ public class DmtDataFileReader : IInstrumentDataFileReaderExtended
 
             var minMass = ions.Min(m => m.Mz);
             var maxMass = ions.Max(m => m.Mz);
-            var noiseCalculator = new NoiseCalculators.ConstIonCountNoiseCalculator(1d, minMass, maxMass, numPoints: 100,
+            var noiseCalculator = new NoiseCalculators.ConstIonCountNoiseCalculator(1d, minMass, maxMass, numSamples: 100,
                 bandwidthCalculator, ip);
 
             var binFunc = new BinnerFactory((minMass, maxMass, cutOffSigma) =>

@@ -1,6 +1,4 @@
 using System.Runtime.CompilerServices;
-using Welveza.Interfaces.Fingerprint;
-using Welveza.Interfaces.Math;
 using Welveza.MassSpectrometry;
 
 namespace Welveza.I2MS.IO;

@@ -1,4 +1,4 @@
-using FlatBuffers;
+using Google.FlatBuffers;
 using MathNet.Numerics.IntegralTransforms;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -8,7 +8,6 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using thermofisher.schema.stori;
-using Welveza.Interfaces;
 using Welveza.SpectralProcessing;
 using Welveza.Brimerel;
 using Welveza.I2MS.Transients;

@@ -86,13 +86,13 @@ namespace Welveza.I2MS.IgMS
         private async Task<double[]> getGausianFittedArray(string mzmlFile)
         {
             Centroider centroider = new Centroider();
-            Averager averager = new Averager(windowSize: 1);
+            Averager averager = new Averager(trimmingSize: 1);
             var mzmlFileReader = await MzmlFileReader.Create(
                 mzmlFile,
                 centroider,
                 averager,
-                preload: true,
-                filter: false
+                calculateIndices: true,
+                forceSequentialIndicesFromOne: false
             );
             var scanData = await mzmlFileReader.GetCentroidScanData(scanNumber: 1);
             var masses = scanData.GetMz();

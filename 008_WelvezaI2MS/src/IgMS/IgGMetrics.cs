@@ -1,7 +1,5 @@
-using Welveza.Database.Database;
 using Welveza.I2MS.ChargeAssignment;
 using Welveza.I2MS.Database.I2MS;
-using Welveza.I2MS.Database.Queries;
 using Welveza.I2MS.Kernel;
 using Welveza.I2MS.SpectrumCreation;
 using Welveza.KernelDensityEstimation.Binner;
@@ -92,7 +90,7 @@ public class IgGMetrics
             // for the simple result below.
             docResult = clonality.Calculate(
                spectrum, cspec, lcPeaks.Item1, lcPeaks.Item2, 16, 39, new Mercury7(1e-26, 1.007276466), coreInformationProvider,
-               filter: fx2
+               NoiseRemovalFunction: fx2
             );
         }
         catch { }
@@ -100,7 +98,7 @@ public class IgGMetrics
         try
         {
 
-            acResult = clonality.CalculateSimple(spectrum, cspec, lcPeaks.Item1, lcPeaks.Item2, filter: fx2);
+            acResult = clonality.CalculateSimple(spectrum, cspec, lcPeaks.Item1, lcPeaks.Item2, NoiseRemovalFunction: fx2);
         }
         catch { }
 
@@ -256,13 +254,13 @@ public class IgGMetrics
 
         double? acResult = null;
         // This call sits outside any try block, so an exception here ends the whole method.
-        acResult = clonality.CalculateSimple(spectrum, cspec, lcPeaks.Item1, lcPeaks.Item2, filter: fx2);
+        acResult = clonality.CalculateSimple(spectrum, cspec, lcPeaks.Item1, lcPeaks.Item2, NoiseRemovalFunction: fx2);
 
 
         DOCResult? docResult = null;
         try
         {
-            docResult = clonality.Calculate(spectrum, cspec, lcPeaks.Item1, lcPeaks.Item2, 16, 39, new Mercury7(1e-26, 1.007276466), coreInformationProvider, filter: fx2);
+            docResult = clonality.Calculate(spectrum, cspec, lcPeaks.Item1, lcPeaks.Item2, 16, 39, new Mercury7(1e-26, 1.007276466), coreInformationProvider, NoiseRemovalFunction: fx2);
         }
         catch
         {

@@ -101,13 +101,13 @@ public class ConstIonCountNoiseCalculator : INoiseCalculator
 
             (int minCharge, int maxCharge) = FindChargeRange(mass, _minMz, _maxMz);
 
-            double mzFromMaxCharge = mass.ConvertMassToMz(maxCharge);
-            double mzFromMinCharge = mass.ConvertMassToMz(minCharge);
+            double mzFromMaxCharge = ProteomicsUtility.ConvertMassToMz(mass, maxCharge);
+            double mzFromMinCharge = ProteomicsUtility.ConvertMassToMz(mass, minCharge);
 
             // Converting mass to m/z and back returns the same mass, so each kernel is centred on
             // the sampled mass and they differ only in bandwidth.
-            NormalKernel maxChargeKernel = new(mzFromMaxCharge.ConvertMzToMass(maxCharge), _bandwidthCalculator.GetBandwidth(mzFromMaxCharge, maxCharge));
-            NormalKernel minChargeKernel = new(mzFromMinCharge.ConvertMzToMass(minCharge), _bandwidthCalculator.GetBandwidth(mzFromMinCharge, minCharge));
+            NormalKernel maxChargeKernel = new(ProteomicsUtility.ConvertMzToMass(mzFromMaxCharge, maxCharge), _bandwidthCalculator.GetBandwidth(mzFromMaxCharge, maxCharge));
+            NormalKernel minChargeKernel = new(ProteomicsUtility.ConvertMzToMass(mzFromMinCharge, minCharge), _bandwidthCalculator.GetBandwidth(mzFromMinCharge, minCharge));
 
             var maxKernelDensity = maxChargeKernel.Density(mass, 1.0);
             var minKernelDensity = minChargeKernel.Density(mass, 1.0);

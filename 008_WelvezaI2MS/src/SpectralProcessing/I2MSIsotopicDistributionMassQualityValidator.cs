@@ -3,7 +3,6 @@ using MathNet.Numerics.LinearAlgebra.Double;
 using MathNet.Numerics.Optimization;
 using MathNet.Numerics.Statistics;
 using Welveza.MassSpectrometry;
-using Welveza.MassSpectrometry.SpectralProcessing;
 using Welveza.Tools;
 using System;
 using System.Collections.Generic;

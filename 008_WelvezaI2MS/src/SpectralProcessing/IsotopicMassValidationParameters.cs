@@ -1,4 +1,3 @@
-using Welveza.MassSpectrometry.SpectralProcessing;
 
 namespace Welveza.I2MS.SpectralProcessing;
 /// <summary>

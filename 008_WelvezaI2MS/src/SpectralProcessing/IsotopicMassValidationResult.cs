@@ -1,4 +1,3 @@
-using Welveza.MassSpectrometry.SpectralProcessing;
 using TopDownProteomics.MassSpectrometry;
 
 namespace Welveza.I2MS.SpectralProcessing;

@@ -163,7 +163,7 @@ public class DistributedSupportChargeAssigner : IChargeAssigner
                 // order decides between two charges that both fall inside.
                 foreach (KeyValuePair<int, double> pair in guess.ChargeToScore)
                 {
-                    double mass = guess.Mz.ConvertMzToMass(pair.Key);
+                    double mass = ProteomicsUtility.ConvertMzToMass(guess.Mz, pair.Key);
                     if (mass >= startMz && mass <= endMz)
                     {
                         CollapsedGuessedChargeAssignedIon tmp = new(guess, pair);
@@ -357,7 +357,7 @@ public class DistributedSupportChargeAssigner : IChargeAssigner
         /// Mass follows Charge, which is mutable, so it changes whenever the chosen charge is
         /// reassigned.
         /// </summary>
-        public double Mass => _ion.Mz.ConvertMzToMass(Charge);
+        public double Mass => ProteomicsUtility.ConvertMzToMass(_ion.Mz, Charge);
 
         public int Charge { get; set; }
 

@@ -1,5 +1,3 @@
-using Welveza.Interfaces;
-using Welveza.Interfaces.Extended;
 using Welveza.SpectralProcessing;
 using System.Collections.Concurrent;
 using System.IO.Compression;

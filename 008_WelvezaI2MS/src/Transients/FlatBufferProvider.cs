@@ -3,7 +3,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
 using Welveza.I2MS.IO;
-using Welveza.Interfaces;
 using Welveza.MassSpectrometry;
 using Welveza.SpectralProcessing;
 using Welveza.Brimerel;
@@ -445,7 +444,7 @@ public static class FlatBufferProvider
         private static async Task<byte[]?> ConvertDataToStoriBytesAux(RawFileReader rawFileReader, int scanNumber)
         {
             var transientFile = await RawTransientConverter.OpenEmbeddedTransient(rawFileReader, scanNumber,
-                pointsToSkip: pointsToSkip);
+                pad: true, numberPointsToIgnore: pointsToSkip);
 
             // The constant 14 is passed through unchanged to the converter.
             return RawTransientConverter.ConvertDataToStoriBytes(transientFile, 14);
@@ -480,7 +479,7 @@ public static class FlatBufferProvider
 
         public double C { get; init; } = c;
 
-        public IList<(double mz, float relativeIntensity)>? CentroidPeaks { get; init; } = centroidPeaks;
+        public IList<(double Mz, float Intensity)>? CentroidPeaks { get; init; } = centroidPeaks;
 
         public InjectionModeType InjectionMode { get; init; } = injectionMode;
     }

@@ -11,7 +11,7 @@ namespace Welveza.I2MS.Transients
     {
         internal double[] gaussian_kernel1d;
         
-        public void BuildKernel(double sigma)
+        public void BuildKernel(double sigma = 2.5)
         {
             // The kernel radius is four sigma, rounded to nearest. For example, sigma 2.5 gives
             // 10.5, truncated to 10, so the kernel has 21 taps.

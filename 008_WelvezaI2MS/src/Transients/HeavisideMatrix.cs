@@ -2,7 +2,6 @@ using System;
 using System.Numerics;
 using System.Runtime.Intrinsics;
 using MathNet.Numerics;
-using Welveza.SpectralProcessing.Util;
 using Welveza.Tools;
 using TopDownProteomics.Extensions;
 

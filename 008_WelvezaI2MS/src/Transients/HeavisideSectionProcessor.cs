@@ -1,15 +1,10 @@
 using System.Numerics;
-using Welveza.I2MS.Transients.Component;
-using Lanmevan.Core.Threshold;
 using Google.FlatBuffers;
 using MathNet.Numerics.Statistics;
-using Welveza.Core.Tools;
 using Welveza.Tools;
 using Welveza.I2MS.Transients.Segmentation;
 using static Welveza.Tools.VectorUtility;
-using Welveza.MassSpectrometry.Transients;
-using IVectorProcessing = Welveza.SpectralProcessing.Component.IVectorProcessing;
-using Range = Welveza.MassSpectrometry.Transients.Range;
+using Range = Welveza.Range;
 
 namespace Welveza.I2MS.Transients;
 
@@ -94,7 +89,7 @@ public partial class HeavisideSectionProcessor
                 mzMax = Math.Max(tmzValue, mzMax);
                 
                 var subsection = new FTSection(peak.FTSection.Section, current_transition.FrequencyIndex);
-                var current_stori_range = new Welveza.MassSpectrometry.Transients.Range<int>(current_transition.StartStoriIndex, current_transition.EndStoriIndex + 1); // last includes one frame after edge
+                var current_stori_range = new Welveza.Range<int>(current_transition.StartStoriIndex, current_transition.EndStoriIndex + 1); // last includes one frame after edge
 
                 var subset_stori = 
                     stori_by_correlate(subsection, current_stori_range);
@@ -1020,7 +1015,7 @@ public partial class HeavisideSectionProcessor
     }
 
 
-    private Complex[] stori_by_correlate(FTSection fTSection, Welveza.MassSpectrometry.Transients.Range<int>? tsubrange = null)
+    private Complex[] stori_by_correlate(FTSection fTSection, Welveza.Range<int>? tsubrange = null)
     {
         var width = HeavisideMatrix.FrequencyHalfWidth;
 
@@ -1034,7 +1029,7 @@ public partial class HeavisideSectionProcessor
     /// giving one complex value per STORI frame. With tsubrange only rows in [Minimum, Maximum) are
     /// filled and the rest stay zero.
     /// </summary>
-    private Complex[] hsft_correlate(HeavisideMatrix matrix, Complex[] ffid, double omega, int width = 40, double f_tol = 0.001, Welveza.MassSpectrometry.Transients.Range<int>? tsubrange = null)
+    private Complex[] hsft_correlate(HeavisideMatrix matrix, Complex[] ffid, double omega, int width = 40, double f_tol = 0.001, Welveza.Range<int>? tsubrange = null)
     {
         int tminorigin = tsubrange is not null ? tsubrange.Value.Minimum : 0;
         
@@ -1047,7 +1042,7 @@ public partial class HeavisideSectionProcessor
 
             // Unpacks the complex window into the vector layout the dot product expects; NaN is
             // passed as the fill value for unused lanes.
-            var convert = ConvertToVectorPairs(orgFFT, float.NaN, 0).AsSpan();
+            var convert = VectorUtility.ConvertToVectorPairs(orgFFT, float.NaN, 0).AsSpan();
 
             var target = new Complex[vtdata.Length];
             
@@ -1203,10 +1198,10 @@ public partial class HeavisideSectionProcessor
 
         var convole = new Complex[convolveDim];
 
-        var realLarger = ConvertToVectorPairs(larger, 0f, 0).AsSpan();
-        var imagLarger = ConvertToVectorPairs(larger, 0f, 1).AsSpan();
+        var realLarger = VectorUtility.ConvertToVectorPairs(larger, 0f, 0).AsSpan();
+        var imagLarger = VectorUtility.ConvertToVectorPairs(larger, 0f, 1).AsSpan();
         
-        var smallerV = ConvertToVectorPairs(smaller, 0f, 0);
+        var smallerV = VectorUtility.ConvertToVectorPairs(smaller, 0f, 0);
         
         var compute = realLarger;
         

@@ -479,7 +479,7 @@ namespace Welveza.I2MS.Transients
                     if (dens < cutoff) break;
                     // Values are added in parallel, so accumulation into shared bins must be
                     // atomic.
-                    Utility.AtomicDoubleAdd(ref intensities[index--], dens);
+                    Welveza.Tools.Utility.AtomicDoubleAdd(ref intensities[index--], dens);
                 }
 
                 index = startPos + 1;
@@ -487,7 +487,7 @@ namespace Welveza.I2MS.Transients
                 {
                     var dens = n.Density(mzs[index]);
                     if (dens < cutoff) break;
-                    Utility.AtomicDoubleAdd(ref intensities[index++], dens);
+                    Welveza.Tools.Utility.AtomicDoubleAdd(ref intensities[index++], dens);
                 }
             });
 

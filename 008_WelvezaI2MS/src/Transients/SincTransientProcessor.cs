@@ -1,8 +1,5 @@
-using MassSpectrometry;
 using MathNet.Numerics;
 using MathNet.Numerics.LinearRegression;
-using Welveza.Database;
-using Welveza.IO.Data;
 using Welveza.MassSpectrometry;
 using Welveza.Tools;
 using System.ComponentModel;

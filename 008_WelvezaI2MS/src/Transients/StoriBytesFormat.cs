@@ -14,5 +14,15 @@ namespace Welveza.I2MS.Transients
         /// The bytes are embedded in a raw file.
         /// </summary>
         EmbeddedRaw = 1,
+
+        /// <summary>
+        /// Another name for <see cref="FlatBuffer"/>.
+        /// </summary>
+        Flatbuffers = FlatBuffer,
+
+        /// <summary>
+        /// Another name for <see cref="EmbeddedRaw"/>.
+        /// </summary>
+        StoriRaw = EmbeddedRaw,
     }
 }

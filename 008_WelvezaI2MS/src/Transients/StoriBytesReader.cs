@@ -84,7 +84,7 @@ namespace Welveza.I2MS.Transients
 
         public TransientInfo Read(IStoriBytesInfo info, bool needHeights = true, bool needNoise = true)
         {
-            if (info.Format == StoriBytesFormat.StoriFileBytes)
+            if (info.Format == StoriBytesFormat.FlatBuffer)
                 return ReadFlatBuffer(info.GetBytes(), needHeights, needNoise);
             else if (info.Format == StoriBytesFormat.EmbeddedRaw)
                 return ProcessEmbeddedRaw(info.GetBytes(), info.GetRawAdditionalData(), _tolerance, true, true);
@@ -93,7 +93,7 @@ namespace Welveza.I2MS.Transients
 
         private TransientInfo ReadFlatBuffer(byte[] bytes, bool needHeights = true, bool needNoise = true)
         {
-            var st = Stori.GetRootAsStori(new FlatBuffers.ByteBuffer(bytes));
+            var st = Stori.GetRootAsStori(new Google.FlatBuffers.ByteBuffer(bytes));
             var frequencies = st.GetFrequenciesKHzArray();
             var spectrum = st.GetSpectrumArray();
             var offsets = st.GetOffsetArray();
@@ -255,7 +255,7 @@ namespace Welveza.I2MS.Transients
 
         public TransientSummary ReadSummary(IStoriBytesInfo info)
         {
-            if (info.Format == StoriBytesFormat.StoriFileBytes)
+            if (info.Format == StoriBytesFormat.FlatBuffer)
                 return ReadFlatBufferSummary(info.GetBytes());
             else if (info.Format == StoriBytesFormat.EmbeddedRaw)
                 return ReadEmbeddedSummary(info.GetBytes(), info.GetRawAdditionalData(), _tolerance);
@@ -264,7 +264,7 @@ namespace Welveza.I2MS.Transients
 
         private TransientSummary ReadFlatBufferSummary(byte[] bytes)
         {
-            var st = Stori.GetRootAsStori(new FlatBuffers.ByteBuffer(bytes));
+            var st = Stori.GetRootAsStori(new Google.FlatBuffers.ByteBuffer(bytes));
 
             var frequencies = st.GetFrequenciesKHzArray();
             if (frequencies.Length == 0)

@@ -1,10 +1,6 @@
-using Welveza.Database;
-using Welveza.I2MS.Tools;
 using System.Collections.Concurrent;
 using Welveza.Tools;
-using Welveza.Core;
 using Welveza.I2MS.Database.I2MS;
-using Welveza.I2MS.Data;
 
 namespace Welveza.I2MS.Transients;
 

@@ -1,6 +1,5 @@
 using SQLite;
 using TopDownProteomics.Chemistry;
-using Welveza.Interfaces;
 
 namespace Welveza.Dto;
 

@@ -462,7 +462,7 @@ from AppliedSequenceFeature f;";
         public int HitId { get; set; }
     }
 
-    internal class MinimalHit : IResultChemicalProteoform
+    internal class MinimalHit : IResultChemicalProteoform, IBiologicalProteoform, IProteinIsoformSummary, IProteinEntrySummary
     {
         public MinimalHit(string searchName, string dataFileName)
         {

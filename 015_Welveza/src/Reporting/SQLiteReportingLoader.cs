@@ -7,7 +7,6 @@ using Welveza.SpectralProcessing;
 using Welveza.MassSpectrometry;
 using Welveza.IO;
 using System.IO;
-using Welveza.InstrumentTools;
 
 namespace Welveza.Reporting
 {

@@ -179,7 +179,7 @@ public class SQLiteI2msLoader : IDisposable
 	public virtual void LoadThresholdAggregates(ThresholdAggregator agg)
 	{
 		ArgumentNullException.ThrowIfNull(agg, "agg");
-		foreach (ThresholdEvent value in Enum.GetValues<ThresholdEvent>())
+		foreach (ThresholdEvent value in Enum.GetValues<ThresholdEvent>().Distinct())
 		{
 			_conn.Insert(ThresholdAggregateDto.Create(value, ThresholdAttribute.GetName(value), ThresholdAttribute.GetDescription(value), ThresholdAttribute.GetParameter(value), agg.GetCount(value), agg.GetIsChargeAssignment(value)));
 		}

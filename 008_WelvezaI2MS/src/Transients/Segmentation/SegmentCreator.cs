@@ -49,7 +49,7 @@ namespace Welveza.I2MS.Transients.Segmentation
 		public float MinimalDecayDuration { get; }
 		public bool RemovePossibleTransitions { get; }
 
-		public StoriPeak CreateStoriSegments(FTPeak peak, StoriPlot storiPlot, double noise_attenuation = 0.5)
+		public virtual StoriPeak CreateStoriSegments(FTPeak peak, StoriPlot storiPlot, double noise_attenuation = 0.5)
 		{
 			if(storiPlot==null)
 				throw new ArgumentNullException(nameof(storiPlot));
@@ -474,7 +474,7 @@ namespace Welveza.I2MS.Transients.Segmentation
 			return false;
 		}
 
-		private List<LinearSegment> piecewise_regression(float[] y, int[] discons, float ft_apex, float noise_level)
+		protected List<LinearSegment> piecewise_regression(float[] y, int[] discons, float ft_apex, float noise_level)
 		{
 			// Prepare discontinuities
 			var brk_points = new int[discons.Length + 2];

@@ -4,7 +4,6 @@ using Welveza.Biochemistry;
 using Welveza.Dto;
 using Welveza.Messaging;
 using Welveza.Proteomics;
-using Welveza.Proteomics.ProForma.Validation;
 using Welveza.Scoring.Lambda;
 using Welveza.SpectralProcessing;
 using Welveza.Tools;
@@ -135,7 +134,7 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
             if (crsByEntryId != null && crsByEntryId.ContainsKey(entryCandidateDto.Id))
             {
                 List<ProteinDatabaseCrossReferenceDto> crss = crsByEntryId[entryCandidateDto.Id];
-                entryCandidateDto.CrossReferences = new();
+                entryCandidateDto.CrossReferences = new List<IProteinDatabaseCrossReference>();
 
                 for (int i = 0; i < crss.Count; i++)
                 {
@@ -183,15 +182,15 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
                     {
                         isoformFeatures.Add(ProteinFeature.CreateCustomModificationChemicalFormula(
                             feature.StartIndex, feature.EndIndex, feature.ReplacementSequence,
-                            _infoProvider, description: null,
-                            isAlwaysPresent: feature.IsAlwaysPresent, metadata: feature.Description));
+                            _infoProvider,
+                            isAlwaysPresent: feature.IsAlwaysPresent, name: feature.Description));
                     }
 
                     else if (feature.Type == ProteinFeatureType.SubstitutionWithMonoisotopicMass)
                     {
                         isoformFeatures.Add(ProteinFeature.CreateCustomModificationMass(feature.StartIndex,
                             feature.EndIndex, feature.ReplacementSequence, isAlwaysPresent: feature.IsAlwaysPresent,
-                            metadata: feature.Description));
+                            name: feature.Description));
                     }
                     else
                     {
@@ -561,7 +560,7 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
         public string IsoformSequence { get; set; }
     }
 
-    private class CandidateProteoform : ICandidateProteoform, IResultChemicalProteoform
+    private class CandidateProteoform : ICandidateProteoform, IResultChemicalProteoform, IBiologicalProteoform, IProteinIsoformSummary, IProteinEntrySummary
     {
         public CandidateProteoform(IResidue[] residues,
             string sequence,
@@ -705,10 +704,10 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
             base.EnsureDefaultValues();
             // overwrite: false keeps values set by the constructor or by the caller and fills only
             // the missing keys.
-            SetParameter(UnmodifiedCandidatesOnlyKey, false, overwrite: false);
-            SetParameter(IncludeCrossReferencesKey, false, overwrite: false);
-            SetParameter(ProtienEntryAccessionFilterKey, string.Empty, overwrite: false);
-            SetParameter(FilterIsoformsWithProteoforms, true, overwrite: false);
+            SetParameter(UnmodifiedCandidatesOnlyKey, false, overwriteValue: false);
+            SetParameter(IncludeCrossReferencesKey, false, overwriteValue: false);
+            SetParameter(ProtienEntryAccessionFilterKey, string.Empty, overwriteValue: false);
+            SetParameter(FilterIsoformsWithProteoforms, true, overwriteValue: false);
         }
     }
 

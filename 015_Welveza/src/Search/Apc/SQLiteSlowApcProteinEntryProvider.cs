@@ -71,7 +71,7 @@ namespace Welveza.Search.Apc
 
                 // Listeners are told before the exception is thrown, so they hear about every
                 // missing accession.
-                InvalidEntry?.Invoke(this, new InvalidProteinEntryArgs());
+                InvalidEntry?.Invoke(this, new InvalidProteinEntryArgs(null));
 
                 throw new TopDownException($"Could not find protein entry with accession {accessionNumber}.");
             }

@@ -8,7 +8,6 @@ using System.Threading;
 using System.Text;
 using Welveza.Messaging;
 using Welveza.Biochemistry;
-using Welveza.Database;
 using System.Globalization;
 using Welveza.Proteomics;
 using Welveza.SpectralProcessing;
@@ -419,7 +418,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             for (int i = 0; i < contextsArray.Length; i++)
             {
                 var precursors = contextsArray[i].TargetMatchInfo.Precursors;
-                for (int j = 0; j < precursors.Length; j++)
+                for (int j = 0; j < precursors.Count; j++)
                 {
                     // Add throws when the same precursor instance appears in two contexts, because
                     // each observation must map back to exactly one context.
@@ -510,7 +509,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             for (int i = 0; i < contextsArray.Length; i++)
             {
                 var precursors = contextsArray[i].TargetMatchInfo.Precursors;
-                for (int j = 0; j < precursors.Length; j++)
+                for (int j = 0; j < precursors.Count; j++)
                 {
                     precursorMap.Add(precursors[j], contextsArray[i]);
                     allPrecursors.Add(precursors[j]);
@@ -1067,7 +1066,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
         /// <summary>
         /// The <see cref="ICandidateProteoform"/> implementation for this provider
         /// </summary>
-        private class CandidateProteoform : ICandidateProteoform
+        private class CandidateProteoform : ICandidateProteoform, IResultChemicalProteoform, IBiologicalProteoform, IProteinIsoformSummary, IProteinEntrySummary
         {
             /// <summary>
             /// Constructs a new Candidate Proteoform

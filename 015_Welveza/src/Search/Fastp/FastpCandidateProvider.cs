@@ -8,9 +8,7 @@ using Welveza.IO;
 using Welveza.IO.Fasta;
 using Welveza.Proteomics;
 using Welveza.Reporting;
-using Welveza.Reporting.Extended;
 using Welveza.Scoring.Lambda;
-using Welveza.Search.Template;
 using Welveza.SpectralProcessing;
 using Welveza.Tools;
 using TopDownProteomics.Biochemistry;
@@ -208,7 +206,7 @@ namespace Welveza.Search.Fastp
         /// One object serves as candidate, proteoform, isoform and entry summary, so each view
         /// property returns this.
         /// </summary>
-        private class CandidateProteoform : ICandidateProteoform
+        private class CandidateProteoform : ICandidateProteoform, IResultChemicalProteoform, IBiologicalProteoform, IProteinIsoformSummary, IProteinEntrySummary
         {
             public CandidateProteoform(
                 IResidue[] residues,

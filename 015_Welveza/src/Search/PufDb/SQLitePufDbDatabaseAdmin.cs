@@ -1,5 +1,3 @@
-using Welveza.Core.Aminoacids;
-using Welveza.Core.Polymers;
 using Welveza.Dto;
 using SQLite;
 using System;

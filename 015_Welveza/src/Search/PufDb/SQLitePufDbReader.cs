@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using Welveza.HighThroughput;
 using Welveza.SpectralProcessing;
 using Welveza.Tools;
 using SQLite;

@@ -7,13 +7,13 @@ namespace thermofisher.schema.stori
 
 using global::System;
 using global::System.Collections.Generic;
-using global::FlatBuffers;
+using global::Google.FlatBuffers;
 
 public struct Stori : IFlatbufferObject
 {
   private Table __p;
   public ByteBuffer ByteBuffer { get { return __p.bb; } }
-  public static void ValidateVersion() => global::FlatBuffers.FlatBufferConstants.FLATBUFFERS_1_12_0();
+  public static void ValidateVersion() => global::Google.FlatBuffers.FlatBufferConstants.FLATBUFFERS_25_2_10();
   public static Stori GetRootAsStori(ByteBuffer _bb) { return GetRootAsStori(_bb, new Stori()); }
   public static Stori GetRootAsStori(ByteBuffer _bb, Stori obj) { return (obj.__assign(_bb.GetInt(_bb.Position) + _bb.Position, _bb)); }
   public void __init(int _i, ByteBuffer _bb) { __p = new Table(_i, _bb); }

@@ -1,0 +1,97 @@
+using BrimerelFisher.CommonCore.PlotCore;
+using BrimerelFisher.CommonCore.PlotCore.Plotters;
+using BrimerelFisher.CommonCore.PlotCore.Renderers;
+using Xunit;
+
+namespace BrimerelFisher.CommonCore.PlotCore.Tests
+{
+    public class MapPlotterTests
+    {
+        [Fact]
+        public void MapDrawsOneDensityRowPerMassBandToSvg()
+        {
+            var map = new MapPlotter();
+            map.Map.PrepareData(new Source());
+            var pixels = new Pixels();
+            map.Map.ImageCreator = pixels;
+
+            string svg = map.RenderSvgString(500, 400, new CrudeTextMetricProvider());
+
+            Assert.Contains(">Time (min)</text>", svg);
+            Assert.Contains(">105</text>", svg);
+            Assert.Contains("<image", svg);
+            // Eleven 1 m/z bands from 100 to 110, drawn top (110) to bottom (100).
+            Assert.Equal(11, pixels.Height);
+            // The peak at m/z 105 colours its band; the bands with no ions keep the background.
+            Assert.Contains(pixels.Set, p => p.Y == 5);
+            Assert.DoesNotContain(pixels.Set, p => p.Y == 10 || p.Y == 0);
+        }
+
+        /// <summary>
+        /// Twenty scans 0.1 min apart of m/z 100..110 with a peak at 105 that rises to scan 10.
+        /// </summary>
+        private sealed class Source : MapDataSourceBase
+        {
+            public Source()
+            {
+                LowMass = 100;
+                HighMass = 110;
+                Scans = 20;
+                FirstSpectrum = 1;
+                MassSpecData = true;
+            }
+
+            public override double Bandwidth { get; set; } = 1;
+
+            public override bool PassesFilter(int scan) => true;
+
+            public override GraphicsScan GetIndex(int scan) => GetScan(scan);
+
+            public override GraphicsScan GetScan(int scan)
+            {
+                double height = 1000 * Math.Exp(-Math.Pow((scan - 10) / 3.0, 2));
+                var points = PeaksPointArray.FromArrays(new[] { height }, new[] { 105.0 });
+                var graphicsScan = new GraphicsScan(1) { StartTime = scan * 0.1, BasePeakIntensity = height };
+                graphicsScan.SetReadings(points, points.Length, 0);
+                graphicsScan.SetSegmentMassRange(100, 110, 0);
+                return graphicsScan;
+            }
+        }
+
+        /// <summary>
+        /// An image that keeps the pixels set to a colour other than the background.
+        /// </summary>
+        private sealed class Pixels : IImageFactory, IImage
+        {
+            private PlotColor _background;
+
+            public List<(int X, int Y)> Set { get; } = new List<(int X, int Y)>();
+            public int Width { get; private set; }
+            public int Height { get; private set; }
+
+            public IImage Create(int width, int height, PlotColor background)
+            {
+                Width = width;
+                Height = height;
+                _background = background;
+                return this;
+            }
+
+            public IImage Create(int width, int height, PlotColor[] palette) => Create(width, height, palette[0]);
+
+            public void SetPixel(int x, int y, PlotColor color)
+            {
+                if (color != _background)
+                {
+                    Set.Add((x, y));
+                }
+            }
+
+            public void SetPixel(int x, int y, byte red, byte green, byte blue) => SetPixel(x, y, PlotColor.FromRgb(red, green, blue));
+
+            public void SetPalettePixel(byte color, int x, int y) => Set.Add((x, y));
+
+            public byte[] Save(bool compress = false) => new byte[] { 0x89, 0x50, 0x4E, 0x47 };
+        }
+    }
+}
