@@ -7,7 +7,7 @@ namespace BrimerelFisher.CommonCore.Element.Tests
     public class IsotopePatternTests
     {
         // Needs PatternNormalizationMode.LargestPeak to be ByMostAbundantIonTheory in the data stand-in.
-        [Fact(Skip = "waits for PatternNormalizationMode.LargestPeak = ByMostAbundantIonTheory in the data stand-in")]
+        [Fact]
         public void FinderFlagsTheIsotopePatternOfAFormulaAndLeavesALonePeakOut()
         {
             var scan = CompositionTests.CaffeineScan().CentroidScan;

@@ -75,7 +75,7 @@ namespace Welveza.I2MS.Simulation
             double freqRate = 1.0 / sampleRate / ft.Length;
             var peaks = simulatedIons.Select(s => GetFTPeak(transient, sampleRate, ft, freqRate, s, ftSectionWidth)).ToList();
 
-            TransientInfo transientInfo = new TransientInfo();
+            TransientInfo transientInfo = new TransientInfo { Peaks = peaks };
             transientInfo.CalB = calB;
             transientInfo.CalC = calC;
             transientInfo.DeltaFrequencyKhz = freqRate / 1000f;
@@ -110,7 +110,7 @@ namespace Welveza.I2MS.Simulation
 
             var ftSectionBegin = fFloor - ftSectionWidth / 2;
             FTPeak ftPeak = new FTPeak(0, (float)simulatedIon.Mz, (float)simulatedIon.TimeToFrequency(0),
-                new FTSection(fourierTransform.Skip(ftSectionBegin).Take(ftSectionWidth).ToArray(), fIndex - ftSectionBegin), 0.0f, 0.0f, maxFFT, ftSectionBegin, (float)maxFFT);
+                new FTSection(fourierTransform.Skip(ftSectionBegin).Take(ftSectionWidth).ToArray(), fIndex - ftSectionBegin), 0.0f, 0.0f, maxFFT, ftSectionBegin, (float)maxFFT, null);
             
             return ftPeak;
         }

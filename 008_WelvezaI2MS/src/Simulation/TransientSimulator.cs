@@ -52,7 +52,7 @@ namespace Welveza.I2MS.Simulation
             double freqRate = 1.0 / sampleRate / transient.Length;
             var peaks = simulatedIons.Select(s => GetFTPeak(transient, sampleRate, ft, freqRate, s, ftSectionWidth)).ToList();
 
-            TransientInfo transientInfo = new TransientInfo();
+            TransientInfo transientInfo = new TransientInfo { Peaks = peaks };
             transientInfo.CalB = calB;
             transientInfo.CalC = calC;
             // Stored in kHz, so 2 Hz becomes 0.002.
@@ -96,7 +96,7 @@ namespace Welveza.I2MS.Simulation
             // relative to this start.
             var ftSectionBegin = fFloor - ftSectionWidth / 2;
             FTPeak ftPeak = new FTPeak(0, (float)simulatedIon.SimulatedIon.Mz, (float)simulatedIon.SimulatedIon.Frequency,
-                new FTSection(fourierTransform.Skip(ftSectionBegin).Take(ftSectionWidth).ToArray(), fIndex - ftSectionBegin), 0.0f, 0.0f, maxFFT, ftSectionBegin, (float)maxFFT);
+                new FTSection(fourierTransform.Skip(ftSectionBegin).Take(ftSectionWidth).ToArray(), fIndex - ftSectionBegin), 0.0f, 0.0f, maxFFT, ftSectionBegin, (float)maxFFT, null);
 
             return ftPeak;
         }

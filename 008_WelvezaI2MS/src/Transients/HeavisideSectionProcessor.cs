@@ -27,7 +27,7 @@ public partial class HeavisideSectionProcessor
         HeavisideMatrix = heavySideMatrix;
         _parameters = parameters;
         _aggregator = aggregator;
-        _vectorize = _parameters.GetParameter<bool>(StoriTransientProcessor.Parameters.Vectorize);
+        _vectorize = _parameters.GetParameter<bool>(StoriTransientProcessor.Parameters.Vectorize) && System.Runtime.Intrinsics.X86.Sse41.IsSupported;
         _targetStoriSize = _parameters.GetParameter<int>(StoriTransientProcessor.Parameters.TargetStoriSize);
         _gaussianFilter = new GaussianFilter();
         _gaussianFilter.BuildKernel();
@@ -831,6 +831,30 @@ public partial class HeavisideSectionProcessor
         return null;
     }
     
+    /// <summary>
+    /// Suppresses the other peaks of an FT section by weighting it with a two-sided logistic window around
+    /// the apex whose half-widths reach the peak's own boundaries. A section with no other peaks is returned
+    /// as it is; a peak whose boundary runs off the section cannot be windowed and gives null.
+    /// </summary>
+    private Complex[]? suppress_sigmoid(Complex[] uncorrectedffid, double apex_x, Tuple<int?, int?> boundary, ICollection<Tuple<int, double>>? others)
+    {
+        if (others is null || others.Count == 0)
+            return uncorrectedffid;
+
+        if (boundary.Item1 is null || boundary.Item2 is null)
+            return null;
+
+        var window = new double[uncorrectedffid.Length];
+        for (int i = 0; i < window.Length; i++)
+            window[i] = i - apex_x;
+        scaled_expit_teo_sided(window, [apex_x - boundary.Item1.Value, boundary.Item2.Value - apex_x]);
+
+        var result = new Complex[uncorrectedffid.Length];
+        for (int i = 0; i < result.Length; i++)
+            result[i] = uncorrectedffid[i] * window[i];
+        return result;
+    }
+
     /// <summary>
     /// Two-sided logistic window in place: x at −xh_lr[0] or +xh_lr[1] maps to exactly 1 after
     /// division by eps, and values fall off beyond them. Both half-widths must be set.

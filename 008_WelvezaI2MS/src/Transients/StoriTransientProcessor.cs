@@ -407,13 +407,8 @@ public class StoriTransientProcessor : ITransientProcessor
     {
         int frequencyHalfWidth = parameters.GetParameter<int>(Parameters.FrequencyHalfWidth);
         int targetStoriSize = parameters.GetParameter<int>(Parameters.TargetStoriSize);
-        bool vectorize = parameters.GetParameter<bool>(Parameters.Vectorize);
-        // Vectorization is refused outright on CPUs without SSE4.1. It does not fall back to
-        // scalar code.
-        if (vectorize && !System.Runtime.Intrinsics.X86.Sse41.IsSupported)
-        {
-            throw new Exception("CPU must support Sse41 to provide vectorization.");
-        }
+        // Vectorization is applied only where the CPU runs SSE4.1; elsewhere the scalar code runs.
+        bool vectorize = parameters.GetParameter<bool>(Parameters.Vectorize) && System.Runtime.Intrinsics.X86.Sse41.IsSupported;
 
         return HeavisideMatrix.Build(targetStoriSize, frequencyHalfWidth, vectorize);
     }

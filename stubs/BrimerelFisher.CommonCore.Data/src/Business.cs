@@ -19,7 +19,7 @@ namespace BrimerelFisher.CommonCore.Data.Business
         SimpleNoiseThresholding = 4,
         RobustBaselineStepDetection = 5,
         FastHybridLfct = 6,
-        CentroidSimulator = 7,
+        CentroidSimulator = InterpolationMat,
     }
 
     /// <summary>How isotopes of one element are combined in a simulation.</summary>
@@ -32,11 +32,11 @@ namespace BrimerelFisher.CommonCore.Data.Business
     /// <summary>How a measured pattern is normalized to the theoretical one.</summary>
     public enum PatternNormalizationMode
     {
-        AbundanceIgnoredIfZero = 0,
         ByIntensityTheory = 1,
+        AbundanceIgnoredIfZero = ByIntensityTheory,
         ByIntensityMeasured = 2,
         ByMostAbundantIonTheory = 3,
-        LargestPeak = 4,
+        LargestPeak = ByMostAbundantIonTheory,
     }
 
     /// <summary>How a theoretical isotope packet matched the data.</summary>
@@ -530,7 +530,7 @@ namespace BrimerelFisher.CommonCore.Data.Business
     public class IsotopePatternTraceSettings
     {
         public Tolerance MassTolerance { get; set; } = new MassTolerance(10, ToleranceMode.Ppm);
-        public double IntensityTolerance { get; set; } = 20;
+        public double IntensityTolerance { get; set; } = 0.2;
         public double MinimumIntensity { get; set; }
         public List<MassPattern> MassPatternFilter { get; set; } = new List<MassPattern>();
     }

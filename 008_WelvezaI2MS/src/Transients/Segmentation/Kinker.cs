@@ -16,7 +16,7 @@ public class Kinker
     {
         _parameters = parameters;
 
-        _vectorize = _parameters.GetParameter<bool>( StoriTransientProcessor.Parameters.Vectorize );
+        _vectorize = _parameters.GetParameter<bool>( StoriTransientProcessor.Parameters.Vectorize ) && System.Runtime.Intrinsics.X86.Sse41.IsSupported;
     }
 
     public IList<Tuple<int, float>> GetKinks( StoriPlot storiPlot, float eps = 1E-06f )
