@@ -202,6 +202,8 @@ public class ImagingMzMLWriter
         xmlWriter.WriteEndElement();
 
         xmlWriter.WriteEndElement();
+        // The run's defaultSourceFileRef names the "sf1" source file written here.
+        WriteSourceFile(dataset, xmlWriter);
         xmlWriter.WriteEndElement();
 
         xmlWriter.WriteStartElement("referenceableParamGroupList");
