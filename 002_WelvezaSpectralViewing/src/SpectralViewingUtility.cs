@@ -169,8 +169,8 @@ public static class SpectralViewingUtility
     }
 
     /// <summary>
-    /// A non-null includeBandsAndGridLines means the caller chose a band setting. True turns major
-    /// bands and grid lines off on every axis for the export; false leaves them as they are. Null
+    /// A non-null includeBandsAndGridLines means the caller chose a band setting. False turns major
+    /// bands and grid lines off on every axis for the export; true leaves them as they are. Null
     /// skips saving band state entirely. Restores run only after a successful await, so an
     /// exception during export leaves the temporary settings in place.
     /// </summary>
@@ -183,9 +183,8 @@ public static class SpectralViewingUtility
         // bands
         if (includeBandsAndGridLines != null)
         {
-            // Null was ruled out above, so this is the caller's value; the name reads inverted:
-            // true here means the bands are hidden.
-            var includeBands = includeBandsAndGridLines.GetValueOrDefault();
+            // Null was ruled out above, so this is the caller's value: false hides the bands.
+            var hideBands = !includeBandsAndGridLines.GetValueOrDefault();
 
             // save original values
             var originalXRange = new DoubleRange(surface.XAxis.VisibleRange.Min,
@@ -210,7 +209,7 @@ public static class SpectralViewingUtility
                         anIYAxis.DrawMajorGridLines));
 
             // set new draw bands values
-            if (includeBands)
+            if (hideBands)
                 SetAxesDrawMajorBandsGridLines(surface,
                     false,
                     false,
@@ -231,7 +230,7 @@ public static class SpectralViewingUtility
                 SetAxesRanges(surface, originalXRange, yRangeInfos, null, null);
 
             // revert new draw bands values 
-            if (includeBands)
+            if (hideBands)
                 SetAxesDrawMajorBandsGridLines(surface,
                     originalXMajorBands,
                     originalXMajorGridLines,
@@ -319,8 +318,8 @@ public static class SpectralViewingUtility
             }
             else
             {
-                // The saved AutoRange mode is captured but never written back, so Y axes stay on
-                // AutoRange.Never after a ranged export.
+                // The saved AutoRange mode is written back too, so a ranged export leaves no Y
+                // axis pinned on AutoRange.Never.
                 foreach (var yAxis in surface.YAxes)
                 {
                     var axisRangeInfo = axisRangeInfos
@@ -328,6 +327,7 @@ public static class SpectralViewingUtility
                         .FirstOrDefault();
                     if (axisRangeInfo != null)
                     {
+                        yAxis.AutoRange = axisRangeInfo.AutoRange;
                         yAxis.VisibleRangeLimit = axisRangeInfo.AbsoluteRange;
                         yAxis.VisibleRange = axisRangeInfo.Range;
                     }

@@ -215,6 +215,8 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
                 await reader.ReadBlockAsync(chars);
 
                 b = Encoding.UTF8.GetBytes(chars);
+                // The CRLF that ends the payload belongs to the next boundary line.
+                _ = await reader.ReadLineAsync();
 
                 yield return new KeyValuePair<Chunk, Stream>(batch[i], new MemoryStream(b));
             }

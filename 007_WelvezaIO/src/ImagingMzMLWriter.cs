@@ -87,14 +87,14 @@ public class ImagingMzMLWriter
         {
             string_builder.AppendFormat("{0:x2}", bytes[i]);
 
-            // A dash is appended after the bytes at index 4, 6, 8 and 10. Each byte itself is
-            // written as two lowercase hex digits.
+            // A dash is appended after the bytes at index 3, 5, 7 and 9, giving the 8-4-4-4-12
+            // digit groups. Each byte itself is written as two lowercase hex digits.
             switch (i)
             {
-                case 4:
-                case 6:
-                case 8:
-                case 10:
+                case 3:
+                case 5:
+                case 7:
+                case 9:
                     string_builder.Append('-');
                     break;
             }

@@ -11,7 +11,6 @@ using System.Globalization;
 using System.Threading.Tasks;
 using Welveza.I2MS.ChargeAssignment;
 using Welveza.I2MS.Kernel;
-using Welveza.SpectralViewing.Views;
 
 namespace Welveza.Oso;
 
@@ -78,6 +77,35 @@ public static class SpectrumUtility
         }
 
         return spectrum;
+    }
+
+    /// <summary>
+    /// The ion's mass with its raw charge, slope / calibration coefficient, which is not rounded to
+    /// an integer. For example, m/z 2001.007 with slope 100000 and coefficient 50000 gives 4000.
+    /// </summary>
+    public static double GetMass(this IMzSlope ion, double calibrationCoefficient)
+        => (ion.Mz - 1.007276466) * ion.Slope / calibrationCoefficient;
+
+    public static double GetSlope(this IMzSlope ion) => ion.Slope;
+
+    /// <summary>
+    /// Spans the raw-charge masses of the ions themselves; no ions give an empty spectrum.
+    /// </summary>
+    public static IProfileSpectrum CreateNonQuantizedSpectrum<T>(ReadOnlyMemory<T> ions, double calibrationCoefficient,
+        double resolutionWeight, bool applyDisplayKilodaltons, double mzScale = 1)
+        where T : IMzSlope
+    {
+        if (ions.IsEmpty)
+            return new Welveza.MassSpectrometry.ProfileSpectrum(System.Array.Empty<double>(), System.Array.Empty<double>());
+
+        double minMass = double.MaxValue, maxMass = double.MinValue;
+        foreach (var ion in ions.Span)
+        {
+            minMass = Math.Min(minMass, ion.GetMass(calibrationCoefficient));
+            maxMass = Math.Max(maxMass, ion.GetMass(calibrationCoefficient));
+        }
+
+        return CreateNonQuantizedSpectrum(ions, minMass, maxMass, calibrationCoefficient, resolutionWeight, applyDisplayKilodaltons, mzScale);
     }
 
     public static IProfileSpectrum CreateNonQuantizedSpectrum<T>(

@@ -6,7 +6,7 @@ namespace Welveza.IO.Tests;
 
 public class TextFormatTests
 {
-    const string Msalign = """
+    internal const string Msalign = """
         #comment
         BEGIN IONS
         ID=7

@@ -75,7 +75,7 @@ public class FdrTests
     }
 
     [Fact]
-    public void EnhancedFdr_KeepsTheEmpiricalQValueBelowTheBestDecoy()
+    public void EnhancedAndGammaFdr_ScoreEachLevelAgainstItsDecoys()
     {
         // The gamma fit needs two different decoy scores at every level, so the decoys are of two entries here.
         var resultSet = new ResultSet("s", true, new List<IHitHash> { H1, H2, H3 }, new List<IHitHash> { H(10, 4, 10, 10, 10), H(11, 0.5, 11, 11, 11) },
@@ -83,6 +83,13 @@ public class FdrTests
         var result = new FdrCalculator(new EnhancedQValueCalculator(), HitAggregateType.Max)
             .CalculateFdr(new ResultSetGeneratorOutput(new[] { resultSet }, Array.Empty<string>()), false, 1.0, CancellationToken.None, null).Single();
         Assert.Equal(2.0 / 3, Confidences(result)[(3, AggregationLevel.Proteoform, false)]!.Value, 9);
+
+        // The gamma calculator gets each level's best scores against that level's decoy scores.
+        var gamma = new FdrCalculator(new GammaQValueCalculator(), HitAggregateType.Max)
+            .CalculateFdr(new ResultSetGeneratorOutput(new[] { resultSet }, Array.Empty<string>()), false, 1.0, CancellationToken.None, null).Single();
+        var direct = new GammaQValueCalculator().CalculateQValues(Pairs(("1", 10), ("3", 1)), new[] { 4, 0.5 }).Results.ToList();
+        Assert.Equal(direct[0].QValue, Confidences(gamma)[(1, AggregationLevel.Isoform, false)]!.Value, 12);
+        Assert.Equal(direct[1].QValue, Confidences(gamma)[(3, AggregationLevel.Isoform, false)]!.Value, 12);
     }
 
     [Fact]

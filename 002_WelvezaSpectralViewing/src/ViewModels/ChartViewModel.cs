@@ -382,11 +382,11 @@ public abstract class ChartViewModel : ObservableObject
 	public async Task ExportChartToFileWithSeparator(XyDataSeries<double, double> dataSeries, string targetPath, string separator)
 	{
 		await using var writer = new StreamWriter(targetPath);
-		// Values are formatted with the current culture. A culture with a comma decimal separator
+		// Values are formatted with the invariant culture, so a comma decimal separator never
 		// makes the CSV output ambiguous.
 		for (var i = 0; i < dataSeries.Count; i++)
 		{
-			await writer.WriteLineAsync($"{dataSeries.XValues[i]}{separator}{dataSeries.YValues[i]}");
+			await writer.WriteLineAsync(FormattableString.Invariant($"{dataSeries.XValues[i]}{separator}{dataSeries.YValues[i]}"));
 		}
 	}
 
@@ -416,7 +416,8 @@ public abstract class ChartViewModel : ObservableObject
 		}
 
 		var dataPoints = new List<ISelectedChartDataPoint>();
-		var (minValue, _) = GetMinMax(xValue1, xValue2);
+		// The two values may arrive in either order, for example when a drag runs right to left.
+		var (minValue, maxValue) = GetMinMax(xValue1, xValue2);
 		foreach (var (key, chartInfo) in ChartData)
 		{
 			var xValues = chartInfo.Chart.DataSeries.XValues.ToArray();
@@ -428,14 +429,14 @@ public abstract class ChartViewModel : ObservableObject
 																														// wants them for context
 			for (var i = index; i < xValues.Length; ++i)
 			{
-				// The inner test assumes xValue1 is the upper bound and xValue2 the lower; points
-				// are kept while xValue2 <= x <= xValue1 and the scan stops once x passes xValue1.
-				if (xValues[i] > xValue1)
+				// Points are kept while minValue <= x <= maxValue and the scan stops once x passes
+				// maxValue.
+				if (xValues[i] > maxValue)
 				{
 					break;
 				}
 
-				if (xValues[i] >= xValue2)
+				if (xValues[i] >= minValue)
 				{
 					dataPoints.Add(new SelectedChartDataPoint(key, xValues[i], yValues[i]));
 				}
@@ -806,10 +807,9 @@ public abstract class ChartViewModel : ObservableObject
 		if (_yAxesLookup.ContainsKey(axisId))
 		{
 			var value = _yAxesLookup[axisId];
-			// The axis is dropped only when it has no ChartInfos left. This relies on ChartAxis
-			// dropping the series elsewhere, since removal here happens before
-			// RemoveSeriesAndNormalize runs.
-			if (value.ChartInfos.Count == 0)
+			// The axis is dropped when the removed series is the only one it still holds: removal
+			// here happens before RemoveSeriesAndNormalize takes the series off the axis.
+			if (value.ChartInfos.All(x => x == info))
 			{
 				YAxes.Remove(value);
 				_yAxesLookup.Remove(axisId);
@@ -889,7 +889,7 @@ public abstract class ChartViewModel : ObservableObject
 			return;
 		}
 
-		using var _ = ViewportManager.SuspendUpdates();
+		using var suspension = ViewportManager.SuspendUpdates();
 
 		// height and width of a SciChartSurface, used to scale adjacent annotation heights and widths
 		SetAllAutoAdjustableAnnotations();

@@ -134,7 +134,7 @@ public class ChromatogramChartViewModel : ChartViewModel
         if (chartInfo.Chart.ViewModel is MountainRenderableSeriesViewModel mountainChart)
         {
             // With no stroke set, the fill falls back to black.
-            var stroke = mountainChart.Stroke ?? Colors.Black;
+            var stroke = mountainChart.Stroke == default ? Colors.Black : mountainChart.Stroke;
 
             mountainChart.Fill = new SolidColorBrush(stroke) { Opacity = opacity };
         }

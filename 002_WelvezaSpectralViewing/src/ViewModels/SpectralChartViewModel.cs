@@ -156,7 +156,7 @@ namespace Welveza.SpectralViewing.ViewModels
             spectrumId ??= Guid.NewGuid();
             stroke ??= Colors.Black;
             var chartInput = GetChartInfo(spectrumId.Value, spectrum, name, selectedPointMarker, stroke.Value, isInverted, yAxisInfo, includeNoise);
-            await AddSeries(chartInput, yAxisInfo, input: ChartInputData.Create(spectrum));
+            await AddSeries(chartInput, yAxisInfo, inputData: ChartInputData.Create(spectrum));
 
             return spectrumId.Value;
         }
@@ -503,7 +503,7 @@ namespace Welveza.SpectralViewing.ViewModels
             {
                 // The same multiplier is applied to every point, so the relative isotope heights
                 // of the fit are kept.
-                intensity[i] *= maxIntensity.GetAveragineScaledIntensity(scalingFactor, normalizationFactor);
+                intensity[i] *= ProteomicsUtility.GetAveragineScaledIntensity(maxIntensity, scalingFactor, normalizationFactor);
             }
 
             annotations.Add(new SpectralAnnotation(mz, intensity.ToArray()));

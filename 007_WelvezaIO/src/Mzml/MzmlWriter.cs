@@ -75,7 +75,8 @@ namespace Welveza.IO.Mzml
             }
             else if (spectrum is ICentroidSpectrum centroidSpectrum)
             {
-                fileReader = new SingleSpectrumFileReader(centroidSpectrum, targetPath);
+                // The reader's default scan info says profile, so the centroid kind is stated here.
+                fileReader = new SingleSpectrumFileReader(null, centroidSpectrum, targetPath, new ScanInfo(1, 1) { Level = 1, PeakDataType = PeakDataType.Centroid });
             }
             else
             {

@@ -42,8 +42,8 @@ public class EmpiricalChargeData : IChargeData
             }
             else
             {
-                // only one slope was present for this charge.
-                singleChargeDatas.Add(new EmpiricalSingleChargeData(state.Charge, state.MeanSlope, state.StandardDeviation));
+                // Only a mean and standard deviation are known for this charge: score it as a Gaussian.
+                singleChargeDatas.Add(new GaussianSingleChargeEmpiricalData(state.Charge, state.MeanSlope, state.StandardDeviation));
             }
         }
         return new EmpiricalChargeData(singleChargeDatas);

@@ -53,9 +53,11 @@ public class EmpiricalSingleChargeData : ISingleChargeData
     public double OneSidedTest(double slope)
     {
         int count;
-        // When the slope is not found exactly, BinarySearch returns a negative complement of the
-        // insertion index, so count is derived from that value as it stands.
+        // When the slope is not found exactly, BinarySearch returns the complement of the
+        // insertion index, which is the count of slopes below it.
         var countBelow = Array.BinarySearch(OrderedSlopes, slope);
+        if (countBelow < 0)
+            countBelow = ~countBelow;
         if (slope >= this.Mean)
             count = OrderedSlopes.Length - countBelow;
         else

@@ -43,7 +43,7 @@ namespace Welveza.I2MS.SpectrumCreation
             _cutOffSigma = _parameters.GetParameter<double>(Parameters.CutoffSigma);
         }
 
-        public IProfileSpectrum Create(ISpectralIon[] singleIons) => Create<ISpectralIon>(singleIons.AsMemory());
+        public IProfileSpectrum Create(ISpectralIon[] singleIons) => Create((ReadOnlyMemory<ISpectralIon>)singleIons);
 
         public IProfileSpectrum Create<T>(ReadOnlyMemory<T> singleIons) where T : ISpectralIon
         {
@@ -66,7 +66,7 @@ namespace Welveza.I2MS.SpectrumCreation
         }
 
         public IProfileSpectrum Create(ISpectralIon[] singleIons, double minMass)
-            => Create<ISpectralIon>(singleIons.AsMemory(), minMass);
+            => Create((ReadOnlyMemory<ISpectralIon>)singleIons, minMass);
 
         public IProfileSpectrum Create<T>(ReadOnlyMemory<T> singleIons, double minMass) where T : ISpectralIon
         {
@@ -85,7 +85,7 @@ namespace Welveza.I2MS.SpectrumCreation
         }
 
         public IProfileSpectrum Create(ISpectralIon[] singleIons, double minMass, double maxMass, bool applyIntensity = true)
-            => Create<ISpectralIon>(singleIons.AsMemory(), minMass, maxMass, applyIntensity);
+            => Create((ReadOnlyMemory<ISpectralIon>)singleIons, minMass, maxMass, applyIntensity);
 
         public IProfileSpectrum Create<T>(
             ReadOnlyMemory<T> singleIons,
@@ -178,7 +178,7 @@ namespace Welveza.I2MS.SpectrumCreation
             return chargeGrouped;
         }
 
-        public IProfileSpectrum CreateMz(IHasMz[] singleIons) => CreateMz<IHasMz>(singleIons.AsMemory());
+        public IProfileSpectrum CreateMz(IHasMz[] singleIons) => CreateMz((ReadOnlyMemory<IHasMz>)singleIons);
 
         public IProfileSpectrum CreateMz<T>(ReadOnlyMemory<T> singleIons) where T : IHasMz
         {
@@ -196,7 +196,7 @@ namespace Welveza.I2MS.SpectrumCreation
         }
 
         public IProfileSpectrum CreateMz(IHasMz[] singleIons, double min, double max, bool applyIntensity = true)
-            => CreateMz<IHasMz>(singleIons.AsMemory(), min, max, applyIntensity);
+            => CreateMz((ReadOnlyMemory<IHasMz>)singleIons, min, max, applyIntensity);
 
         public IProfileSpectrum CreateMz<T>(ReadOnlyMemory<T> singleIons, double min, double max, bool applyIntensity = true) where T : IHasMz
         {

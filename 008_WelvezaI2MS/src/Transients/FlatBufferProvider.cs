@@ -269,12 +269,11 @@ public static class FlatBufferProvider
                 var cdms0 = _rawFileReader.GetCdmsSubsection(1);
                 var transient0 = _rawFileReader.GetTransientSubsection(1);
 
-                // A null subsection matches neither pattern, so this leaves the provider in CDMS
-                // mode without throwing.
-                if (cdms0 is { Length: 0 } && transient0 is { Data.Length: 0 })
+                // A missing subsection (null) counts as an empty one.
+                if (cdms0 is null or { Length: 0 } && transient0 is null or { Data.Length: 0 })
                     throw new StoriBytesProviderException("RAW file does not contain CDMS data.");
 
-                if (cdms0 is { Length: 0 } && transient0 is { Data.Length: > 0 })
+                if (cdms0 is null or { Length: 0 } && transient0 is { Data.Length: > 0 })
                     _isTransients = true;
             }
         }

@@ -1,4 +1,3 @@
-using Welveza.I2MS.Models;
 using Welveza.Oso.Controls;
 using Welveza.Oso.ViewModels;
 using Welveza.Oso.Messages;

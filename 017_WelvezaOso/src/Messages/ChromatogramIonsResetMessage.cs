@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using Welveza.I2MS.Data.Reader;
 using System;
 
 namespace Welveza.Oso.Messages;

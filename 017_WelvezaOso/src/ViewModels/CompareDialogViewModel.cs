@@ -12,7 +12,6 @@ using Welveza.I2MS.Database.I2MS;
 using Welveza.IO;
 using Welveza.MassSpectrometry;
 using Welveza.Oso.Properties;
-using Welveza.Oso.Services;
 using Welveza.SpectralViewing;
 using Welveza.SpectralViewing.ViewModels;
 using Welveza.Windows;

@@ -53,7 +53,11 @@ public class DeconTabViewModel : ChildObservableObject
         // The spectrum is fetched on the UI thread; only the deconvolution itself runs in the
         // background. A failure here ends in an async void method, so nothing awaits or catches
         // it.
-        var masses = await RunXtract(MainViewModel.GetCurrentSpectrum(true));
+        var spectrum = MainViewModel.GetCurrentSpectrum(true);
+        var masses = await RunXtract(spectrum);
+        // The tab shows the spectrum that was deconvolved, with the fits drawn over it.
+        SpectrumChartViewModel = new SpectralChartViewModel { ShowLegend = false, StrokeThickness = 1 };
+        await SpectrumUtility.AddOrUpdateSpectrum(null, SpectrumChartViewModel, spectrum);
         // A new collection replaces the old one rather than being filled in place, so the setter
         // raises a single change notification.
         MassResults = new ObservableCollection<DeconResult>(masses.Select(x => new DeconResult(x)));
@@ -101,6 +105,8 @@ public class DeconTabViewModel : ChildObservableObject
                 xtractParameters.SetParameter(
                     XtractParameters.AnalyzerType,
                     "Analyzer_Sector");
+                // An empty path makes Xtract use its built-in averagine table (no table file is shipped).
+                xtractParameters.SetParameter(XtractParameters.AveragineTablePath, string.Empty);
 
                 Xtract deconvoluter = new Xtract(xtractParameters);
 

@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Win32;
 using Welveza.I2MS;
 using Welveza.I2MS.Kernel;
-using Welveza.I2MS.MassSpectrometry;
 using Welveza.KernelDensityEstimation.Kernels;
 using Welveza.Oso.Messages;
 using SciChart.Charting.DrawingTools.TradingAnnotations;

@@ -1,8 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Welveza.I2MS.Kernel;
 using Welveza.I2MS.Transients;
-using Welveza.SpectralProcessing.CalibrationAnchorFinding;
-using Welveza.SpectralProcessing.Centroid;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Annotations;
 using System.Collections.Generic;
@@ -87,6 +85,15 @@ namespace Welveza.Oso.ViewModels
 
                 OnPropertyChanged(ProgressValuePropertyName);
             }
+        }
+
+        /// <summary>
+        /// A result file holds ions, not transients, so it has no bytes to read; the callers show
+        /// this exception's message.
+        /// </summary>
+        public IStoriBytesProvider GetStoriBytesProvider()
+        {
+            throw new StoriBytesProviderException("An .i2ms/.dmt file holds processed ions, not transients.");
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ public partial class MainViewModel : ViewModelInitializeBase
         // Setup handling of Busy Messages
         WeakReferenceMessenger.Default.Register<MainViewModel, BusyMessage>(this, static (r, m) =>
         {
-            r.SetBusy(r.IsBusy, r.BusyMessage);
+            r.SetBusy(m.IsBusy, m.Message);
         });
 
         // Setup handling of Reset Messages
@@ -316,7 +316,7 @@ public partial class MainViewModel : ViewModelInitializeBase
         // flag changes.
         WeakReferenceMessenger.Default.Register<MainViewModel, FeatureFlagChangedMessage>(this, static (r, m) =>
         {
-            if (m.Name == nameof(FeatureFlagUtility.DisplayKilodaltons))
+            if (m.Name == App.DisplayKilodaltonsKey)
             {
                 r.UpdateMassAxisTitle(m.Value);
             }
@@ -539,7 +539,7 @@ public partial class MainViewModel : ViewModelInitializeBase
             // at a time. Monitoring starts without being awaited.
             _realTimeFolderMonitor?.Dispose();
             _realTimeFolderMonitor = new RealTimeFolderMonitor(wizardModel.FolderPath, wizardModel.SelectedTemplate, wizardModel.SelectedCalibrationFile);
-            _ = _realTimeFolderMonitor.BeginMonitoringFolder();
+            _realTimeFolderMonitor.BeginMonitoringFolder();
         }
     }
 
@@ -830,7 +830,7 @@ public partial class MainViewModel : ViewModelInitializeBase
             this.EndChargeForeground = UtilityService.Service.GetEndChargeForeground(this.EndCharge);
 
             //Update heatmap.
-            WeakReferenceMessenger.Default.Send(new IonsResetMessage(_cachedIons, IsInitialLoad: false, StartNormalization: true, StartHeatmapUpdate: false));
+            WeakReferenceMessenger.Default.Send(new IonsResetMessage(_cachedIons, IsInitialLoad: false, IsGlobalReset: true, IsHeatmapFilter: false));
             SendFilteredThresholdAggregatesResetMessage(false, _cachedIons);
         }
         else

@@ -18,7 +18,6 @@ using Welveza.I2MS.Kernel;
 using Welveza.I2MS.SpectrumCreation;
 using Welveza.I2MS.Transients;
 using Welveza.MassSpectrometry;
-using Welveza.Oso.Windows;
 using Welveza.SpectralProcessing;
 using Welveza.SpectralViewing.ViewModels;
 using Welveza.Tools;

@@ -3,8 +3,6 @@ using CommunityToolkit.Mvvm.Input;
 using Welveza.Oso.PaletteProviders;
 using Welveza.I2MS;
 using Welveza.I2MS.ChargeAssignment;
-using Welveza.I2MS.ChargeAssignment.OriginalChargeAssigner;
-using Welveza.I2MS.ChargeAssignment.SingleIonChargeAssigner;
 using Welveza.I2MS.ChargeFinder;
 using Welveza.MassSpectrometry;
 using Welveza.SpectralViewing.ViewModels;

@@ -6,13 +6,7 @@ using Welveza.I2MS;
 using Welveza.I2MS.IO;
 using Welveza.I2MS.Database.I2MS;
 using Welveza.I2MS.Transients;
-using Welveza.I2MS.Plots;
 using Welveza.Json;
-using Welveza.Macromolecular;
-using Welveza.Macromolecular.Collections;
-using Welveza.Macromolecular.IO;
-using Welveza.Macromolecular.Modifications;
-using Welveza.Macromolecular.Peptides;
 using Welveza.SpectralProcessing;
 using Welveza.Brimerel;
 using Welveza.Tools;
@@ -38,7 +32,6 @@ using Environment = System.Environment;
 using Welveza.I2MS.Database;
 using Welveza.I2MS.ChargeAssignment;
 using Welveza.I2MS.ChargeFinder;
-using Welveza.I2MS.Plots.HistogramPlot;
 
 namespace Welveza.Oso.ViewModels
 {

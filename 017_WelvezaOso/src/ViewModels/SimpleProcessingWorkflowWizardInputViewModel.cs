@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Microsoft.WindowsAPICodePack.Taskbar;
-using Welveza.I2MS.Mzml;
 using Welveza.I2MS.Transients;
 using SciChart.Charting.Model.DataSeries;
 using SciChart.Charting.Visuals.Annotations;
@@ -9,7 +8,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using static Welveza.I2MS.Mzml.MzmlInfo;
 
 namespace Welveza.Oso.ViewModels;
 

@@ -6,15 +6,11 @@ using System.Windows;
 using System.Windows.Controls;
 using Syncfusion.UI.Xaml.Grid;
 using Welveza.Windows;
-using Welveza.MassSpectrometry.Constants;
 using Welveza.Oso.Dialogs;
-using Welveza.Controls;
-using Welveza.Controls.Settings;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Syncfusion.Windows.Shared;
 using SciChart.Charting.Visuals;
 
-using Welveza.Algorithms;
 using Generic = System.Collections.Generic;
 using SciCh = SciChart.Charting.Model.DataSeries;
 
@@ -23,12 +19,11 @@ using SciChart.Charting.Model.ChartSeries;
 using Syncfusion.UI.Xaml.Grid.ScrollAxis;
 using SciChart.Charting.Model.ChartData;
 using SciChart.Core.Model.Render;
-using Welveza.Readers;
 using Syncfusion.UI.Xaml.Grid.Helpers;
-using Welveza.I2MS.FirstPass;
 using SciChart.Charting.Visuals.Annotations;
 using Welveza.Oso.ViewModels;
 using Welveza.I2MS.ChargeAssignment;
+using Welveza.I2MS;
 
 
 namespace Welveza.Oso.ViewModels

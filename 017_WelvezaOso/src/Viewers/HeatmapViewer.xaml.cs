@@ -21,8 +21,6 @@ using System.Runtime.CompilerServices;
 using SciChart.Charting.Visuals.Annotations;
 using System.Threading.Tasks;
 using Syncfusion.UI.Xaml.Grid;
-using Welveza.Oso.HelperClasses;
-using Welveza.MassSpectrometry.Constants;
 using Welveza.Oso.ViewModels;
 using Syncfusion.UI.Xaml.Grid.ScrollAxis;
 using System.Collections.ObjectModel;

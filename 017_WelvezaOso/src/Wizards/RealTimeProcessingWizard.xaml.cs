@@ -2,15 +2,11 @@
 
 using System.Windows;
 using Welveza.I2MS;
-using Welveza.Interfaces;
 using SciChart.Charting.Model.DataSeries;
 using Welveza.SpectralProcessing;
 using Welveza.SpectralViewing;
-using Welveza.SpectralViewing.Interfaces;
 using Welveza.Windows;
 using Syncfusion.Windows.Tools.Controls;
-using Welveza.Windows.Bases;
-using Welveza.Windows.Messaging;
 
 namespace Welveza.Oso.Wizards;
 

@@ -1,0 +1,1 @@
+namespace SciChart.Charting.ChartModifiers { public class DataPointInfo {} }

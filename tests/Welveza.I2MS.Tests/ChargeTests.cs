@@ -1,0 +1,136 @@
+using Welveza.I2MS.ChargeAssignment;
+using Welveza.I2MS.ChargeFinder;
+using Welveza.I2MS.IO;
+using Welveza.I2MS.Kernel;
+using Xunit;
+
+namespace Welveza.I2MS.Tests;
+
+/// <summary>Calibration files, charge data, autocalibration and the charge assigners.</summary>
+public class ChargeTests
+{
+    public const double Proton = 1.007276466;
+
+    /// <summary>
+    /// Ions of two proteins (12 and 17 kDa, six isotopes each) at charges 10 to 20, two of each, whose slopes are
+    /// charge × coefficient within ±1 %.
+    /// </summary>
+    public static ISingleIon[] Ions(double coefficient = 50000, int seed = 3)
+    {
+        var list = new List<ISingleIon>();
+        var random = new Random(seed);
+        int n = 0;
+        foreach (var mass in new[] { 12000.0, 17000.0 })
+            for (int z = 10; z <= 20; z++)
+                for (int k = 0; k < 6; k++)
+                    for (int rep = 0; rep < 2; rep++, n++)
+                        list.Add(new SingleIon(1, n / 50 + 1, n % 50 + 1, (mass + k * 1.00235 + z * Proton) / z,
+                            z * coefficient * (1 + 0.02 * (random.NextDouble() - 0.5)), 0.999, 0, 1));
+        return list.ToArray();
+    }
+
+    private static int ChargeOf(IMzSlope ion, double coefficient = 50000) => (int)Math.Round(ion.Slope / coefficient);
+
+    [Fact]
+    public void Calibration_files_give_charge_data_with_missing_charges_interpolated()
+    {
+        var dir = TestData.TempDirectory();
+        var perCharge = Path.Combine(dir, "cal.csv");
+        File.WriteAllLines(perCharge, ["#InjectionMode:FTICR", "Charge,Slope,StandardDeviation", "10,500000,20000", "20,1000000,40000"]);
+        var parsed = new CalibrationFileParser().Parse(perCharge);
+        Assert.Equal("FTICR", parsed.MetaData["InjectionMode"]);
+
+        var data = GaussianInterpolatedChargeData.InterpolateMissingCharges(EmpiricalChargeData.CreateFromChargeStates(parsed.CalibrationChargeStates), 30);
+        Assert.Equal(Enumerable.Range(1, 30), data.SingleChargeDatas.Select(x => x.Charge));
+        var byCharge = data.SingleChargeDatas.ToDictionary(x => x.Charge);
+        // Lines through the origin: mean 50000 a charge, deviation 2000 a charge up to z 20 ...
+        Assert.Equal(250000, byCharge[5].Mean, 1e-6);
+        Assert.Equal(10000, byCharge[5].StandardDeviation, 1e-6);
+        Assert.Equal(750000, byCharge[15].Mean, 1e-6);
+        Assert.Equal(30000, byCharge[15].StandardDeviation, 1e-6);
+        // ... and beyond the last charge the deviation falls to 0 at maxCharge + 1 = 31.
+        Assert.Equal(1250000, byCharge[25].Mean, 1e-6);
+        Assert.Equal(40000 * 6 / 11.0, byCharge[25].StandardDeviation, 1e-6);
+        Assert.Equal(15, new BayesianChargeFinder(data).FindCharge(752000).Results.MaxBy(r => r.Score)!.Charge);
+
+        // Per-ion rows: mean and sample deviation per charge; a lone ion gets slope / 25.
+        var perIon = Path.Combine(dir, "ions.csv");
+        File.WriteAllLines(perIon, ["m/z,Slope,Charge", "1500.5,490000,10", "1499.5,510000,10", "900,1000000,20"]);
+        var states = new CalibrationFileParser().Parse(perIon).CalibrationChargeStates.ToDictionary(x => x.Charge);
+        Assert.Null(new CalibrationFileParser().Parse(perIon).MetaData);
+        Assert.Equal(500000, states[10].MeanSlope, 1e-6);
+        Assert.Equal(Math.Sqrt(2) * 10000, states[10].StandardDeviation, 1e-6);
+        Assert.Equal(40000, states[20].StandardDeviation, 1e-6);
+        // Charge 10 keeps its two slopes: a slope above the mean scores the share of slopes at or above it.
+        var empirical = EmpiricalChargeData.CreateFromChargeStates(states.Values).SingleChargeDatas.Single(x => x.Charge == 10);
+        Assert.Equal(0.5, empirical.GetScoreForSlope(505000), 1e-12);
+        Assert.Equal(0.0, empirical.GetScoreForSlope(520000), 1e-12);
+    }
+
+    [Fact]
+    public void Malformed_calibration_files_are_refused()
+    {
+        var dir = TestData.TempDirectory();
+        string Write(params string[] lines) { var p = Path.Combine(dir, Guid.NewGuid() + ".csv"); File.WriteAllLines(p, lines); return p; }
+        var parser = new CalibrationFileParser();
+        Assert.Throws<Exception>(() => parser.Parse(Write("Charge,Mean", "10,5")));
+        Assert.Throws<Exception>(() => parser.Parse(Write("Charge,Slope,StandardDeviation", "10,5,1", "10,6,1")));
+        Assert.Throws<Exception>(() => parser.Parse(Write("#InjectionMode:FTICR")));
+    }
+
+    [Fact]
+    public void Autocalibration_finds_the_slope_per_charge()
+    {
+        var ions = Ions(coefficient: 52000);
+
+        var scores = new Autocalibration(50000).BootStrap(ions, 0.75, 1.33, 0.0025);
+        Assert.Equal(52000, Autocalibration.FindCoefficient(scores, 9), 52000 * 0.01);
+
+        var rolling = new RollingAutocalibration(50000);
+        rolling.AppendIons(ions.Take(100).ToList());
+        rolling.AppendIons(ions.Skip(100).ToList());
+        Assert.Equal(52000, Autocalibration.FindCoefficient(rolling.GetScores(), 9), 52000 * 0.01);
+    }
+
+    public static TheoryData<string> Assigners => ["PingsVoting", "PingsVotingV3", "QuickVote", "Original", "SingleIon", "Batch"];
+
+    internal static IChargeAssigner Assigner(string name, IChargeData data, ThresholdAggregator agg)
+    {
+        var po = new ParallelOptions { MaxDegreeOfParallelism = 2 };
+        return name switch
+        {
+            "PingsVoting" => new PingsVotingChargeAssigner(data, new PingsVotingChargeAssigner.Parameters(), po, agg),
+            "PingsVotingV3" => new PingsVotingChargeAssignerV3(data, new PingsVotingChargeAssignerV3.Parameters(), po, agg),
+            "QuickVote" => new QuickVoteChargeAssigner(data, new QuickVoteChargeAssigner.Parameters(), po, agg),
+            "Original" => new OriginalChargeAssigner(new OriginalChargeAssigner.Parameters(), new MultiSampleChargeFinder(data), agg),
+            "SingleIon" => new SingleIonChargeAssigner(new BayesianChargeFinder(data)),
+            _ => new BatchChargeAssigner(new BatchChargeAssigner.Parameters(), new SingleIonChargeAssigner(new BayesianChargeFinder(data))),
+        };
+    }
+
+    [Theory]
+    [MemberData(nameof(Assigners))]
+    public void Each_assigner_gives_back_the_charges(string name)
+    {
+        var ions = Ions();
+        var data = AutocalibrationChargeData.FromCalibrationCoefficientFixedRatio(50000, 60);
+
+        var assigned = Assigner(name, data, new ThresholdAggregator()).Assign(ions, null, default).ToList();
+
+        Assert.True(assigned.Count >= 0.9 * ions.Length, $"{assigned.Count} of {ions.Length} assigned");
+        Assert.All(assigned, x => Assert.Equal(ChargeOf(x), x.Charge));
+    }
+
+    [Fact]
+    public void Rolling_kde_assigner_gives_back_the_charges()
+    {
+        var ions = Ions();
+        var assigner = RollingKdeChargeAssigner.Create(new RollingKdeChargeAssigner.Parameters(),
+            new NormalDistributionFactory(new ResolutionBandwidthCalculator(140000, 200)), 500, 2000, new ParallelOptions());
+        assigner.ChargeFinder = new MultiSampleChargeFinder(AutocalibrationChargeData.FromCalibrationCoefficientFixedRatio(50000, 60));
+
+        var assigned = assigner.AppendAndAssign(ions).ToList();
+
+        Assert.True(assigned.Count(x => x.Charge == ChargeOf(x)) >= 0.9 * ions.Length);
+    }
+}
