@@ -36,9 +36,8 @@ namespace Welveza.IO
             CleanAndValidateProteinEntry(ref sequence, entry.Accession, allFeatures);
 
             // Deferred query over allFeatures; it is materialised per isoform below, after the
-            // removal above. Splice variants (made by ProteinFeature.CreateVariant as Variant) only
-            // build their own isoforms.
-            var allButIsoFeatures = allFeatures.Where(x => x.Type is not (ProteinFeatureType.UniprotIsoformSequenceDifference or ProteinFeatureType.Variant));
+            // removal above.
+            var allButIsoFeatures = allFeatures.Where(x => x.Type != ProteinFeatureType.UniprotIsoformSequenceDifference);
             var primaryAccession = entry.Accession;
 
             // A record with no isoforms gets one displayed isoform named by the primary accession,

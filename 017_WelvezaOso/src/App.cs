@@ -1,4 +1,5 @@
 using Notification.Wpf;
+using Serilog;
 using SciChart.Charting.Visuals;
 using System;
 using System.CodeDom.Compiler;
@@ -173,7 +174,7 @@ public partial class App : Application
         _notificationManager.Show("Update Available", $"Click to download v{version} of {appName}",
             NotificationType.Information, "WindowArea", new TimeSpan(0, 0, 10), () =>
             {
-                Windows.WindowsUtility.LaunchWebBrowser(downloadLink);
+                Welveza.Windows.WindowsUtility.LaunchWebBrowser(downloadLink);
             });
     }
 

@@ -49,4 +49,6 @@ public class PlotIonInfo : ISpectralIon, IMzSlope
     public float RSquared { get; set; }
 
     public float FrequencyCorrectionMzDistance { get; set; }
+
+    public double NeutralMass { get; set; }
 }

@@ -97,7 +97,9 @@ public class SQLiteI2msReader : IDisposable
                ion.TimeOfBirth,
                ion.TimeOfDeath,
                ion.Charge,
-               ion.ChargeScore));
+               ion.ChargeScore,
+               ion.IsMultiIonProduct,
+               ion.InverseInjectionTimeSeconds));
         }
 
         return ions;
@@ -121,7 +123,9 @@ public class SQLiteI2msReader : IDisposable
                ion.TimeOfBirth,
                ion.TimeOfDeath,
                ion.Charge,
-               ion.ChargeScore));
+               ion.ChargeScore,
+               ion.IsMultiIonProduct,
+               ion.InverseInjectionTimeSeconds));
         }
 
         return ions;
@@ -279,7 +283,9 @@ public class SQLiteI2msReader : IDisposable
                 i.TimeOfBirth as TimeOfBirth,
                 i.TimeOfDeath as TimeOfDeath,
                 i.Charge as Charge,
-                i.ChargeScore as ChargeScore
+                i.ChargeScore as ChargeScore,
+                i.IsMultiIonProduct as IsMultiIonProduct,
+                i.InverseInjectionTimeSeconds as InverseInjectionTimeSeconds
                 from Ion i";
         return _conn.Query<I2msIonInfo>(sql);
     }
@@ -297,7 +303,9 @@ public class SQLiteI2msReader : IDisposable
                 i.TimeOfBirth as TimeOfBirth,
                 i.TimeOfDeath as TimeOfDeath,
                 i.Charge as Charge,
-                i.ChargeScore as ChargeScore
+                i.ChargeScore as ChargeScore,
+                i.IsMultiIonProduct as IsMultiIonProduct,
+                i.InverseInjectionTimeSeconds as InverseInjectionTimeSeconds
                 from Ion i
                 where i.Charge != 0";
         return _conn.Query<I2msIonInfo>(sql);
@@ -450,6 +458,10 @@ order by t.'order';";
         public int Charge { get; set; }
 
         public double ChargeScore { get; set; }
+
+        public bool IsMultiIonProduct { get; set; }
+
+        public double InverseInjectionTimeSeconds { get; set; }
     }
 
     class I2msParameterInfo

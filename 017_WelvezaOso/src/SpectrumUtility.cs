@@ -1,6 +1,7 @@
 using Welveza.I2MS.SpectrumCreation;
 using Welveza.MassSpectrometry;
 using Welveza.SpectralViewing.ViewModels;
+using System.IO;
 using System.Windows;
 using System.Windows.Media;
 using Welveza.KernelDensityEstimation.Binner;
@@ -215,7 +216,7 @@ public static class SpectrumUtility
         {
             //add a spectrum to the view
             spectrumId = Guid.Empty;
-            spectrumId = await spectralChartViewModel.AddSpectralData(spectrum, name: "Spectrum", includeNoise: includeNoise, color: stroke);
+            spectrumId = await spectralChartViewModel.AddSpectralData(spectrum, name: "Spectrum", includeNoise: includeNoise, stroke: stroke);
 
             //animate zoom to the extents of the data
             await Application.Current.Dispatcher.BeginInvoke(() =>

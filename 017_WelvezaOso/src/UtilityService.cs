@@ -523,7 +523,7 @@ public sealed class UtilityService
     {
         // The empty path marks this entry as having no file. GetChargeData picks it out by name,
         // not by path.
-        var calibrationFile = new CalibrationFileSummary(fullPath: "", name: DefaultAutoCalibrationFileName , lastModified: DateTime.Now);
+        var calibrationFile = new CalibrationFileSummary(fullPath: "", name: DefaultAutoCalibrationFileName , lastUpdate: DateTime.Now);
         return calibrationFile;
     }
 

@@ -70,7 +70,7 @@ public class DatabaseTests
 
         using var reader = new DmtDataFileReader(path, new ParallelOptions { MaxDegreeOfParallelism = 2 });
         var spectrum = await reader.GetProfileScanData(1);
-        Assert.Equal(Mass, SpectrumTests.Apex(spectrum), 0.05);
+        Assert.Equal(Mass + ChargeTests.Proton, SpectrumTests.Apex(spectrum), 0.05);   // the scan is shown as [M+H]+
         Assert.NotNull(spectrum.SampledNoise);
         var info = await reader.GetScanInfo(1);
         Assert.Equal(1, info.Level);

@@ -37,7 +37,7 @@ namespace Welveza.Proteomics
         UniprotIsoformSequenceDifference = 16,
 
         // Names the callers use for the members above.
-        Variant = SequenceVariation,
+        Variant = UniprotIsoformSequenceDifference,
         Snp = MonomerSubstitution,
         Ptm = ModifiedResidue,
         Modification = ModifiedResidue,

@@ -75,8 +75,7 @@ namespace Welveza.IO.Mzml
             }
             else if (spectrum is ICentroidSpectrum centroidSpectrum)
             {
-                // The reader's default scan info says profile, so the centroid kind is stated here.
-                fileReader = new SingleSpectrumFileReader(null, centroidSpectrum, targetPath, new ScanInfo(1, 1) { Level = 1, PeakDataType = PeakDataType.Centroid });
+                fileReader = new SingleSpectrumFileReader(centroidSpectrum, targetPath);
             }
             else
             {
@@ -411,8 +410,8 @@ namespace Welveza.IO.Mzml
         public void WriteCvParam(MzmlCvParameter cvParam)
         {
             WriteStartElement("cvParam");
-            // Null fields become empty strings.
-            WriteAttributeString("cvRef", cvParam.CvRef ?? "");
+            // cvRef takes the accession as it stands, and null fields become empty strings.
+            WriteAttributeString("cvRef", cvParam.Accession ?? "");
             WriteAttributeString("accession", cvParam.Accession ?? "");
             WriteAttributeString("name", cvParam.Name ?? "");
             WriteAttributeString("value", cvParam.Value ?? "");

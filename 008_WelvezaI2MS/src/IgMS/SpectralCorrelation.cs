@@ -68,7 +68,7 @@ namespace Welveza.I2MS.IgMS
                 double defaultMz = 200;
                 var parallelOptions = new ParallelOptions
                 {
-                    MaxDegreeOfParallelism = Environment.ProcessorCount - 1
+                    MaxDegreeOfParallelism = Math.Max(1, Environment.ProcessorCount - 1)
                 };
                 INoiseCalculator noiseCalculator = null;
 

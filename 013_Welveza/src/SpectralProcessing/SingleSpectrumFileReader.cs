@@ -30,8 +30,8 @@ public class SingleSpectrumFileReader : IInstrumentDataFileReader
         _profileSpectrum = profileSpectrum;
         _centroidSpectrum = centroidSpectrum;
         FilePath = filePath;
-        // Without scan info, a level-1 scan numbered 1 is assumed.
-        ScanInfo = scanInfo ?? new ScanInfo(1, 1) { Level = 1 };
+        // Without scan info, a level-1 scan numbered 1 is assumed, centroided when only a centroid spectrum is given.
+        ScanInfo = scanInfo ?? new ScanInfo(1, 1) { Level = 1, PeakDataType = profileSpectrum == null ? PeakDataType.Centroid : PeakDataType.Profile };
     }
 
 

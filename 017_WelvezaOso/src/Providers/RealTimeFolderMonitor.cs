@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Welveza.I2MS;
 using Welveza.I2MS.ChargeAssignment;
 using Welveza.I2MS.ChargeFinder;
+using Welveza.I2MS.Database;
 using Welveza.I2MS.Database.I2MS;
 using Welveza.I2MS.IO;
 using Welveza.I2MS.Kernel;
@@ -259,7 +260,7 @@ namespace Welveza.Oso.Providers
                     return;
                 }
 
-                var chargeData = _utilityService.GetChargeData(CalibrationFileSummary, null, loader, parentForm: null);
+                var chargeData = _utilityService.GetChargeData(CalibrationFileSummary, null, loader, log: null);
                 var transientProcessor =
                     await _utilityService.GetTransientProcessor(optionsViewModel, processorAggregator, loader);
                 var assigner = _utilityService.GetChargeAssigner(optionsViewModel, chargeData,
@@ -312,9 +313,8 @@ namespace Welveza.Oso.Providers
                     }
                     else
                     {
-                        // copy: true asks the reader to copy the bytes instead of sharing the
-                        // info's buffer.
-                        var transient = bytesReader.Read(info, copy: true);
+                        // Each scan's info holds freshly read bytes, so the transient may keep them.
+                        var transient = bytesReader.Read(info);
                         storiGroupLoader.LoadTotalTransientPeakCount(transient);
                         storiGroupLoader.LoadFilteredTransientPeakCount(transient);
                         var ions = transientProcessor.ProcessTransient(storiGroupLoader.Id, transient, po, null, token).ToList();

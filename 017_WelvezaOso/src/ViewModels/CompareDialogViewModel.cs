@@ -35,7 +35,7 @@ public class CompareDialogViewModel : ObservableObject
         {
             RulerEnabled = true,
             ShowLegend = false,
-            NormalizationMode = NormalizationMode.Base,
+            NormalizationMode = NormalizationMode.IntraSeries,
         };
         // Changing ResolutionAdjust or ShowRawCharge recomputes every spectrum; CreateFromSpectrum
         // sets the backing fields directly so building the dialog does not start that recompute.

@@ -19,6 +19,7 @@ using System.Runtime;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 
 namespace Welveza.Oso.ViewModels;
 
@@ -271,6 +272,29 @@ public partial class MainViewModel : ViewModelInitializeBase
 
     protected override async Task InitializeAsync()
     {
+    }
+
+    /// <summary>
+    /// The welcome page's tiles: open a result file, the processing wizards and the template and
+    /// calibration managers. On-the-fly processing shows only while its feature flag is on.
+    /// </summary>
+    void InitializeFrontPageActions()
+    {
+        static ImageSource Image(string name) => new BitmapImage(new Uri("/Images/" + name, UriKind.Relative));
+
+        FrontPageActions =
+        [
+            new FrontPageAction("Open File", "Open a .dmt or .i2ms result file.", Image("folder.png"), OpenFileCommandAux),
+            new FrontPageAction("Process File", "Process a .raw or .storx file, or a transient folder, into a .dmt file.", Image("raw2.png"), ProcessingWorkflowCommandAux),
+            new FrontPageAction("Batch Processing", "Process a list of files, each with its own template and calibration.", Image("raw2.png"), BatchProcessingWorkflowCommandAux),
+            new FrontPageAction("Real-Time Processing", "Watch an acquisition folder and build the spectrum while the instrument runs.", Image("stork-icon-256.png"), RealTimeProcessingCommandAux),
+            new FrontPageAction("Processing Templates", "Create, edit and select processing templates.", Image("Document3.png"), OpenProcessingTemplateManagerCommandAux),
+            new FrontPageAction("Calibration Files", "Create and select calibration files.", Image("scales-filled.png"), OpenCalibrationFileManagerCommandAux),
+            new FrontPageAction("Filter Templates", "Create, preview and select filter templates.", Image("stat.png"), OpenFilterTemplateManagerCommandAux),
+        ];
+
+        FrontPageActions.AddFeatureToggle<IFrontPageAction>("OnTheFly",
+            new FrontPageAction("On the Fly", "Watch a folder of .stori files and build the spectrum as they arrive.", Image("search_white.png"), ProcessOnTheFlyCommandAux));
     }
 
     /// <summary>

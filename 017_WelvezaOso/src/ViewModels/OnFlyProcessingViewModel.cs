@@ -435,6 +435,21 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         return counts;
     }
 
+    /// <summary>
+    /// Shows the m/z spectrum of the ions assigned so far (the IsMzSpectrum setter calls this
+    /// when m/z is switched on); the next processed file draws the mass spectrum again.
+    /// </summary>
+    private void RefreshSpectrum()
+    {
+        if (_ions.Count == 0 || SpectrumRenderableSeries?.FirstOrDefault()?.DataSeries is not XyDataSeries<double, double> spectralData)
+        {
+            return;
+        }
+
+        var spectrum = SpectrumUtility.CreateSpectrum<PlotIonInfo>(_ions.Select(PlotIonInfo.CreateFromChargeAssignedIon).ToArray(), isMzSpectrum: true);
+        UpdateSpectrum(spectrum, spectrum.GetIntensity().DefaultIfEmpty(0).Max(), spectralData);
+    }
+
     private void UpdateSpectrum(IProfileSpectrum spectrum, double maxIntensity, XyDataSeries<double, double> spectralData)
     {
         using (spectralData.SuspendUpdates())
@@ -565,7 +580,7 @@ public partial class OnFlyProcessingViewModel : ObservableObject
 
             if (singleIons.Length > 0)
             {
-                SpectrumUtility.TrimZeros(spectrum, 1);
+                spectrum = Welveza.SpectralProcessing.SpectrumUtility.TrimZeros(spectrum, 1);
             }
 
             return new ProcessingInfo(

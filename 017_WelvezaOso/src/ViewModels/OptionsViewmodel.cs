@@ -97,6 +97,22 @@ namespace Welveza.Oso.ViewModels
         }
 
         /// <summary>
+        /// Like FindSelectedFromTypes for one type, but returns null when no group's selection is a
+        /// T.
+        /// </summary>
+        public T FindSelectedFromType<T>() where T : ParametersBase
+        {
+            var group = ParameterGroups.FirstOrDefault(x => x.SelectedParameters?.ParametersBase is T);
+            if (group == null)
+            {
+                return null;
+            }
+
+            UpdateProcessorParameters(group.SelectedParameters.ParametersBase, group.SelectedParameters.Parameters);
+            return (T)group.SelectedParameters.ParametersBase;
+        }
+
+        /// <summary>
         /// Writes each edited name and value pair back onto the parameter object, passing true as
         /// the third argument for every one.
         /// </summary>

@@ -1234,7 +1234,7 @@ namespace Welveza.Oso.ViewModels
                     {
                         if (filter == null)
                         {
-                            filter = new ScanFilter();
+                            filter = new ScanFilter { Ranges = new List<Range>() };
                             filter.Ranges = new List<Range>();
                         }
                         filter.IsIncludeFilter = option.IsIncludeFilter;
@@ -1244,7 +1244,7 @@ namespace Welveza.Oso.ViewModels
                     {
                         if (mzFilter == null)
                         {
-                            mzFilter = new MzFilter();
+                            mzFilter = new MzFilter { Ranges = new List<Range>() };
                             mzFilter.Ranges = new List<Range>();
                         }
                         mzFilter.IsIncludeFilter = option.IsIncludeFilter;

@@ -127,7 +127,7 @@ public class RealTimeProcessingWizardViewModel : ViewModelInitializeBase
     {
         // Only summaries are loaded (loadContent: false); file content is not needed to fill the
         // picker.
-        CalibrationFiles = [.. _utilityService.GetCalibrationFiles(loadContent: false)];
+        CalibrationFiles = [.. _utilityService.GetCalibrationFiles(includeAutoCalibration: false)];
 
         // Restores the saved calibration file by full path, the same way as the template.
         var selectedCalibrationFile = CalibrationFiles.Where(x => x.FullPath == Settings.Default.CalibrationFile).FirstOrDefault();

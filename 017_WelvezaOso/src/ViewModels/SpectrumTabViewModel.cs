@@ -2,7 +2,9 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using log4net;
 using Microsoft.Win32;
+using Welveza.I2MS;
 using Welveza.I2MS.ChargeFinder;
+using static Welveza.I2MS.ChargeAssignment.OriginalChargeAssigner;
 using Welveza.I2MS.ChargeAssignment;
 using Welveza.I2MS.Database;
 using Welveza.I2MS.Database.I2MS;
@@ -1206,7 +1208,7 @@ namespace Welveza.Oso.ViewModels
                             MassIntensity = ion.MassIntensity,
                             Mz = ion.Mz,
                             MzIntensity = ion.MzIntensity,
-                            NeutralMass = ion.Mass,
+                            NeutralMass = ion.GetMass(),
                             RSquared = (float)ion.RSquared!,
                             ScanNumber = ion.ScanNumber,
                             Slope = ion.Slope,
@@ -1844,7 +1846,7 @@ namespace Welveza.Oso.ViewModels
                     YValues[i] *= scale;
                 }
 
-                this.rawSpectrumId = await SpectrumUtility.AddOrUpdateSpectrum(this.rawSpectrumId, this.SpectrumChartViewModel, rawIonProfileSpectrum, color: App.GetColor("DefaultColorScheme100"));
+                this.rawSpectrumId = await SpectrumUtility.AddOrUpdateSpectrum(this.rawSpectrumId, this.SpectrumChartViewModel, rawIonProfileSpectrum, stroke: App.GetColor("DefaultColorScheme100"));
             }
             else if (this.rawSpectrumId != null)
             {

@@ -92,8 +92,8 @@ namespace Welveza.Oso.ViewModels
         {
             // The weak registration does not keep this view model alive. The handlers run on
             // whatever thread sends the message.
-            WeakReferenceMessenger.Default.Register<ThresholdAggregatesResetMessage>(this, (r, m) => r.ThresholdAggregatesResetHandler(m));
-            WeakReferenceMessenger.Default.Register<ParametersResetMessage>(this, (r, m) => r.ParametersResetHandler(m));
+            WeakReferenceMessenger.Default.Register<SummaryTabViewModel, ThresholdAggregatesResetMessage>(this, (r, m) => r.ThresholdAggregatesResetHandler(m));
+            WeakReferenceMessenger.Default.Register<SummaryTabViewModel, ParametersResetMessage>(this, (r, m) => r.ParametersResetHandler(m));
             
             Initialize();
             InitializeCommands();

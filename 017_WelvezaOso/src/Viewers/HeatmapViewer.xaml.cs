@@ -168,13 +168,13 @@ namespace Welveza.Oso.Viewers
         private void ExportBackgroundPng(object sender, RoutedEventArgs e)
         {
 
-            Services.UtilityService.Service.ExportPng(scsHeatmap, true);
+            UtilityService.Service.ExportPng(scsHeatmap, true);
         }
 
         private void ExportNoBackgroundPng(object sender, RoutedEventArgs e)
         {
 
-            Services.UtilityService.Service.ExportPng(scsHeatmap, false);
+            UtilityService.Service.ExportPng(scsHeatmap, false);
 
         }
 
@@ -333,7 +333,7 @@ namespace Welveza.Oso.Viewers
             var newHeatmapAnnotations = new AnnotationCollection();
 
 
-            Services.UtilityService.Service.GetStrokeFillSize(_viewModel, out var fill, out var stroke, out var strokeThickness, out var circleSize);
+            UtilityService.Service.GetStrokeFillSize(_viewModel, out var fill, out var stroke, out var strokeThickness, out var circleSize);
             var polygonAnnotations = new List<PolygonAnnotation>();
                 foreach (IAnnotation item in _viewModel.HeatmapAnnotations)
                 {
@@ -357,7 +357,7 @@ namespace Welveza.Oso.Viewers
                         newHeatmapAnnotations.Add(poly);
                     }
                 }
-                Services.UtilityService.Service.AddBoxAnnotations(
+                UtilityService.Service.AddBoxAnnotations(
                     newHeatmapAnnotations,
                     fill, strokeThickness,
                     circleSize,
@@ -375,7 +375,7 @@ namespace Welveza.Oso.Viewers
         /// </summary>
         private void UpdateAnnotationCollection(AnnotationCollection newHeatmapAnnotations, AnnotationCollection targetAnnotations, bool addAnnotationFilter)
         {
-            Services.UtilityService.Service.GetStrokeFillSize(_viewModel,
+            UtilityService.Service.GetStrokeFillSize(_viewModel,
                     out var fill,
                     out var stroke,
                     out var strokeThickness,
@@ -387,7 +387,7 @@ namespace Welveza.Oso.Viewers
                 if (item is PolygonAnnotation poly)
                 {
                     polygonAnnotations.Add(poly);
-                    var bp = Services.UtilityService.Service.GenerateNewPolygonAnnotation(
+                    var bp = UtilityService.Service.GenerateNewPolygonAnnotation(
                         fill, stroke);
 
                     if (addAnnotationFilter&&poly.InitialBasePoints.Count>0)
@@ -405,7 +405,7 @@ namespace Welveza.Oso.Viewers
             }
 
             // Box annotations are added for the same polygons after all of them are copied.
-            Services.UtilityService.Service.AddBoxAnnotations(
+            UtilityService.Service.AddBoxAnnotations(
                 targetAnnotations,
                 fill, strokeThickness,
                 circleSize,

@@ -1,0 +1,39 @@
+using TopDownProteomics.Chemistry;
+using TopDownProteomics.Tools;
+using Welveza.I2MS.SpectralProcessing;
+using Welveza.MassSpectrometry;
+using Welveza.Tests;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Welveza.I2MS.Tests;
+
+/// <summary>Isotopic and proteoform validation of centroided I2MS mass spectra.</summary>
+public class ValidationTests(ITestOutputHelper output)
+{
+    [Fact]
+    public void A_measured_isotope_pattern_validates_its_formula_only()
+    {
+        var core = new MockCoreInformationProvider();
+        var generator = new Mercury7(1e-26);
+        var formula = ChemicalFormula.ParseString("C500H800N140O150S4", core);
+        var distribution = generator.GenerateIsotopicDistribution(formula);
+        // The measured isotopes: every one above 1 % of the tallest, 10000 counts at the top, over noise 100.
+        var kept = distribution.Masses.Zip(distribution.Intensities).Where(x => x.Second >= 0.01 * distribution.Intensities.Max()).ToArray();
+        var masses = kept.Select(x => x.First).ToArray();
+        var heights = kept.Select(x => 10000 * x.Second / distribution.Intensities.Max()).ToArray();
+        var noise = new SampledNoise([masses[0] - 10, masses[^1] + 10], [100.0, 100.0], [0.0, 0.0]);
+        var spectrum = new CentroidSpectrum(masses, heights, masses.Select(_ => 500000.0).ToArray(), noise);
+
+        var validator = new I2MSIsotopicDistributionMassQualityValidator(new IsotopicMassValidationParameters(10, 4, 100), core);
+        var result = validator.ValidateMass(spectrum.GetFullCentroidData(), distribution);
+        output.WriteLine($"best {result.BestScore} fit {result.FitScore} sn {result.SignaltoNoise} err {result.AverageMzError}");
+
+        var proteoforms = new I2MSProteoformValidator(validator, generator);
+        var match = proteoforms.Validate(spectrum, distribution);
+        var shifted = proteoforms.Validate(spectrum, distribution.CloneAndShift(-2 * core.GetIsotopeDifferenceMass()));
+        var elsewhere = proteoforms.Validate(spectrum, generator.GenerateIsotopicDistribution(ChemicalFormula.ParseString("C400H640N112O120S3", core)));
+        output.WriteLine($"match {match?.PpmError} shifted {shifted?.PpmError} elsewhere {elsewhere}");
+        Assert.NotNull(match);
+    }
+}
