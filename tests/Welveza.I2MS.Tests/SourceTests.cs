@@ -48,6 +48,8 @@ public class SourceTests
             rawProvider.ConfirmValidData();
             Assert.Equal(1, rawProvider.GetFileCount());
             Assert.Equal(new DateTime(2024, 1, 2), rawProvider.DateAcquired!.Value.ToUniversalTime().Date);
+            var scans = Assert.Single(rawProvider.GetScanInfoRanges()!);
+            Assert.Equal((1, 1), (scans.Start, scans.End));
             var info = reader.Read(rawProvider.GetStoriBytes().Single());
             Assert.Equal(1, info.ScanNumber);
             Assert.Equal(TestData.SampleRate, info.DigitizationRate, 1e-6);

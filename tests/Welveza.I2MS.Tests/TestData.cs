@@ -126,10 +126,9 @@ internal static class TestData
         return path;
     }
 
-    public static string TempDirectory()
-    {
-        var dir = Path.Combine(Path.GetTempPath(), "i2ms-tests-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
-        return dir;
-    }
+    private static readonly string Root = Path.Combine(Path.GetTempPath(), "i2ms-tests-" + Guid.NewGuid().ToString("N"));
+
+    static TestData() => AppDomain.CurrentDomain.ProcessExit += (_, _) => { try { Directory.Delete(Root, true); } catch (IOException) { } };
+
+    public static string TempDirectory() => Directory.CreateDirectory(Path.Combine(Root, Guid.NewGuid().ToString("N"))).FullName;
 }

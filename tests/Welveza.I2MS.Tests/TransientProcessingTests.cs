@@ -67,13 +67,13 @@ public class TransientProcessingTests
         var kept = Assert.Single(processor.ProcessTransient(1, info));
 
         Assert.Equal(1800, kept.Mz, 0.05);
-        var rejected = agg.RejectedIons.ToDictionary(x => x.RejectionEvent, x => x);
+        RejectedIon RejectedAt(double mz) => agg.RejectedIons.Single(x => Math.Abs(x.Mz - mz) < 0.05);
         double half = TestData.Length / TestData.SampleRate / 2, point = 2 * half / 511;
-        Assert.Equal(2500, rejected[ThresholdEvent.FailedMinimumTimeOfDeath].Mz, 0.05);
-        Assert.Equal(half, rejected[ThresholdEvent.FailedMinimumTimeOfDeath].TimeOfDeath!.Value, 2 * point);
-        Assert.Equal(1500, rejected[ThresholdEvent.FailedMaximumTimeOfBirth].Mz, 0.05);
-        Assert.Equal(half, rejected[ThresholdEvent.FailedMaximumTimeOfBirth].TimeOfBirth!.Value, 2 * point);
-        Assert.Equal(1200, rejected[ThresholdEvent.FailedMinimumSlope].Mz, 0.05);
+        Assert.Equal(ThresholdEvent.FailedMinimumTimeOfDeath, RejectedAt(2500).RejectionEvent);
+        Assert.Equal(half, RejectedAt(2500).TimeOfDeath!.Value, 2 * point);
+        Assert.Equal(ThresholdEvent.FailedMaximumTimeOfBirth, RejectedAt(1500).RejectionEvent);
+        Assert.Equal(half, RejectedAt(1500).TimeOfBirth!.Value, 2 * point);
+        Assert.Equal(ThresholdEvent.FailedMinimumSlope, RejectedAt(1200).RejectionEvent);
     }
 
     [Fact]
@@ -89,6 +89,25 @@ public class TransientProcessingTests
         }
 
         Assert.Equal(Slopes(false), Slopes(true), (a, b) => Math.Abs(a - b) <= 1e-4 * Math.Abs(a));
+    }
+
+    [Fact]
+    public async Task Sliding_regression_segments_give_the_same_ions()
+    {
+        var info = await ReadDat(TestData.TempDirectory(), 1, new(1200, 40), new(2500, 80, Death: 0.5));
+        var parameters = Parameters();
+        parameters.SetParameter(StoriTransientProcessor.Parameters.UseSlrSegmentCreator, true);
+        // An amplitude-80 ion adds 80/2 × 64 samples = 2560 a STORI point; at its death the rise over the
+        // 25-point half window changes by 64000, so the break threshold sits below that.
+        parameters.SetParameter(StoriTransientProcessor.Parameters.MaxDeviationSlr, 20000.0);
+        var agg = new ThresholdAggregator();
+
+        var ion = Assert.Single(new StoriTransientProcessor(parameters, StoriTransientProcessor.BuildMatrix(parameters), agg).ProcessTransient(1, info));
+
+        Assert.Equal(SlopeOf(40), ion.Slope, SlopeOf(40) * 0.01);
+        var died = agg.RejectedIons.Single(x => Math.Abs(x.Mz - 2500) < 0.05);
+        Assert.Equal(ThresholdEvent.FailedMinimumTimeOfDeath, died.RejectionEvent);
+        Assert.Equal(TestData.Length / TestData.SampleRate / 2, died.TimeOfDeath!.Value, 0.002);
     }
 
     [Fact]

@@ -4,12 +4,11 @@ using Welveza.I2MS.SpectralProcessing;
 using Welveza.MassSpectrometry;
 using Welveza.Tests;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Welveza.I2MS.Tests;
 
 /// <summary>Isotopic and proteoform validation of centroided I2MS mass spectra.</summary>
-public class ValidationTests(ITestOutputHelper output)
+public class ValidationTests
 {
     [Fact]
     public void A_measured_isotope_pattern_validates_its_formula_only()
@@ -27,13 +26,17 @@ public class ValidationTests(ITestOutputHelper output)
 
         var validator = new I2MSIsotopicDistributionMassQualityValidator(new IsotopicMassValidationParameters(10, 4, 100), core);
         var result = validator.ValidateMass(spectrum.GetFullCentroidData(), distribution);
-        output.WriteLine($"best {result.BestScore} fit {result.FitScore} sn {result.SignaltoNoise} err {result.AverageMzError}");
+
+        Assert.Equal(100, result.SignaltoNoise, 1e-9);     // tallest isotope over the noise
+        Assert.Equal(0, result.AverageMzError, 1e-9);
+        Assert.True(result.BestScore > 0.9);
 
         var proteoforms = new I2MSProteoformValidator(validator, generator);
         var match = proteoforms.Validate(spectrum, distribution);
         var shifted = proteoforms.Validate(spectrum, distribution.CloneAndShift(-2 * core.GetIsotopeDifferenceMass()));
         var elsewhere = proteoforms.Validate(spectrum, generator.GenerateIsotopicDistribution(ChemicalFormula.ParseString("C400H640N112O120S3", core)));
-        output.WriteLine($"match {match?.PpmError} shifted {shifted?.PpmError} elsewhere {elsewhere}");
-        Assert.NotNull(match);
+        Assert.Equal(0, match!.PpmError, 1e-6);
+        Assert.Null(shifted);       // the same pattern placed two isotopes too low
+        Assert.Null(elsewhere);     // a smaller protein with no peaks in the spectrum
     }
 }

@@ -9,6 +9,7 @@ namespace Welveza.Windows;
 /// Keeps a copy of the user settings in the Windows registry (HKCU), so they outlive the
 /// per-version user.config, and opens links in the default browser.
 /// </summary>
+[System.Runtime.Versioning.SupportedOSPlatform("windows")]
 public static class WindowsUtility
 {
     private const string SettingsKeyPath = @"Software\Welveza\Oso\Settings";

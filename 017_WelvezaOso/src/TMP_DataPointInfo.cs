@@ -1,1 +1,0 @@
-namespace SciChart.Charting.ChartModifiers { public class DataPointInfo {} }
