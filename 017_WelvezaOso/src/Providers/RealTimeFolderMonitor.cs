@@ -628,7 +628,7 @@ namespace Welveza.Oso.Providers
         {
             var infos = new List<ThresholdAggregateInfo>();
 
-            foreach (var x in Enum.GetValues<ThresholdEvent>())
+            foreach (var x in Enum.GetValues<ThresholdEvent>().Distinct())
             {
                 infos.Add(new ThresholdAggregateInfo
                 {

@@ -304,4 +304,11 @@ namespace SciChart.Charting.ChartModifiers
             }
         }
     }
+
+    /// <summary>
+    /// One data point a selection modifier selected; the program keeps a collection of them.
+    /// </summary>
+    public class DataPointInfo
+    {
+    }
 }
