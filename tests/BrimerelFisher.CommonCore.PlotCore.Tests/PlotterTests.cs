@@ -1,7 +1,9 @@
 using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
 using BrimerelFisher.CommonCore.Data;
+using BrimerelFisher.CommonCore.Data.Business;
 using BrimerelFisher.CommonCore.Data.Interfaces;
+using BrimerelFisher.CommonCore.PeakDetect;
 using BrimerelFisher.CommonCore.PlotCore;
 using BrimerelFisher.CommonCore.PlotCore.Plotters;
 using BrimerelFisher.CommonCore.PlotCore.Renderers;
@@ -59,6 +61,58 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void ChromatogramOfAPeakShowsHeadingPeakLabelAndMarkerAndZooms()
+        {
+            // A Gaussian of height 1000 at 2 min, sampled every 0.1 min over 0..4, with its detected peak.
+            var times = Enumerable.Range(0, 41).Select(i => i * 0.1).ToArray();
+            var signal = new ChromatogramSignal(times, times.Select(t => 1000 * Math.Exp(-Math.Pow((t - 2) / 0.2, 2))).ToArray(), Enumerable.Range(1, 41).ToArray());
+            var peak = new Peak { Apex = new PeakPoint(2.0, 21, 1000, 0), Left = new PeakPoint(1.5, 16, 0, 0), Right = new PeakPoint(2.5, 26, 0, 0), Area = 354 };
+            var plotter = new ChromatogramPlotter();
+            plotter.CreateChromatogramFromSignalAndPeak(signal, new DoubleRange(0, 4), peak, "/data/run42.raw", "Caffeine", "FTMS + p ESI");
+            plotter.RetentionTimeMarkerRetentionTime = 2.0;
+
+            // The heading shows the file name without folder and extension, the peak name and the filter;
+            // the peak is labelled with its time, area and height.
+            string svg = plotter.RenderSvgString(400, 300, Metrics);
+            foreach (string text in new[] { "run42", "Caffeine", "FTMS + p ESI", "RT: 2.00", "AA: 354.00", "AH: 1000.00" })
+            {
+                Assert.Contains(">" + text + "</text>", svg);
+            }
+
+            // Zoomed to 1.5..3.5 min the apex lies a quarter of the way across; the time marker stands on it,
+            // rising from the base.
+            plotter.RetentionTimeRange = new DoubleRange(1.5, 3.5);
+            var recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+            PlotPoint[] points = TracePoints(recorder);
+            PlotPoint apex = points.OrderBy(p => p.Y).First();
+            double quarter = points[0].X + (points[^1].X - points[0].X) / 4;
+            Assert.InRange(apex.X, quarter - 1, quarter + 1);
+            Assert.Contains(recorder.RenderList.OfType<RenderSimpleLine>(), l => l.First.X == apex.X && l.Second.X == apex.X && l.Second.Y == points[0].Y);
+
+            plotter.ResetZoom();
+            recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+            points = TracePoints(recorder);
+            double middle = (points[0].X + points[^1].X) / 2;
+            Assert.InRange(points.OrderBy(p => p.Y).First().X, middle - 1, middle + 1);
+        }
+
+        [Fact]
+        public void ChromatogramAnnotationsAreAddedAndClearedByRange()
+        {
+            var plotter = Chromatogram();
+            plotter.AddAnnotation(new AnnotationAttribute { AnnotationText = "spike" }, new DoubleRange(2.5, 3.5), new DoubleRange(20, 60), 0);
+            Assert.Contains(">spike</text>", plotter.RenderSvgString(400, 300, Metrics));
+
+            // Clearing a range without the note keeps it; clearing the range it stands in removes it.
+            plotter.AddAnnotation(new AnnotationAttribute { ClearAnnotationsInRange = true }, new DoubleRange(0, 1), new DoubleRange(0, 100), 0);
+            Assert.Contains(">spike</text>", plotter.RenderSvgString(400, 300, Metrics));
+            plotter.AddAnnotation(new AnnotationAttribute { ClearAnnotationsInRange = true }, new DoubleRange(2, 4), new DoubleRange(0, 100), 0);
+            Assert.DoesNotContain(">spike</text>", plotter.RenderSvgString(400, 300, Metrics));
+        }
+
+        [Fact]
         public void ChromatogramDrawsToHtmlCanvas()
         {
             string html = Chromatogram().RenderHtmlString(400, 300);
@@ -90,6 +144,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             double half = baseY - double.Parse(sticks.Groups[3].Value);
             double full = baseY - double.Parse(sticks.Groups[5].Value);
             Assert.Equal(full / 2, half, 0);
+
+            // A hit on a drawn label finds the region of its peak's mass; the empty plot area holds none.
+            var recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+            foreach (RenderText label in recorder.RenderList.OfType<RenderText>())
+            {
+                CursorRegion region = plotter.HitTest(new PlotPoint(label.X, label.Y));
+                Assert.Equal(double.Parse(label.Text), region.XdataValue((int)label.X, (int)label.Y));
+            }
+
+            Assert.Equal(2, recorder.RenderList.OfType<RenderText>().Count());
+            Assert.Null(plotter.HitTest(new PlotPoint(100, 200)));
         }
 
         [Fact]
@@ -122,6 +188,35 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             // On a scale from zero, 40 lies twice as far above 20 as 20 lies above 10.
             Assert.True(points[1].Y < points[3].Y && points[3].Y < points[2].Y && points[2].Y < points[0].Y);
             Assert.InRange(points[2].Y - points[1].Y, 2 * (points[0].Y - points[2].Y) - 1, 2 * (points[0].Y - points[2].Y) + 1);
+        }
+
+        [Fact]
+        public void XyPlotterZoomsAboutTheCentrePansAndResets()
+        {
+            var plotter = new XyPlotter();
+            plotter.AddTraces(new[] { new double[] { 1, 2, 3, 4 } }, new[] { new double[] { 10, 40, 20, 30 } }, 1);
+            PlotPoint[] Drawn()
+            {
+                var recorder = new RenderRecorder(400, 300, Metrics);
+                plotter.Draw(recorder, 400, 300);
+                return TracePoints(recorder);
+            }
+
+            // The axis runs from the first drawn point to the last; the tallest point (40) is x = 2.
+            static double Across(PlotPoint[] points, PlotPoint point) => (point.X - points[0].X) / (points[^1].X - points[0].X);
+
+            // Zoom in: 1..4 halves about its centre to 1.75..3.25, where x = 2 lies 1/6 across.
+            Assert.True(plotter.ZoomInX());
+            PlotPoint[] points = Drawn();
+            Assert.Equal(1 / 6.0, Across(points, points.OrderBy(p => p.Y).First()), 0.01);
+
+            // Pan to start at 1 keeps the width: 1..2.5, where x = 1 is the left edge and x = 2 lies 2/3 across.
+            plotter.Pan(1.0, 2.5);
+            points = Drawn();
+            Assert.Equal(2 / 3.0, Across(points, points.OrderBy(p => p.Y).First()), 0.01);
+
+            plotter.ResetZoom();
+            Assert.Equal(4, Drawn().Length);
         }
 
         [Fact]

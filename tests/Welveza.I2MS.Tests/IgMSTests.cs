@@ -46,10 +46,15 @@ public class IgMSTests
 
         var titer = result.TiterResults;
         Assert.Equal(2, titer.StdMass);
-        Assert.True(titer.AreaFd > 0);
         // Twice the standard's ions at nearly its mass and charges: about twice its area.
         Assert.Equal(2.0, titer.LCStdRatio, 0.3);
-        Assert.NotNull(result.DOCResult);
+        // As many ions as the standard at twice its mass: kernels (47000 / 24290)^1.5 = 2.7 times as wide, a peak
+        // about 0.37 as tall.
+        Assert.InRange(titer.AreaFd / titer.AreaStd, 0.25, 0.45);
+        // Clonality: the light chain is the tallest peak, taken first; of the 8001 one-dalton bins from 22 to 30 kDa
+        // only the light chain's and the standard's hold a centroid above 5 % of the standard (single ions do not).
+        Assert.Equal(23500, result.DOCResult!.PeakInformations[0].PeakMass, 0.5);
+        Assert.Equal(2 / 8001.0, result.ACResult!.Value, 1e-12);
     }
 
     [Fact]

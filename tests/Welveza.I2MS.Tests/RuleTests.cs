@@ -30,12 +30,9 @@ public class RuleTests
         first.Increment(ThresholdEvent.IonCreated);
         Assert.Equal(10, clone.GetCount(ThresholdEvent.IonCreated));
 
-        // The program's names for the start count, the end count and an unknown stored event.
-        Assert.Equal(ThresholdEvent.IonCreated, Enum.Parse<ThresholdEvent>("EventIgnored"));
-        Assert.Equal(ThresholdEvent.ChargeAssigned, ThresholdEvent.AggregateCount);
-        Assert.Equal("Unknown Threshold", ThresholdAttribute.GetName(ThresholdEvent.EventNotSetForThreshold));
+        // An event's name and parameter come from its attribute; a value with no member has none.
+        Assert.Equal("Unknown Threshold", ThresholdAttribute.GetName(ThresholdEvent.Unknown));
         Assert.Equal("Transient Processor: MinimumTimeOfDeath", ThresholdAttribute.GetParameter(ThresholdEvent.FailedMinimumTimeOfDeath));
-        Assert.NotEqual(ThresholdEvent.PreCA_RSquaredThreshold, ThresholdEvent.PreCA_MinimumTimeOfDeath);
         Assert.Throws<Exception>(() => ThresholdAttribute.GetName((ThresholdEvent)50));
     }
 
@@ -47,7 +44,5 @@ public class RuleTests
         Assert.Equal([false, true, false, true], new[] { 1500.0, 2500, 3500, 1000 }.Select(include.Exclude));
         Assert.Equal([false, true, false], new[] { 5.0, 7, 10 }.Select(exclude.Exclude));
         Assert.True(new MzFilter { IsIncludeFilter = true, Ranges = [] }.Exclude(1));
-        Assert.Equal(StoriBytesFormat.FlatBuffer, StoriBytesFormat.Flatbuffers);
-        Assert.Equal(StoriBytesFormat.EmbeddedRaw, StoriBytesFormat.StoriRaw);
     }
 }

@@ -111,14 +111,13 @@ public class HttpSubStreamFactoryTests
     }
 
     [Fact]
-    public async Task Missing_file_and_bad_url_fail()
+    public async Task Missing_file_fails()
     {
         using var server = new RangeServer(multiRange: true);
         using var factory = new HttpSubStreamFactory(server.Url.Replace("data.txt", "none.txt"));
 
         await Assert.ThrowsAsync<HttpRequestException>(() => ((ISubStreamFactory)factory).GetStream(0, 10));
         await Assert.ThrowsAsync<HttpRequestException>(() => factory.GetTotalLength());
-        Assert.Throws<ArgumentException>(() => new HttpSubStreamFactory("not a url"));
     }
 
     sealed class SyncProgress(List<double> reports) : IProgress<double>

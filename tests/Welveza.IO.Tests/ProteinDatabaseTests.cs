@@ -144,14 +144,20 @@ public class ProteinDatabaseTests
     }
 
     [Fact]
-    public void ProForma_fasta_reads_modified_sequences()
+    public void ProForma_fasta_file_reads_modified_sequences()
     {
-        var entry = new ProFormaFastaParser().ParseTextNew(">sp|P1|Mod prot\nPEP[+79.966]TIDE\n").Single();
+        // Read from a path, as the .fastp candidate provider reads it.
+        var path = WriteTemp(">sp|P1|Mod prot\nPEP[+79.966]TIDE\n");
+        try
+        {
+            var entry = new ProFormaFastaParser().ParseNew(path).Single();
 
-        Assert.Equal("P1", entry.AccessionNumber);
-        Assert.Equal("Mod prot", entry.Description);
-        Assert.Equal("PEPTIDE", entry.ProFormaTerm.Sequence);
-        Assert.Equal(2, Assert.Single(entry.ProFormaTerm.Tags).ZeroBasedStartIndex);
+            Assert.Equal("P1", entry.AccessionNumber);
+            Assert.Equal("Mod prot", entry.Description);
+            Assert.Equal("PEPTIDE", entry.ProFormaTerm.Sequence);
+            Assert.Equal(2, Assert.Single(entry.ProFormaTerm.Tags).ZeroBasedStartIndex);
+        }
+        finally { File.Delete(path); }
     }
 
     [Fact]

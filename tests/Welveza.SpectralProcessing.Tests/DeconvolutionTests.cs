@@ -71,10 +71,11 @@ namespace Welveza.SpectralProcessing.Tests
         {
             var centroids = TwoChargeCentroids();
             // With charges up to 5 the 6+ envelope cannot be assigned, so the mass rests on 5+ alone.
-            var found = Strongest(new Thrash(DeconTabParameters(5), Cache.Value).InferMass(centroids));
+            var masses = new Thrash(DeconTabParameters(5), Cache.Value).InferMass(centroids);
+            var found = Strongest(masses);
             Assert.Equal(Mass, found.Mass, 0.01);
             Assert.Equal(new[] { 5 }, found.ChargeStates.Select(c => c.Charge));
-            Assert.DoesNotContain(new Thrash(DeconTabParameters(5), Cache.Value).InferMass(centroids), m => m.ChargeStates.Any(c => c.Charge > 5));
+            Assert.DoesNotContain(masses, m => m.ChargeStates.Any(c => c.Charge > 5));
 
             var noiseless = new CentroidSpectrum(centroids.GetMz(), centroids.GetIntensity(), centroids.GetResolution());
             Assert.Throws<TopDownException>(() => new Thrash(DeconTabParameters(10), Cache.Value).InferMass(noiseless));

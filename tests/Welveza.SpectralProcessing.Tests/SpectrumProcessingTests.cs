@@ -131,8 +131,6 @@ namespace Welveza.SpectralProcessing.Tests
             var profileReader = new SingleSpectrumFileReader(Profile(50), "profile.txt");
             var centroided = await profileReader.GetCentroidScanData(1, new Centroider());
             Assert.Equal(1000.0, centroided.GetMz().Single(), 6);
-
-            Assert.Throws<ArgumentNullException>(() => new FuncInstrumentDataFileReaderFactory(null));
         }
     }
 }

@@ -62,8 +62,11 @@ namespace Welveza.SpectralProcessing.Tests
             IIsotopicDistribution neutral = Generator.GetAveragineDistribution(2000, Provider);
             var spectrum = Theoretical(new[] { neutral.CreateChargedDistribution(2) }, 100_000).GetFullCentroidData();
 
-            // 4+ falls inside the m/z range but on no peaks.
-            Assert.False(Validator().Validate(spectrum, neutral.CreateChargedDistribution(4))?.IsFragment ?? false);
+            // Half a dalton heavier, the 2+ pattern lies inside the m/z range but halfway between
+            // the peaks (0.25 m/z, far over 10 ppm), so nothing matches and nothing is scored.
+            var between = Validator().Validate(spectrum, Generator.GetAveragineDistribution(2000.5, Provider).CreateChargedDistribution(2))!;
+            Assert.False(between.IsFragment);
+            Assert.Equal(0, between.FitScalar);
             // 1+ lies entirely above the last peak.
             Assert.Null(Validator().Validate(spectrum, neutral.CreateChargedDistribution(1)));
             Assert.Throws<InvalidDataException>(() => Validator().Validate(new CentroidSpectrum(Array.Empty<double>(), Array.Empty<double>(), null).GetFullCentroidData(), neutral.CreateChargedDistribution(2)));

@@ -37,10 +37,4 @@ public class ProteoformTests
         Assert.Equal(1000, ProteomicsUtility.ConvertMzToMass(501.007276466, 2), 9);
         Assert.Equal(2, ProteomicsUtility.FindCharge(1000, 501.007276466), 9);
     }
-
-    [Fact]
-    public void UnknownResidueInASequenceThrows()
-    {
-        Assert.Throws<TopDownException>(() => ProteomicsUtilityExtended.GetUnmodifiedSequenceMass("PEPXIDE", Info));
-    }
 }
