@@ -256,7 +256,8 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         {
             if (window.DataContext == this)
             {
-                window.Close();
+                // A true result closes the dialog and tells MainViewModel to open the written file.
+                window.DialogResult = true;
             }
         }
     }
