@@ -559,6 +559,14 @@ namespace Welveza.Oso.ViewModels
 
                 this._fittingSelectedDataPoints = value;
                 this.OnPropertyChanged(FittingSelectedDataPointsPropertyName);
+
+                // Each selection on the fit chart arrives as a new collection; its points, series by
+                // series, become the points to fit.
+                if (value?.Count > 0)
+                {
+                    this.SelectedDataPoints = value.GroupBy(p => p.RenderableSeries).ToDictionary(g => g.Key, g => g.Select(p =>
+                        new DataPoint { XValue = Convert.ToDouble(p.XValue), YValue = Convert.ToDouble(p.YValue), Index = p.DataSeriesIndex }).ToList());
+                }
             }
         }
 

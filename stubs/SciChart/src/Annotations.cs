@@ -113,6 +113,27 @@ namespace SciChart.Charting.Visuals.Annotations
             set => SetValue(CornerRadiusProperty, value);
         }
     }
+
+    /// <summary>Text at (X1, Y1).</summary>
+    public class TextAnnotation : AnnotationBase
+    {
+        public string Text { get; set; }
+    }
+
+    /// <summary>A line from (X1, Y1) to (X2, Y2).</summary>
+    public class LineAnnotation : AnnotationBase
+    {
+    }
+
+    /// <summary>An arrow from (X1, Y1) to (X2, Y2).</summary>
+    public class LineArrowAnnotation : AnnotationBase
+    {
+    }
+
+    /// <summary>A vertical line at X1.</summary>
+    public class VerticalLineAnnotation : AnnotationBase
+    {
+    }
 }
 
 namespace SciChart.Charting.DrawingTools.TradingAnnotations.Models

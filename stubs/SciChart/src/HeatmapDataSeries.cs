@@ -1,5 +1,6 @@
 // Stand-in for SciChart's uniform heatmap data series (SciChart.Charting.Model.DataSeries.Heatmap2DArrayDataSeries):
-// a Z grid indexed [y, x] on evenly spaced X and Y cells.
+// a Z grid indexed [y, x] on evenly spaced X and Y cells; as a data series of a heatmap renderable series it answers
+// its cell extents.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,10 +28,10 @@ namespace SciChart.Charting.Model.DataSeries.Heatmap2DArrayDataSeries
 
         IComparable GetZValue(int yIndex, int xIndex);
 
-        void InvalidateParentSurface(RangeMode rangeMode);
+        void InvalidateParentSurface(RangeMode rangeMode, bool hasDataSeriesChanged = false);
     }
 
-    public class UniformHeatmapDataSeries<TX, TY, TZ> : IHeatmapDataSeries
+    public class UniformHeatmapDataSeries<TX, TY, TZ> : IHeatmapDataSeries, IDataSeries
         where TX : IComparable
         where TY : IComparable
         where TZ : IComparable
@@ -72,13 +73,50 @@ namespace SciChart.Charting.Model.DataSeries.Heatmap2DArrayDataSeries
         /// <summary>The surface a series drawing this data sits on, if any.</summary>
         public ISciChartSurface ParentSurface { get; set; }
 
+        public string SeriesName { get; set; }
+
+        /// <summary>The number of cells.</summary>
+        public int Count => _zValues.Length;
+
+        public bool HasValues => Count > 0;
+
         public IComparable GetZValue(int yIndex, int xIndex) => _zValues[yIndex, xIndex];
 
-        public void InvalidateParentSurface(RangeMode rangeMode)
+        /// <summary>Sets every cell to the default value.</summary>
+        public void Clear() => Array.Clear(_zValues);
+
+        /// <summary>A scope for a batch of changes: nothing is drawn, so there is no redraw to hold back.</summary>
+        public IDisposable SuspendUpdates() => new Scope();
+
+        /// <summary>The rows' Y extent when any column lies in xRange (undefined otherwise).</summary>
+        public IRange GetWindowedYRange(IRange xRange) => HasValues && xRange.Min <= (double)XMax && xRange.Max >= _xStart
+            ? new DoubleRange(_yStart, (double)YMax)
+            : new DoubleRange();
+
+        /// <summary>The first and last column whose cell holds the ends of xRange, rounded by the search modes.</summary>
+        public IndexRange GetIndicesRange(IRange xRange, SearchMode downSearchMode, SearchMode upSearchMode)
+        {
+            int Column(double x, SearchMode mode)
+            {
+                double cell = (x - _xStart) / _xStep;
+                return Math.Clamp((int)(mode == SearchMode.RoundDown ? Math.Floor(cell) : Math.Ceiling(cell)), 0, XCount - 1);
+            }
+
+            return new IndexRange(Column(xRange.Min, downSearchMode), Column(xRange.Max, upSearchMode));
+        }
+
+        public void InvalidateParentSurface(RangeMode rangeMode, bool hasDataSeriesChanged = false)
         {
             if (rangeMode == RangeMode.ZoomToFit)
             {
                 ParentSurface?.ZoomExtents();
+            }
+        }
+
+        private sealed class Scope : IDisposable
+        {
+            public void Dispose()
+            {
             }
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for SciChart's chart modifiers (SciChart.Charting.ChartModifiers and the mouse types they take):
 // elements attached to a surface that get its mouse input; the zoom modifiers set axis ranges from pixel
-// positions, the others keep their settings and draw nothing.
+// positions, the data-point selection modifier collects the points inside the dragged rectangle, the others keep
+// their settings and draw nothing.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -160,10 +161,13 @@ namespace SciChart.Charting.ChartModifiers
                 {
                     removed.OnDetached();
                     removed.ParentSurface = null;
+                    RemoveLogicalChild(removed);
                 }
 
+                // Logical children inherit the group's DataContext, so XAML bindings on them work.
                 foreach (var added in e.NewItems?.OfType<ChartModifierBase>() ?? Enumerable.Empty<ChartModifierBase>())
                 {
+                    AddLogicalChild(added);
                     added.ParentSurface = ParentSurface;
                     if (ParentSurface is not null)
                     {
@@ -229,9 +233,64 @@ namespace SciChart.Charting.ChartModifiers
     {
     }
 
-    /// <summary>Selects the data point under the mouse.</summary>
+    /// <summary>Selects the data points inside the rectangle dragged with the ExecuteOn button.</summary>
     public class DataPointSelectionModifier : ChartModifierBase
     {
+        public static readonly DependencyProperty SelectedPointMarkersProperty = DependencyProperty.Register(
+            nameof(SelectedPointMarkers), typeof(ObservableCollection<DataPointInfo>), typeof(DataPointSelectionModifier),
+            new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
+
+        private Point? _startPoint;
+
+        /// <summary>The points of the last selection; each selection puts a new collection here.</summary>
+        public ObservableCollection<DataPointInfo> SelectedPointMarkers
+        {
+            get => (ObservableCollection<DataPointInfo>)GetValue(SelectedPointMarkersProperty);
+            set => SetValue(SelectedPointMarkersProperty, value);
+        }
+
+        public override void OnModifierMouseDown(ModifierMouseArgs e)
+        {
+            if (MatchesExecuteOn(e.MouseButtons, ExecuteOn))
+            {
+                _startPoint = e.MousePoint;
+            }
+        }
+
+        /// <summary>Selects, series by series, every point whose X and Y lie between the press and the release.</summary>
+        public override void OnModifierMouseUp(ModifierMouseArgs e)
+        {
+            if (_startPoint is not Point start || !MatchesExecuteOn(e.MouseButtons, ExecuteOn))
+            {
+                return;
+            }
+
+            _startPoint = null;
+            var selected = new ObservableCollection<DataPointInfo>();
+            foreach (var series in ParentSurface?.RenderableSeries ?? Enumerable.Empty<Visuals.RenderableSeries.IRenderableSeries>())
+            {
+                var x = (series.XAxis ?? XAxis)?.GetCurrentCoordinateCalculator();
+                var y = (series.YAxis ?? YAxis)?.GetCurrentCoordinateCalculator();
+                var data = series.DataSeries;
+                if (x is null || y is null || data is null)
+                {
+                    continue;
+                }
+
+                double x1 = x.GetDataValue(start.X), x2 = x.GetDataValue(e.MousePoint.X);
+                double y1 = y.GetDataValue(start.Y), y2 = y.GetDataValue(e.MousePoint.Y);
+                for (int i = 0; i < data.Count; i++)
+                {
+                    double px = Convert.ToDouble(data.XValues[i]), py = Convert.ToDouble(data.YValues[i]);
+                    if (px >= Math.Min(x1, x2) && px <= Math.Max(x1, x2) && py >= Math.Min(y1, y2) && py <= Math.Max(y1, y2))
+                    {
+                        selected.Add(new DataPointInfo(series, i, (IComparable)data.XValues[i], (IComparable)data.YValues[i]));
+                    }
+                }
+            }
+
+            SetCurrentValue(SelectedPointMarkersProperty, selected);
+        }
     }
 
     /// <summary>Shows the series names: the stand-in draws none.</summary>
@@ -310,5 +369,21 @@ namespace SciChart.Charting.ChartModifiers
     /// </summary>
     public class DataPointInfo
     {
+        public DataPointInfo(Visuals.RenderableSeries.IRenderableSeries renderableSeries, int dataSeriesIndex, IComparable xValue, IComparable yValue)
+        {
+            RenderableSeries = renderableSeries;
+            DataSeriesIndex = dataSeriesIndex;
+            XValue = xValue;
+            YValue = yValue;
+        }
+
+        public Visuals.RenderableSeries.IRenderableSeries RenderableSeries { get; }
+
+        /// <summary>The point's index in the series' data.</summary>
+        public int DataSeriesIndex { get; }
+
+        public IComparable XValue { get; }
+
+        public IComparable YValue { get; }
     }
 }

@@ -41,19 +41,20 @@ namespace SciChart.Charting.Visuals.RenderableSeries
 
     public abstract class BaseRenderableSeries : FrameworkElement, IRenderableSeries
     {
-        private IDataSeries _dataSeries;
+        public static readonly DependencyProperty DataSeriesProperty = DependencyProperty.Register(
+            nameof(DataSeries), typeof(IDataSeries), typeof(BaseRenderableSeries),
+            new PropertyMetadata(null, (d, e) =>
+            {
+                if (e.NewValue is IDataSeries data && ((BaseRenderableSeries)d)._parentSurface is { } surface)
+                {
+                    data.ParentSurface = surface;
+                }
+            }));
 
         public IDataSeries DataSeries
         {
-            get => _dataSeries;
-            set
-            {
-                _dataSeries = value;
-                if (_dataSeries is not null && _parentSurface is not null)
-                {
-                    _dataSeries.ParentSurface = _parentSurface;
-                }
-            }
+            get => (IDataSeries)GetValue(DataSeriesProperty);
+            set => SetValue(DataSeriesProperty, value);
         }
 
         public string XAxisId { get; set; } = AxisBase.DefaultAxisId;
@@ -91,9 +92,9 @@ namespace SciChart.Charting.Visuals.RenderableSeries
             set
             {
                 _parentSurface = value;
-                if (_dataSeries is not null)
+                if (DataSeries is not null)
                 {
-                    _dataSeries.ParentSurface = value;
+                    DataSeries.ParentSurface = value;
                 }
             }
         }
@@ -117,6 +118,44 @@ namespace SciChart.Charting.Visuals.RenderableSeries
         public SpacingMode SpacingMode { get; set; }
 
         public string StackedGroupId { get; set; }
+    }
+
+    /// <summary>The series kinds a series view model stands for (see SeriesBinding); they keep the state the view model gives them.</summary>
+    public class FastLineRenderableSeries : BaseRenderableSeries
+    {
+    }
+
+    public class XyScatterRenderableSeries : BaseRenderableSeries
+    {
+    }
+
+    public class FastMountainRenderableSeries : BaseRenderableSeries
+    {
+    }
+
+    public class FastColumnRenderableSeries : BaseRenderableSeries
+    {
+    }
+
+    public class FastImpulseRenderableSeries : BaseRenderableSeries
+    {
+    }
+
+    public class FastErrorBarsRenderableSeries : BaseRenderableSeries
+    {
+    }
+
+    /// <summary>A heatmap of a uniform heatmap data series, coloured by ColorMap.</summary>
+    public class FastUniformHeatmapRenderableSeries : BaseRenderableSeries
+    {
+        public static readonly DependencyProperty ColorMapProperty = DependencyProperty.Register(
+            nameof(ColorMap), typeof(HeatmapColorPalette), typeof(FastUniformHeatmapRenderableSeries), new PropertyMetadata(null));
+
+        public HeatmapColorPalette ColorMap
+        {
+            get => (HeatmapColorPalette)GetValue(ColorMapProperty);
+            set => SetValue(ColorMapProperty, value);
+        }
     }
 
     /// <summary>Maps heatmap values between Minimum and Maximum onto the gradient stops.</summary>

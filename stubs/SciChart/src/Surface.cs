@@ -1,5 +1,6 @@
 // Stand-in for SciChart's chart surface (SciChart.Charting.Visuals): a WPF Control that holds its axes,
-// series, annotations, modifier and viewport manager, hands its mouse input to the modifier, and draws nothing.
+// series, annotations, modifier and viewport manager (axes, series and modifier as logical children, so their XAML
+// bindings see its DataContext), hands its mouse input to the modifier, and draws nothing.
 // Export writes a blank image of the surface's size; licence loading does nothing and unlocks nothing.
 using System;
 using System.Collections.ObjectModel;
@@ -49,6 +50,14 @@ namespace SciChart.Charting.Visuals
             nameof(YAxis), typeof(IAxis), typeof(SciChartSurface),
             new PropertyMetadata(null, (d, e) => ((SciChartSurface)d).OnAxisChanged(e, false)));
 
+        public static readonly DependencyProperty YAxesProperty = DependencyProperty.Register(
+            nameof(YAxes), typeof(AxisCollection), typeof(SciChartSurface),
+            new PropertyMetadata(null, (d, e) => ((SciChartSurface)d).OnCollectionChanged(e, ((SciChartSurface)d).OnYAxesChanged)));
+
+        public static readonly DependencyProperty RenderableSeriesProperty = DependencyProperty.Register(
+            nameof(RenderableSeries), typeof(ObservableCollection<IRenderableSeries>), typeof(SciChartSurface),
+            new PropertyMetadata(null, (d, e) => ((SciChartSurface)d).OnCollectionChanged(e, ((SciChartSurface)d).OnRenderableSeriesChanged)));
+
         public static readonly DependencyProperty AnnotationsProperty = DependencyProperty.Register(
             nameof(Annotations), typeof(AnnotationCollection), typeof(SciChartSurface), new PropertyMetadata(null));
 
@@ -63,15 +72,7 @@ namespace SciChart.Charting.Visuals
         public SciChartSurface()
         {
             YAxes = new AxisCollection();
-            YAxes.CollectionChanged += (s, e) =>
-            {
-                foreach (var axis in e.NewItems?.OfType<IAxis>() ?? Enumerable.Empty<IAxis>())
-                {
-                    axis.ParentSurface = this;
-                }
-            };
             RenderableSeries = new ObservableCollection<IRenderableSeries>();
-            RenderableSeries.CollectionChanged += OnRenderableSeriesChanged;
             ModifierSurface = new ChartModifierSurface();
         }
 
@@ -87,9 +88,19 @@ namespace SciChart.Charting.Visuals
             set => SetValue(YAxisProperty, value);
         }
 
-        public AxisCollection YAxes { get; }
+        /// <summary>Replaced by a binding (AxesBinding) or filled in place.</summary>
+        public AxisCollection YAxes
+        {
+            get => (AxisCollection)GetValue(YAxesProperty);
+            set => SetValue(YAxesProperty, value);
+        }
 
-        public ObservableCollection<IRenderableSeries> RenderableSeries { get; }
+        /// <summary>Replaced by a binding (SeriesBinding or a collection of series) or filled in place.</summary>
+        public ObservableCollection<IRenderableSeries> RenderableSeries
+        {
+            get => (ObservableCollection<IRenderableSeries>)GetValue(RenderableSeriesProperty);
+            set => SetValue(RenderableSeriesProperty, value);
+        }
 
         /// <summary>Null until one is set.</summary>
         public AnnotationCollection Annotations
@@ -182,6 +193,11 @@ namespace SciChart.Charting.Visuals
 
         private void OnAxisChanged(DependencyPropertyChangedEventArgs e, bool isXAxis)
         {
+            if (isXAxis)
+            {
+                Adopt(new[] { e.OldValue }, new[] { e.NewValue });
+            }
+
             if (e.NewValue is IAxis axis)
             {
                 axis.IsXAxis = isXAxis;
@@ -204,6 +220,7 @@ namespace SciChart.Charting.Visuals
 
         private void OnChartModifierChanged(DependencyPropertyChangedEventArgs e)
         {
+            Adopt(new[] { e.OldValue }, new[] { e.NewValue });
             if (e.OldValue is ChartModifierBase old)
             {
                 old.OnDetached();
@@ -217,11 +234,51 @@ namespace SciChart.Charting.Visuals
             }
         }
 
+        /// <summary>Moves the change handler from the old collection to the new one and hands it the new one's items.</summary>
+        private void OnCollectionChanged(DependencyPropertyChangedEventArgs e, NotifyCollectionChangedEventHandler handler)
+        {
+            if (e.OldValue is INotifyCollectionChanged old)
+            {
+                old.CollectionChanged -= handler;
+                handler(old, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, ((System.Collections.IList)old).Cast<object>().ToList()));
+            }
+
+            if (e.NewValue is INotifyCollectionChanged added)
+            {
+                added.CollectionChanged += handler;
+                handler(added, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, ((System.Collections.IList)added).Cast<object>().ToList()));
+            }
+        }
+
+        private void OnYAxesChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            Adopt(e.OldItems, e.NewItems);
+            foreach (var axis in e.NewItems?.OfType<IAxis>() ?? Enumerable.Empty<IAxis>())
+            {
+                axis.ParentSurface = this;
+            }
+        }
+
         private void OnRenderableSeriesChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            Adopt(e.OldItems, e.NewItems);
             foreach (var series in e.NewItems?.OfType<IRenderableSeries>() ?? Enumerable.Empty<IRenderableSeries>())
             {
                 series.ParentSurface = this;
+            }
+        }
+
+        /// <summary>Takes added elements as logical children (so XAML bindings on them see the surface's DataContext) and lets removed ones go.</summary>
+        private void Adopt(System.Collections.IEnumerable removed, System.Collections.IEnumerable added)
+        {
+            foreach (var element in removed?.OfType<FrameworkElement>().Where(x => x.Parent == this) ?? Enumerable.Empty<FrameworkElement>())
+            {
+                RemoveLogicalChild(element);
+            }
+
+            foreach (var element in added?.OfType<FrameworkElement>().Where(x => x.Parent is null) ?? Enumerable.Empty<FrameworkElement>())
+            {
+                AddLogicalChild(element);
             }
         }
 
