@@ -14,7 +14,7 @@ public abstract class Tolerance : ITolerance
 
 	public abstract MassUnit Unit { get; }
 
-	public static Tolerance Create(double value, MassUnit unit = MassUnit.ppm)
+	public static Tolerance Create(double value, MassUnit unit = MassUnit.Da)
 	{
 		return unit switch
 		{
