@@ -34,8 +34,7 @@ public class ElementForJson : IElement
         Symbol = symbol;
         MonoisotopicMass = monoisotopicMass;
         AverageMass = averageMass;
-        // Only Isotopes is set here, so IsotopesForJson stays null on an element read back from
-        // JSON.
+        // Both properties point at the same array, as in the copy constructor.
         Isotopes = isotopesForJson;
         IsotopesForJson = isotopesForJson;
     }

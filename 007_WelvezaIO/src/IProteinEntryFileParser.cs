@@ -19,8 +19,6 @@ public interface IProteinEntryFileParser
 /// </summary>
 public interface IProteinEntryFileParser<T> : IProteinEntryFileParser
 {
-    IEnumerable<T> Parse(string path);
-    IEnumerable<T> ParseText(string text);
 }
 
 /// <summary>

@@ -341,7 +341,7 @@ namespace Welveza.MassSpectrometry
                     {
                         ChemicalFormula shiftFormula = wIon.ShiftFormula;
 
-                        // W-ions use the W pair, so the proline CZ filter in
+                        // W-ions use the WCleavage pair, so the proline CZ filter in
                         // CreateFragment never removes them.
                         CreateFragment(fragment, shiftFormula, wIon, residue, removeNTerminalProlineCZFragments, uniqueFragments);
                     }
@@ -497,7 +497,7 @@ namespace Welveza.MassSpectrometry
 
             public Terminus Terminus => Terminus.C;
 
-            public IonPair IonPair => IonPair.W;
+            public IonPair IonPair => IonPair.WCleavage;
 
             public string BaseAdditionFormula { get; }
 

@@ -102,8 +102,9 @@ public static class SpectrumUtility
         double minMass = double.MaxValue, maxMass = double.MinValue;
         foreach (var ion in ions.Span)
         {
-            minMass = Math.Min(minMass, ion.GetMass(calibrationCoefficient));
-            maxMass = Math.Max(maxMass, ion.GetMass(calibrationCoefficient));
+            double mass = ion.GetMass(calibrationCoefficient);
+            minMass = Math.Min(minMass, mass);
+            maxMass = Math.Max(maxMass, mass);
         }
 
         return CreateNonQuantizedSpectrum(ions, minMass, maxMass, calibrationCoefficient, resolutionWeight, applyDisplayKilodaltons, mzScale);

@@ -23,18 +23,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
         #endregion
 
-        #region Public variables
-        /// <summary>
-        /// The maximum number of unknown species.
-        /// </summary>
-        public const int MaxNumberOfUnknown = 20;
-
-        /// <summary>
-        /// The Maximum number of peaks.
-        /// </summary>
-        public const int MaxPeakCount = 100;
-#endregion
-
 #region Private variables
         /// <summary>
         /// These are structs, so the constructors can set fields on them directly; through a
@@ -333,16 +321,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     return _mass == point.Mass && _intensity == point.Intensity && _baseForPoint == point.BaseForPoint;
                 }
                 return false;
-            }
-
-            /// <summary>
-            /// Returns true if the two points are the same.
-            /// </summary>
-            /// <param name="point">The point to test.</param>
-            /// <returns>True if this structure is equal in type and value to the other structure</returns>
-            public bool Equals(BioPeakPoint point)
-            {
-                return _mass == point.Mass && _intensity == point.Intensity && _baseForPoint == point.BaseForPoint;
             }
 
             /// <summary>

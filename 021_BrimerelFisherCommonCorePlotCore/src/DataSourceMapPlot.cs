@@ -57,41 +57,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
         {
         }
 
-        //
-        // The copy constructor allows the easy creation of duplicate data
-        //
-        public DataSourceMapPlot(DataSourceMapPlot plotToCopy)
-            : base(plotToCopy)
-        {
-            // A null source leaves a blank plot. The tables are shared with the source, not
-            // copied, so both plots see any later change to them.
-            if (plotToCopy != null)
-            {
-                _baseOfFile = plotToCopy._baseOfFile;
-                _firstTraceStart = plotToCopy._firstTraceStart;
-                _highestDataMass = plotToCopy._highestDataMass;
-                _lowestDataMass = plotToCopy._lowestDataMass;
-                _peaks = plotToCopy._peaks;
-                _peaksTable = plotToCopy._peaksTable;
-                _scanPassedFilter = plotToCopy._scanPassedFilter;
-                _scanRead = plotToCopy._scanRead;
-                _scanTimeArray = plotToCopy._scanTimeArray;
-                _totalTraces = plotToCopy._totalTraces;
-
-                this.MassRange = plotToCopy.MassRange;
-            }
-        }
-
-        internal event EventHandler<EventArgs> DataPrepared;
-        private void OnDataPrepared(EventArgs e)
-        {
-            if (DataPrepared != null)
-            {
-                DataPrepared(this, e);
-            }
-        }
-
-
         private void Clear()
         {
             _peaksTable = null;
@@ -574,7 +539,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
             _highestDataMass = data.HighMass;
             XAxisDataMin = this.XAxisDataStart;
             XAxisDataMax = this.XAxisDataEnd;
-            OnDataPrepared(EventArgs.Empty);
         }
 
         ///

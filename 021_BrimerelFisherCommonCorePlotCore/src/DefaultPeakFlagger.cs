@@ -1,5 +1,3 @@
-using System;
-
 using BrimerelFisher.CommonCore.PlotCore.Interfaces;
 
 namespace BrimerelFisher.CommonCore.PlotCore
@@ -8,7 +6,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
     /// The override peak flagger is used only by override algorithms as it is never required if the 
     /// data system's algorithm is setting the peak colors.
     /// </summary>
-    internal class DefaultPeakFlagger : IPeakFlagger, IDisposable
+    internal class DefaultPeakFlagger : IPeakFlagger
     {
         private PlotPen _regularPen;
 
@@ -55,31 +53,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 drawPen = _regularPen;
             }
             return drawPen;
-        }
-
-        /// <summary>
-        /// Called by the Dispose message.
-        /// </summary>
-        /// <param name="disposing">If true,  called by the Dispose message.</param>
-        protected virtual void Dispose(bool disposing)
-        {
-            if (disposing)
-            {
-                if (_regularPen != null)
-                {
-                    // Set to null so a second Dispose does nothing; RegularPen is null afterwards.
-                    _regularPen = null;
-                }
-            }
-        }
-
-        /// <summary>
-        /// This is public nonvirtual and implements the dispose pattern
-        /// </summary>
-        public void Dispose()
-        {
-            Dispose(true);
-            GC.SuppressFinalize(this);
         }
         #endregion methods
     }

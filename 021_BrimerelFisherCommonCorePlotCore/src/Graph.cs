@@ -9,7 +9,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
     /// <summary>
     /// Draw full set of traces
     /// </summary>
-    public class Graph : DrawnRectangle, IDisposable
+    public class Graph : DrawnRectangle
     {
         #region public members
 
@@ -40,37 +40,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
             this._extraXAxes = true;
             this._backdropColor = PlotColor.FromRgb(255, 255, 255);
             this._screenPercentageAllowed = 60;
-            this._splitTitleLineCount = 1;
-            this._doTracesStackUp = true;
-            this._defaultYaxisWidth = this._yaxisWidth = 3.1;
-            this._theXAxis.DecimalMinor = true;
-            this._yaxis.DecimalMinor = true;
-        }
-
-        /// <summary>
-        /// Creates a graph for the traces, with ion markers.
-        /// </summary>
-        /// <param name="traces">Traces to draw</param>
-        /// <param name="cursor">Cursor onto which traces will be attached</param>
-        /// <param name="IonMarkerList">Ion markers</param>
-        public Graph(ReadOnlyCollection<TraceBase> traces, CursorInput cursor, List<IonMarker> IonMarkerList)
-        {
-            this.AxisNameColor = PlotColor.Black;
-            this.AxisLineColor = PlotColor.Black;
-            this.AxisValueColor = PlotColor.Black;
-            this.AmplifyTextColor = PlotColor.Black;
-            this.AmplifyLineColor = PlotColor.Black;
-            this._traceList = new List<TraceBase>(traces);
-            this._cursorInput = cursor;
-            this._drawXaxis = true;
-            this._elevation = 30;
-            this._drawYaxis = true;
-            this._yaxisName = new string[MaxYaxisNames];
-            this.GlobalYAxisLabel = true;
-            this._rightOfTrace = RightOfTrace.Blank;
-            this._extraXAxes = true;
-            this._backdropColor = PlotColor.FromRgb(255, 255, 255);
-            this._screenPercentageAllowed = 50;
             this._splitTitleLineCount = 1;
             this._doTracesStackUp = true;
             this._defaultYaxisWidth = this._yaxisWidth = 3.1;
@@ -282,11 +251,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
         }
 
-        /// <summary>
-        /// Width in characters of a yaxis, including the yLabels and the yaxis name.
-        /// </summary>
-        public double YAxisWidth { get { return _yaxisWidth; } }
-
         #endregion public members
 
         #region internal members
@@ -319,17 +283,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
         #endregion internal members
 
         #region protected members
-
-        /// <summary>
-        /// Protected accessor
-        /// </summary>
-        protected int LargestLabelLengthOnXAxis
-        {
-            get
-            {
-                return _largestLabelLengthOnXAxis;
-            }
-        }
 
         /// <summary>
         /// protected accessor
@@ -401,7 +354,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
         private bool _extraXAxes;
         private int _groupHeight;
 
-        private bool _hasYaxisLabelFormat;
 
         private IndexToData _indexToData;
 
@@ -436,12 +388,10 @@ namespace BrimerelFisher.CommonCore.PlotCore
         private TraceGrouping _traceGrouping;
         private List<TraceBase> _traceList;
         private bool _tracesMustJoin;
-        private int _largestLabelLengthOnXAxis;
 
         // holds the axis name given for the xaxis
         private string _xAxisName;
         private double _xAxisOffsetAmount;
-        private string _yaxisLabelFormat;
         private int _yaxisLargestLabelLength;
         private double _yAxisOffsetAmount;
         private double _yaxisWidth;
@@ -458,16 +408,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
         public void ClearCursorInput()
         {
             this._cursorInput.Clear(this.RectangleRegion);
-        }
-
-        /// <summary>
-        /// Releases the axes.
-        /// </summary>
-        public void Dispose()
-        {
-            
-            
-            GC.SuppressFinalize(this);
         }
 
         /// <summary>
@@ -520,7 +460,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             int xYAxis = this.RectangleRegion.Left + pixelsForYaxis;
             if (yaxisEnabled)
             {
-                this._yaxis.SetLabelFormat(this._yaxisLabelFormat ?? string.Empty, this._hasYaxisLabelFormat);
+                this._yaxis.SetLabelFormat(string.Empty, false);
             }
             if (xaxisEnabled)
             {
@@ -1171,7 +1111,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     this._theXAxis.ValueColor = this.AxisValueColor;
                     this._theXAxis.LineThickness = this.AxisLineThickness;
                     this._theXAxis.Draw(graphics);
-                    this._largestLabelLengthOnXAxis = Math.Max(this._largestLabelLengthOnXAxis, this._theXAxis.LargestLabelSize);
                 }
                 else
                 {
@@ -1197,7 +1136,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         this._theXAxis.SetAxisPlace(xXAxisLeft + xXfullWidthEachSegment * segmentSequence, yXAxis, xXAxisLeft + xXfullWidthEachSegment * segmentSequence + xXWidthOfAxisEachSegment, yXAxis);
                         this._theXAxis.DrawFont = this.DrawFont;
                         this._theXAxis.Draw(graphics);
-                        this._largestLabelLengthOnXAxis = Math.Max(this._largestLabelLengthOnXAxis, this._theXAxis.LargestLabelSize);
                     }
                     else
                     {
@@ -2453,17 +2391,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
         public void SetXTickLabel(bool add, string label)
         {
             this._theXAxis.SetTickLabel(add, label);
-        }
-
-        /// <summary>
-        /// For y axis, allow a label format to be specified.
-        /// </summary>
-        /// <param name="labelFormat">Format from now...</param>
-        /// <param name="shouldFormatLabel">True if you want this parameter to be used to format the labels (used by Spectrum for example)</param>
-        public void SetYAxisLabelFormat(string labelFormat, Boolean shouldFormatLabel)
-        {
-            _yaxisLabelFormat = labelFormat;
-            _hasYaxisLabelFormat = shouldFormatLabel;
         }
 
         /// <summary>

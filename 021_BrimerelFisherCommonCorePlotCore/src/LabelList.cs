@@ -87,8 +87,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
             TestClashBox = protectLabel;
         }
 
-        public bool IsEmpty() => Labels == null;
-
         public void Clear()
         {
             Labels = null;
@@ -134,33 +132,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
         }
 
         /// <summary>
-        /// Removes the labels of the trace; -1 removes all.
-        /// </summary>
-        public void DeleteLabelsInTrace(int traceId)
-        {
-            RemoveWhere(label => traceId == -1 || label.Trace == traceId);
-        }
-
-        /// <summary>
         /// Removes every label with this client data (compared by value for a point); true when any was removed.
         /// </summary>
         public bool Remove(object clientData) => RemoveWhere(label => SameClientData(label.ClientData, clientData));
-
-        /// <summary>
-        /// Whether the first label with this client data could be drawn.
-        /// </summary>
-        public bool Flagged(object clientData)
-        {
-            for (var node = Labels; node != null; node = node.Next)
-            {
-                if (SameClientData(node.Label.ClientData, clientData))
-                {
-                    return node.Label.CanDraw;
-                }
-            }
-
-            return false;
-        }
 
         public void Convert(double intensityToPixel, double startIntensity, int bottom, double positionToPixel, double startRange, int left, Amplify amplify)
         {
@@ -168,31 +142,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 node.Label.Convert(intensityToPixel, startIntensity, bottom, positionToPixel, startRange, left, amplify);
             }
-        }
-
-        /// <summary>
-        /// Moves the labels of trace1 to trace2; true when any was moved.
-        /// </summary>
-        public bool Rename(int trace1, int trace2)
-        {
-            bool found = false;
-            for (var node = Labels; node != null; node = node.Next)
-            {
-                if (node.Label.Trace == trace1)
-                {
-                    node.Label.Trace = trace2;
-                    found = true;
-                }
-            }
-
-            return found;
-        }
-
-        public void SwapLabels(int trace1, int trace2)
-        {
-            Rename(trace1, -1);
-            Rename(trace2, trace1);
-            Rename(-1, trace2);
         }
 
         /// <summary>

@@ -31,7 +31,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
       Density
     }
 
-    private CursorRegion.CursorInputType _rightAxisType;
     private double _elevation;
     private double _skew;
     private bool _backdrop;
@@ -127,81 +126,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
       _indexToTime = new IndexToTime();
     }
 
-    protected CursorRegion.CursorInputType RightAxisType
-    {
-      get
-      {
-        return _rightAxisType;
-      }
-
-      set
-      {
-        _rightAxisType = value;
-      }
-    }
- 
-    public double Elevation {
-      get
-      {
-        return _elevation;
-      }
-      set
-      {
-        _elevation = value;
-      }
-    }
-
-    public double Skew {
-      get
-      {
-        return _skew;
-      }
-      set
-      {
-        _skew = value;
-      }
-    }
-
-    public bool Backdrop {
-      get
-      {
-        return _backdrop;
-      }
-      set
-      {
-        _backdrop = value;
-      }
-    }
-
-    public MapLayout Layout {
-      get
-      {
-        return _layout;
-      }
-      set
-      {
-        _layout = value;
-      }
-    }
-
-    public MapDrawingStyle Style {
-      get
-      {
-        return _style;
-      }
-      set
-      {
-        _style = value;
-      }
-    }
-
-    public PlotColor[] HeatMapColors {
-      get
-      {
-        return _heatMapColors;
-      }
-    }
-
     /// <summary>
     /// Gets or sets the factory of the image the density layout is drawn into.
     /// </summary>
@@ -209,83 +133,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
     {
       get => _plot3d.ImageCreator;
       set => _plot3d.ImageCreator = value;
-    }
-
-    public bool IsGrayscale
-    {
-      get
-      {
-        return _plot3d.IsGrayScale;
-      }
-
-      set
-      {
-        _plot3d.IsGrayScale = value;
-      }
-    }
-
-    public bool SmoothDensity
-    {
-      get
-      {
-        return _plot3d.SmoothDensity;
-      }
-
-      set
-      {
-        _plot3d.SmoothDensity = value;
-      }
-    }
-
-    public bool DrawGrid
-    {
-      get
-      {
-        return _drawGrid;
-      }
-
-      set
-      {
-        _drawGrid = value;
-      }
-    }
-
-    public bool UseLogColorScale
-    {
-      get
-      {
-        return _useLogColorScale;
-      }
-      set
-      {
-        _useLogColorScale = value;
-      }
-    }
-
-    public double LogScaleFactor
-    {
-      get
-      {
-        return _logScaleFactor;
-      }
-      set
-      {
-        _logScaleFactor = value;
-      }
-    }
-
-    /// <summary>
-    /// Maximum enlargment level in enhanced mode
-    /// </summary>
-    public int MaxEnlargement {
-      get
-      {
-        return _maxEnlargement;
-      }
-      set
-      {
-        _maxEnlargement = value;
-      }
     }
 
     /// <summary>
@@ -559,7 +406,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
       if (_nTraces > 1)
       {
         overlayXHeight = 0.0;
-        this.SetRightOfTrace(RightOfTrace.Axis, 7, 0, SuperAxis, _rightAxisType, false);
+        this.SetRightOfTrace(RightOfTrace.Axis, 7, 0, SuperAxis, CursorRegion.CursorInputType.CursorMass, false);
       }
       else
       {

@@ -2,7 +2,6 @@
 // the members the Welveza code calls. A value is a double significand in [1, 2) times 2 raised to a
 // 64-bit exponent, so products of many small likelihoods neither underflow nor overflow.
 using System;
-using System.Globalization;
 
 namespace Quadruple;
 
@@ -12,9 +11,6 @@ public readonly struct Quad : IComparable<Quad>, IEquatable<Quad>
     public readonly double Significand;
     /// <summary>The base-2 exponent (0 for zero, NaN and infinities).</summary>
     public readonly long Exponent;
-
-    public static readonly Quad Zero = new(0, 0);
-    public static readonly Quad One = new(1, 0);
 
     public Quad(double significand, long exponent)
     {
@@ -70,16 +66,6 @@ public readonly struct Quad : IComparable<Quad>, IEquatable<Quad>
         return new Quad(x.Significand * y.Significand, x.Exponent + y.Exponent);
     }
 
-    public static Quad operator /(Quad x, Quad y)
-    {
-        if (x.IsSpecial || y.IsSpecial)
-        {
-            return new Quad(x.Significand / y.Significand, 0);
-        }
-
-        return new Quad(x.Significand / y.Significand, x.Exponent - y.Exponent);
-    }
-
     public static Quad operator +(Quad x, Quad y)
     {
         if (x.IsSpecial || y.IsSpecial)
@@ -120,25 +106,10 @@ public readonly struct Quad : IComparable<Quad>, IEquatable<Quad>
 
     public static bool operator <(Quad x, Quad y) => Ordered(x, y) && x.CompareTo(y) < 0;
     public static bool operator >(Quad x, Quad y) => Ordered(x, y) && x.CompareTo(y) > 0;
-    public static bool operator <=(Quad x, Quad y) => Ordered(x, y) && x.CompareTo(y) <= 0;
-    public static bool operator >=(Quad x, Quad y) => Ordered(x, y) && x.CompareTo(y) >= 0;
     public static bool operator ==(Quad x, Quad y) => Ordered(x, y) && x.CompareTo(y) == 0;
     public static bool operator !=(Quad x, Quad y) => !(x == y);
 
     public bool Equals(Quad other) => this == other;
     public override bool Equals(object obj) => obj is Quad other && Equals(other);
     public override int GetHashCode() => HashCode.Combine(Significand, Exponent);
-
-    public override string ToString()
-    {
-        if (IsSpecial || Math.Abs(Exponent) < 1000)
-        {
-            return ((double)this).ToString(CultureInfo.InvariantCulture);
-        }
-
-        double log10 = Log(Abs(this)) / Math.Log(10);
-        double power = Math.Floor(log10);
-        double mantissa = Math.Sign(Significand) * Math.Pow(10, log10 - power);
-        return $"{mantissa.ToString(CultureInfo.InvariantCulture)}E{power.ToString(CultureInfo.InvariantCulture)}";
-    }
 }

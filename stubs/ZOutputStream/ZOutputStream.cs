@@ -10,7 +10,6 @@ namespace ComponentAce.Compression.Libs.zlib;
 public static class zlibConst
 {
     public const int Z_NO_COMPRESSION = 0;
-    public const int Z_BEST_SPEED = 1;
     public const int Z_BEST_COMPRESSION = 9;
     public const int Z_DEFAULT_COMPRESSION = -1;
 }

@@ -13,9 +13,8 @@ namespace Welveza.Brimerel.Tests
 
         public string Write(RawFileContent content)
         {
-            var path = Path.Combine(Path.GetTempPath(), "brimerel-" + Guid.NewGuid().ToString("N") + ".raw");
+            var path = NewPath(".raw");
             RawFileFormat.Write(path, content);
-            _paths.Add(path);
             return path;
         }
 

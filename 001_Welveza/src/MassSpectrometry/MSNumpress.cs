@@ -7,9 +7,9 @@ namespace Welveza.MassSpectrometry;
 
 public static class MSNumpress
 {
-    public const string LinearAccession = "MS:1002312";
-    public const string PicAccession = "MS:1002313";
-    public const string SlofAccession = "MS:1002314";
+    private const string LinearAccession = "MS:1002312";
+    private const string PicAccession = "MS:1002313";
+    private const string SlofAccession = "MS:1002314";
 
     public static byte[] encode(string accession, double[] data, int dataSize)
     {

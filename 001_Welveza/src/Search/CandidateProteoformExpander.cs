@@ -407,7 +407,7 @@ public class CandidateProteoformExpander : SlidingCandidateProteoformProvider, I
         // Subtract off the mass of Methionine if appropriate
         if (candidateIsoformSequence.Sequence[0] == 'M')
         {
-            minMass = minMass.Subtract(_coreInformationProvider.GetResidue('M'));
+            minMass = minMass.Subtract(_coreInformationProvider.GetResidue('M').GetChemicalFormula());
         }
 
         // Figure out the min and max N-term and C-term modification shifts
@@ -719,7 +719,7 @@ public class CandidateProteoformExpander : SlidingCandidateProteoformProvider, I
             var firstAminoAcidResidue = original.Residues.Span[0];
             // The residue's own mass is removed, so the form shrinks by exactly that one residue,
             // for example by M's residue mass.
-            var updMonoMass = original.GetMass(MassType.Monoisotopic) - firstAminoAcidResidue.GetMass(MassType.Monoisotopic);
+            var updMonoMass = original.GetMass(MassType.Monoisotopic) - firstAminoAcidResidue.GetMass();
             var updAvMass = original.GetMass(MassType.Average) - firstAminoAcidResidue.GetMass(MassType.Average);
             var updSequence = original.Proteoform.Sequence[1..];
             var updResidues = original.Residues.Slice(1);

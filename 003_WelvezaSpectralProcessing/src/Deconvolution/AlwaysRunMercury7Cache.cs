@@ -34,11 +34,11 @@ namespace Welveza.SpectralProcessing.Deconvolution
         /// <returns>Relevant information for the isotopic distribution quality computations.</returns>
         public ThrashAveragineInfo GetAveragineInformation(double mass)
         {
-            // Uses the same pruning limit as the precomputed cache's default generator, so both
+            // Uses the same peak width as the precomputed cache's default generator, so both
             // produce comparable info when the default is used.
             return PrecomputedAveragineCache.CreateInfo(
                 AveragineUtility.GetAveragineDistribution(
-                    new Mercury7(0.000001), mass, 
+                    new Mercury7(peakWidthBelowOneThousand: 0.000001), mass, 
                     _infoProvider));
         }
     }

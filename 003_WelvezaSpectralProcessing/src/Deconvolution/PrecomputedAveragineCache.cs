@@ -127,7 +127,7 @@ namespace Welveza.SpectralProcessing.Deconvolution
 
         private static Mercury7 GetDefaultGenerator()
         {
-            return new Mercury7(0.000001);
+            return new Mercury7(peakWidthBelowOneThousand: 0.000001);
         }
 
         private void FillCache(Func<double, IIsotopicDistribution> getIsotopicDistribution)

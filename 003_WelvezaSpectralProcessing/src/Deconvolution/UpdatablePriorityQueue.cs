@@ -24,8 +24,6 @@ public class UpdatablePriorityQueue<TElement, TPriority> where TElement : notnul
         }
     }
 
-    public int Count => _heap.Count;
-
     public bool TryDequeue(out TElement element, out TPriority priority)
     {
         if (_heap.Count == 0)

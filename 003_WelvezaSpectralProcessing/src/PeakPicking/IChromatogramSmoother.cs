@@ -5,6 +5,5 @@ namespace Welveza.SpectralProcessing.PeakPicking;
 /// </summary>
 public interface IChromatogramSmoother
 {
-    ITimeScanIntensityData Smooth(ITimeScanIntensityData chromatogram);
     ITimeScanIntensityFullData Smooth(ITimeScanIntensityFullData chromatogram);
 }

@@ -45,7 +45,7 @@ namespace Welveza.Search
     /// </summary>
     public interface ITargetMatchInfo
     {
-        IList<IInferredNeutralMass> Precursors { get; }
+        IInferredNeutralMass[] Precursors { get; }
     }
 
     /// <summary>

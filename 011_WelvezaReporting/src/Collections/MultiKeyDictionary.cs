@@ -5,11 +5,7 @@ namespace Welveza.Collections;
 /// </summary>
 public class MultiKeyDictionary<TKey1, TKey2, TValue> : Dictionary<TKey1, Dictionary<TKey2, TValue>> where TKey1 : notnull where TKey2 : notnull
 {
-    public TValue this[TKey1 key1, TKey2 key2]
-    {
-        get => this[key1][key2];
-        set => this[key1][key2] = value;
-    }
+    public TValue this[TKey1 key1, TKey2 key2] => this[key1][key2];
 
     public bool ContainsKey(TKey1 key1, TKey2 key2) => TryGetValue(key1, out var inner) && inner.ContainsKey(key2);
 

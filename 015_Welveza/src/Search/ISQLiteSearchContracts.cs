@@ -82,7 +82,6 @@ namespace Welveza.CoreInformation
     /// </summary>
     public interface ICoreInformationLoader : IDisposable
     {
-        void Commit();
     }
 }
 

@@ -115,8 +115,6 @@ namespace BrimerelFisher.CommonCore.Data.Business
     public class ItemCollection<T> : Collection<T>
     {
         public ItemCollection() { }
-
-        public ItemCollection(IList<T> items) : base(new List<T>(items)) { }
     }
 
     /// <summary>A closed range of values.</summary>
@@ -134,8 +132,6 @@ namespace BrimerelFisher.CommonCore.Data.Business
         public double Low { get; set; }
 
         public double High { get; set; }
-
-        public bool Includes(double value) => value >= Low && value <= High;
 
         public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "[{0}-{1}]", Low, High);
     }
@@ -270,7 +266,6 @@ namespace BrimerelFisher.CommonCore.Data.Business
         public int[] SegmentLengths { get; set; }
         public Range[] MassRanges { get; set; }
         public int SegmentCount => SegmentLengths?.Length ?? 0;
-        public int PositionCount => Positions?.Length ?? 0;
 
         ReadOnlyCollection<int> ISegmentedScanAccess.SegmentLengths => new ReadOnlyCollection<int>(SegmentLengths ?? new int[0]);
 
@@ -315,16 +310,6 @@ namespace BrimerelFisher.CommonCore.Data.Business
         public double[] Charges { get; set; }
         public PeakOptions[] Flags { get; set; }
         public int Length => Masses?.Length ?? 0;
-
-        /// <summary>Mass of the most intense centroid (0 when empty).</summary>
-        public double BasePeakMass
-        {
-            get
-            {
-                int i = BasePeakIndex();
-                return i < 0 ? 0 : Masses[i];
-            }
-        }
 
         /// <summary>Intensity of the most intense centroid (0 when empty).</summary>
         public double BasePeakIntensity
@@ -538,13 +523,6 @@ namespace BrimerelFisher.CommonCore.Data.Business
     /// <summary>Settings of one chromatogram trace.</summary>
     public class ChromatogramTraceSettings : IChromatogramSettings
     {
-        public ChromatogramTraceSettings() { }
-
-        public ChromatogramTraceSettings(TraceType trace)
-        {
-            Trace = trace;
-        }
-
         public TraceType Trace { get; set; } = TraceType.TIC;
         public string Filter { get; set; }
         public Range[] MassRanges { get; set; }
@@ -555,9 +533,6 @@ namespace BrimerelFisher.CommonCore.Data.Business
     public class InstrumentData
     {
         public string Name { get; set; }
-        public string Model { get; set; }
-        public string SerialNumber { get; set; }
-        public string SoftwareVersion { get; set; }
         public string[] ChannelLabels { get; set; } = new string[0];
     }
 

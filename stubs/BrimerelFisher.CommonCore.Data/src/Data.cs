@@ -12,8 +12,6 @@ namespace BrimerelFisher.CommonCore.Data
         Amu = 1,
         Mmu = 2,
         Ppm = 3,
-        /// <summary>Alias of <see cref="Mmu"/> (both spellings are used).</summary>
-        mmu = Mmu,
     }
 
     /// <summary>How the nitrogen rule filters candidate formulas.</summary>
@@ -134,9 +132,6 @@ namespace BrimerelFisher.CommonCore.Data
         public double HeightAboveBaseline { get; set; }
 
         public double BaselineHeight { get; set; }
-
-        /// <summary>Height of the signal: baseline plus height above it.</summary>
-        public double Intensity => HeightAboveBaseline + BaselineHeight;
     }
 
     /// <summary>Read-only view of a chromatogram peak.</summary>

@@ -68,10 +68,6 @@ namespace BrimerelFisher.CommonCore.ImageBuilder
             _data = new byte[width * height];
         }
 
-        public int Width => _width;
-
-        public int Height => _height;
-
         /// <summary>Sets an opaque pixel; points outside the image are ignored.</summary>
         public void SetPixel(byte red, byte green, byte blue, int x, int y)
         {

@@ -70,11 +70,9 @@ namespace BrimerelFisher.CommonCore.Data.Interfaces
         double HighMass { get; }
         double BasePeakMass { get; }
         double BasePeakIntensity { get; }
-        double TIC { get; }
         bool IsCentroidScan { get; }
         double ShortWavelength { get; }
         double LongWavelength { get; }
-        string ScanType { get; }
     }
 
     /// <summary>A scan: profile data, centroids and statistics.</summary>
@@ -219,8 +217,6 @@ namespace BrimerelFisher.CommonCore.Data.Interfaces
     {
         int FirstSpectrum { get; }
         int LastSpectrum { get; }
-        double StartTime { get; }
-        double EndTime { get; }
     }
 
     /// <summary>Centroids and noise of a scan.</summary>
@@ -235,7 +231,6 @@ namespace BrimerelFisher.CommonCore.Data.Interfaces
     {
         string FileName { get; }
         bool IsOpen { get; }
-        bool IsError { get; }
         bool HasMsData { get; }
         bool InAcquisition { get; }
         DateTime CreationDate { get; }
@@ -288,7 +283,6 @@ namespace BrimerelFisher.CommonCore.Data.Interfaces
     /// <summary>A sequence file open for writing.</summary>
     public interface ISequenceFileWriter : IDisposable
     {
-        string FileName { get; }
         List<SampleInformation> Samples { get; }
         bool Save();
     }

@@ -23,8 +23,6 @@ namespace BrimerelFisher.CommonCore.RawFileReader
     {
         public int FirstSpectrum { get; set; }
         public int LastSpectrum { get; set; }
-        public double StartTime { get; set; }
-        public double EndTime { get; set; }
     }
 
     internal class LogEntry : ILogEntryAccess
@@ -87,7 +85,6 @@ namespace BrimerelFisher.CommonCore.RawFileReader
 
         public string FileName { get; }
         public bool IsOpen => !_disposed;
-        public bool IsError => false;
         public bool HasMsData => _content.Scans.Count > 0;
         public bool InAcquisition => false;
         public DateTime CreationDate => _content.CreationDate;
@@ -107,8 +104,6 @@ namespace BrimerelFisher.CommonCore.RawFileReader
                     {
                         FirstSpectrum = uv.Count > 0 ? uv.Min(s => s.ScanNumber) : 0,
                         LastSpectrum = uv.Count > 0 ? uv.Max(s => s.ScanNumber) : -1,
-                        StartTime = uv.Count > 0 ? uv.Min(s => s.RetentionTime) : 0,
-                        EndTime = uv.Count > 0 ? uv.Max(s => s.RetentionTime) : 0,
                     };
                 }
                 var scans = _content.Scans;
@@ -116,8 +111,6 @@ namespace BrimerelFisher.CommonCore.RawFileReader
                 {
                     FirstSpectrum = scans.Count > 0 ? scans[0].ScanNumber : 0,
                     LastSpectrum = scans.Count > 0 ? scans[scans.Count - 1].ScanNumber : -1,
-                    StartTime = scans.Count > 0 ? scans.Min(s => s.RetentionTime) : 0,
-                    EndTime = scans.Count > 0 ? scans.Max(s => s.RetentionTime) : 0,
                 };
             }
         }

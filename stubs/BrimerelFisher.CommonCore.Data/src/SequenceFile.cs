@@ -14,9 +14,7 @@ namespace BrimerelFisher.CommonCore.Data.Interfaces
     /// <summary>A sequence file opened for reading.</summary>
     public interface ISequenceFileAccess
     {
-        string FileName { get; }
         bool IsError { get; }
-        string FileError { get; }
         List<SampleInformation> Samples { get; }
     }
 }
@@ -98,9 +96,7 @@ namespace BrimerelFisher.CommonCore.RawFileReader
 
     internal sealed class SequenceFileAccess : ISequenceFileAccess
     {
-        public string FileName { get; set; }
         public bool IsError { get; set; }
-        public string FileError { get; set; }
         public List<SampleInformation> Samples { get; set; }
     }
 
@@ -112,11 +108,11 @@ namespace BrimerelFisher.CommonCore.RawFileReader
         {
             try
             {
-                return new SequenceFileAccess { FileName = fileName, Samples = SequenceFileFormat.Read(fileName) };
+                return new SequenceFileAccess { Samples = SequenceFileFormat.Read(fileName) };
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
             {
-                return new SequenceFileAccess { FileName = fileName, IsError = true, FileError = e.Message };
+                return new SequenceFileAccess { IsError = true };
             }
         }
     }

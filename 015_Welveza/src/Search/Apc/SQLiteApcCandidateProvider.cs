@@ -702,7 +702,7 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
         public override void EnsureDefaultValues()
         {
             base.EnsureDefaultValues();
-            // overwrite: false keeps values set by the constructor or by the caller and fills only
+            // overwriteValue: false keeps values set by the constructor or by the caller and fills only
             // the missing keys.
             SetParameter(UnmodifiedCandidatesOnlyKey, false, overwriteValue: false);
             SetParameter(IncludeCrossReferencesKey, false, overwriteValue: false);

@@ -418,7 +418,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             for (int i = 0; i < contextsArray.Length; i++)
             {
                 var precursors = contextsArray[i].TargetMatchInfo.Precursors;
-                for (int j = 0; j < precursors.Count; j++)
+                for (int j = 0; j < precursors.Length; j++)
                 {
                     // Add throws when the same precursor instance appears in two contexts, because
                     // each observation must map back to exactly one context.
@@ -509,7 +509,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             for (int i = 0; i < contextsArray.Length; i++)
             {
                 var precursors = contextsArray[i].TargetMatchInfo.Precursors;
-                for (int j = 0; j < precursors.Count; j++)
+                for (int j = 0; j < precursors.Length; j++)
                 {
                     precursorMap.Add(precursors[j], contextsArray[i]);
                     allPrecursors.Add(precursors[j]);

@@ -10,7 +10,7 @@ namespace TopDownProteomics.Chemistry
     /// (C, H, then the rest alphabetically; alphabetical throughout when there is no carbon).
     /// Counts may be negative (a formula difference); zero counts are dropped.
     /// </summary>
-    public class ChemicalFormula
+    public class ChemicalFormula : IHasMass
     {
         private readonly IReadOnlyList<IEntityCardinality<IElement>> _elements;
 

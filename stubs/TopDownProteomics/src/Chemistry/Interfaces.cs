@@ -14,7 +14,7 @@ namespace TopDownProteomics.Chemistry
     /// <summary>Anything with a monoisotopic and an average mass.</summary>
     public interface IHasMass
     {
-        double GetMass(MassType massType);
+        double GetMass(MassType massType = MassType.Monoisotopic);
     }
 
     /// <summary>Anything with a chemical formula.</summary>

@@ -29,11 +29,11 @@ namespace TopDownProteomics.Tools
         private readonly double _limit;
         private readonly double _chargeCarrier;
 
-        /// <param name="limit">Relative probability (to the largest peak) below which end peaks are pruned.</param>
+        /// <param name="peakWidthBelowOneThousand">Relative probability (to the largest peak) below which end peaks are pruned.</param>
         /// <param name="chargeCarrier">Mass of the charge carrier used for charged distributions.</param>
-        public Mercury7(double limit, double chargeCarrier = 1.007276466)
+        public Mercury7(double peakWidthBelowOneThousand, double chargeCarrier = 1.007276466)
         {
-            _limit = limit;
+            _limit = peakWidthBelowOneThousand;
             _chargeCarrier = chargeCarrier;
         }
 
