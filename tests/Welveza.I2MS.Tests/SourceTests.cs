@@ -43,9 +43,11 @@ public class SourceTests
             Assert.Contains("@HCD", range.ScanFilter);
         }
 
+        // As the wizard does: one provider is confirmed when the input is added, a new one is read.
+        using (var probe = FlatBufferProvider.CreateFromRawFile(new FileInfo(raw)))
+            probe.ConfirmValidData();
         using (var rawProvider = FlatBufferProvider.CreateFromRawFile(new FileInfo(raw)))
         {
-            rawProvider.ConfirmValidData();
             Assert.Equal(1, rawProvider.GetFileCount());
             Assert.Equal(new DateTime(2024, 1, 2), rawProvider.DateAcquired!.Value.ToUniversalTime().Date);
             var scans = Assert.Single(rawProvider.GetScanInfoRanges()!);

@@ -248,6 +248,11 @@ public static class FlatBufferProvider
 
                 if (_startScan > _endScan)
                     throw new TopDownException("Start scan number is greater than end scan number.");
+
+                // Only scan 1 is probed, and the result decides the format for every scan in the
+                // range.
+                _isTransients = _rawFileReader.GetCdmsSubsection(1) is null or { Length: 0 } &&
+                                _rawFileReader.GetTransientSubsection(1) is { Data.Length: > 0 };
             }
             catch
             {
@@ -264,17 +269,12 @@ public static class FlatBufferProvider
                 throw new StoriBytesProviderException("RAW file does not contain MS data.");
 
             {
-                // Only scan 1 is probed, and the result decides the format for every scan in the
-                // range.
                 var cdms0 = _rawFileReader.GetCdmsSubsection(1);
                 var transient0 = _rawFileReader.GetTransientSubsection(1);
 
                 // A missing subsection (null) counts as an empty one.
                 if (cdms0 is null or { Length: 0 } && transient0 is null or { Data.Length: 0 })
                     throw new StoriBytesProviderException("RAW file does not contain CDMS data.");
-
-                if (cdms0 is null or { Length: 0 } && transient0 is { Data.Length: > 0 })
-                    _isTransients = true;
             }
         }
 
