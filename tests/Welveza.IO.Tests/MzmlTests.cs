@@ -83,17 +83,24 @@ public class MzmlTests
             // Averaging the two MS1 scans gives 1.5 times the shape: the apex 12 becomes 18.
             var average = await reader.AverageProfile(new Range<int>(1, 3), new ScanFilterRules(1));
             Assert.Equal(18, average.GetIntensity().Max(), 1);
+
+            // Each index offset is the byte position of its element in the file, byte-order mark included.
+            var text = System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(path));
+            var offsets = System.Text.RegularExpressions.Regex.Matches(text, @"<(offset idRef=""[^""]*""|indexListOffset)>(\d+)<").Select(m => int.Parse(m.Groups[2].Value));
+            Assert.Equal(["<spectrum", "<spectrum", "<spectrum", "<chromatogram", "<indexList"], offsets.Select(o => text[o..].Split(' ')[0]));
         }
         finally { File.Delete(path); }
     }
 
-    [Fact]
-    public async Task Numpress_mzml_keeps_values_within_its_precision()
+    [Theory]
+    [InlineData(mzMLCompressionModes.Numpress)]
+    [InlineData(mzMLCompressionModes.Zlib_Numpress)]
+    public async Task Numpress_mzml_keeps_values_within_its_precision(mzMLCompressionModes mode)
     {
         var path = Path.GetTempFileName();
         try
         {
-            using var reader = await Convert(path, mzMLCompressionModes.Numpress);
+            using var reader = await Convert(path, mode);
             var spectrum = await reader.GetProfileScanData(3);
             // Linear prediction keeps m/z to well under 1e-6; short logged float intensities to
             // about 1e-4 relative.

@@ -114,6 +114,11 @@ public class TextFormatTests
                   <participant id="6">
                     <interactorRef>2</interactorRef>
                   </participant>
+                  <participant id="7">
+                    <interactor id="3">
+                      <sequence>MAA</sequence>
+                    </interactor>
+                  </participant>
                 </participantList>
                 <attributeList>
                   <attribute name="comment">direct</attribute>
@@ -138,6 +143,7 @@ public class TextFormatTests
             Assert.Equal(9606, Assert.Single(experiment.HostOrganisms).NcbiTaxonId);
             Assert.Equal("MI:0018", experiment.InteractionDetectionMethod.CrossReference.PrimaryReference.Id);
 
+            // The list's interactor only, not the one written inline in participant 7.
             var interactor = Assert.Single(parser.ParseInteractorList(path));
             Assert.Equal((2, "MKVLA", 9606), (interactor.Id, interactor.Sequence, interactor.Organism.NcbiTaxonId));
             Assert.Equal("TST", Assert.Single(interactor.Names.Aliases).Value);
@@ -145,7 +151,7 @@ public class TextFormatTests
             var interaction = Assert.Single(parser.ParseInteractionList(path));
             Assert.Equal(5, interaction.Id);
             Assert.Equal([1], interaction.ExperimentReferences);
-            var participant = Assert.Single(interaction.Participants);
+            var participant = interaction.Participants.First();
             Assert.Equal((6, 2), (participant.Id, participant.InteractorReference));
             Assert.Equal(("comment", "direct"), (Assert.Single(interaction.Attributes).Name, interaction.Attributes.Single().Value));
         }

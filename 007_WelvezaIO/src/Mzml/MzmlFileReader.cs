@@ -1067,6 +1067,18 @@ namespace Welveza.IO.Mzml
                             // ms-numpress short logged float compression
                             compressionType = BinaryDataCompressionType.NumpressSlof;
                         }
+                        else if (accession == "MS:1002746") // numpress linear prediction, then zlib
+                        {
+                            compressionType = BinaryDataCompressionType.NumpressLinearZlib;
+                        }
+                        else if (accession == "MS:1002747") // numpress positive integer, then zlib
+                        {
+                            compressionType = BinaryDataCompressionType.NumpressPicZlib;
+                        }
+                        else if (accession == "MS:1002748") // numpress short logged float, then zlib
+                        {
+                            compressionType = BinaryDataCompressionType.NumpressSlofZlib;
+                        }
                     }
                     else if (reader.Name == "userParam" && reader.GetAttribute("name") == "cyralixCustomType")
                     {

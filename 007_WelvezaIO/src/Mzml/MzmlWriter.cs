@@ -1084,8 +1084,9 @@ namespace Welveza.IO.Mzml
                     {
                         // The reader has already consumed the '<', so one is subtracted to give
                         // the offset of the tag's first character. The indexes record the offset
-                        // of each "<spectrum" and "<chromatogram" tag.
-                        long position = sourceReader.Position - 1;
+                        // of each "<spectrum" and "<chromatogram" tag. The reader has skipped the
+                        // byte-order mark the file starts with, so its length is added back.
+                        long position = sourceReader.Position - 1 + enc.GetPreamble().Length;
                         // Reads the rest of the line after '<'. Matching depends on each start tag
                         // beginning its own line, which the indented writer settings produce.
                         string str = sourceReader.ReadLine();

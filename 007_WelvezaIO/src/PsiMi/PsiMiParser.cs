@@ -27,7 +27,7 @@ public class PsiMiParser {
     }
 
     /// <summary>
-    /// Yields each interactor element found anywhere after the root, lazily.
+    /// Yields each interactor element after the root up to the end of the interactorList, lazily.
     /// </summary>
     public IEnumerable<PsiMiInteractor> ParseInteractorList(string filePath) {
         using Stream fs = File.OpenRead(filePath);
@@ -35,14 +35,12 @@ public class PsiMiParser {
 
         reader.MoveToContent();
         while (reader.Read()) {
-            if (reader.NodeType != XmlNodeType.Element) {
-                continue;
-            }
-
-            // This test never matches because end elements were already skipped by the check
-            // above. The loop therefore runs to end of file.
             if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "interactorList") {
                 break;
+            }
+
+            if (reader.NodeType != XmlNodeType.Element) {
+                continue;
             }
 
             if (reader.Name != "interactor") {
