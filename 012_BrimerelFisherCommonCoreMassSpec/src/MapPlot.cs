@@ -412,8 +412,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
       }
 
       // Counts the bands from the lowest mass up to the start mass to find which data row is the
-      // first one shown.
-      int firstDisplayed = NumberOfTraces(new DoubleRange(lowestMass, _startMass)) - 1;
+      // first one shown: row 0 when the start is the lowest mass, where an empty range counts no
+      // band for a whole bandwidth of 2 or more.
+      int firstDisplayed = Math.Max(0, NumberOfTraces(new DoubleRange(lowestMass, _startMass)) - 1);
 
       int nTraces = NumberOfTraces(new DoubleRange(startMassValue, endMassValue));
       // The trace count is capped so it never reads past the end of the data rows.

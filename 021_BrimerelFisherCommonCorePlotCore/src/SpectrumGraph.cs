@@ -1444,10 +1444,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         continue;
                     }
 
-                    // The flag is the negation of IsCentroid, so "true" here means a profile scan;
-                    // under AutoStyle a true value selects StickStyle and false selects
+                    // Under AutoStyle a centroid scan selects StickStyle and a profile scan
                     // ProfileStyle.
-                    bool isCentroid = !scan.IsCentroid;
+                    bool isCentroid = scan.IsCentroid;
                     double minimumLabel = GetMaxForTrace(scanIndex) * LabelThreshold / 100.0;
 
                     // Once AutoStyle has picked a style for one trace, localStyle keeps that value

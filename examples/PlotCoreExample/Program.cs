@@ -28,7 +28,7 @@ Console.WriteLine(chromatogramFile);
 double[] masses = { 195.09, 301.14, 445.12, 524.26, 622.03, 716.47 };
 double[] heights = { 20000, 100000, 45000, 80000, 12000, 30000 };
 var points = PeaksPointArray.FromArrays(heights, masses);
-var scan = new GraphicsScan(1) { LowMass = 150, HighMass = 750 };
+var scan = new GraphicsScan(1) { LowMass = 150, HighMass = 750, IsCentroid = true };
 scan.SetReadings(points, points.Length, 0);
 scan.SetSegmentMassRange(150, 750, 0);
 

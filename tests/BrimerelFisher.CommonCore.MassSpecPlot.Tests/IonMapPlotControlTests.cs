@@ -52,6 +52,32 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
             }
         }
 
+        /// <summary>
+        /// A host's map, derived from MapPlot as FileMapPlot is: five 2 m/z bands from 100 to 110
+        /// over 20 scans, the middle one rising.
+        /// </summary>
+        private sealed class BandMap : MapPlot
+        {
+            public BandMap()
+            {
+                MassBandwidth = 2;
+                var rows = Enumerable.Range(0, 5).Select(b => Enumerable.Range(0, 20).Select(s => b == 2 ? 100f * s : 0f).ToArray()).ToArray();
+                var times = Enumerable.Range(0, 20).Select(s => s * 0.1).ToArray();
+                // The second call starts at the lowest mass, the start the first one keeps.
+                for (int i = 0; i < 2; i++)
+                {
+                    SetTraces(20, 100, 110, 100, rows, times, CursorRegion.TraceType.DefaultTrace, CursorRegion.CursorInputType.CursorTime);
+                }
+            }
+        }
+
+        [Fact]
+        public void MapShownFromTheLowestMassDrawsItsBands()
+        {
+            var map = new BandMap();
+            Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
+        }
+
         [Fact]
         public void DrawsZoomsHitTestsPrintsAndBuildsSpectra()
         {

@@ -7,11 +7,13 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
 {
     public class MapPlotterTests
     {
-        [Fact]
-        public void MapDrawsOneDensityRowPerMassBandToSvg()
+        [Theory]
+        [InlineData(1, 11)]
+        [InlineData(2, 5)]
+        public void MapDrawsOneDensityRowPerMassBandToSvg(double bandwidth, int bands)
         {
             var map = new MapPlotter();
-            map.Map.PrepareData(new Source());
+            map.Map.PrepareData(new Source { Bandwidth = bandwidth });
             var pixels = new Pixels();
             map.Map.ImageCreator = pixels;
 
@@ -20,11 +22,11 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.Contains(">Time (min)</text>", svg);
             Assert.Contains(">105</text>", svg);
             Assert.Contains("<image", svg);
-            // Eleven 1 m/z bands from 100 to 110, drawn top (110) to bottom (100).
-            Assert.Equal(11, pixels.Height);
+            // Eleven 1 m/z (or five 2 m/z) bands from 100 to 110, drawn top (110) to bottom (100).
+            Assert.Equal(bands, pixels.Height);
             // The peak at m/z 105 colours its band; the bands with no ions keep the background.
-            Assert.Contains(pixels.Set, p => p.Y == 5);
-            Assert.DoesNotContain(pixels.Set, p => p.Y == 10 || p.Y == 0);
+            Assert.Contains(pixels.Set, p => p.Y == bands / 2);
+            Assert.DoesNotContain(pixels.Set, p => p.Y == bands - 1 || p.Y == 0);
         }
 
         /// <summary>

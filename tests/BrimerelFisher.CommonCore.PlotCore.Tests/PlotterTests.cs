@@ -126,7 +126,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         public void SpectrumDrawsSticksInProportionAndLabelsThem()
         {
             var points = PeaksPointArray.FromArrays(new double[] { 50000, 100000 }, new double[] { 300.0, 500.0 });
-            var scan = new GraphicsScan(1);
+            var scan = new GraphicsScan(1) { IsCentroid = true };
             scan.SetReadings(points, points.Length, 0);
             scan.SetSegmentMassRange(200, 600, 0);
             var plotter = new SpectrumPlotter();
@@ -156,13 +156,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
 
             Assert.Equal(2, recorder.RenderList.OfType<RenderText>().Count());
             Assert.Null(plotter.HitTest(new PlotPoint(100, 200)));
+
+            // The same readings as a profile scan are one line joining the stick tops.
+            scan.IsCentroid = false;
+            plotter.CreateSpectrum(scan);
+            Assert.Matches($@"<path d=""M{sticks.Groups[1]},[\d.]+L{sticks.Groups[4]},{sticks.Groups[5]}""", plotter.RenderSvgString(400, 300, Metrics));
         }
 
         [Fact]
         public void SpectrumLabelsOnlyTheTallerOfTwoClashingPeaks()
         {
             var points = PeaksPointArray.FromArrays(new double[] { 100000, 60000 }, new double[] { 400.00, 400.05 });
-            var scan = new GraphicsScan(1);
+            var scan = new GraphicsScan(1) { IsCentroid = true };
             scan.SetReadings(points, points.Length, 0);
             scan.SetSegmentMassRange(200, 600, 0);
             var plotter = new SpectrumPlotter();
