@@ -17,6 +17,8 @@ namespace Welveza.Brimerel.Tests
             var sample = new SampleInformation("run1", "S-01", "1-2", "method.meth", "processing.pmd", 5.0,
                 SampleType.QC, "data", "Sample one", "3", "cal.xcal", BarcodeStatusType.Read);
             sample.UserText[1] = "tab\there";
+            // A file that is not a sequence is started afresh.
+            System.IO.File.WriteAllText(path, "not a sequence");
             using (var writer = new SequenceWriter(path))
             {
                 Assert.Empty(writer.Samples);

@@ -110,7 +110,7 @@ namespace BrimerelFisher.CommonCore.RawFileReader
             {
                 return new SequenceFileAccess { Samples = SequenceFileFormat.Read(fileName) };
             }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
+            catch (Exception e) when (e is IOException || e is InvalidDataException || e is UnauthorizedAccessException || e is ArgumentException || e is NotSupportedException)
             {
                 return new SequenceFileAccess { IsError = true };
             }
