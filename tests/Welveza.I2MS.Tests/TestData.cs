@@ -24,7 +24,7 @@ internal static class TestData
     /// <summary>An ion: its m/z, amplitude (ADC counts) and the fractions of the transient where it is born and dies.</summary>
     public record Ion(double Mz, double Amplitude, double Death = 1.0, double Birth = 0.0);
 
-    public static short[] Samples(Ion[] ions, int seed)
+    public static short[] Samples(Ion[] ions, int seed, double calB = CalB)
     {
         var random = new Random(seed);
         var samples = new short[Skipped + Length];
@@ -36,7 +36,7 @@ internal static class TestData
             foreach (var ion in ions)
             {
                 if (i - Skipped < ion.Death * Length && i - Skipped >= ion.Birth * Length)
-                    value += ion.Amplitude * Math.Sin(2 * Math.PI * Khz(ion.Mz) * 1000 * t);
+                    value += ion.Amplitude * Math.Sin(2 * Math.PI * Math.Sqrt(calB / ion.Mz) * 1000 * t);
             }
             samples[i] = (short)Math.Round(value);
         }
@@ -106,19 +106,20 @@ internal static class TestData
     /// <summary>
     /// A raw file in the stand-in's text format whose scans carry the transients as extended data (header 1024:
     /// a 32-byte prefix with the transient time in ms at byte 20, then int16 samples) and 7 mass calibrators
-    /// (B and C at index 3 and 4).
+    /// (B and C at index 3 and 4). Each scan has its own B, 0.1 % above the one before.
     /// </summary>
     public static string Raw(string path, params Ion[][] scans)
     {
         var sb = new StringBuilder("WRAW\t1\ncreated\t2024-01-02T03:04:05Z\n");
         for (int s = 0; s < scans.Length; s++)
         {
-            var samples = Samples(scans[s], s + 1);
+            double calB = CalB * (1 + 0.001 * s);
+            var samples = Samples(scans[s], s + 1, calB);
             var bytes = new byte[32 + samples.Length * 2];
             BitConverter.GetBytes((float)((samples.Length - Skipped) / SampleRate * 1000)).CopyTo(bytes, 20);
             Buffer.BlockCopy(samples, 0, bytes, 32, samples.Length * 2);
             sb.Append(CultureInfo.InvariantCulture, $"scan\t{s + 1}\t{0.1 * (s + 1)}\tFTMS + p NSI Full ms [{StartMz:F4}-{EndMz:F4}]\n");
-            sb.Append(CultureInfo.InvariantCulture, $"calibrator\t0\t0\t0\t{CalB}\t0\t0\t0\n");
+            sb.Append(CultureInfo.InvariantCulture, $"calibrator\t0\t0\t0\t{calB}\t0\t0\t0\n");
             sb.Append("trailer\tIon Injection Time (ms):\t50\n");
             sb.Append($"ext\t1024\t{Convert.ToBase64String(bytes)}\n");
         }

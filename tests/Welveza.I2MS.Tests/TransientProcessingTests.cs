@@ -1,4 +1,5 @@
 using Welveza.I2MS.IO;
+using Welveza.I2MS.Simulation;
 using Welveza.I2MS.Transients;
 using Xunit;
 
@@ -37,12 +38,19 @@ public class TransientProcessingTests
         var processor = new StoriTransientProcessor(parameters, StoriTransientProcessor.BuildMatrix(parameters));
 
         var ions = processor.ProcessTransient(1, info).OrderBy(x => x.Mz).ToList();
+        // The simulator's noiseless constant ion (its peak's noise is 0) lives the whole transient too.
+        double dt = 1 / TestData.SampleRate;
+        var simulated = new TransientSimulator(40).SimulateTransient([new SimulatedIonParameters(new SimulatedIon(1200, TestData.Khz(1200) * 1000, 0, 1, _ => 1, dt))],
+            dt, TestData.Length * dt, 64, TestData.CalB, 0, null, new ParallelOptions()).TransientInfo;
+        simulated.ScanNumber = 1;
+        ions.Add(Assert.Single(processor.ProcessTransient(1, simulated)));
 
-        Assert.Equal(2, ions.Count);
+        Assert.Equal(3, ions.Count);
         Assert.Equal(1200, ions[0].Mz, 0.05);
         Assert.Equal(1800, ions[1].Mz, 0.05);
         Assert.Equal(SlopeOf(40), ions[0].Slope, SlopeOf(40) * 0.01);
         Assert.Equal(SlopeOf(80), ions[1].Slope, SlopeOf(80) * 0.01);
+        Assert.Equal(SlopeOf(40), ions[2].Slope, SlopeOf(40) * 0.01);
         double length = TestData.Length / TestData.SampleRate, point = length / 511;
         foreach (var ion in ions)
         {
@@ -147,5 +155,10 @@ public class TransientProcessingTests
         var intensity = spectrum.GetIntensity();
         // The strongest ion (amplitude 80, m/z 1800) tops the ensemble.
         Assert.Equal(1800, mz[Array.IndexOf(intensity, intensity.Max())], 0.5);
+
+        // A raw file's scans are each read with their own calibration.
+        using var raw = FlatBufferProvider.CreateFromRawFile(new FileInfo(TestData.Raw(Path.Combine(dir, "run.raw"), [new(1200, 40)], [new(1800, 80)])));
+        raw.ConfirmValidData();
+        Assert.Equal([1200, 1800], directoryProcessor.ProcessDirectory(raw, reader, processor).Select(x => x.Mz).Order(), (a, b) => Math.Abs(a - b) < 0.05);
     }
 }

@@ -577,7 +577,7 @@ public class RawTransientConverter
 
         IScanInfo scanInfo = await reader.GetScanInfo(scanNumber);
 
-        (double calB, double calC) = await reader.GetCalibrationCoeffients(1);
+        (double calB, double calC) = await reader.GetCalibrationCoeffients(scanNumber);
 
         long total = 0;
 

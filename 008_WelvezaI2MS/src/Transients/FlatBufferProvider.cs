@@ -418,9 +418,8 @@ public static class FlatBufferProvider
         public static AdditionalRawTransientInfo CreateSync(int scanNumber, RawFileReader reader)
         {
             var info = reader.GetScanInfo(scanNumber).GetAwaiter().GetResult();
-            // Calibration comes from scan 1, not from this scan, unlike the async Create, which
-            // uses the scan's own coefficients.
-            var (b, c) = reader.GetCalibrationCoeffients(1).GetAwaiter().GetResult();
+            // Calibration comes from this scan, as in the async Create.
+            var (b, c) = reader.GetCalibrationCoeffients(scanNumber).GetAwaiter().GetResult();
 
             return new AdditionalRawTransientInfo(scanNumber, reader, info, b, c);
         }

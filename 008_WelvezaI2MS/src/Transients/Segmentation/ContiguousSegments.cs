@@ -13,9 +13,11 @@ namespace Welveza.I2MS.Transients.Segmentation
         public IList<LinearSegment> Segments { get; }
 
         /// <summary>
-        /// Merges neighbouring segments whose slopes differ by less than their noise-level slope uncertainty
-        /// (SlopeDelta of both, scaled by noise_attenuation), refitting the merged span of y; the most similar
-        /// pair is merged first and the search repeats until no pair qualifies.
+        /// Merges neighbouring segments that lie on one line, refitting the merged span of y; the most similar
+        /// pair is merged first and the search repeats until no pair qualifies. Their joint departs from one
+        /// line by the slope difference times a·b/(a+b) (a, b their spans), so they merge when that is within
+        /// the peak's noise (scaled by noise_attenuation) plus one point's rise, the plot's resolution in time:
+        /// in slope, the SlopeDelta of both plus the mean slope over each span.
         /// </summary>
         public ContiguousSegments iterative_merge_split_by_slope_similarity(float[] y, double noise_attenuation)
         {
@@ -30,7 +32,8 @@ namespace Welveza.I2MS.Transients.Segmentation
                     var b = segments[i + 1];
                     if (a.NextSegment != b)
                         continue;
-                    double tolerance = noise_attenuation * (a.SlopeDelta + b.SlopeDelta);
+                    double tolerance = noise_attenuation * (a.SlopeDelta + b.SlopeDelta)
+                        + (Math.Abs(a.Slope) + Math.Abs(b.Slope)) / 2 * (1d / (a.Stop - a.Start) + 1d / (b.Stop - b.Start));
                     double score = Math.Abs(a.Slope - b.Slope) / tolerance;
                     if (score <= 1 && score < bestScore)
                     {
