@@ -1,3 +1,4 @@
+using Welveza.Brimerel;
 using Welveza.I2MS.Transients;
 using Xunit;
 
@@ -151,5 +152,28 @@ public class SourceTests
 
         var bad = new CdmsInfo(CdmsInfo.Block(mzs, truncate: true), centroids);
         Assert.Throws<Exception>(() => reader.Read(bad));
+    }
+
+    [Fact]
+    public async Task A_raw_file_being_acquired_gives_its_cdms_scans_as_they_are_appended()
+    {
+        // As the real-time monitor reads it: a raw file marked "acquiring", each scan's CDMS block read in turn,
+        // the view refreshed after the last scan, until the instrument has appended scan 2 and ended acquisition.
+        var path = Path.Combine(TestData.TempDirectory(), "live.raw");
+        string Scan(int n, double mz) => FormattableString.Invariant($"scan\t{n}\t{n}\tFTMS + p NSI Full ms [1000.0000-3000.0000]\ncalibrator\t0\t0\t0\t{TestData.CalB}\t0\t0\t0\n") +
+            FormattableString.Invariant($"c\t{mz}\t9\t1\t0\next\t524288\t{Convert.ToBase64String([.. BitConverter.GetBytes(2), .. CdmsInfo.Block([mz])])}\n");
+        File.WriteAllText(path, "WRAW\t1\nacquiring\n" + Scan(1, 1200));
+        using var reader = new RawFileReader(path);
+        var mzs = new List<double>();
+        for (int scan = reader.FirstScanNumber; scan <= reader.LastScanNumber; scan++)
+        {
+            mzs.Add(Assert.Single(new StoriBytesReader().Read((await reader.Create(scan))!).Peaks).Mz);
+            if (reader.InAcquisition)
+                File.WriteAllText(path, "WRAW\t1\n" + Scan(1, 1200) + Scan(2, 1800));
+            reader.RefreshViewOfFile();
+        }
+
+        Assert.False(reader.InAcquisition);
+        Assert.Equal([1200, 1800], mzs, (a, b) => Math.Abs(a - b) < 0.01);
     }
 }

@@ -478,7 +478,11 @@ public partial class OnFlyProcessingViewModel : ObservableObject
             LoadParameters(loader, UtilityService.FlatBufferProcessing, _transientParameters);
             LoadParameters(loader, UtilityService.ChargeAssigner, _chargeAssignerPatameters);
             LoadParameters(loader, UtilityService.KDE, _rollingSpectrumCreatorParameters);
+            loader.AddStoriGroupLoader(InputDirectory, _scanCounts.Count);
             LoadScanIonCounts(loader, _scanCounts);
+            loader.LoadSingleIons(_ions);
+            loader.LoadChargeAssignedIons(_ions);
+            loader.FinalizeIons();
         }
 
         CloseWindow();
@@ -497,8 +501,10 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         foreach (var c in counts)
         {
             var c1 = c.Value.Counts;
-            scanIonCounts.Add(new ScanIonCount(1, c.Key, c.Value.RetentionTime, c1[0], c1[1], c1[2], c1[3]));
+            scanIonCounts.Add(new ScanIonCount(1, c.Key, c.Value.RetentionTime, c1[0], c1[0], c1[1], c1[2]));
         }
+
+        loader.LoadScanIonCounts(scanIonCounts);
     }
 
     private async Task<ProcessingInfo> RunOneFile(

@@ -86,7 +86,7 @@ namespace BrimerelFisher.CommonCore.RawFileReader
         public string FileName { get; }
         public bool IsOpen => !_disposed;
         public bool HasMsData => _content.Scans.Count > 0;
-        public bool InAcquisition => false;
+        public bool InAcquisition => _content.InAcquisition;
         public DateTime CreationDate => _content.CreationDate;
         public SampleInformation SampleInformation => _content.Sample;
         public int InstrumentCount => (HasMsData ? 1 : 0) + _content.UvDevices.Count;

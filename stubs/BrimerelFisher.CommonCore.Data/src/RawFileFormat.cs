@@ -102,6 +102,8 @@ namespace BrimerelFisher.CommonCore.RawFileReader
     public class RawFileContent
     {
         public DateTime CreationDate { get; set; } = DateTime.UtcNow;
+        /// <summary>True while the instrument is still writing the file (the "acquiring" record).</summary>
+        public bool InAcquisition { get; set; }
         public SampleInformation Sample { get; set; } = new SampleInformation();
         public List<string> InstrumentMethods { get; } = new List<string>();
         public List<LogValue> TuneData { get; } = new List<LogValue>();
@@ -114,7 +116,8 @@ namespace BrimerelFisher.CommonCore.RawFileReader
     /// The raw file text format of this build (UTF-8, one record a line, fields separated by TAB;
     /// in text fields a backslash escapes \\, \t, \n and \r; numbers use the invariant culture;
     /// empty lines and lines starting with '#' are skipped). The first line is "WRAW\t1".
-    /// File records: created (ISO 8601 date), sample (field name, value), method (instrument method
+    /// File records: created (ISO 8601 date), acquiring (no fields: the file is still being
+    /// acquired), sample (field name, value), method (instrument method
     /// text, one record per instrument), tune (label, value), status (retention time, label, value),
     /// scan (number, retention time in minutes, filter text), uv (channel labels).
     /// Records after "scan" belong to that scan: stats (low mass, high mass, TIC, base peak mass,
@@ -163,6 +166,9 @@ namespace BrimerelFisher.CommonCore.RawFileReader
                     {
                         case "created":
                             content.CreationDate = DateTime.Parse(f[1], CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+                            break;
+                        case "acquiring":
+                            content.InAcquisition = true;
                             break;
                         case "sample":
                             SetSampleField(content.Sample, f[1], Unescape(f[2]));
@@ -278,6 +284,7 @@ namespace BrimerelFisher.CommonCore.RawFileReader
             writer.NewLine = "\n";
             writer.WriteLine(Magic + "\t" + Version.ToString(CultureInfo.InvariantCulture));
             writer.WriteLine("created\t" + content.CreationDate.ToString("o", CultureInfo.InvariantCulture));
+            if (content.InAcquisition) writer.WriteLine("acquiring");
             if (content.Sample != null)
             {
                 foreach (var field in SampleFields)

@@ -159,6 +159,14 @@ public class SQLiteI2msLoader : IDisposable
 		}
 	}
 
+	public void LoadScanIonCounts(IEnumerable<IScanIonCount> scanIonCounts)
+	{
+		foreach (IScanIonCount scanIonCount in scanIonCounts)
+		{
+			_conn.Insert(ScanIonCountDto.Wrap(scanIonCount));
+		}
+	}
+
 	public void LoadStoriGroupFilters(IEnumerable<IStoriGroupFilter> storiGroupFilters)
 	{
 		foreach (IStoriGroupFilter storiGroupFilter in storiGroupFilters)
