@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.Input;
 using Welveza.MassSpectrometry;
+using Welveza.I2MS.SpectrumCreation;
 using Welveza.SpectralProcessing;
 using Welveza.SpectralProcessing.Deconvolution;
 using Welveza.SpectralViewing.ViewModels;
@@ -54,6 +55,11 @@ public class DeconTabViewModel : ChildObservableObject
         // background. A failure here ends in an async void method, so nothing awaits or catches
         // it.
         var spectrum = MainViewModel.GetCurrentSpectrum(true);
+        // A mass view holds neutral masses; it is deconvolved as its [M+H]+ form, since Xtract
+        // reads a charge 1 peak as [M+H]+, so the masses found are the masses shown.
+        if (MainViewModel.ChildViewers.OfType<SpectrumTabViewModel>().First().IsMassSpectrum)
+            spectrum = PlusProtonProfileSpectrum.Create((IProfileSpectrum)spectrum);
+
         var masses = await RunXtract(spectrum);
         // The tab shows the spectrum that was deconvolved, with the fits drawn over it.
         SpectrumChartViewModel = new SpectralChartViewModel { ShowLegend = false, StrokeThickness = 1 };
@@ -84,13 +90,12 @@ public class DeconTabViewModel : ChildObservableObject
                     spectrum = centroider.CalculateCentroidData(profileSpectrum);
                 }
 
-                // Xtract requires a spectrum that has sampled noise to run
-                double[] arbitraryNoise = Enumerable.Repeat(2e6, spectrum.Length).ToArray();
-
+                // Xtract reads each peak's resolution from the centroided spectrum, and its noise
+                // from the spectrum's sampled noise (zero where there is none).
                 spectrum = new CentroidSpectrum(
                     spectrum.GetMz(),
                     spectrum.GetIntensity(),
-                    arbitraryNoise,
+                    ((ICentroidSpectrum)spectrum).GetResolution(),
                     spectrum.SampledNoise);
 
                 XtractParameters xtractParameters = new XtractParameters();
@@ -226,8 +231,8 @@ public class DeconTabViewModel : ChildObservableObject
     {
         public IMzIntensityData GetTheoreticalIsotopeFit()
         {
-            // Zooming needs only the position, so no theoretical fit is supplied.
-            throw new NotSupportedException();
+            // Zooming needs only the position, so the fit is the monoisotopic m/z alone.
+            return new CentroidSpectrum([MonoisotopicMz], [1d], null);
         }
     }
 

@@ -1387,23 +1387,7 @@ namespace Welveza.Oso.ViewModels
 
                 if (addNoise)
                 {
-                    // The m/z span of the cached ions sets the range handed to the noise
-                    // calculator; with no cached ions the bounds stay at MaxValue and MinValue.
-                    double lowestMz = double.MaxValue;
-                    double highestMz = double.MinValue;
-                    var ions = this.CachedIons.Span;
-
-                    for (int i = 0; i < ions.Length; i++)
-                    {
-                        lowestMz = Math.Min(lowestMz, ions[i].Mz);
-                        highestMz = Math.Max(highestMz, ions[i].Mz);
-                    }
-
-                    IBandwidthCalculator bandwidthCalculator = SpectrumUtility.GetBandwidthCalculator(1);
-                    ConstIonCountNoiseCalculator noiseCalculator = new(1, lowestMz, highestMz, 100, bandwidthCalculator, this.MainViewModel.InformationProvider);
-                    // Rebuilds the spectrum with the same points and scan range, plus a noise
-                    // estimate from the calculator.
-                    spectrumToRead = new ProfileSpectrum(spectrumToRead.GetMz(), spectrumToRead.GetIntensity(), spectrumToRead.ScanRangeLow, spectrumToRead.ScanRangeHigh, noiseCalculator.CalculateNoise(spectrumToRead));
+                    spectrumToRead = this.AddNoise(spectrumToRead);
                 }
 
                 SingleSpectrumFileReader reader = new(spectrumToRead, null, fileName);
@@ -1418,6 +1402,27 @@ namespace Welveza.Oso.ViewModels
                 MzmlWriter.ConvertToMzml(reader, "source.raw", fileName, centroider: new Centroider(), isCentroid, compressionMode: compressionModes, instrumentConfigurations: configs);
             });
 
+        }
+
+        private IProfileSpectrum AddNoise(IProfileSpectrum spectrum)
+        {
+            // The m/z span of the cached ions sets the range handed to the noise
+            // calculator; with no cached ions the bounds stay at MaxValue and MinValue.
+            double lowestMz = double.MaxValue;
+            double highestMz = double.MinValue;
+            var ions = this.CachedIons.Span;
+
+            for (int i = 0; i < ions.Length; i++)
+            {
+                lowestMz = Math.Min(lowestMz, ions[i].Mz);
+                highestMz = Math.Max(highestMz, ions[i].Mz);
+            }
+
+            IBandwidthCalculator bandwidthCalculator = SpectrumUtility.GetBandwidthCalculator(1);
+            ConstIonCountNoiseCalculator noiseCalculator = new(1, lowestMz, highestMz, 100, bandwidthCalculator, this.MainViewModel.InformationProvider);
+            // Rebuilds the spectrum with the same points and scan range, plus a noise
+            // estimate from the calculator.
+            return new ProfileSpectrum(spectrum.GetMz(), spectrum.GetIntensity(), spectrum.ScanRangeLow, spectrum.ScanRangeHigh, noiseCalculator.CalculateNoise(spectrum));
         }
 
         public RelayCommand ExportCentroidSpectrumRawCommand { get; set; }
@@ -1548,10 +1553,18 @@ namespace Welveza.Oso.ViewModels
             this.IsSpectrumBusy = true;
             this.SpectrumBusyMessage = "Running decon...";
 
-            // Decon always works on the mass spectrum, GetCurrentSpectrum(true). A mass-view
-            // spectrum uses a charge range of 1 to 1, while the m/z view uses the main view
-            // model's charge range.
-            var results = await DeconTabViewModel.RunThrash(this.MainViewModel.GetCurrentSpectrum(true), this.MainViewModel.InformationProvider, this.IsMassSpectrum ? 1 : this.MainViewModel.StartCharge, this.IsMassSpectrum ? 1 : this.MainViewModel.EndCharge);
+            // Decon works on the spectrum shown, masses in daltons. A mass-view spectrum is
+            // deconvolved as its [M+H]+ form with a charge range of 1 to 1, so the masses found
+            // are the masses shown, while the m/z view uses the main view model's charge range.
+            // THRASH needs noise, so the spectrum gets the estimate the mzML export gives it.
+            var spectrum = (IProfileSpectrum)this.MainViewModel.GetCurrentSpectrum(this.IsMassSpectrum);
+            if (this.IsMassSpectrum)
+            {
+                spectrum = PlusProtonProfileSpectrum.Create(spectrum);
+            }
+
+            spectrum = await Task.Run(() => this.AddNoise(spectrum));
+            var results = await DeconTabViewModel.RunThrash(spectrum, this.MainViewModel.InformationProvider, this.IsMassSpectrum ? 1 : this.MainViewModel.StartCharge, this.IsMassSpectrum ? 1 : this.MainViewModel.EndCharge);
             this.DeconResults = results;
             await DeconTabViewModel.AddFitAnnotations(this.DeconResults, this.SpectrumChartViewModel, this.MainViewModel.InformationProvider);
 
