@@ -1898,6 +1898,11 @@ public class HeatmapTabViewModel : ChildObservableObject
 				}
 			}
 
+			// The corners are in the axes' displayed units, so a mass shown in kDa is compared in
+			// kDa.
+			float unitX = UtilityService.Service.DisplayKilodaltons && ParameterX.Parameter == PlotParameter.Mass ? 1000F : 1F;
+			float unitY = UtilityService.Service.DisplayKilodaltons && ParameterY.Parameter == PlotParameter.Mass ? 1000F : 1F;
+
 			var selectedPlotIonInfos = new List<PlotIonInfo>();
 			// The break after a match adds each ion only once, even when it lies in several
 			// polygons.
@@ -1905,8 +1910,8 @@ public class HeatmapTabViewModel : ChildObservableObject
 			{
 				foreach (var polygon in polygons)
 				{
-					var valueX = ParameterX.GetValue(plotIonInfo);
-					var valueY = ParameterY.GetValue(plotIonInfo);
+					var valueX = ParameterX.GetValue(plotIonInfo) / unitX;
+					var valueY = ParameterY.GetValue(plotIonInfo) / unitY;
 					if (IsPointInPolygon(polygon,
 						    new PointF(Convert.ToSingle(valueX), Convert.ToSingle(valueY))))
 					{

@@ -89,28 +89,21 @@ namespace Welveza.Oso.Viewers
 
         }
 
+        bool _annotationsLoaded;
+
         /// <summary>
-        /// Runs its body only once per control, when the chart has no annotation collection yet;
-        /// later calls do nothing.
+        /// Runs its body only once per control; later calls do nothing. The chart's annotations
+        /// are bound to the view model's collection, so the polygons drawn on the chart are the
+        /// ones it filters by, and their changes reach it through the handler put on that
+        /// collection.
         /// </summary>
         private void LoadAnnotations()
         {
-            if (scsHeatmap.Annotations == null)
+            if (!_annotationsLoaded)
             {
-                scsHeatmap.Annotations = new AnnotationCollection();
-                scsHeatmap.Annotations.CollectionChanged += HeatmapAnnotations_CollectionChanged;
-                // Handlers are attached before the collections are cleared, so the clears below
-                // raise change events through them.
+                _annotationsLoaded = true;
+                _viewModel.HeatmapAnnotations.CollectionChanged += HeatmapAnnotations_CollectionChanged;
                 _viewModel.AnnotationFilters.CollectionChanged += dataGrid_RecordDeleting;
-         
-
-                scsHeatmap.Annotations.Clear();
-
-                _viewModel.AnnotationFilters.Clear();
-
-                // The true flag rebuilds one filter row per stored polygon, keyed on its first
-                // base point.
-                UpdateAnnotationCollection(_viewModel.HeatmapAnnotations, scsHeatmap.Annotations, true);
             }
         }
 
