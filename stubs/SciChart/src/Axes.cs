@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using SciChart.Charting.Numerics.CoordinateCalculators;
 using SciChart.Data.Model;
 using SciChart.Charting.Visuals.Axes;
+using SciChart.Charting.Visuals.Axes.LabelProviders;
 
 namespace SciChart.Charting.Visuals.Axes
 {
@@ -102,6 +103,9 @@ namespace SciChart.Charting.Visuals.Axes
         public static readonly DependencyProperty DrawMajorGridLinesProperty = DependencyProperty.Register(
             nameof(DrawMajorGridLines), typeof(bool), typeof(AxisBase), new PropertyMetadata(true));
 
+        public static readonly DependencyProperty LabelProviderProperty = DependencyProperty.Register(
+            nameof(LabelProvider), typeof(LabelProviderBase), typeof(AxisBase), new PropertyMetadata(null));
+
         public string Id
         {
             get => (string)GetValue(IdProperty);
@@ -150,6 +154,13 @@ namespace SciChart.Charting.Visuals.Axes
         {
             get => (bool)GetValue(DrawMajorGridLinesProperty);
             set => SetValue(DrawMajorGridLinesProperty, value);
+        }
+
+        /// <summary>Turns this axis's values into its label text.</summary>
+        public LabelProviderBase LabelProvider
+        {
+            get => (LabelProviderBase)GetValue(LabelProviderProperty);
+            set => SetValue(LabelProviderProperty, value);
         }
 
         public ISciChartSurface ParentSurface { get; set; }
