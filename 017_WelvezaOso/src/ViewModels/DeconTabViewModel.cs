@@ -144,6 +144,10 @@ public class DeconTabViewModel : ChildObservableObject
                 parameters.SetParameter(ThrashParameters.SignalToNoiseCutoff, 3);
                 parameters.SetParameter(ThrashParameters.MinimumRL, 0.9);
                 parameters.SetParameter(ThrashParameters.AveragineToleranceInPpm, 3.0);
+                // Each window is as wide as the averagine pattern (size 0): a 1 m/z window holds
+                // about one peak of a singly charged envelope, whose monoisotopic peak is then
+                // placed an isotope high.
+                parameters.SetParameter(ThrashParameters.WindowSize, 0.0);
 
                 // The averagine table covers masses 100 to 200000, matching MaximumMass above, so
                 // every candidate mass has an entry.
