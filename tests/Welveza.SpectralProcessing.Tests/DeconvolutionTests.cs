@@ -49,6 +49,7 @@ namespace Welveza.SpectralProcessing.Tests
             parameters.SetParameter(ThrashParameters.SignalToNoiseCutoff, 3);
             parameters.SetParameter(ThrashParameters.MinimumRL, 0.9);
             parameters.SetParameter(ThrashParameters.AveragineToleranceInPpm, 3.0);
+            parameters.SetParameter(ThrashParameters.WindowSize, 0.0);
             return parameters;
         }
 
@@ -64,6 +65,10 @@ namespace Welveza.SpectralProcessing.Tests
             Assert.Equal(new[] { 5, 6 }, found.ChargeStates.Select(c => c.Charge).Order());
             // The 5+ monoisotopic peak sits at (M + 5 protons) / 5.
             Assert.Equal((Mass + 5 * 1.007276466) / 5, found.ChargeStates.Single(c => c.Charge == 5).MonoisotopicMz.Value, 3);
+
+            // The mass view's [M+H]+ envelope, charge 1 alone: its window spans the whole pattern.
+            var single = new Thrash(DeconTabParameters(1), Cache.Value).InferMass(new Centroider().CalculateCentroidData(AveragineProfile((1, 100_000))));
+            Assert.Equal(Mass, Strongest(single).Mass, 0.01);
         }
 
         [Fact]
