@@ -120,10 +120,7 @@ public class SQLiteI2msLoader : IDisposable
 
 	private void LoadScanIonCounts()
 	{
-		foreach (KeyValuePair<string, ScanIonCount> item in _scanIonCounts)
-		{
-			_conn.Insert(ScanIonCountDto.Wrap(item.Value));
-		}
+		LoadScanIonCounts(_scanIonCounts.Values);
 		// Clearing after insert means a second FinalizeIons call writes nothing more rather than
 		// duplicating rows.
 		_scanIonCounts.Clear();
