@@ -54,14 +54,14 @@ public class DeconTabViewModel : ChildObservableObject
         // The spectrum is fetched on the UI thread; only the deconvolution itself runs in the
         // background. A failure here ends in an async void method, so nothing awaits or catches
         // it.
-        var spectrum = MainViewModel.GetCurrentSpectrum(true);
-        // A mass view holds neutral masses; it is deconvolved as its [M+H]+ form, since Xtract
-        // reads a charge 1 peak as [M+H]+, so the masses found are the masses shown.
-        if (MainViewModel.ChildViewers.OfType<SpectrumTabViewModel>().First().IsMassSpectrum)
-            spectrum = PlusProtonProfileSpectrum.Create((IProfileSpectrum)spectrum);
-
-        var masses = await RunXtract(spectrum);
-        // The tab shows the spectrum that was deconvolved, with the fits drawn over it.
+        // As in the Spectrum tab's decon, the spectrum is the one shown, masses in daltons.
+        var isMassSpectrum = MainViewModel.ChildViewers.OfType<SpectrumTabViewModel>().First().IsMassSpectrum;
+        var spectrum = MainViewModel.GetCurrentSpectrum(isMassSpectrum);
+        // A mass view holds neutral masses; it is deconvolved as its [M+H]+ form with a charge
+        // range of 1 to 1, since Xtract reads a charge 1 peak as [M+H]+, so the masses found are
+        // the masses shown. The m/z view uses the main view model's charge range.
+        var masses = await RunXtract(isMassSpectrum ? PlusProtonProfileSpectrum.Create((IProfileSpectrum)spectrum) : spectrum, isMassSpectrum ? 1 : MainViewModel.StartCharge, isMassSpectrum ? 1 : MainViewModel.EndCharge);
+        // The tab shows the spectrum the user was looking at, with the fits drawn over it.
         SpectrumChartViewModel = new SpectralChartViewModel { ShowLegend = false, StrokeThickness = 1 };
         await SpectrumUtility.AddOrUpdateSpectrum(null, SpectrumChartViewModel, spectrum);
         // A new collection replaces the old one rather than being filled in place, so the setter
@@ -70,7 +70,7 @@ public class DeconTabViewModel : ChildObservableObject
 
         // Fits are drawn from the raw inferred masses, not from the DeconResult rows, because the
         // rows keep only mass and intensity, not the charge states.
-        await AddFitAnnotations(masses, SpectrumChartViewModel, MainViewModel.InformationProvider);
+        await AddFitAnnotations(masses, SpectrumChartViewModel, MainViewModel.InformationProvider, isMassSpectrum ? 0 : 1.007276466);
     }
 
     public static async Task<ICollection<IInferredNeutralMass>?> RunXtract(
@@ -168,7 +168,9 @@ public class DeconTabViewModel : ChildObservableObject
     public static async Task AddFitAnnotations(
         ICollection<IInferredNeutralMass> results,
         SpectralChartViewModel viewModel,
-        ICoreInformationProvider informationProvider)
+        ICoreInformationProvider informationProvider,
+        double chargeCarrier = 1.007276466,
+        double xScale = 1)
     {
         // Isotope distributions are generated off the UI thread; only the final hand-off to the
         // chart runs on the caller's context.
@@ -177,8 +179,9 @@ public class DeconTabViewModel : ChildObservableObject
             {
                 var chain = new List<ISpectralAnnotation>(results.Count);
 
-                // 1.007276466 is the proton mass, used here and again when each distribution is
-                // charged.
+                // 1.007276466 is the proton mass. Each distribution is charged with the given
+                // carrier: the proton for m/z, none for a mass view's (charge 1) neutral masses,
+                // whose x values are divided by xScale (1000 when the chart shows kDa).
                 Mercury7 generator = new Mercury7(1.0e-5, 1.007276466);
 
                 foreach (var result in results)
@@ -192,7 +195,7 @@ public class DeconTabViewModel : ChildObservableObject
 
                     foreach (var resultChargeState in result.ChargeStates)
                     {
-                        var isotopeFractionResult = generalIsotopicDistr.CreateChargedDistribution(resultChargeState.Charge, 1.007276466);
+                        var isotopeFractionResult = generalIsotopicDistr.CreateChargedDistribution(resultChargeState.Charge, chargeCarrier);
 
                         // Theoretical relative abundances are scaled by the summed observed
                         // intensity. For example, a fraction of 0.3 with SumIntensity 1e6 becomes
@@ -201,7 +204,7 @@ public class DeconTabViewModel : ChildObservableObject
 
                         chain.Add(
                             new SpectralAnnotation(
-                                isotopeFractionResult.GetMz().ToArray(),
+                                isotopeFractionResult.GetMz().Select(x => x / xScale).ToArray(),
                                 yvalues));
                     }
                 }

@@ -1566,7 +1566,8 @@ namespace Welveza.Oso.ViewModels
             spectrum = await Task.Run(() => this.AddNoise(spectrum));
             var results = await DeconTabViewModel.RunThrash(spectrum, this.MainViewModel.InformationProvider, this.IsMassSpectrum ? 1 : this.MainViewModel.StartCharge, this.IsMassSpectrum ? 1 : this.MainViewModel.EndCharge);
             this.DeconResults = results;
-            await DeconTabViewModel.AddFitAnnotations(this.DeconResults, this.SpectrumChartViewModel, this.MainViewModel.InformationProvider);
+            // The mass view's fits sit at the neutral masses, in the chart's unit.
+            await DeconTabViewModel.AddFitAnnotations(this.DeconResults, this.SpectrumChartViewModel, this.MainViewModel.InformationProvider, this.IsMassSpectrum ? 0 : 1.007276466, this.IsMassSpectrum && UtilityService.Service.DisplayKilodaltons ? 1000 : 1);
 
             this.IsSpectrumBusy = false;
         }
