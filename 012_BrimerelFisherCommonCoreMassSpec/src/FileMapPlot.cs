@@ -125,6 +125,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             // Band count comes from the bandwidth set on the line above, so the two lines must
             // stay in this order.
             _totalTraces = NumberOfTraces(new DoubleRange(exactMinMass, exactMaxMass));
+            if (data.MassSpecData)
+            {
+                // Mass spec bands start at the low edge of the first band.
+                _firstTraceStart = _lowMass;
+            }
 
             //
             // Allocate the tables needed
@@ -402,16 +407,17 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         private void ReadAllTraces(MapDataSourceBase data)
         {
-            if (_peaksTable == null)
-            {
-                return;
-            }
             if (data == null)
             {
                 return;
             }
-            // These tables exist only after an earlier ResetDataTables. On the first call they are
-            // null, so this method returns before reading.
+            // This rebuilds every table and clears _scanRead, so each call reads all the scans
+            // again.
+            ResetDataTables(data);
+            if (_peaksTable == null)
+            {
+                return;
+            }
             if (_scanTimeArray == null)
             {
                 return;
@@ -429,9 +435,6 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             int peaksIndex;
             bool massSpecData = data.MassSpecData;
 
-            // This rebuilds every table and clears _scanRead, so each call reads all the scans
-            // again.
-            ResetDataTables(data);
             if (_scanTimeArray.Length == 0)
             {
                 return;

@@ -269,9 +269,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
       }
 
       // Counts the bands from the lowest mass up to the start mass to find which data row is the
-      // first one shown: row 0 when the start is the lowest mass, where an empty range counts no
-      // band for a whole bandwidth of 2 or more.
-      int firstDisplayed = Math.Max(0, NumberOfTraces(new DoubleRange(lowestMass, _startMass)) - 1);
+      // first one shown, the band that holds the start. The count takes the bands whose middles lie
+      // in the range; at a whole bandwidth of 2 or more the middle of the start's band lies above
+      // the start, so the range reaches one band further.
+      bool wholeStep = MassBandwidth >= 2 && Math.Abs((int)(MassBandwidth + 0.5) - MassBandwidth) <= 0.0001;
+      int firstDisplayed = Math.Max(0, NumberOfTraces(new DoubleRange(lowestMass, wholeStep ? _startMass + MassBandwidth : _startMass)) - 1);
 
       int nTraces = NumberOfTraces(new DoubleRange(startMassValue, endMassValue));
       // The trace count is capped so it never reads past the end of the data rows.

@@ -53,29 +53,52 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
         }
 
         /// <summary>
-        /// A host's map, derived from MapPlot as FileMapPlot is: five 2 m/z bands from 100 to 110
-        /// over 20 scans, the middle one rising.
+        /// A host's map source: twenty scans 0.1 min apart of m/z 100 (or a given low mass) to 110
+        /// with a peak at 105 that rises scan by scan.
         /// </summary>
-        private sealed class BandMap : MapPlot
+        private sealed class Peak105 : MapDataSourceBase
         {
-            public BandMap()
+            public Peak105(double lowMass)
             {
-                MassBandwidth = 2;
-                var rows = Enumerable.Range(0, 5).Select(b => Enumerable.Range(0, 20).Select(s => b == 2 ? 100f * s : 0f).ToArray()).ToArray();
-                var times = Enumerable.Range(0, 20).Select(s => s * 0.1).ToArray();
-                // The second call starts at the lowest mass, the start the first one keeps.
-                for (int i = 0; i < 2; i++)
-                {
-                    SetTraces(20, 100, 110, 100, rows, times, CursorRegion.TraceType.DefaultTrace, CursorRegion.CursorInputType.CursorTime);
-                }
+                LowMass = lowMass;
+                HighMass = 110;
+                Scans = 20;
+                MassSpecData = true;
+            }
+
+            public override double Bandwidth { get; set; } = 1;
+
+            public override bool PassesFilter(int scan) => true;
+
+            public override GraphicsScan GetIndex(int scan) => GetScan(scan);
+
+            public override GraphicsScan GetScan(int scan)
+            {
+                var peaks = new PeaksPointArray();
+                peaks.PointsArray(new[] { new PeaksPoint { Position = 105, Intensity = 100 * scan } });
+                var graphicsScan = new GraphicsScan(1) { StartTime = scan * 0.1, BasePeakIntensity = 100 * scan };
+                graphicsScan.SetReadings(peaks, 1, 0);
+                graphicsScan.SetSegmentMassRange(LowMass, 110, 0);
+                return graphicsScan;
             }
         }
 
-        [Fact]
-        public void MapShownFromTheLowestMassDrawsItsBands()
+        [Theory]
+        [InlineData(1, 100, 100, 5)]
+        [InlineData(2, 100, 100, 2)]
+        [InlineData(3, 100, 100, 1)]
+        // Zoomed above the lowest mass, the first band shown is the one that holds the start.
+        [InlineData(1, 100, 103, 2)]
+        [InlineData(2, 100, 104, 0)]
+        [InlineData(3, 100, 103, 0)]
+        [InlineData(10, 80, 90, 1)]
+        public void FileMapDrawsTheBandOfItsPeak(double bandwidth, double lowMass, double start, int band)
         {
-            var map = new BandMap();
+            var map = new FileMapPlot { MassRange = new DoubleRange(start, 110) };
+            map.PrepareData(new Peak105(lowMass) { Bandwidth = bandwidth });
             Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
+            // Each band shown, from the start up, is a trace; only the peak's band has a base.
+            Assert.Equal(new[] { band }, Enumerable.Range(0, 20).Where(trace => map.BaseForTrace(trace) > 0));
         }
 
         [Fact]

@@ -8,35 +8,42 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
     public class MapPlotterTests
     {
         [Theory]
-        [InlineData(1, 11)]
-        [InlineData(2, 5)]
-        public void MapDrawsOneDensityRowPerMassBandToSvg(double bandwidth, int bands)
+        [InlineData(1, 100, 100, 11, 5)]
+        [InlineData(2, 100, 100, 5, 2)]
+        [InlineData(3, 100, 100, 3, 1)]
+        // Zoomed above the lowest mass, the first row shown is the band that holds the start.
+        [InlineData(1, 100, 103, 8, 2)]
+        [InlineData(2, 100, 104, 3, 0)]
+        [InlineData(3, 100, 103, 2, 0)]
+        [InlineData(10, 80, 90, 2, 1)]
+        public void MapDrawsOneDensityRowPerMassBandToSvg(double bandwidth, double lowMass, double start, int bands, int band)
         {
             var map = new MapPlotter();
-            map.Map.PrepareData(new Source { Bandwidth = bandwidth });
+            map.Map.MassRange = new DoubleRange(start, 110);
+            map.Map.PrepareData(new Source(lowMass) { Bandwidth = bandwidth });
             var pixels = new Pixels();
             map.Map.ImageCreator = pixels;
 
             string svg = map.RenderSvgString(500, 400, new CrudeTextMetricProvider());
 
             Assert.Contains(">Time (min)</text>", svg);
-            Assert.Contains(">105</text>", svg);
+            Assert.Contains($">{start}", svg);
             Assert.Contains("<image", svg);
-            // Eleven 1 m/z (or five 2 m/z) bands from 100 to 110, drawn top (110) to bottom (100).
+            // The bands from the start to 110, drawn top (110) to bottom (the start).
             Assert.Equal(bands, pixels.Height);
             // The peak at m/z 105 colours its band; the bands with no ions keep the background.
-            Assert.Contains(pixels.Set, p => p.Y == bands / 2);
-            Assert.DoesNotContain(pixels.Set, p => p.Y == bands - 1 || p.Y == 0);
+            Assert.Equal(new[] { bands - 1 - band }, pixels.Set.Select(p => p.Y).Distinct());
         }
 
         /// <summary>
-        /// Twenty scans 0.1 min apart of m/z 100..110 with a peak at 105 that rises to scan 10.
+        /// Twenty scans 0.1 min apart of m/z 100 (or a given low mass) to 110 with a peak at 105 that
+        /// rises to scan 10.
         /// </summary>
         private sealed class Source : MapDataSourceBase
         {
-            public Source()
+            public Source(double lowMass = 100)
             {
-                LowMass = 100;
+                LowMass = lowMass;
                 HighMass = 110;
                 Scans = 20;
                 FirstSpectrum = 1;
@@ -55,7 +62,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
                 var points = PeaksPointArray.FromArrays(new[] { height }, new[] { 105.0 });
                 var graphicsScan = new GraphicsScan(1) { StartTime = scan * 0.1, BasePeakIntensity = height };
                 graphicsScan.SetReadings(points, points.Length, 0);
-                graphicsScan.SetSegmentMassRange(100, 110, 0);
+                graphicsScan.SetSegmentMassRange(LowMass, 110, 0);
                 return graphicsScan;
             }
         }
