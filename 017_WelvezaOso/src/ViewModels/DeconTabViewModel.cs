@@ -25,6 +25,8 @@ public class DeconTabViewModel : ChildObservableObject
     public const string SpectrumChartViewModelPropertyName = "SpectrumChartViewModel";
     private SpectralChartViewModel _spectrumChartViewModel;
 
+    private double _chargeCarrier;
+
     #endregion
 
     #region Constructors
@@ -68,9 +70,9 @@ public class DeconTabViewModel : ChildObservableObject
         // raises a single change notification.
         MassResults = new ObservableCollection<DeconResult>(masses.Select(x => new DeconResult(x)));
 
-        // Fits are drawn from the raw inferred masses, not from the DeconResult rows, because the
-        // rows keep only mass and intensity, not the charge states.
-        await AddFitAnnotations(masses, SpectrumChartViewModel, MainViewModel.InformationProvider, isMassSpectrum ? 0 : 1.007276466);
+        // The proton charges the fits and the rows' zoom in the m/z view; the mass view's are neutral.
+        _chargeCarrier = isMassSpectrum ? 0 : 1.007276466;
+        await AddFitAnnotations(masses, SpectrumChartViewModel, MainViewModel.InformationProvider, _chargeCarrier);
     }
 
     public static async Task<ICollection<IInferredNeutralMass>?> RunXtract(
@@ -219,11 +221,11 @@ public class DeconTabViewModel : ChildObservableObject
 
     private void ZoomToDeconResult(DeconResult result)
     {
-        // A neutral mass is passed as the m/z of charge 1, so the zoom centres on the mass value
-        // itself.
+        // Each charge state Xtract found for the row sits where the chart shows it,
+        // (Mass + z × carrier) / z, as AddFitAnnotations draws the fits.
         SpectrumChartViewModel?.ZoomToChargeStates(
             [
-                new IsotopicallyResolvedChargeStatePosition(1, result.Mass)
+                .. result.ChargeStates.Select(x => new IsotopicallyResolvedChargeStatePosition(x.Charge, (result.Mass + x.Charge * _chargeCarrier) / x.Charge))
             ], false);
     }
 
