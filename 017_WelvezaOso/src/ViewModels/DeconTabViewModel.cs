@@ -66,12 +66,13 @@ public class DeconTabViewModel : ChildObservableObject
         // The tab shows the spectrum the user was looking at, with the fits drawn over it.
         SpectrumChartViewModel = new SpectralChartViewModel { ShowLegend = false, StrokeThickness = 1 };
         await SpectrumUtility.AddOrUpdateSpectrum(null, SpectrumChartViewModel, spectrum);
+        // The proton charges the fits and the rows' zoom in the m/z view; the mass view's are
+        // neutral. It is set before the rows, so a row selected as they arrive zooms with it.
+        _chargeCarrier = isMassSpectrum ? 0 : 1.007276466;
         // A new collection replaces the old one rather than being filled in place, so the setter
         // raises a single change notification.
         MassResults = new ObservableCollection<DeconResult>(masses.Select(x => new DeconResult(x)));
 
-        // The proton charges the fits and the rows' zoom in the m/z view; the mass view's are neutral.
-        _chargeCarrier = isMassSpectrum ? 0 : 1.007276466;
         await AddFitAnnotations(masses, SpectrumChartViewModel, MainViewModel.InformationProvider, _chargeCarrier);
     }
 
