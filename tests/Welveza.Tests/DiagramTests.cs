@@ -22,6 +22,12 @@ public class DiagramTests
         // Index 3 sits in column 4: x = 4 * 32 + 10 (label room) - 4, in the phosphorylation colour.
         Assert.Contains("<rect x=\"134\" y=\"12\"", svg);
         Assert.Contains("fill:#00f", svg);
+
+        // With a full last row, a C-terminal modification stays on that row after the last
+        // residue (column 8): x = 8 * 32 + 10 - 4.
+        proteoform.CTerminalModification = new ModificationIdentifier("Unimod", 21);
+        svg = new ProteoformSvgGenerator().GetSvg(proteoform, 7, null, Info);
+        Assert.Contains("<rect x=\"262\" y=\"12\"", svg);
     }
 
     [Fact]

@@ -49,8 +49,11 @@ namespace Welveza.Diagrams
                         default:
                             // Same grid as the plain residue pass, so a highlight lands exactly
                             // over its residue; index 25 with 10 per row gives column 6, row 3.
-                            var x = ((index % aminoAcidsPerRow) + 1) * 32 + xOffset;
-                            var y = ((index / aminoAcidsPerRow) + 1) * 30;
+                            // The C terminus (index equal to the length) stays on the last
+                            // residue's row, one column to its right, as the plain C letter does.
+                            var cell = index == sequence.Length ? index - 1 : index;
+                            var x = ((cell % aminoAcidsPerRow) + 1 + index - cell) * 32 + xOffset;
+                            var y = ((cell / aminoAcidsPerRow) + 1) * 30;
                             switch (index)
                             {
                                 // Index equal to the length is the C terminus slot just past the
