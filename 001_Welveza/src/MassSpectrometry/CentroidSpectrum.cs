@@ -114,8 +114,8 @@ public class CentroidSpectrumFullData : ICentroidSpectrumFullData
     }
 
     public int Length => Mz?.Length ?? 0;
-    public double FirstMz => Mz?[0] ?? 0.0;
-    public double LastMz => Mz?[Length - 1] ?? double.MaxValue;
+    public double FirstMz => Length > 0 ? Mz[0] : 0.0;
+    public double LastMz => Length > 0 ? Mz[Length - 1] : double.MaxValue;
 
     public double[] GetMz()
     {
