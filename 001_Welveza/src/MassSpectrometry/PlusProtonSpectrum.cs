@@ -10,6 +10,8 @@ namespace Welveza.MassSpectrometry;
 [Serializable]
 public class PlusProtonSpectrum : IProfileSpectrum
 {
+    private const double ProtonMass = 1.007276466;
+
     private IMzSpectrum _original;
     private double[] _mz;
     private ISampledNoise _sampledNoise;
@@ -55,7 +57,7 @@ public class PlusProtonSpectrum : IProfileSpectrum
     {
         // Proton mass in daltons; every m/z is raised by exactly this amount, for example 500.0
         // becomes 501.007276466.
-        const double proton = 1.007276466;
+        const double proton = ProtonMass;
         // Shifted arrays are built once here, so later reads of GetMz do not allocate.
         var newMz = original.GetMz().Select(m => m + proton).ToArray();
 
@@ -73,12 +75,12 @@ public class PlusProtonSpectrum : IProfileSpectrum
     }
 
     /// <summary>
-    /// FirstMz and LastMz are those of the wrapped spectrum, so they do not include the proton
-    /// shift that GetMz applies.
+    /// FirstMz and LastMz are those of the wrapped spectrum raised by the same proton shift
+    /// that GetMz applies.
     /// </summary>
-    public double FirstMz => _original.FirstMz;
+    public double FirstMz => _original.FirstMz + ProtonMass;
 
-    public double LastMz => _original.LastMz;
+    public double LastMz => _original.LastMz + ProtonMass;
 
     public ISampledNoise? SampledNoise => _sampledNoise;
 
