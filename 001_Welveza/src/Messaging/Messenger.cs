@@ -27,16 +27,19 @@ public class Messenger : IMessenger
 
         var fancyAction = new FancyAction<TMessage>(action);
 
-        // The list is mutated in place on update; Send takes the same lock before copying it, so
-        // registrations should not be added while it reads.
-        _recipients.AddOrUpdate(messageType,
-            new List<IFancyAction> { fancyAction },
-            (key, oldValue) =>
-                      {
-                          oldValue.Add( fancyAction );
-                          return oldValue;
-                      }
-            );
+        // The list is mutated in place on update, under the same lock that Send takes before
+        // copying it.
+        lock (_recipients)
+        {
+            _recipients.AddOrUpdate(messageType,
+                new List<IFancyAction> { fancyAction },
+                (key, oldValue) =>
+                          {
+                              oldValue.Add( fancyAction );
+                              return oldValue;
+                          }
+                );
+        }
     }
 
     public bool HasRecipientsForMessage<T>()
