@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Welveza.Biochemistry;
 using TopDownProteomics.Chemistry;
 
@@ -280,9 +281,9 @@ namespace Welveza.Proteomics
         {
             if (Type == ProteinFeatureType.CustomModificationMass)
             {
-                // double.Parse uses the current culture and throws on text that does not parse, so
+                // double.Parse uses the invariant culture and throws on text that does not parse, so
                 // this method can throw instead of returning false.
-                modification = new CustomMassModification(double.Parse(ReplacementSequence), Description);
+                modification = new CustomMassModification(double.Parse(ReplacementSequence, CultureInfo.InvariantCulture), Description);
                 
                 return true;
             }
