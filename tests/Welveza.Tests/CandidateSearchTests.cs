@@ -60,6 +60,18 @@ public class CandidateSearchTests
     }
 
     [Fact]
+    public void ProducerEndsWithTheProviderErrorInsteadOfWaitingForever()
+    {
+        // 'B' is no residue, so the base provider throws inside the producer's background task.
+        var producer = new SlidingCandidateProteoformProducer(new EntryProvider(Parameters, new[] { "B" }),
+            new SlidingCandidateProteoformProducer.Parameters(Tolerance.Create(10, MassUnit.ppm)), null, Info, new ParallelOptions());
+
+        var run = Task.Run(() => producer.GetCandidateTargetSearchContexts(Array.Empty<ITargetSearchContextNew>(), 0).ToList());
+        Assert.Same(run, Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(30))).Result);
+        Assert.True(run.IsFaulted);
+    }
+
+    [Fact]
     public void TargetWithoutPrecursorsAcceptsEveryCandidate()
     {
         var provider = new EntryProvider(Parameters, Array.Empty<string>());

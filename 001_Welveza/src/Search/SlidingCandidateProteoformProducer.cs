@@ -66,8 +66,10 @@ public class SlidingCandidateProteoformProducer : ITargetSearchContextProvider
         var result =
             new BlockingCollection<ICandidateTargetSearchContext>(new ConcurrentBag<ICandidateTargetSearchContext>());
 
-        Task.Run(() =>
+        var producer = Task.Run(() =>
         {
+            try
+            {
             TaskUtility.RunParallelOrSerialForEach(
                 _baseProvider.GetCandidates(null, messenger, cancellationToken, progress),
                 _parallelOptions, candidate =>
@@ -115,11 +117,26 @@ public class SlidingCandidateProteoformProducer : ITargetSearchContextProvider
                     }
                 });
           
-            // Marks the end so consumers stop waiting once every candidate has been processed.
-            result.CompleteAdding();
+            }
+            finally
+            {
+                // Marks the end so consumers stop waiting once every candidate has been processed
+                // or the run has failed.
+                result.CompleteAdding();
+            }
         });
         // The cancellation token ends the enumeration early, while the producer task keeps running
         // until it finishes.
-        return result.GetConsumingEnumerable(cancellationToken);
+        return Consume(result, producer, cancellationToken);
+    }
+
+    private static IEnumerable<ICandidateTargetSearchContext> Consume(
+        BlockingCollection<ICandidateTargetSearchContext> result, Task producer, CancellationToken cancellationToken)
+    {
+        foreach (var context in result.GetConsumingEnumerable(cancellationToken))
+            yield return context;
+
+        // A failed run ends the enumeration with its exception rather than as if it were complete.
+        producer.GetAwaiter().GetResult();
     }
 }
