@@ -2,6 +2,7 @@ using Welveza.Biochemistry;
 using Welveza.Proteomics;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using TopDownProteomics;
 using TopDownProteomics.Biochemistry;
@@ -182,6 +183,15 @@ namespace Welveza.Tools
         /// <returns></returns>
         private static ChemicalFormula GetFormulaForModificationIdentifier(IModificationIdentifier modificationIdentifier, ICoreInformationProvider infoProvider)
         {
+            // If it's a custom mass/formula, don't go to the information provider.
+            if (modificationIdentifier.ModificationSetId == "CustomMass" || modificationIdentifier.ModificationSetId == "CustomFormula")
+            {
+                if (modificationIdentifier.TryGetModification(out IModification customMod) && customMod != null)
+                {
+                    return customMod.GetChemicalFormula();
+                }
+            }
+
             return infoProvider.GetModification(modificationIdentifier).GetChemicalFormula();
         }
 
@@ -504,7 +514,7 @@ namespace Welveza.Tools
                 }
             }
             // Only supporting "decimal" masses for now?
-            else if (descriptor.Key == ProFormaKey.Mass && double.TryParse(descriptor.Value, out double customModMass))
+            else if (descriptor.Key == ProFormaKey.Mass && double.TryParse(descriptor.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double customModMass))
             {
                 modification = new CustomMassModification(customModMass, info);
             }
