@@ -79,4 +79,13 @@ public class ToolsTests
         Assert.True(asInterface.HasRecipientsForMessage<StatusMessage>());
         Assert.False(asInterface.HasRecipientsForMessage<TotalSearchSpaceIncreasedMessage>());
     }
+
+    [Fact]
+    public void QuartetDotProductCountsEveryComplex()
+    {
+        // 22 complexes fill five vectors and half of a sixth, which is padded with NaN.
+        var a = Enumerable.Range(1, 22).Select(k => new System.Numerics.Complex(k, 1)).ToArray();
+        var b = Enumerable.Repeat(new System.Numerics.Complex(1, 0), 22).ToArray();
+        Assert.Equal(new System.Numerics.Complex(253, 22), VectorUtility.DotProduct(a.AsSpan().ConvertToVectorQuartets(), b.AsSpan().ConvertToVectorQuartets()));
+    }
 }

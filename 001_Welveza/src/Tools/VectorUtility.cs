@@ -299,10 +299,10 @@ public static class VectorUtility
         if (Avx.IsSupported)
         {
             Vector256<float> sum = Vector256<float>.Zero;
-            // modulo and the scalar tail count vectors rather than complexes; the tail reads the
-            // low, middle and upper pairs of a[i] for remainders of 1, 2 and 3.
-            int modulo = a.Length % 4;
-            int end = a.Length - modulo;
+            // modulo counts the complexes of a last vector that ConvertToVectorQuartets padded with
+            // NaN; that vector is left to the scalar tail, which reads its low, middle and upper pairs.
+            int modulo = a.Length == 0 ? 0 : Enumerable.Range(0, 4).TakeWhile(k => !float.IsNaN(a[^1].GetElement(2 * k))).Count() % 4;
+            int end = a.Length - (modulo > 0 ? 1 : 0);
 
             int i = 0;
             for (; i < end; i += 1)
