@@ -327,7 +327,7 @@ public abstract class ChartViewerBase : Control
             }
             else
             {
-                IRange range = yRangeValue.GrowBy(yAxis.GrowBy.Min, yAxis.GrowBy.Max);
+                IRange range = yAxis.GrowBy is not null ? yRangeValue.GrowBy(yAxis.GrowBy.Min, yAxis.GrowBy.Max) : yRangeValue;
                 if (yAxis is not null)
                 {
                     yAxis.AnimateVisibleRangeTo(range, animationDuration);
