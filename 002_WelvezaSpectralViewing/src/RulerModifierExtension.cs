@@ -141,7 +141,7 @@ namespace Welveza.SpectralViewing
             }
 
             // Letting go of Shift mid-drag freezes the rectangle and leaves it on the surface
-            // until a release with Shift held.
+            // until the button is released.
             if (Keyboard.Modifiers == ModifierKeys.Shift)
             {
                 if (!_isDragging)
@@ -193,6 +193,15 @@ namespace Welveza.SpectralViewing
 
                 _isDragging = false;
 
+                if (e.IsMaster)
+                {
+                    ModifierSurface.ReleaseMouseCapture();
+                }
+            }
+            else
+            {
+                ClearReticule();
+                _isDragging = false;
                 if (e.IsMaster)
                 {
                     ModifierSurface.ReleaseMouseCapture();
