@@ -115,7 +115,7 @@ public class ChartAxis(AxisInfo axisInfo, double offset = 0) : NumericAxisViewMo
             // relative to one peak.
             if (info.MaxYValue > maxY)
             {
-                ScaleAllSeries(x => x / info.MaxYValue, info);
+                ScaleAllSeries(x => maxY / info.MaxYValue, info);
                 maxY = info.MaxYValue;
             }
             yValueScale /= maxY;
@@ -250,20 +250,20 @@ public class ChartAxis(AxisInfo axisInfo, double offset = 0) : NumericAxisViewMo
             else if (!hasAddedMaximumRange)
             {
                 // The spectrum is extending out of the spectrum viewer, add a limit point on the noise range
-                if (i < noiseX.Length - 1)
+                if (i > 0)
                 {
                     noiseData.Append(
                         maximumX,
                         LinearInterpolationToFindY(
-                            maximumX, noiseX[i], noiseIntensity[i], noiseX[i + 1], noiseIntensity[i + 1], yValueScale));
+                            maximumX, noiseX[i - 1], noiseIntensity[i - 1], noiseX[i], noiseIntensity[i], yValueScale));
                     baselineData.Append(
                         maximumX,
                         LinearInterpolationToFindY(
-                            maximumX, noiseX[i], noiseBaseline[i], noiseX[i + 1], noiseBaseline[i + 1], yValueScale));
+                            maximumX, noiseX[i - 1], noiseBaseline[i - 1], noiseX[i], noiseBaseline[i], yValueScale));
                 }
                 else
                 {
-                    // But this is the last point, so no interpolation
+                    // But there is no earlier point, so no interpolation
                     noiseData.Append(maximumX, noiseIntensity[i] * yValueScale);
                     baselineData.Append(maximumX, noiseBaseline[i] * yValueScale);
                 }
