@@ -57,7 +57,9 @@ public class ChromatogramChartViewModel : ChartViewModel
 
         ChartInfo chartInfo = CreateChartInfo((Guid)seriesId, chromatogram, noise, baseline, name, (Color)stroke, isInverted, fillAreaUnderCurve, opacity, yAxisInfo);
 
-        await AddChartInfo(chartInfo, yAxisInfo, chromatogram);
+        await AddSeries(chartInfo, yAxisInfo, ChartInputData.Create(chromatogram, noise, baseline));
+
+        _chromatogramChartData.Add(chartInfo.Guid, chromatogram);
 
         return (Guid)seriesId;
     }
@@ -227,9 +229,9 @@ public class ChromatogramChartViewModel : ChartViewModel
 
     private async Task AddChartInfo(ChartInfo chartInfo, AxisInfo? axisInfo, ITimeScanIntensityData? chromatogram)
     {
-        // The null-forgiving operator reflects that both callers always pass a non-null
-        // chromatogram. This always builds input without noise, even when the chart info holds
-        // noise and baseline series.
+        // The null-forgiving operator reflects that its caller always passes a non-null
+        // chromatogram. This builds input without noise, as its caller adds no noise or
+        // baseline series.
         await AddSeries(chartInfo, axisInfo, ChartInputData.Create(chromatogram!));
 
         // Dictionary.Add throws if a caller reuses a seriesId that is already present. This
