@@ -389,15 +389,15 @@ namespace Welveza.SpectralViewing.ViewModels
                     }
 
                     // maxIdx starts at 0 and moves only on a strictly greater intensity, so on
-                    // ties the lowest-m/z peak wins. For an empty isotope fit, mzs[0] below
-                    // throws, because the single-peak add runs unconditionally.
+                    // ties the lowest-m/z peak wins. For an empty isotope fit, no single peak is
+                    // added below.
                     if (ionIntensities[maxIdx] < ionIntensities[i])
                     {
                         maxIdx = i;
                     }
                 }
 
-                if (onlyHighlightMostIntensePeak)
+                if (onlyHighlightMostIntensePeak && ionIntensities.Length > 0)
                 {
                     allHighlightedIonPeaks.Add(new Tuple<double, double>(mzs[maxIdx], ionIntensities[maxIdx]));
                 }
