@@ -332,6 +332,11 @@ namespace Welveza.SpectralProcessing
       // used again.
       i++;
       rightOfWidth = 0;
+      if (foundLeft && i > group.EndIndex)
+      {
+        var endDif = mz[group.EndIndex] - mz[group.EndIndex - 1];
+        rightOfWidth = MathUtility.LinearInterpolationToFindX(halfIntensity, mz[group.EndIndex], intensity[group.EndIndex], mz[group.EndIndex] + endDif, 0);
+      }
       while (i <= group.EndIndex)
       {
         if (intensity[i] <= halfIntensity)

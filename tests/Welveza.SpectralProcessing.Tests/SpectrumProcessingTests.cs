@@ -54,6 +54,11 @@ namespace Welveza.SpectralProcessing.Tests
 
             var single = new Centroider().CalculateCentroidData(new ProfileSpectrum(new[] { 500.0 }, new[] { 7.0 }));
             Assert.Equal((500.0, 7.0, 0.0), (single.GetMz()[0], single.GetIntensity()[0], single.GetResolution()[0]));
+
+            // A run that only rises to the array end crosses half height at its last point; the
+            // right edge is then taken one spacing past the end, so the resolution stays positive.
+            var rising = new Centroider().CalculateCentroidData(new ProfileSpectrum(new[] { 500.0, 500.01, 500.02, 500.03 }, new[] { 1.0, 2.0, 4.0, 100.0 }));
+            Assert.True(rising.GetResolution()[0] > 0);
         }
 
         [Fact]
