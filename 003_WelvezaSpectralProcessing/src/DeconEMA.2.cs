@@ -726,7 +726,7 @@ namespace Welveza.SpectralProcessing
                     }
                 }
 
-                if (bestIndex >= 0 && charge - allChargeState[bestIndex].Charge < 2 &&
+                if (bestIndex >= 0 && Math.Abs(charge - allChargeState[bestIndex].Charge) < 2 &&
                     allChargeState[bestIndex].Intensity / intensity > 0.67 &&
                     intensity / allChargeState[bestIndex].Intensity > 0.1)
                 {
