@@ -98,6 +98,11 @@ namespace Welveza.SpectralProcessing
                                     }
                                 }
                             }
+
+                            if (foundIt)
+                            {
+                                break;
+                            }
                         }
 
                         // If the downstream peaks gave a match, the upstream search is skipped for
@@ -754,7 +759,7 @@ namespace Welveza.SpectralProcessing
             // least 4, or any result has gap peaks in more than 65% as many places as it has
             // peaks.
             if (dr.PeakList.Count < 3 && harmonicPeakList.Count == 1
-                || (dr.PeakList.Count < 5 && harmonicPeakList.Count >= dr.PeakList.Count - 1)
+                || (dr.PeakList.Count >= 3 && dr.PeakList.Count < 5 && harmonicPeakList.Count >= dr.PeakList.Count - 1)
                 || (dr.PeakList.Count < 7 && harmonicPeakList.Count >= 4)
                 || (double)harmonicPeakList.Count / dr.PeakList.Count > 0.65)
             {
@@ -888,7 +893,7 @@ namespace Welveza.SpectralProcessing
             // The same acceptance rules as the doubling check. Null means this multiple does not
             // fit.
             if (dr.PeakList.Count < 3 && harmonicPeakList.Count == 1
-                || (dr.PeakList.Count < 5 && harmonicPeakList.Count >= dr.PeakList.Count - 1)
+                || (dr.PeakList.Count >= 3 && dr.PeakList.Count < 5 && harmonicPeakList.Count >= dr.PeakList.Count - 1)
                 || (dr.PeakList.Count < 7 && harmonicPeakList.Count >= 4)
                 || (double)harmonicPeakList.Count / dr.PeakList.Count > 0.65)
             {
