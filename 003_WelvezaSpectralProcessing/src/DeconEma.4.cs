@@ -160,14 +160,14 @@ namespace Welveza.SpectralProcessing
                 }
             }
             DeconResult newDeconResult = new DeconResult(dr, false);
-            // Removing items while the index keeps moving forward skips the element that shifts
-            // into slot i. Two adjacent peaks of the matching parity therefore leave the second
-            // one in the list.
+            // After a removal the index steps back, so the element that shifts into slot i is
+            // checked as well.
             for (int i = 0; i < newDeconResult.PeakList.Count; i++)
             {
                 if (newDeconResult.PeakList[i].Charge % 2 == firstPeakParity)
                 {
                     newDeconResult.PeakList.Remove(newDeconResult.PeakList[i]);
+                    i--;
                 }
             }
             List<double> harmonicPeaks = new List<double>();
@@ -255,9 +255,9 @@ namespace Welveza.SpectralProcessing
 
                     double t2 = hullPt.X;
                     // Candidates are points of the in-range spectrum that lie strictly left of the
-                    // hull point and above hullPt.X minus rangeStart. The rangeEnd bound is looser
-                    // than the match.Key < t2 test, so that test alone sets the upper edge.
-                    IEnumerable<KeyValuePair<double, double>> findLinePeaks = originalpeaks.Where(match => match.Key > (t2 - rs) && match.Key < (t2 + re) && match.Key < t2);
+                    // hull point and above hullPt.X minus tolerance. The upper tolerance bound is
+                    // looser than the match.Key < t2 test, so that test alone sets the upper edge.
+                    IEnumerable<KeyValuePair<double, double>> findLinePeaks = originalpeaks.Where(match => match.Key > (t2 - tolerance) && match.Key < (t2 + tolerance) && match.Key < t2);
                     removePeaks.AddRange(findLinePeaks.Select(x => x.Key));
                 }
                 set = UpdatePointArray(set, removePeaks);
@@ -281,9 +281,8 @@ namespace Welveza.SpectralProcessing
         private QuickerHull.Point[] UpdatePointArray(QuickerHull.Point[] tp, List<double> removePeaks)
         {
             List<QuickerHull.Point> newPeakList = new List<QuickerHull.Point>();
-            // The loop stops at tp.Length minus the number of removal keys, so the last entries of
-            // the array are dropped without being checked, whether or not they match a key.
-            for (int i = 0; i < (tp.Length - removePeaks.Count); i++)
+            // Every entry of the array is checked against the removal keys.
+            for (int i = 0; i < tp.Length; i++)
             {
                 if (!removePeaks.Contains(tp[i].X))
                 {
@@ -483,11 +482,10 @@ namespace Welveza.SpectralProcessing
                     {
                         continue;
                     }
-                    // Coordinates are truncated to int before the side and distance tests. Points
-                    // whose sub-integer differences matter, such as m/z fractions, are judged on
-                    // their whole-number parts.
-                    int x = (int)pointOfInterest.x;
-                    int y = (int)pointOfInterest.y;
+                    // The side and distance tests use the full coordinates, so m/z fractions are
+                    // kept.
+                    double x = pointOfInterest.x;
+                    double y = pointOfInterest.y;
                     double yLine = pLeft.y + k * (x - pLeft.x);
                     // && binds tighter than ||, so this reads as (below and yLine < y) or (up and
                     // yLine > y).
@@ -531,8 +529,8 @@ namespace Welveza.SpectralProcessing
                     {
                         continue;
                     }
-                    int x = (int)pointOfInterest.x;
-                    int y = (int)pointOfInterest.y;
+                    double x = pointOfInterest.x;
+                    double y = pointOfInterest.y;
                     double yLine = pLeft.y + k * (x - pLeft.x);
                     if (!up && yLine < y || up && yLine > y)
                     {
