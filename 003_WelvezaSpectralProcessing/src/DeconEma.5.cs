@@ -200,8 +200,8 @@ public partial class DeconEma : IAnalysisToInferMass
             }
 
             // Any m/z at or past the last bin falls back to the last column.
-            return new Noise(noise[0, noise.GetUpperBound(1)], noise[2, noise.GetUpperBound(1)],
-                noise[1, noise.GetUpperBound(1)]);
+            return new Noise(noise[0, noise.GetUpperBound(1)], noise[1, noise.GetUpperBound(1)],
+                noise[2, noise.GetUpperBound(1)]);
         }
 
         /// <summary>
