@@ -380,7 +380,7 @@ namespace Welveza.SpectralProcessing
 
                 // Before this moment - Added to control main "bad distribution issues"
                 if ((decon_result.AverageMass > 50000 && decon_result.NumberofPeaks > 4) ||
-                       (decon_result.AverageMass <= 40000 && decon_result.NumberofPeaks > 3) ||
+                       (decon_result.AverageMass <= 50000 && decon_result.NumberofPeaks > 3) ||
                        (decon_result.AverageMass < 30000 && decon_result.NumberofPeaks > 2) ||
                        (decon_result.AverageMass < 20000 && decon_result.NumberofPeaks > 1))
                 {
