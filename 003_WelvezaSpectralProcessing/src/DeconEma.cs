@@ -107,7 +107,7 @@ namespace Welveza.SpectralProcessing
             double[,] spectrum = new double[2, averagedData.Length];
             double[] mzValues = averagedData.GetMz();
             double[] intensities = averagedData.GetIntensity();
-            if (startMZ != averagedData.FirstMz && endMZ != averagedData.LastMz)
+            if (startMZ != averagedData.FirstMz || endMZ != averagedData.LastMz)
             {
                 int adjustStartMZIndex = -1;
                 int adjustEndMZIndex = 0;
@@ -435,7 +435,8 @@ namespace Welveza.SpectralProcessing
                     massesToKeepForNonTargetedMasses.Add(currentMass);
                 }
             }
-            updatedDeconOutput = massesToKeepForNonTargetedMasses; //this is the more constrained masses to return from the deconvoluton
+            updatedDeconOutput.Clear();
+            updatedDeconOutput.AddRange(massesToKeepForNonTargetedMasses); //this is the more constrained masses to return from the deconvoluton
             return topMasses;
         }
 
