@@ -130,9 +130,8 @@ namespace Welveza.SpectralProcessing
             if (numHarmonics > 1)
             {
                 var checkResult = recalculateDeconResult(dr, harmonicIndex);
-                // Integer division: numHarmonics / NumberofPeaks is 0 whenever harmonics are fewer
-                // than peaks, so in practice this tests only LegPeak and the peak count.
-                if (!checkResult.LegPeak && checkResult.NumberofPeaks > 8 && numHarmonics / checkResult.NumberofPeaks < 0.2)
+                // The share of flagged harmonics among all peaks must stay below 20%.
+                if (!checkResult.LegPeak && checkResult.NumberofPeaks > 8 && (double)numHarmonics / checkResult.NumberofPeaks < 0.2)
                 {
                     checkResult.LegPeak = true;
                 }
@@ -178,7 +177,10 @@ namespace Welveza.SpectralProcessing
             foreach (var spectrumMass in spectrumMasses)
             {
                 // index is passed by ref so each lookup resumes where the last one stopped, which
-                // needs spectrumMasses sorted ascending first.
+                // needs spectrumMasses sorted ascending first. It steps back to the first peak of
+                // this window, so a window that overlaps the last one sees its peaks as well.
+                while (index > 0 && peakList[index - 1].Mz > spectrumMass.Item1 - tol.GetTolerance(spectrumMass.Item1))
+                    index--;
                 var peaksFound = peakList.FindAllWithinMassTolerance(spectrumMass.Item1, tol, ref index);
                 if (peaksFound.Any())
                 {
@@ -297,6 +299,10 @@ namespace Welveza.SpectralProcessing
                     currentMass = spectrumMasses[massIndex].Item1;
                     upperBound = currentMass + toleranceInMass;
                     lowerBound = currentMass - toleranceInMass;
+                    // Steps back to the first point inside the new window so points shared with
+                    // the previous window are scanned again.
+                    while (x > 0 && spectrum[0, x - 1] > lowerBound)
+                        x--;
                 }
                 if (spectrum[0, x] < upperBound && spectrum[0, x] > lowerBound)
                 {
@@ -470,7 +476,7 @@ namespace Welveza.SpectralProcessing
 
             // For a doubling, small envelopes may pass on a few harmonic peaks, and larger ones
             // need harmonics to exceed 65% of the original peak count.
-            bool meetsBasicHarmCrit = (n == 2 && (dr.PeakList.Count < 3 && harmonicContainer.Count == 1 || dr.PeakList.Count < 5 && harmonicContainer.Count >= dr.PeakList.Count - 1 || (dr.PeakList.Count < 7 && harmonicContainer.Count >= 4) || (double)harmonicContainer.Count / (double)dr.PeakList.Count > 0.65));
+            bool meetsBasicHarmCrit = (n == 2 && (dr.PeakList.Count < 3 && harmonicContainer.Count == 1 || dr.PeakList.Count >= 3 && dr.PeakList.Count < 5 && harmonicContainer.Count >= dr.PeakList.Count - 1 || (dr.PeakList.Count < 7 && harmonicContainer.Count >= 4) || (double)harmonicContainer.Count / (double)dr.PeakList.Count > 0.65));
             if (meetsBasicHarmCrit)
                 return ChangeDeconResultByMultiple(n, dr, harmonicContainer);
 
