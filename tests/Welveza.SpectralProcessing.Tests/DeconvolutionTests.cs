@@ -19,7 +19,10 @@ namespace Welveza.SpectralProcessing.Tests
         /// Profile spectrum of the averagine distribution of <see cref="Mass"/> at the given charges and
         /// most-abundant heights: each isotope a narrow Gaussian, zero between isotopes; noise 100.
         /// </summary>
-        internal static ProfileSpectrum AveragineProfile(params (int Charge, double Height)[] charges)
+        internal static ProfileSpectrum AveragineProfile(params (int Charge, double Height)[] charges) => AveragineProfile(0, charges);
+
+        /// <summary>As above, every m/z moved by <paramref name="mzShift"/> (-2 protons gives the negative-mode envelope).</summary>
+        internal static ProfileSpectrum AveragineProfile(double mzShift, params (int Charge, double Height)[] charges)
         {
             var points = new SortedDictionary<double, double>();
             foreach (var (charge, height) in charges)
@@ -31,7 +34,7 @@ namespace Welveza.SpectralProcessing.Tests
                     double peak = height * distribution.GetIntensity()[i] / max;
                     if (peak < 1) continue;
                     for (int k = -8; k <= 8; k++)
-                        points[Math.Round(distribution.GetMz()[i] + k * 0.001, 6)] = Math.Abs(k) == 8 ? 0 : peak * Math.Exp(-k * k / 8.0);
+                        points[Math.Round(distribution.GetMz()[i] + mzShift + k * 0.001, 6)] = Math.Abs(k) == 8 ? 0 : peak * Math.Exp(-k * k / 8.0);
                 }
             }
             var noise = new SampledNoise(new[] { 500.0, 1500.0 }, new[] { 100.0, 100.0 }, new[] { 0.0, 0.0 });
@@ -96,6 +99,16 @@ namespace Welveza.SpectralProcessing.Tests
             var found = Strongest(thrash.InferMass(TwoChargeCentroids()));
             Assert.Equal(Mass, found.Mass, 0.01);
             Assert.Equal(new[] { 5, 6 }, found.ChargeStates.Select(c => c.Charge).Order());
+
+            // Polarity +1 (negative ions): the neighbouring charge state is found as well.
+            parameters.SetParameter(TopDownThrash.Parameters.Polarity, 1);
+            var negative = Strongest(thrash.InferMass(new Centroider().CalculateCentroidData(AveragineProfile(-2 * 1.007276466, (5, 100_000), (6, 60_000)))));
+            Assert.Equal(new[] { 5, 6 }, negative.ChargeStates.Select(c => c.Charge).Order());
+            parameters.SetParameter(TopDownThrash.Parameters.Polarity, -1);
+
+            // Masses below the minimum mass are not reported.
+            parameters.SetParameter(TopDownThrash.Parameters.MinimumMass, 6000.0);
+            Assert.DoesNotContain(thrash.InferMass(TwoChargeCentroids()), m => m.Mass < 6000);
 
             Assert.Throws<TopDownException>(() => thrash.InferMass(AveragineProfile((5, 100_000))));
         }

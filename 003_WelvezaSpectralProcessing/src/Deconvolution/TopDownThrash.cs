@@ -240,7 +240,7 @@ public class TopDownThrash :
                 var best_averagineInfo = cache.GetAveragineInformation(best_mass);
                 var best_averagineDistribution = best_averagineInfo.Intensities;
                 var best_aver_index = best_averagineInfo.MaxIndex;
-                var best_most_abundant_mz = best_mono_mz + (best_aver_index * chargeCarrier) / best_charge;
+                var best_most_abundant_mz = best_mono_mz + (best_aver_index * Math.Abs(chargeCarrier)) / best_charge;
 
                 var totalIntensity = best_averagineDistribution.Sum();
                 // Reported intensity is the whole model envelope multiplied by the fitted scale,
@@ -252,7 +252,7 @@ public class TopDownThrash :
                 //Region to the left
                 for (var z = best_charge - 1; z >= min_charge; z--)
                 {
-                    var tmp_mono_mz = (best_mass + chargeCarrier * z) / z + (best_aver_index * chargeCarrier) / z;
+                    var tmp_mono_mz = (best_mass + chargeCarrier * z) / z + (best_aver_index * Math.Abs(chargeCarrier)) / z;
                     var tmp_tol = mass_diff_tol.GetTolerance(tmp_mono_mz);
                     if (tmp_mono_mz > endMz)
                         break;
@@ -297,7 +297,7 @@ public class TopDownThrash :
                 //Region to the right
                 for (var z = best_charge + 1; z <= max_charge; z++)
                 {
-                    var tmp_mono_mz = (best_mass + chargeCarrier * z) / z + (best_aver_index * chargeCarrier) / z;
+                    var tmp_mono_mz = (best_mass + chargeCarrier * z) / z + (best_aver_index * Math.Abs(chargeCarrier)) / z;
                     var tmp_tol = mass_diff_tol.GetTolerance(tmp_mono_mz);
                     if (tmp_mono_mz < startMz)
                         break;
@@ -340,7 +340,7 @@ public class TopDownThrash :
                 Zero_averagine_distribution(spectrum_mz, spectrum_intensities, best_scaling_factor, best_point, best_charge, best_aver_index, best_averagineDistribution, tol, intensityQueue);
             }
 
-            if (neutral_mass_des.Count == 0)
+            if (neutral_mass_des.Count == 0 || ((ThrashInferredChargeState)neutral_mass_des.First()).Mass < min_mass_Da)
                 continue;
 
             neutrals.Add(new ThrashInferredNeutralMass(neutral_mass_des)
