@@ -92,7 +92,7 @@ public class IndexBasedSpectrumAverager : IProfileAverager
     {
         var count = 0;
         var mzSums = Array.Empty<double>();
-        int[]? intensitySums = null;
+        long[]? intensitySums = null;
         var newIntensities =Array.Empty<double>();
 
         try
@@ -108,7 +108,7 @@ public class IndexBasedSpectrumAverager : IProfileAverager
                     mzSums = new double[arrayLength];
                     // The rented buffer can be longer than requested, so only the first
                     // arrayLength entries are used.
-                    intensitySums = ArrayPool<int>.Shared.Rent(arrayLength);
+                    intensitySums = ArrayPool<long>.Shared.Rent(arrayLength);
                     Array.Copy(mz, mzSums, arrayLength);
                     Array.Copy(intensities, intensitySums, arrayLength);
                 }
@@ -122,7 +122,7 @@ public class IndexBasedSpectrumAverager : IProfileAverager
                     for (int i = 0; i < arrayLength; i++)
                     {
                         mzSums[i] += mz[i];
-                        // Integer sums can overflow when many intense spectra are added.
+                        // Sums are held as long so that many intense spectra fit without wrapping.
                         intensitySums![i] += intensities[i];
                     }
                 }
@@ -142,7 +142,7 @@ public class IndexBasedSpectrumAverager : IProfileAverager
         {
             // Returns the rented buffer even when the loop throws; an empty array stands in when
             // nothing was rented.
-            ArrayPool<int>.Shared.Return(intensitySums ?? []);
+            ArrayPool<long>.Shared.Return(intensitySums ?? []);
         }
 
         return (mzSums, newIntensities);
