@@ -67,6 +67,11 @@ namespace Welveza.SpectralProcessing.Tests
             var between = Validator().Validate(spectrum, Generator.GetAveragineDistribution(2000.5, Provider).CreateChargedDistribution(2))!;
             Assert.False(between.IsFragment);
             Assert.Equal(0, between.FitScalar);
+            // Only the first two isotopes keep the pattern's shape (each later one is 4 times lower
+            // than the last), so the best intensity cluster holds too few peaks to be scored.
+            var plain = Theoretical(new[] { neutral.CreateChargedDistribution(2) }, 100_000);
+            var distorted = new CentroidSpectrum(plain.GetMz(), plain.GetIntensity().Select((x, i) => i < 2 ? x : x / Math.Pow(4, i - 1)).ToArray(), null, plain.SampledNoise);
+            Assert.False(Validator().Validate(distorted.GetFullCentroidData(), neutral.CreateChargedDistribution(2))!.IsFragment);
             // 1+ lies entirely above the last peak.
             Assert.Null(Validator().Validate(spectrum, neutral.CreateChargedDistribution(1)));
             Assert.Throws<InvalidDataException>(() => Validator().Validate(new CentroidSpectrum(Array.Empty<double>(), Array.Empty<double>(), null).GetFullCentroidData(), neutral.CreateChargedDistribution(2)));

@@ -562,10 +562,9 @@ public class IsotopicDistributionQualityValidator : IsotopicDistributionValidato
         }
         else
         {
-            // When the ratio test fails, this spans every slot, including the sentinel. It is
-            // still reported as a cluster because the end point is nonzero, so the fit then reads
-            // the sentinel index -1.
-            return new BestSortedCluster(indexList, sortList, 0, sortList.Length - 1);
+            // When the ratio test fails, the end point is zero, so no cluster is reported and
+            // the caller skips scoring.
+            return new BestSortedCluster(indexList, sortList, 0, 0);
         }
     }
 
