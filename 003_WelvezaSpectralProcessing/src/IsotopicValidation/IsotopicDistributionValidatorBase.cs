@@ -92,7 +92,7 @@ public abstract class IsotopicDistributionValidatorBase : IIsotopicDistributionQ
         {
             // Null results are kept here so each neutral mass still lists all its tried charge
             // states.
-            var deconvolutedMass = GetNeutralMassValidationResult(distributionAndChargeStates.ChargeStates.Select(c=>c.Result), distributionAndChargeStates.IsotopicDistribution);
+            var deconvolutedMass = GetNeutralMassValidationResult(distributionAndChargeStates.ChargeStates.Select(c=>c.Result).ToList(), distributionAndChargeStates.IsotopicDistribution);
 
             results.Add(deconvolutedMass);
         }
@@ -116,7 +116,7 @@ public abstract class IsotopicDistributionValidatorBase : IIsotopicDistributionQ
         }
 
         var spectrumWindowStartIndex = 0;
-        var results = new Dictionary<int, IIsotopicValidationResult>(theoreticalMaxCharge - theoreticalMinCharge + 1);
+        var results = new Dictionary<int, IIsotopicValidationResult>(Math.Max(0, theoreticalMaxCharge - theoreticalMinCharge + 1));
         // Charges run from high to low, which is ascending m/z, so the carried start index only
         // moves forward.
         for (var charge = theoreticalMaxCharge; charge >= theoreticalMinCharge; charge--)
