@@ -45,7 +45,7 @@ public class ShapeIsotopicDistributionValidator : IsotopicDistributionValidatorB
                 if (theoreticalIntensities[i] >= threshold * max)
                 {
                     // left and right count peaks on each side of the tallest that reach the
-                    // threshold; they stay -1 if no later peak falls below it.
+                    // threshold; right falls back to the last peak if no later peak falls below it.
                     left = max_index - i;
                 }
             }
@@ -56,6 +56,11 @@ public class ShapeIsotopicDistributionValidator : IsotopicDistributionValidatorB
                     right = i - max_index;
                 }
             }
+        }
+
+        if (right == -1)
+        {
+            right = theoreticalIntensities.Length - 1 - max_index;
         }
 
         // Theoretical intensities scaled so the tallest is 1, re-indexed so position left is the
