@@ -148,6 +148,12 @@ public class LinedUpDataAverager : IProfileAverager
                 _currentIndex++;
             }
 
+            // Before the first point, the first intensity is held constant.
+            if (mz < _mz[0])
+            {
+                return _intensity[0];
+            }
+
             // Past the last point, the last intensity is held constant.
             if (_currentIndex == _mz.Length - 1)
             {

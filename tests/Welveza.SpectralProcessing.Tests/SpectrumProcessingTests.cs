@@ -70,6 +70,13 @@ namespace Welveza.SpectralProcessing.Tests
             IProfileSpectrum average = new Averager().Average(spectra);
             Assert.Equal(200, average.GetIntensity().Max(), 0);
             Assert.Equal(1000.0, average.GetMz()[Array.IndexOf(average.GetIntensity(), average.GetIntensity().Max())], 3);
+            // A spectrum starting later, on the falling flank of a peak below its range, adds its
+            // first intensity (not an extrapolation) to the grid points below its range.
+            var later = Grid.Skip(25).ToArray();
+            var flank = Gaussian(later, 999.94, 300, 0.01);
+            flank[^1] = 0;
+            IProfileSpectrum shifted = new Averager().Average(new IProfileSpectrum[] { Profile(100), new ProfileSpectrum(later, flank) });
+            Assert.Equal((999.9, flank[0] / 2), (shifted.GetMz()[0], shifted.GetIntensity()[0]));
 
             // Index-based averaging adds point by point.
             var averager = new Averager(new IndexBasedSpectrumAverager(), new NonLinedUpDataAverager());
