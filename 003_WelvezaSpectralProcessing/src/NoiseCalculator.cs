@@ -10,10 +10,10 @@ public class NoiseCalculator : INoiseCalculator
     public double WindowSize{ get; }
     public double RecalculationDistance{ get;  }
     /// <summary>
-    /// These are static, so every new instance overwrites the bin count used by all instances.
+    /// These belong to each instance, so every instance keeps its own bin count.
     /// </summary>
-    private static int N_BINS;
-    private static int N_BINS_DIV_2;
+    private readonly int N_BINS;
+    private readonly int N_BINS_DIV_2;
 
     public NoiseCalculator(double windowSize, double recalculationDistance, int numberOfBins = 100)
     {
@@ -108,7 +108,7 @@ public class NoiseCalculator : INoiseCalculator
         return new SampledNoise(mzArray, noise_baseline, noise_level);
     }
 
-    private static void guess_noise_level(out double noise_baseline, out double noise_level, double mz_low,
+    private void guess_noise_level(out double noise_baseline, out double noise_level, double mz_low,
         double mz_high,
         int length, double[] spectrum_mz, double[] spectrum_intensities)
     {

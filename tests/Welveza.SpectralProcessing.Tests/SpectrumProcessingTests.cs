@@ -117,7 +117,8 @@ namespace Welveza.SpectralProcessing.Tests
             var mz = Enumerable.Range(0, n).Select(i => 400 + i * 0.1).ToArray();
             var intensity = Enumerable.Range(0, n).Select(i => 100 + 10 * Normal.InvCDF(0, 1, ((i * 7919L) % n + 0.5) / n)).ToArray();
 
-            ISampledNoise noise = new NoiseCalculator(100, 100).CalculateNoise(mz, intensity);
+            var calculator = new NoiseCalculator(100, 100);
+            ISampledNoise noise = calculator.CalculateNoise(mz, intensity);
 
             Assert.Equal(6, noise.Length);
             Assert.Equal(450, noise.GetMz()[0], 6);
@@ -125,6 +126,10 @@ namespace Welveza.SpectralProcessing.Tests
             // (2.355 standard deviations) above it.
             Assert.All(noise.GetBaseline(), x => Assert.InRange(x, 98, 102));
             Assert.All(noise.GetIntensity().Zip(noise.GetBaseline(), (l, b) => l - b), x => Assert.InRange(x, 21, 26));
+
+            // A calculator made with another bin count does not change this one's result.
+            _ = new NoiseCalculator(100, 100, numberOfBins: 10);
+            Assert.Equal(noise.GetIntensity(), calculator.CalculateNoise(mz, intensity).GetIntensity());
         }
 
         [Fact]
