@@ -313,7 +313,7 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
                             expEnvelopeIList.Add(winExpEnvelopeIntensity[iii]);
 
                             //Build out the aggregates
-                            if (theoMzLip.Count < winTheoIntensity2.Length)
+                            if (iii >= theoMzLip.Count)
                             {
                                 theoMzLip.Add(mzt);
                                 theoMzList.Add(mzt2);
