@@ -331,7 +331,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
             for (int index = 0; index < _remainderPeakList.Count; index++)
             {
                 remainderPeak = _remainderPeakList[index];
-                if (mass < remainderPeak.Mass)
+                if (mass < remainderPeak.Mass - PPM_WIN * mass)
                 {
                     insertIndex = index;
                     break;
@@ -386,7 +386,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                     p.Intensity -= intensity;
                     if (p.Intensity < 0)
                     {
-                        subtractedIntensity = intensity - p.Intensity;
+                        subtractedIntensity = intensity + p.Intensity;
                         p.Intensity = 0;
                     }
                     break;
