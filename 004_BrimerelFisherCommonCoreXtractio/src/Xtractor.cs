@@ -1829,7 +1829,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
             {
                 distributionThreshold = 2.0;
             }
-            return distributionThreshold;
+            return distributionThreshold / 100.0;
         }
 
         /// <summary>

@@ -27,6 +27,13 @@ namespace BrimerelFisher.CommonCore.Xtraction.Tests
             // the 5+ monoisotopic peak: (5000 + 5 * 1.00727663) / 5
             Assert.Equal(1001.00727663, group.GetMatch(5).CalcMonoisotopicMtoz, 3);
             Assert.Null(group.GetMatch(7));
+
+            // The self-adapting remainder threshold finds the same mass.
+            xtractor = new Xtractor();
+            xtractor.SetCentroidSpectrum(Spectrum(mono, 5, 6), SpectrumContentType.PositionIntensity);
+            xtractor.Attributes.OptionalSets = (int)XtractAttribute.Optional.SelfAdapteRemainderThreshold;
+            Assert.Equal(0, xtractor.Deconvolute(false));
+            Assert.Equal(mono, Assert.Single(xtractor.Results.ResultItems).MonoisotopicMass, 2);
         }
 
         [Fact]
