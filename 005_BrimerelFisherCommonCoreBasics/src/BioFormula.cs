@@ -219,8 +219,8 @@ namespace BrimerelFisher.CommonCore.Basics
             temp[(char)'Z'] = 128.55059;
             temp[(char)'z'] = 128.55059; // Q + E
 
-            temp[(char)'U'] = 150.0369;
-            temp[(char)'u'] = 150.0369;
+            temp[(char)'U'] = 150.95364;
+            temp[(char)'u'] = 150.95364;
 
             return temp;
         }
