@@ -190,6 +190,7 @@ namespace BrimerelFisher.CommonCore.Basics
 			}
 
 			wasChange = false;
+			localMaxIndex = -1;
 			localMax = outputData[maxindex];
 			// The same scan runs upward. The higher of the two side peaks becomes the candidate.
 			if (maxindex + 1 < outputNumber)
@@ -205,7 +206,7 @@ namespace BrimerelFisher.CommonCore.Basics
 						localMaxIndex = i;
 					}
 				}
-				if (localMax > secondValue)
+				if (localMaxIndex >= 0 && localMax > secondValue)
 				{
 					secondValue = localMax;
 					secondIndex = localMaxIndex;
@@ -605,7 +606,7 @@ namespace BrimerelFisher.CommonCore.Basics
 				}
 				// Base-peak mode uses only the ratio at the largest theoretical intensity, so
 				// outlier removal has no effect on its result.
-				normFactor = res[countLoop];
+				normFactor = measuredIntensity[countLoop] / theoreticalIntensity[countLoop];
 			}
 			else
 			{
@@ -705,9 +706,9 @@ namespace BrimerelFisher.CommonCore.Basics
 					if (res[i] >= lowerBoundIntensity && res[i] <= upperBoundIntensity)
 						continue;
 
-					// Negating marks an outlier without losing its magnitude. The loop below skips
-					// negative values.
-					res[i] = -res[i];
+					// Negating marks an outlier without losing its magnitude; a zero ratio is marked
+					// as -1. The loop below skips negative values.
+					res[i] = res[i] == 0 ? -1 : -res[i];
 				}
 			}
 			for (var i = 0; i < length; i++)
