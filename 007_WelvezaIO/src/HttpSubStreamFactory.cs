@@ -16,6 +16,7 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
 {
     private Uri   _url;
     private HttpClient? _httpClient;
+    private bool _ownsHttpClient;
 
     private bool? _multiRangeSupported = null;
     private long? _totalLength = null;
@@ -37,6 +38,7 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
 
         // With no timeout given, requests never time out on their own and rely on the cancellation
         // token.
+        _ownsHttpClient = true;
         _httpClient = new HttpClient()
         {
             Timeout = httpTimeout ?? Timeout.InfiniteTimeSpan
@@ -62,12 +64,14 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
     public HttpSubStreamFactory(Uri uri)
     {
         _url        = uri;
+        _ownsHttpClient = true;
         _httpClient = new HttpClient();
     }
 
     public void Dispose()
     {
-        _httpClient.Dispose();
+        if (_ownsHttpClient)
+            _httpClient.Dispose();
     }
 
     public async Task<Stream> GetStream(long start, long length, CancellationToken cancellationToken = default)
@@ -118,7 +122,7 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
         while (CurrentTotalBytes != TotalBytes)
         {
             cancellationToken.ThrowIfCancellationRequested();
-            r = netStream.Read(buffer);
+            r = await netStream.ReadAsync(buffer, cancellationToken);
             if (r == 0)
                 break;
             ms.Write(buffer, 0, r);
@@ -185,17 +189,25 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
 
             using var stream = await response.Content.ReadAsStreamAsync();
 
-            using var reader = new StreamReader(stream);
-
             // Materialised once so the loop can index parts by position.
             var batch = chunks.ToArray();
+
+            // A single range is answered with a plain 206 body holding only that chunk.
+            if (response.Content.Headers.ContentType?.MediaType != "multipart/byteranges")
+            {
+                var single = new MemoryStream();
+                await stream.CopyToAsync(single);
+                single.Seek(0, SeekOrigin.Begin);
+                yield return new KeyValuePair<Chunk, Stream>(batch[0], single);
+                continue;
+            }
 
             //pseudo:
             //read line, parse chunk boundary.
             //read 4 more lines (the header)
-            //read x bytes UTF-8 encoded
+            //read x bytes
             //return new stream from bytes for that chunk
-            _ = await reader.ReadLineAsync();
+            _ = await ReadHeaderLineAsync(stream);
             // Parts are read in the order the ranges were sent, so each part is paired with
             // batch[i] without looking at its Content-Range header.
             for (int i = 0; i < batch.Length; i++)
@@ -203,20 +215,15 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
                 // Each part is expected to be exactly four lines (boundary, Content-Type,
                 // Content-Range, blank) before the payload; a different layout shifts every later
                 // part.
-                _ = await reader.ReadLineAsync(); //boundary= line
-                _ = await reader.ReadLineAsync(); //Content-Type header
-                _ = await reader.ReadLineAsync(); //Content-Range header
-                _ = await reader.ReadLineAsync(); //blank line
+                _ = await ReadHeaderLineAsync(stream); //boundary= line
+                _ = await ReadHeaderLineAsync(stream); //Content-Type header
+                _ = await ReadHeaderLineAsync(stream); //Content-Range header
+                _ = await ReadHeaderLineAsync(stream); //blank line
                 byte[] b = new byte[batch[i].Length];
-                // A zeroed array of batch[i].Length bytes counts as batch[i].Length chars, so this
-                // reads that many chars from the reader.
-                var charCount = Encoding.UTF8.GetCharCount(b);
-                var chars = new char[charCount];
-                await reader.ReadBlockAsync(chars);
-
-                b = Encoding.UTF8.GetBytes(chars);
+                // Reads exactly batch[i].Length payload bytes from the stream.
+                await stream.ReadExactlyAsync(b);
                 // The CRLF that ends the payload belongs to the next boundary line.
-                _ = await reader.ReadLineAsync();
+                _ = await ReadHeaderLineAsync(stream);
 
                 yield return new KeyValuePair<Chunk, Stream>(batch[i], new MemoryStream(b));
             }
@@ -224,6 +231,20 @@ public class HttpSubStreamFactory : ISubStreamFactory, IDisposable
     }
 
     
+    private static async Task<string?> ReadHeaderLineAsync(Stream stream)
+    {
+        var sb  = new StringBuilder();
+        var one = new byte[1];
+        while (await stream.ReadAsync(one) == 1)
+        {
+            if (one[0] == (byte)'\n')
+                return sb.ToString();
+            if (one[0] != (byte)'\r')
+                sb.Append((char)one[0]);
+        }
+        return sb.Length > 0 ? sb.ToString() : null;
+    }
+
     private   IEnumerable<IEnumerable<Chunk>> Batch<Chunk>(Chunk[] items, int size)
     {
         Chunk[]? bucket = null;

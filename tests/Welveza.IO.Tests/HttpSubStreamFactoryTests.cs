@@ -95,6 +95,18 @@ public class HttpSubStreamFactoryTests
         await foreach (var part in factory.GetStreams(chunks))
             parts.Add((part.Key, Read(part.Value)));
         Assert.Equal(chunks.Select(c => (c, Slice(c.Start, c.Length))), parts);
+
+        // 21 chunks: the last batch of 20 holds one chunk, which the server answers with a plain 206.
+        Chunk[] many = Enumerable.Range(0, 21).Select(i => new Chunk(i * 40, 7)).ToArray();
+        var manyParts = new List<string>();
+        await foreach (var part in factory.GetStreams(many))
+            manyParts.Add(Read(part.Value));
+        Assert.Equal(many.Select(c => Slice(c.Start, c.Length)), manyParts);
+
+        // A client the caller passes in stays usable after the factory is disposed.
+        using var client = new HttpClient();
+        new HttpSubStreamFactory(server.Url, client).Dispose();
+        Assert.Equal(1000, await new HttpSubStreamFactory(server.Url, client).GetTotalLength());
     }
 
     [Fact]
