@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Welveza.IO.Msalign;
@@ -187,7 +188,7 @@ public class MsalignReader
                 }
                 else if (line.StartsWith("RETENTION_TIME="))
                 {
-                    fragmentSetRetentionTime = Convert.ToDouble(items[1]);
+                    fragmentSetRetentionTime = Convert.ToDouble(items[1], CultureInfo.InvariantCulture);
                 }
                 else if (line.StartsWith("ACTIVATION="))
                 {
@@ -216,7 +217,7 @@ public class MsalignReader
                 }
                 else if (line.StartsWith("PRECURSOR_MZ="))
                 {
-                    precursorMz = Convert.ToDouble(items[1]);
+                    precursorMz = Convert.ToDouble(items[1], CultureInfo.InvariantCulture);
                 }
                 else if (line.StartsWith("PRECURSOR_CHARGE="))
                 {
@@ -224,11 +225,11 @@ public class MsalignReader
                 }
                 else if (line.StartsWith("PRECURSOR_MASS="))
                 {
-                    precursorMass = Convert.ToDouble(items[1]);
+                    precursorMass = Convert.ToDouble(items[1], CultureInfo.InvariantCulture);
                 }
                 else if (line.StartsWith("PRECURSOR_INTENSITY="))
                 {
-                    precursorIntensity = Convert.ToDouble(items[1]);
+                    precursorIntensity = Convert.ToDouble(items[1], CultureInfo.InvariantCulture);
                 }
                 else if (line.StartsWith("FRACTION_ID="))
                 {
@@ -250,10 +251,9 @@ public class MsalignReader
 
                     string[] items2 = line.Split('\t');
 
-                    // Convert uses the current culture, so decimal separators follow the machine's
-                    // settings.
-                    double mz = Convert.ToDouble(items2[0]);
-                    double abundance = Convert.ToDouble(items2[1]);
+                    // Convert uses the invariant culture, so the decimal separator is always a dot.
+                    double mz = Convert.ToDouble(items2[0], CultureInfo.InvariantCulture);
+                    double abundance = Convert.ToDouble(items2[1], CultureInfo.InvariantCulture);
                     int charge = Convert.ToInt32(items2[2]);
                     fragments.Add(new Tuple<double, double, int>(mz, abundance, charge));
                 }

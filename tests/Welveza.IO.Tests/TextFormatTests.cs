@@ -29,9 +29,14 @@ public class TextFormatTests
         END IONS
         """;
 
-    [Fact]
-    public async Task Msalign_reads_and_round_trips_through_the_writer()
+    [Theory]
+    [InlineData("")]
+    [InlineData("de-DE")]
+    public async Task Msalign_reads_and_round_trips_through_the_writer(string culture)
     {
+        // Dot decimals read and write alike under a culture whose decimal separator is a comma.
+        var previous = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
         var target = (MsalignTarget)Assert.Single(await new MsalignReader().ParseText(Msalign));
 
         Assert.Equal((7, "run.raw", 3, 500.5, "HCD"), (target.Id, target.Filename, target.PrecursorId, target.Mz, target.FragmentationMethodId));
@@ -54,7 +59,7 @@ public class TextFormatTests
             Assert.Equal(target.ScanNumbers, again.ScanNumbers);
             Assert.Equal(fragments.Select(x => (x.Mass, x.Intensity)), again.Fragments.Select(x => (x.Mass, x.Intensity)));
         }
-        finally { File.Delete(path); }
+        finally { File.Delete(path); System.Globalization.CultureInfo.CurrentCulture = previous; }
     }
 
     [Fact]

@@ -28,7 +28,7 @@ public class MsalignWriter
             await writer.WriteLineAsync($"ID={target.Id}");
             await writer.WriteLineAsync($"FRACTION_ID={target.FractionId}");
             await writer.WriteLineAsync($"FILE_NAME=" + target.Filename);
-            await writer.WriteLineAsync($"RETENTION_TIME={target.RetentionTime}");
+            await writer.WriteLineAsync(FormattableString.Invariant($"RETENTION_TIME={target.RetentionTime}"));
             // SCANS takes the first scan number, so an empty scan list throws.
             await writer.WriteLineAsync($"SCANS={target.ScanNumbers.First()}");
             await writer.WriteLineAsync("FRAGMENT_SCANS=" + string.Join("\t", target.ScanNumbers));
@@ -38,15 +38,15 @@ public class MsalignWriter
             // Requires at least one precursor scan number; a null or empty list throws.
             await writer.WriteLineAsync($"MS_ONE_SCAN={target.PrecursorScanNumbers.First()}");
             await writer.WriteLineAsync("PRECURSOR_SCANS=" + string.Join("\t", target.PrecursorScanNumbers));
-            await writer.WriteLineAsync($"PRECURSOR_MZ={target.Mz}");
+            await writer.WriteLineAsync(FormattableString.Invariant($"PRECURSOR_MZ={target.Mz}"));
             await writer.WriteLineAsync($"PRECURSOR_CHARGE={precursorChargeState.Charge}");
-            await writer.WriteLineAsync($"PRECURSOR_MASS={target.Precursor.Mass}");
-            await writer.WriteLineAsync($"PRECURSOR_INTENSITY={target.Precursor.Intensity}");
+            await writer.WriteLineAsync(FormattableString.Invariant($"PRECURSOR_MASS={target.Precursor.Mass}"));
+            await writer.WriteLineAsync(FormattableString.Invariant($"PRECURSOR_INTENSITY={target.Precursor.Intensity}"));
             foreach (var fragment in target.Fragments)
             {
                 // Each fragment line is mass, summed intensity and charge of its first charge
                 // state, tab separated.
-                await writer.WriteLineAsync($"{fragment.Mass}\t{fragment.SumIntensity}\t{fragment.ChargeStates.First().Charge}");
+                await writer.WriteLineAsync(FormattableString.Invariant($"{fragment.Mass}\t{fragment.SumIntensity}\t{fragment.ChargeStates.First().Charge}"));
             }
 
             await writer.WriteLineAsync("END IONS");
