@@ -38,7 +38,7 @@ public class MsalignTarget: ITargetWithSource
         RetentionTime = retentionTime;
         // Each tuple is mass, intensity, charge; fragments get no m/z, so their charge state
         // computes one from mass and charge.
-        Fragments = fragments.Select(x => new MsalignInferredMass(x.Item1, x.Item2, x.Item3, null));
+        Fragments = fragments.Select(x => new MsalignInferredMass(x.Item1, x.Item2, x.Item3, null)).ToList<IInferredNeutralMass>();
         ScanNumbers = scanNumbers;
         FragmentationMethodId = fragmentationMethodId;
         Level = level;
@@ -111,10 +111,10 @@ public class MsalignTarget: ITargetWithSource
         PrecursorScanNumbers = targetWithSource.PrecursorScanNumbers;
         Precursor = targetWithSource.Precursors.First();
         Precursors = targetWithSource.Precursors.ToArray();
-        if (targetWithSource.FragmentSets != null)
+        if (targetWithSource.FragmentSets?.Count > 0)
         {
             _fragmentSets = targetWithSource.FragmentSets;
-            // Only the first set is read; an empty but non-null set list makes First throw.
+            // Only the first set is read; an empty set list takes the empty-defaults branch.
             Fragments = targetWithSource.FragmentSets.First().Fragments ?? new List<IInferredNeutralMass>();
             ScanNumbers = targetWithSource.FragmentSets.First().ScanNumbers ?? [];
             FragmentationMethodId = targetWithSource.FragmentSets.First().FragmentationMethodId ?? string.Empty;
