@@ -53,9 +53,14 @@ public class MzmlTests
         return await MzmlFileReader.Create(path, new Centroider(), new Averager());
     }
 
-    [Fact]
-    public async Task Reader_written_to_zlib_mzml_reads_back_scans_tic_and_average()
+    [Theory]
+    [InlineData("")]
+    [InlineData("de-DE")]
+    public async Task Reader_written_to_zlib_mzml_reads_back_scans_tic_and_average(string culture)
     {
+        // mzML numbers are dot decimals whatever the culture, a comma-decimal one included.
+        var previous = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo(culture);
         var path = Path.GetTempFileName();
         try
         {
@@ -89,7 +94,7 @@ public class MzmlTests
             var offsets = System.Text.RegularExpressions.Regex.Matches(text, @"<(offset idRef=""[^""]*""|indexListOffset)>(\d+)<").Select(m => int.Parse(m.Groups[2].Value));
             Assert.Equal(["<spectrum", "<spectrum", "<spectrum", "<chromatogram", "<indexList"], offsets.Select(o => text[o..].Split(' ')[0]));
         }
-        finally { File.Delete(path); }
+        finally { File.Delete(path); System.Globalization.CultureInfo.CurrentCulture = previous; }
     }
 
     [Theory]
@@ -117,7 +122,9 @@ public class MzmlTests
         try
         {
             (await Convert(path, mzMLCompressionModes.Uncompressed)).Dispose();
-            var text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), "<indexListOffset>[0-9]+</indexListOffset>", "");
+            // Past the first megabyte: the spectra sit behind a megabyte of whitespace.
+            var text = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), "<indexListOffset>[0-9]+</indexListOffset>", "")
+                .Replace("<run ", new string(' ', 1 << 20) + "<run ");
             File.WriteAllText(path, text);
 
             await Assert.ThrowsAsync<NoMzmlIndicesException>(() => MzmlFileReader.Create(path, new Centroider(), new Averager(), calculateIndices: false));

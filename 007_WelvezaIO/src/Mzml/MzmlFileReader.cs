@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using TopDownProteomics.MassSpectrometry;
 using System.Text.RegularExpressions;
@@ -141,7 +142,7 @@ namespace Welveza.IO.Mzml
             var chromatogramOffsets = new Dictionary<string, long>();
             var currentSpectrumIndex = 0;
 
-            using (var stream = await streamFactory.GetStream(0, _substreamSizeBytes, token))
+            using (var stream = await streamFactory.GetStream(0, await streamFactory.GetTotalLength(token) ?? _substreamSizeBytes, token))
             using (StreamReader streamReader = new StreamReader(stream))
             using (var tracker = new TrackingTextReader(streamReader))
             {
@@ -586,9 +587,8 @@ namespace Welveza.IO.Mzml
                 var startIndex = _indices.SpectrumIndex[scanRange.Minimum].Start;
                 var length = _indices.SpectrumIndex[scanRange.Maximum].Start
                              - startIndex + _indices.SpectrumIndex[scanRange.Maximum].Length;
-                var chunk = new Chunk(startIndex, (int)length);
 
-                var bulkStream = await _streamFactory.GetStream(chunk.Start, chunk.Length, cancellationToken);
+                var bulkStream = await _streamFactory.GetStream(startIndex, length, cancellationToken);
 
                 await foreach (var tuple in SeparateStreamsAsync(scanRange, bulkStream).WithCancellation(cancellationToken))
                 {
@@ -776,7 +776,7 @@ namespace Welveza.IO.Mzml
 
         private double ParseRetentionTime(XmlReader reader, string timeText)
         {
-            if (!double.TryParse(timeText, out var value))
+            if (!double.TryParse(timeText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var value))
             {
                 throw new FormatException("Retention time is in incorrect format.");
             }
@@ -861,11 +861,11 @@ namespace Welveza.IO.Mzml
 
                     if (accession == _scanWindowLowerLimitAccession)
                     {
-                        rangeLow = Convert.ToDouble(value);
+                        rangeLow = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == _scanWindowUpperLimitAccession)
                     {
-                        rangeHigh = Convert.ToDouble(value);
+                        rangeHigh = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -913,19 +913,19 @@ namespace Welveza.IO.Mzml
 
                     if (accession == "MS:1000827")
                     {
-                        precursor.TargetMz = Convert.ToDouble(value);
+                        precursor.TargetMz = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000828")
                     {
-                        precursor.IsolationWindowLowerOffset = Convert.ToDouble(value);
+                        precursor.IsolationWindowLowerOffset = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000829")
                     {
-                        precursor.IsolationWindowUpperOffset = Convert.ToDouble(value);
+                        precursor.IsolationWindowUpperOffset = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000744")
                     {
-                        precursor.TargetMz = Convert.ToDouble(value);
+                        precursor.TargetMz = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000041")
                     {
@@ -933,7 +933,7 @@ namespace Welveza.IO.Mzml
                     }
                     else if (accession == "MS:1000042")
                     {
-                        precursor.PeakIntensity = Convert.ToDouble(value);
+                        precursor.PeakIntensity = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                     else if (accession == "MS:1000133")
                     {
@@ -953,7 +953,7 @@ namespace Welveza.IO.Mzml
                     }
                     else if (accession == "MS:1000045")
                     {
-                        precursor.CollisionEnergy = Convert.ToDouble(value);
+                        precursor.CollisionEnergy = Convert.ToDouble(value, CultureInfo.InvariantCulture);
                     }
                 }
             }
