@@ -93,6 +93,9 @@ public class MzmlTests
             var text = System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(path));
             var offsets = System.Text.RegularExpressions.Regex.Matches(text, @"<(offset idRef=""[^""]*""|indexListOffset)>(\d+)<").Select(m => int.Parse(m.Groups[2].Value));
             Assert.Equal(["<spectrum", "<spectrum", "<spectrum", "<chromatogram", "<indexList"], offsets.Select(o => text[o..].Split(' ')[0]));
+            // The cv list is declared, and the data processing count is that of the elements written.
+            Assert.Contains("<cvList count=\"2\">", text);
+            Assert.Equal(System.Text.RegularExpressions.Regex.Matches(text, "<dataProcessing ").Count.ToString(), System.Text.RegularExpressions.Regex.Match(text, "<dataProcessingList count=\"([0-9]+)\"").Groups[1].Value);
         }
         finally { File.Delete(path); System.Globalization.CultureInfo.CurrentCulture = previous; }
     }

@@ -124,6 +124,8 @@ namespace Welveza.IO.Mzml
                     // write beginning of xml
                     writer.WriteMzmlStartElement(datasetName);
 
+                    writer.WriteMzmlCVList();
+
                     writer.WriteMzmlFileDescription(inputFileInfo.FullName);
 
                     writer.WriteMzmlSoftwareList();
@@ -410,8 +412,8 @@ namespace Welveza.IO.Mzml
         public void WriteCvParam(MzmlCvParameter cvParam)
         {
             WriteStartElement("cvParam");
-            // cvRef takes the accession as it stands, and null fields become empty strings.
-            WriteAttributeString("cvRef", cvParam.Accession ?? "");
+            // cvRef takes the ontology prefix of the accession, and null fields become empty strings.
+            WriteAttributeString("cvRef", cvParam.Accession?.Split(':')[0] ?? "");
             WriteAttributeString("accession", cvParam.Accession ?? "");
             WriteAttributeString("name", cvParam.Name ?? "");
             WriteAttributeString("value", cvParam.Value ?? "");
@@ -500,7 +502,7 @@ namespace Welveza.IO.Mzml
         public void WriteMzmlDataProcessingList(ICollection<DataProcessing> dataProcessings)
         {
             WriteStartElement("dataProcessingList");
-            WriteAttributeString("count", $"{dataProcessings?.Count + 1}");
+            WriteAttributeString("count", $"{dataProcessings?.Count ?? 0}");
 
             var order = 0;
 
@@ -547,8 +549,8 @@ namespace Welveza.IO.Mzml
 
             if (dateAquired.HasValue)
             {
-                // Uses the current culture's DateTime formatting.
-                WriteAttributeString("startTimeStamp", $"{dateAquired}");
+                // Written in xs:dateTime form.
+                WriteAttributeString("startTimeStamp", XmlConvert.ToString(dateAquired.Value, XmlDateTimeSerializationMode.RoundtripKind));
             }
 
             // The default configuration ref is built from the Fticr enum value, matching the ids
@@ -821,8 +823,7 @@ namespace Welveza.IO.Mzml
 
                     if (precursor.CollisionEnergy != null)
                     {
-                        // Formatted with the current culture, unlike the other numeric values.
-                        WriteCVParam("MS:1000045", "collision energy", $"{precursor.CollisionEnergy}");
+                        WriteCVParam("MS:1000045", "collision energy", precursor.CollisionEnergy.Value.ToString(CultureInfo.InvariantCulture));
                     }
 
                     WriteEndElement(); // activation
