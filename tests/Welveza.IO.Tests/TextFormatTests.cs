@@ -94,6 +94,9 @@ public class TextFormatTests
                     <primaryRef db="psi-mi" id="MI:0018"/>
                   </xref>
                 </interactionDetectionMethod>
+                <confidenceList>
+                  <confidence><unit><names><shortLabel>score</shortLabel></names></unit><value>0.9</value></confidence>
+                </confidenceList>
               </experimentDescription>
             </experimentList>
             <interactorList>
@@ -121,6 +124,7 @@ public class TextFormatTests
                   </participant>
                   <participant id="7">
                     <interactor id="3">
+                      <names/>
                       <sequence>MAA</sequence>
                     </interactor>
                   </participant>
@@ -134,11 +138,13 @@ public class TextFormatTests
         </entrySet>
         """;
 
-    [Fact]
-    public void PsiMi_reads_experiments_interactors_and_interactions()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void PsiMi_reads_experiments_interactors_and_interactions(bool withoutWhitespace)
     {
         var path = Path.GetTempFileName();
-        File.WriteAllText(path, PsiMi);
+        File.WriteAllText(path, withoutWhitespace ? System.Text.RegularExpressions.Regex.Replace(PsiMi, @">\s+<", "><") : PsiMi);
         try
         {
             var parser = new PsiMiParser();

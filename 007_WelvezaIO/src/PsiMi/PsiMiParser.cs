@@ -76,6 +76,7 @@ public class PsiMiParser {
         var interaction = new PsiMiInteraction {
             Id = id
         };
+        var depth = reader.Depth;
 
         while (reader.Read()) {
             // Stops at the first interaction end tag. Child parsers consume their own subtrees so
@@ -84,7 +85,8 @@ public class PsiMiParser {
                 break;
             }
 
-            if (reader.NodeType != XmlNodeType.Element) {
+            if (reader.NodeType != XmlNodeType.Element
+                || (reader.Depth != depth + 1 && (reader.Name == "names" || reader.Name == "xref"))) {
                 continue;
             }
 
@@ -103,9 +105,7 @@ public class PsiMiParser {
                     break;
                 case "experimentRef":
                     interaction.ExperimentReferences ??= new Collection<int>();
-                    // ReadElementContentAsString leaves the reader on the node after the element.
-                    // The next Read can therefore skip a sibling that directly follows.
-                    interaction.ExperimentReferences.Add(Convert.ToInt32(reader.ReadElementContentAsString()));
+                    interaction.ExperimentReferences.Add(Convert.ToInt32(ReadElementText(reader)));
                     break;
                 case "participantList":
                     interaction.Participants = ParseParticipants(reader);
@@ -123,17 +123,17 @@ public class PsiMiParser {
     }
 
     /// <summary>
-    /// Parses a names element. A self-closing names element has no end tag, so the loop would run
-    /// into the parent's content.
+    /// Parses a names element. A self-closing names element has no end tag and yields an empty
+    /// object.
     /// </summary>
     private PsiMiNames ParseNames(XmlReader reader) {
         return Parse<PsiMiNames>(reader, "names", (x, name, obj) => {
             switch (name) {
                 case "shortLabel":
-                    obj.ShortLabel = x.ReadElementContentAsString();
+                    obj.ShortLabel = ReadElementText(x);
                     break;
                 case "fullName":
-                    obj.FullName = x.ReadElementContentAsString();
+                    obj.FullName = ReadElementText(x);
                     break;
                 case "alias":
                     obj.Aliases ??= new Collection<PsiMiAlias>();
@@ -144,14 +144,14 @@ public class PsiMiParser {
     }
 
     /// <summary>
-    /// Attributes are read before ReadElementContentAsString because that call moves the reader
-    /// past the element.
+    /// Attributes are read before the element's text because reading the text moves the reader
+    /// to its end tag.
     /// </summary>
     private PsiMiAlias ParseAlias(XmlReader reader) {
         return new PsiMiAlias {
             Type = reader.GetAttribute("type"),
             TypeAccession = reader.GetAttribute("typeAc"),
-            Value = reader.ReadElementContentAsString()
+            Value = ReadElementText(reader)
         };
     }
 
@@ -268,7 +268,7 @@ public class PsiMiParser {
                         obj.Interactor = ParseInteractor(x);
                         break;
                     case "interactorRef":
-                        obj.InteractorReference = Convert.ToInt32(x.ReadElementContentAsString());
+                        obj.InteractorReference = Convert.ToInt32(ReadElementText(x));
                         break;
                     case "biologicalRole":
                         obj.BiologicalRole = ParseNamesCrossReference(x, "biologicalRole");
@@ -307,7 +307,7 @@ public class PsiMiParser {
                         obj.Organism = ParseOrganism(x);
                         break;
                     case "sequence":
-                        obj.Sequence = x.ReadElementContentAsString();
+                        obj.Sequence = ReadElementText(x);
                         break;
                     case "attributeList":
                         obj.Attributes = ParseAttributes(x);
@@ -443,18 +443,21 @@ public class PsiMiParser {
     /// </summary>
     private ICollection<PsiMiAttribute> ParseAttributes(XmlReader reader) {
         var attributes = new List<PsiMiAttribute>();
+        if (reader.IsEmptyElement) {
+            return attributes;
+        }
+
         while (reader.Read()) {
             if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "attributeList") {
                 break;
             }
 
-            // This test does not check node type, so an attribute end tag also has the name
-            // attribute. It is reached only when ReadElementContentAsString has not already moved
-            // past it.
+            // Reading the text leaves the reader on the attribute end tag, which the next Read
+            // moves past.
             if (reader.Name == "attribute") {
                 attributes.Add(new PsiMiAttribute {
                     Name = reader.GetAttribute("name"),
-                    Value = reader.ReadElementContentAsString()
+                    Value = ReadElementText(reader)
                 });
             }
         }
@@ -464,9 +467,8 @@ public class PsiMiParser {
 
     /// <summary>
     /// Generic element parser. processAttributes runs first while the reader is on the start tag.
-    /// processChildren then gets each descendant start tag until the end tag named nodeName. An
-    /// empty element such as &lt;x/&gt; has no end tag, so parsing would overrun into following
-    /// content.
+    /// processChildren then gets each direct child start tag until the end tag named nodeName. An
+    /// empty element such as &lt;x/&gt; has no end tag, so it is returned at once.
     /// </summary>
     private T Parse<T>(XmlReader reader, string nodeName, Action<XmlReader, string, T> processChildren, Action<XmlReader, T> processAttributes = null)
         where T : new() {
@@ -474,6 +476,11 @@ public class PsiMiParser {
 
         processAttributes?.Invoke(reader, obj);
 
+        if (reader.IsEmptyElement) {
+            return obj;
+        }
+
+        var depth = reader.Depth;
         while (reader.Read()) {
             // Matching on name alone means a nested element with the same name ends the parse at
             // its end tag.
@@ -481,16 +488,26 @@ public class PsiMiParser {
                 break;
             }
 
-            if (reader.NodeType != XmlNodeType.Element) {
+            if (reader.NodeType != XmlNodeType.Element || reader.Depth != depth + 1) {
                 continue;
             }
 
             // Handlers that parse a subtree consume it, so the loop resumes after that subtree.
-            // Names not handled are skipped, but their descendants are still visited.
+            // Names not handled are skipped, and their descendants never reach the handler.
             processChildren(reader, reader.Name, obj);
         }
 
         return obj;
+    }
+
+    /// <summary>
+    /// Reads the text of the current element and leaves the reader on its end tag, or on the
+    /// element itself when it is empty.
+    /// </summary>
+    private static string ReadElementText(XmlReader reader) {
+        using XmlReader subtree = reader.ReadSubtree();
+        subtree.MoveToContent();
+        return subtree.ReadElementContentAsString();
     }
 
     /// <summary>
@@ -506,6 +523,9 @@ public class PsiMiParser {
     )
         where T : new() {
         var list = new List<T>();
+        if (reader.IsEmptyElement) {
+            return list;
+        }
 
         while (reader.Read()) {
             if (reader.NodeType == XmlNodeType.EndElement && reader.Name == nodeName) {
