@@ -178,6 +178,8 @@ public class RawFileTests
         var exported = Path.GetTempFileName();
         try
         {
+            // Over a longer file, which the export replaces whole.
+            File.WriteAllBytes(exported, new byte[method.Length + 10]);
             await reader.ExportMethodFile(exported);
             Assert.Equal(method, File.ReadAllBytes(exported));
         }

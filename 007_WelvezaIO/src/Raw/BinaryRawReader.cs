@@ -946,8 +946,8 @@ namespace Welveza.IO.Raw
         
             FixNoiseArrays(ref frequencyNoise, ref intensityNoise, ref baselineNoise);
 
-            float lowestMz = packet.MzRanges.First().Minimum;
-            float highestMz = packet.MzRanges.Last().Maximum;
+            float lowestMz = packet.MzRanges.Length > 0 ? packet.MzRanges.First().Minimum : (float)(mz.Count > 0 ? mz.Min() : 0);
+            float highestMz = packet.MzRanges.Length > 0 ? packet.MzRanges.Last().Maximum : (float)(mz.Count > 0 ? mz.Max() : 0);
 
             var sampledNoise = new SampledNoise(frequencyNoise, intensityNoise, baselineNoise);
 
@@ -1154,8 +1154,8 @@ namespace Welveza.IO.Raw
                 sampledNoise = new SampledNoise(frequencyNoise, intensityNoise, baselineNoise);
             }
 
-            float lowMz = packet.MzRanges.First().Minimum;
-            float highMz = packet.MzRanges.Last().Maximum;
+            float lowMz = packet.MzRanges.Length > 0 ? packet.MzRanges.First().Minimum : (float)(lowResPeaks.Length > 0 ? lowResPeaks.Min() : 0);
+            float highMz = packet.MzRanges.Length > 0 ? packet.MzRanges.Last().Maximum : (float)(lowResPeaks.Length > 0 ? lowResPeaks.Max() : 0);
 
             return new CentroidSpectrum(lowResPeaks, intensity, highResPeaks, lowMz, highMz, sampledNoise);
         }
@@ -1194,7 +1194,7 @@ namespace Welveza.IO.Raw
             var data = await _methodInfo.GetData(_subStreamFactory);
             var fi = new FileInfo(exportPath);
 
-            using var writer = new BinaryWriter(fi.OpenWrite());
+            using var writer = new BinaryWriter(fi.Create());
             writer.Write(data);
         }
 
@@ -1448,6 +1448,11 @@ namespace Welveza.IO.Raw
                     firstValue = hzStart;
 
                     paramCount = rawScanIndex.ParametersCount;
+                }
+                else if (binCount > intensity.Length)
+                {
+                    Array.Resize(ref intensity, (int)binCount);
+                    Array.Resize(ref fudges, (int)binCount);
                 }
 
                 for (int i = 0; i < (long)arrayLength; i++)
