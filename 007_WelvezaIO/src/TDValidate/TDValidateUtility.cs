@@ -526,7 +526,7 @@ namespace Welveza.IO.TDValidate
                                 cvRef = "MS",
                                 accession = "MS:1000016",
                                 name = "scan start time",
-                                value = scanInfo.RetentionTime?.ToString() ?? string.Empty
+                                value = scanInfo.RetentionTime?.ToString(CultureInfo.InvariantCulture) ?? string.Empty
                             }
                         }
                     };
