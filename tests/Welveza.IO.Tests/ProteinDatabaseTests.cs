@@ -100,10 +100,12 @@ public class ProteinDatabaseTests
         finally { File.Delete(path); }
     }
 
-    [Fact]
-    public void UniProt_entry_gives_canonical_and_spliced_isoform_with_mapped_ptm()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void UniProt_entry_gives_canonical_and_spliced_isoform_with_mapped_ptm(bool withoutWhitespace)
     {
-        var path = WriteTemp(UniProtXml);
+        var path = WriteTemp(withoutWhitespace ? System.Text.RegularExpressions.Regex.Replace(UniProtXml, @">\s+<", "><") : UniProtXml);
         try
         {
             var info = new ProteinDatabaseParser().Parse(path, Info, new Mapper(), false).Single();

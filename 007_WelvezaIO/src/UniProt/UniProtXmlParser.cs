@@ -3,6 +3,7 @@ using Welveza.Tools;
 
 using System.Collections;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml;
 
@@ -220,12 +221,12 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
             return this.Parse<UniProtEntry>(reader, "entry",
                 (x, name, obj) =>
                 {
-                    // Child handlers that call ReadElementContentAsString leave the reader on the
-                    // node after the element, and the enclosing Read loop then advances again, so
-                    // a sibling directly following with no whitespace between can be skipped.
+                    // Child handlers read element text with ReadElementText, which leaves the
+                    // reader on the element's end tag, so the next Read of the loop reaches a
+                    // sibling directly following with no whitespace between.
                     if (reader.Name == "accession")
                     {
-                        obj.AccessionNumbers.Add(reader.ReadElementContentAsString());
+                        obj.AccessionNumbers.Add(ReadElementText(reader));
                     }
                     else if (reader.Name == "sequence")
                     {
@@ -265,7 +266,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                     }
                     else if (reader.Name == "name")
                     {
-                        obj.Id = reader.ReadElementContentAsString();
+                        obj.Id = ReadElementText(reader);
                     }
                     else if (reader.Name == "dbReference")
                     {
@@ -416,15 +417,15 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                 {
                     if (name == "fullName")
                     {
-                        obj.Full = reader.ReadElementContentAsString();
+                        obj.Full = ReadElementText(reader);
                     }
                     else if (name == "shortName")
                     {
-                        obj.Short = reader.ReadElementContentAsString();
+                        obj.Short = ReadElementText(reader);
                     }
                     else if (name == "ecNumber")
                     {
-                        obj.EcNumber = reader.ReadElementContentAsString();
+                        obj.EcNumber = ReadElementText(reader);
                     }
                 });
         }
@@ -447,7 +448,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
             entry.SequenceType = reader.GetAttribute("type");
             // The sequence text is wrapped over lines in the file; removing every whitespace
             // character gives one contiguous residue string, e.g. "MKT\n  AYI" becomes "MKTAYI".
-            entry.Sequence = Regex.Replace(reader.ReadElementContentAsString(), @"\s", string.Empty).Trim();
+            entry.Sequence = Regex.Replace(ReadElementText(reader), @"\s", string.Empty).Trim();
         }
 
         /// <summary>
@@ -547,7 +548,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
             // non-numeric token throws FormatException.
             List<int>? evidList = !string.IsNullOrEmpty(evidence) ? evidence.Split(' ').Select(int.Parse).ToList() : null;
 
-            double? dMass = string.IsNullOrEmpty(mass) ? null : Convert.ToDouble(mass);
+            double? dMass = string.IsNullOrEmpty(mass) ? null : Convert.ToDouble(mass, CultureInfo.InvariantCulture);
 
             UniProtComment comment = new()
             {
@@ -604,11 +605,11 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                 {
                     if (reader.Name == "original")
                     {
-                        obj.Original = reader.ReadElementContentAsString();
+                        obj.Original = ReadElementText(reader);
                     }
                     else if (reader.Name == "variation")
                     {
-                        obj.Variation = reader.ReadElementContentAsString();
+                        obj.Variation = ReadElementText(reader);
                     }
                     else if (reader.Name == "begin")
                     {
@@ -670,7 +671,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
         private UniProtKeyword ParseKeywords(XmlReader reader)
         {
             string? id = reader.GetAttribute("id");
-            string keyword = reader.ReadElementContentAsString();
+            string keyword = ReadElementText(reader);
 
             return new()
             {
@@ -730,11 +731,11 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                     break;
                 }
 
-                // Matches text elements and their end tags alike; ReadElementContentAsString is
-                // only valid on the start tag.
+                // Matches text elements only: ReadElementText leaves the reader on the end tag,
+                // which the next Read moves past.
                 if (reader.Name == "text")
                 {
-                    text = reader.ReadElementContentAsString();
+                    text = ReadElementText(reader);
                 }
             }
 
@@ -799,12 +800,12 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                         // ignored.
                         if (string.IsNullOrEmpty(obj.Id))
                         {
-                            obj.Id = x.ReadElementContentAsString();
+                            obj.Id = ReadElementText(x);
                         }
                     }
                     else if (reader.Name == "name")
                     {
-                        obj.Name = x.ReadElementContentAsString();
+                        obj.Name = ReadElementText(x);
                     }
                     else if (reader.Name == "sequence")
                     {
@@ -825,7 +826,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                     }
                     else if (reader.Name == "note")
                     {
-                        obj.Note = x.ReadElementContentAsString();
+                        obj.Note = ReadElementText(x);
                     }
                 });
         }
@@ -886,7 +887,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                 {
                     if (reader.Name == "name")
                     {
-                        obj.Name = x.ReadElementContentAsString();
+                        obj.Name = ReadElementText(x);
                     }
                     else if (reader.Name == "dbReference")
                     {
@@ -922,11 +923,11 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                         interactants ??= new List<UniProtInteractant>();
                         interactants.Add(this.ParseInteractant(reader));
                     }
-                    else if (reader.Name == "organismsDiffer" && bool.TryParse(reader.ReadElementContentAsString(), out bool b))
+                    else if (reader.Name == "organismsDiffer" && bool.TryParse(ReadElementText(reader), out bool b))
                     {
                         orgsDiffer = b;
                     }
-                    else if (reader.Name == "experiments" && int.TryParse(reader.ReadElementContentAsString(), out int i))
+                    else if (reader.Name == "experiments" && int.TryParse(ReadElementText(reader), out int i))
                     {
                         experiments = i;
                     }
@@ -957,11 +958,11 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                 {
                     if (reader.Name == "id")
                     {
-                        obj.Id = x.ReadElementContentAsString();
+                        obj.Id = ReadElementText(x);
                     }
                     else if (reader.Name == "label")
                     {
-                        obj.Label = x.ReadElementContentAsString();
+                        obj.Label = ReadElementText(x);
                     }
                 });
 
@@ -979,9 +980,8 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
         /// <returns>UniProtGene.</returns>
         private UniProtGene ParseGene(XmlReader reader)
         {
-            // Advances past the gene start tag before delegating, so Parse never sees gene's own
-            // IsEmptyElement flag; the loop then stops at the closing gene tag.
-            reader.Read();
+            // Delegates from the gene start tag, so Parse sees gene's own IsEmptyElement flag; the
+            // loop then stops at the closing gene tag.
 
             return Parse<UniProtGene>(reader, "gene",
                 (x, name, obj) =>
@@ -990,13 +990,13 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                     {
                         if (reader.GetAttribute("type") == "primary")
                         {
-                            obj.PrimaryName = reader.ReadElementContentAsString();
+                            obj.PrimaryName = ReadElementText(reader);
                         }
                         else
                         {
                             obj.Synomyms ??= new List<string>();
 
-                            obj.Synomyms.Add(reader.ReadElementContentAsString());
+                            obj.Synomyms.Add(ReadElementText(reader));
                         }
                     }
                 });
@@ -1053,7 +1053,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
             return new()
             {
                 Status = x.GetAttribute("status"),
-                Text = x.ReadElementContentAsString().Trim()
+                Text = ReadElementText(x).Trim()
             };
         }
 
@@ -1066,7 +1066,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
         {
             return new()
             {
-                Title = x.ReadElementContentAsString().Trim()
+                Title = ReadElementText(x).Trim()
             };
         }
 
@@ -1093,7 +1093,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
             return new()
             {
                 Type = x.GetAttribute("type"),
-                Name = x.ReadElementContentAsString()
+                Name = ReadElementText(x)
             };
         }
 
@@ -1104,7 +1104,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
         /// <returns>System.String.</returns>
         private string CreatedScope(XmlReader x)
         {
-            return x.ReadElementContentAsString();
+            return ReadElementText(x);
         }
 
         /// <summary>
@@ -1144,7 +1144,7 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
         {
             return new()
             {
-                Name = x.ReadElementContentAsString()
+                Name = ReadElementText(x)
             };
         }
 
@@ -1191,6 +1191,17 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
             }
 
             return toRet;
+        }
+
+        /// <summary>
+        /// Reads the text of the current element and leaves the reader on its end tag, or on the
+        /// element itself when it is empty.
+        /// </summary>
+        private static string ReadElementText(XmlReader reader)
+        {
+            using XmlReader subtree = reader.ReadSubtree();
+            subtree.MoveToContent();
+            return subtree.ReadElementContentAsString();
         }
 
         /// <summary>
