@@ -115,10 +115,13 @@ public class ChargeTests
         var ions = Ions();
         var data = AutocalibrationChargeData.FromCalibrationCoefficientFixedRatio(50000, 60);
 
-        var assigned = Assigner(name, data, new ThresholdAggregator()).Assign(ions, null, default).ToList();
+        var assigner = Assigner(name, data, new ThresholdAggregator());
+        var assigned = assigner.Assign(ions, null, default).ToList();
 
         Assert.True(assigned.Count >= 0.9 * ions.Length, $"{assigned.Count} of {ions.Length} assigned");
         Assert.All(assigned, x => Assert.Equal(ChargeOf(x), x.Charge));
+        // The same instance assigns a second set with nothing left over from the first.
+        Assert.Equal(assigned.Count, assigner.Assign(ions, null, default).Count());
     }
 
     [Fact]

@@ -78,7 +78,7 @@ public class BatchChargeAssigner : IChargeAssigner
 
     #region Async Reprocessing Run
     /// <summary> Holds batches waiting for async processing. </summary>
-    private readonly BlockingCollection<ProcessingBatch> _asyncProcessingQueue = new();
+    private BlockingCollection<ProcessingBatch> _asyncProcessingQueue = new();
     /// <summary> Async processing task.(Will be null if not processing.) </summary>
     private Task _asyncProcessingTask = null;
     #endregion Async Reprocessing Run
@@ -198,7 +198,19 @@ public class BatchChargeAssigner : IChargeAssigner
         }
         catch (TaskCanceledException) { }
         catch (OperationCanceledException) { }
-        return _finalBatchResults;
+        List<IChargeAssignedIon> results;
+        lock (padlock)
+        {
+            results = [.. _finalBatchResults];
+            _finalBatchResults.Clear();
+            _tempResults.Clear();
+        }
+        _syncBatchQueue.Clear();
+        _syncScanCount = 0;
+        _asyncBatchQueue = [];
+        _asyncProcessingQueue = new();
+        _asyncProcessingTask = null;
+        return results;
     }
     /// <summary> Uses the latest pure synchronous method to charge
     /// assign the ions in the batch queue.
