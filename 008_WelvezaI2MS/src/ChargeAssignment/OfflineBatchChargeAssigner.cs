@@ -39,6 +39,10 @@ public class OfflineBatchChargeAssigner : IChargeAssigner
         var count = 0;
         // One more than the integer quotient, so exact multiples report a final count below 1.0.
         var batches = (ions.Count / threshold) + 1;
+        if (ions.Count == 0)
+        {
+            return results;
+        }
         // Ranges of at most threshold ions are sent to the inner assigner in parallel; groups
         // spanning a range boundary are split between batches.
         Parallel.ForEach(Partitioner.Create(0, ions.Count, threshold),_po, range =>
