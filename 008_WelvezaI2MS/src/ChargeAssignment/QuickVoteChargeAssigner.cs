@@ -462,7 +462,7 @@ public class QuickVoteChargeAssigner : IChargeAssigner
                         int neighborCharge = charge + relZ;
                         // The weight drops with distance in isotope and charge steps. Absolute
                         // values are used because the matrix only stores non-negative offsets.
-                        float score = initialScore * vote2DMatrix[(int)Math.Abs(relIsotope), (int)Math.Abs(relZ)];
+                        float score = initialScore * vote2DMatrix[(int)Math.Abs(relZ), (int)Math.Abs(relIsotope)];
                         // Votes land in the neighbour's Votes dictionary and are tallied only
                         // after every bin has voted, so a round never reads votes cast during that
                         // same round.
@@ -529,7 +529,7 @@ public class QuickVoteChargeAssigner : IChargeAssigner
 
                         int neighborCharge = charge + relZ;
                         var bi = occ[val.Key];
-                        float score = bi.PreviousResults.GetValue(neighborCharge) * bi.IonCount * vote2DMatrix[(int)Math.Abs(relIsotope), (int)Math.Abs(relZ)];
+                        float score = bi.PreviousResults.GetValue(neighborCharge) * bi.IonCount * vote2DMatrix[(int)Math.Abs(relZ), (int)Math.Abs(relIsotope)];
                         // Neighbours offset by an odd number of isotopes or charges count as odd
                         // support. Both offsets must be even for a neighbour to count as even
                         // support.
@@ -997,8 +997,8 @@ public class QuickVoteChargeAssigner : IChargeAssigner
             float[,] matrix = new float[100, 100];
 
             // Both loops use the length of coeffsZ, which is 100, matching the 100 by 100 matrix.
-            // The first index is the charge weight and the second is the isotope weight, while
-            // RunVote indexes the isotope first, so the offsets used must stay below 100.
+            // The first index is the charge weight and the second is the isotope weight, and
+            // RunVote indexes them in that order, so the offsets used must stay below 100.
             for (int i = 0; i < coeffsZ.Length; i++)
             {
                 for (int j = 0; j < coeffsZ.Length; j++)
