@@ -135,5 +135,11 @@ public class ChargeTests
         var assigned = assigner.AppendAndAssign(ions).ToList();
 
         Assert.True(assigned.Count(x => x.Charge == ChargeOf(x)) >= 0.9 * ions.Length);
+        // An ion in the lowest grid cell gets its charge too.
+        // A lone ion in the lowest grid cell gets its charge too.
+        var edge = RollingKdeChargeAssigner.Create(new RollingKdeChargeAssigner.Parameters(),
+            new NormalDistributionFactory(new ResolutionBandwidthCalculator(140000, 200)), 500, 2000, new ParallelOptions());
+        edge.ChargeFinder = assigner.ChargeFinder;
+        Assert.Equal(10, Assert.Single(edge.AppendAndAssign([new SingleIon(1, 1, 1, 500, 10 * 50000, 0.999, 0, 1)])).Charge);
     }
 }

@@ -47,6 +47,7 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
     private double[] _mzs = [];
     private double[] _intensities = [];
     private List<CachedIon>[] _cachedIons = [];
+    private readonly object _chargeLock = new();
 
     #endregion
 
@@ -178,6 +179,7 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
             // Truncation puts the ion in the grid point at or below its m/z.
             var index = (int)((ions[i].Mz - minMz) / sampleRate);
 
+            lock (_cachedIons)
             if (_cachedIons[index] == null)
             {
                 _cachedIons[index] = [new CachedIon(ions[i], _currentBatch)];
@@ -229,12 +231,12 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
             // Walks downhill from the ion's point to the nearest density minimum on each side,
             // gathering every cached ion in that peak.
             var j = index;
-            while (j >= 1)
+            while (j >= 0)
             {
                 if (_cachedIons[j] != null)
                     localIons.AddRange(_cachedIons[j]);
 
-                if (_intensities[j - 1] > _intensities[j])
+                if (j == 0 || _intensities[j - 1] > _intensities[j])
                     break;
 
                 j--;
@@ -294,6 +296,7 @@ public class RollingKdeChargeAssigner : IRollingChargeAssigner
 
             var bestCharge = result.BestResult;
             var changedIons = new List<CachedIon>();
+            lock (_chargeLock)
             foreach (var cached in cachedIons)
             {
                 if (cached.ChargeAssignedIon != null)
