@@ -26,11 +26,10 @@ public class MultiSampleChargeFinder
         foreach (var single in _chargeData.SingleChargeDatas) 
         {
             var csMean = single.Mean;
-            // csErrorOfMean is computed, but the z-score below uses the deviation of a single
-            // measurement.
+            // The z-score below uses the standard error of the mean of n measurements.
             var csErrorOfMean = single.StandardDeviation / n;
 
-            var zScore = -Math.Abs(mean - csMean) / single.StandardDeviation;
+            var zScore = -Math.Abs(mean - csMean) / csErrorOfMean;
             // Two-sided tail probability of the distance from the reference mean. It is 1 at an
             // exact match.
             var prob = 2 * Normal.CDF(0, 1, zScore);
@@ -59,7 +58,7 @@ public class MultiSampleChargeFinder
             var csMean = single.Mean;
             var csErrorOfMean = single.StandardDeviation / n;
 
-            var zScore = -Math.Abs(average - csMean) / single.StandardDeviation;
+            var zScore = -Math.Abs(average - csMean) / csErrorOfMean;
             var prob = 2 * Normal.CDF(0, 1, zScore);
 
             results.Add(new ChargeFinderResult(single.Charge, prob));
