@@ -136,10 +136,10 @@ public class SlopeChargeDensityMatrix
                 var currCoefficient = currCalibrationCharge.OrderedSlopes[j];
                 double currFractional = (double)j / (double)numCoeffsWithCurrCharge;
 
-                // Each column boundary (ccfIndex + 1) * slopeDelta that this slope exceeds gets
+                // Each column boundary ccfIndex * slopeDelta that this slope exceeds gets
                 // the fraction of slopes below it. The j-- call re-examines the same slope, so one
                 // slope can close several boundaries.
-                if (ccfIndex < numSlopeRows && currCoefficient > (ccfIndex + 1) * slopeDelta)
+                if (ccfIndex < numSlopeRows && currCoefficient > ccfIndex * slopeDelta)
                 {
                     chargeSlopeCumulativeProbabilityMatrix[currCharge - 1, ccfIndex] = currFractional;
 
@@ -205,9 +205,9 @@ public class SlopeChargeDensityMatrix
             int nextIndex = 0;
             for (int ccfIndex = 0; ccfIndex < numSlopeRows; ccfIndex++)
             {
-                // This uses the same column boundary as in the calibration pass, (ccfIndex + 1) *
+                // This uses the same column boundary as in the calibration pass, ccfIndex *
                 // slopeDelta.
-                double currMass = slopeDelta * (ccfIndex + 1);
+                double currMass = slopeDelta * ccfIndex;
 
                 while (nextIndex < fromQuantilesToCharge.Length && fromQuantilesToCharge[nextIndex] <= currMass)
                 {
