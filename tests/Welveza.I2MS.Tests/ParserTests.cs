@@ -1,3 +1,4 @@
+using System.Globalization;
 using Welveza.I2MS.IO;
 using Xunit;
 
@@ -25,7 +26,8 @@ public class ParserTests
         File.WriteAllLines(Path.Combine(dir, "Extracted_Stori2.csv"), [string.Join(",", Enumerable.Range(0, 26).Select(i => $"c{i}")), string.Join(",", row)]);
         File.WriteAllText(Path.Combine(dir, "other.csv"), "not read");
 
-        var ions = new PingOutputParser().ParseDirectory(new DirectoryInfo(dir), 0.99, 0.5, 1000).OrderBy(x => x.ScanNumber).ToList();
+        // Read where the decimal mark is a comma: the files' dot-decimal values still parse as such.
+        var ions = InCommaCulture(() => new PingOutputParser().ParseDirectory(new DirectoryInfo(dir), 0.99, 0.5, 1000).OrderBy(x => x.ScanNumber).ToList());
 
         Assert.Equal(2, ions.Count);
         Assert.Equal((1, 1, 1200.5, 500000.0, 0.1, 1.5), (ions[0].ScanNumber, ions[0].IonNumber, ions[0].Mz, ions[0].Slope, ions[0].TimeOfBirth!.Value, ions[0].TimeOfDeath!.Value));
@@ -40,7 +42,15 @@ public class ParserTests
             "5\t1200.5\t73000\t500000\t0.999\t1.5",
             "6\t1300.5\t70000\t500000\t0.99\t1.5",     // r² equal to the cutoff: the cutoffs are strict
         ]);
-        var tp = Assert.Single(new TruePositive527Parser().ParseDirectory(new DirectoryInfo(tpDir), 0.99, 0.5, 1000));
+        var tp = Assert.Single(InCommaCulture(() => new TruePositive527Parser().ParseDirectory(new DirectoryInfo(tpDir), 0.99, 0.5, 1000).ToList()));
         Assert.Equal((5, 1200.5, 73000.0, 0.0, 1.5), (tp.ScanNumber, tp.Mz, tp.Frequency, tp.TimeOfBirth!.Value, tp.TimeOfDeath!.Value));
+    }
+
+    private static T InCommaCulture<T>(Func<T> read)
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { return read(); }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Welveza.Tools;
 
@@ -75,11 +76,11 @@ public class PingOutputParser
                 var columns = curLine.Split(separator);
                 // Ions below the R² threshold are skipped. Any row is dropped as soon as one of
                 // these filters fails, so only ions that pass all three are built.
-                if (double.Parse(columns[map["SlopeR2"]]) < rSquared) continue;
+                if (double.Parse(columns[map["SlopeR2"]], CultureInfo.InvariantCulture) < rSquared) continue;
                 // Lifetime is TOD minus TOB. For example, TOB 0.2 and TOD 1.5 give 1.3, which is
                 // then compared against minTimeOfDeath.
-                if (double.Parse(columns[map["TOD"]]) - double.Parse(columns[map["TOB"]]) < minTimeOfDeath) continue;
-                if (double.Parse(columns[map["Slope"]]) < minSlope) continue;
+                if (double.Parse(columns[map["TOD"]], CultureInfo.InvariantCulture) - double.Parse(columns[map["TOB"]], CultureInfo.InvariantCulture) < minTimeOfDeath) continue;
+                if (double.Parse(columns[map["Slope"]], CultureInfo.InvariantCulture) < minSlope) continue;
 
                 // Only the 26-column layout has frequency-correction columns. A distance of
                 // exactly zero is stored as null, the same as when the columns are absent.

@@ -1,6 +1,7 @@
 using Welveza.Tools;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 
@@ -31,9 +32,9 @@ namespace Welveza.I2MS.IO
 
                     // All three thresholds are strict; a value equal to its threshold is rejected.
                     // A malformed number in columns 3 to 5 throws rather than skipping the row.
-                    if (double.Parse(splits[4]) > rSquared && double.Parse(splits[5]) > minTimeOfDeath)
+                    if (double.Parse(splits[4], CultureInfo.InvariantCulture) > rSquared && double.Parse(splits[5], CultureInfo.InvariantCulture) > minTimeOfDeath)
                     {
-                        if (double.Parse(splits[3]) > minSlope)
+                        if (double.Parse(splits[3], CultureInfo.InvariantCulture) > minSlope)
                         {
                             // Ion number, segment number and time of birth are not in this format
                             // and are fixed at zero.
