@@ -50,6 +50,13 @@ public class ConversionTests
             Assert.Equal([1200, 2000], infos.Select(StrongestMz), (a, b) => Math.Abs(a - b) < 0.5);
         }
 
+        // A transient kept at 30000 samples is padded to 32768 for the FFT; its sample rate stays its own.
+        var odd = TestData.Raw(Path.Combine(dir, "odd.raw"), 30000, [new TestData.Ion(1200, 60)]);
+        var storx4 = Path.Combine(dir, "run4.storx");
+        await converter.ConvertRawFileTransientsToStorx(odd, storx4, Po);
+        using (var provider = FlatBufferProvider.CreateFromArchive(new FileInfo(storx4)))
+            Assert.Equal(1200, StrongestMz(reader.Read(provider.GetStoriBytes().Single())), 0.5);
+
         await Assert.ThrowsAsync<ArgumentException>(() => converter.ConvertDirectory(Path.Combine(dir, "none"), outDir, Po));
     }
 

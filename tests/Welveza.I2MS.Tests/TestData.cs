@@ -24,10 +24,10 @@ internal static class TestData
     /// <summary>An ion: its m/z, amplitude (ADC counts) and the fractions of the transient where it is born and dies.</summary>
     public record Ion(double Mz, double Amplitude, double Death = 1.0, double Birth = 0.0);
 
-    public static short[] Samples(Ion[] ions, int seed, double calB = CalB)
+    public static short[] Samples(Ion[] ions, int seed, double calB = CalB, int length = Length)
     {
         var random = new Random(seed);
-        var samples = new short[Skipped + Length];
+        var samples = new short[Skipped + length];
         for (int i = 0; i < samples.Length; i++)
         {
             double t = i / SampleRate;
@@ -35,7 +35,7 @@ internal static class TestData
             double value = 20 * Math.Sqrt(-2 * Math.Log(1 - random.NextDouble())) * Math.Cos(2 * Math.PI * random.NextDouble());
             foreach (var ion in ions)
             {
-                if (i - Skipped < ion.Death * Length && i - Skipped >= ion.Birth * Length)
+                if (i - Skipped < ion.Death * length && i - Skipped >= ion.Birth * length)
                     value += ion.Amplitude * Math.Sin(2 * Math.PI * Math.Sqrt(calB / ion.Mz) * 1000 * t);
             }
             samples[i] = (short)Math.Round(value);
@@ -108,13 +108,16 @@ internal static class TestData
     /// a 32-byte prefix with the transient time in ms at byte 20, then int16 samples) and 7 mass calibrators
     /// (B and C at index 3 and 4). Each scan has its own B, 0.1 % above the one before.
     /// </summary>
-    public static string Raw(string path, params Ion[][] scans)
+    public static string Raw(string path, params Ion[][] scans) => Raw(path, Length, scans);
+
+    /// <summary>As above, with <paramref name="length"/> samples kept after the skipped ones.</summary>
+    public static string Raw(string path, int length, params Ion[][] scans)
     {
         var sb = new StringBuilder("WRAW\t1\ncreated\t2024-01-02T03:04:05Z\n");
         for (int s = 0; s < scans.Length; s++)
         {
             double calB = CalB * (1 + 0.001 * s);
-            var samples = Samples(scans[s], s + 1, calB);
+            var samples = Samples(scans[s], s + 1, calB, length);
             var bytes = new byte[32 + samples.Length * 2];
             BitConverter.GetBytes((float)((samples.Length - Skipped) / SampleRate * 1000)).CopyTo(bytes, 20);
             Buffer.BlockCopy(samples, 0, bytes, 32, samples.Length * 2);

@@ -231,16 +231,28 @@ public class RawTransientConverter
                 CancellationToken = token,
             };
 
-            await Parallel.ForEachAsync(files, newPo, async (file, t) =>
+            try
             {
-                (string fileName, Func<Task<TransientInfo>> getTransientInfo) = file;
+                await Parallel.ForEachAsync(files, newPo, async (file, t) =>
+                {
+                    (string fileName, Func<Task<TransientInfo>> getTransientInfo) = file;
 
-                byte[] data = ConvertDataToStoriBytes(await getTransientInfo(), snCutoff);
+                    byte[] data = ConvertDataToStoriBytes(await getTransientInfo(), snCutoff);
 
-                filesCollection.Add(
-                    Tuple.Create(fileName, data),
-                    t);
-            });
+                    filesCollection.Add(
+                        Tuple.Create(fileName, data),
+                        t);
+                });
+            }
+            catch
+            {
+                // Lets the writer finish and release the archive before the producer error is
+                // rethrown.
+                filesCollection.CompleteAdding();
+                try { task.Wait(); } catch { /* producer error takes precedence */ }
+
+                throw;
+            }
 
             // Ends the consuming loop once all producers are done; without it task.Wait would
             // never return.
@@ -616,9 +628,9 @@ public class RawTransientConverter
             data[j] = 0;
         }
 
-        // Uses the padded length over the recorded duration, e.g. 4096 points over 500 ms gives
-        // 8192 samples per second, and half of that is stored as Bandwidth.
-        float samplesPerSecond = bytes / (transientData.TransientTimeMs / 1000f);
+        // Uses the kept sample count before padding over the recorded duration, e.g. 4000 points
+        // over 500 ms gives 8000 samples per second, and half of that is stored as Bandwidth.
+        float samplesPerSecond = count / (transientData.TransientTimeMs / 1000f);
 
         // These headers mirror the keys read back in ConvertDataToStoriBytes, so an embedded
         // transient and a .dat file follow the same conversion path.
