@@ -41,8 +41,20 @@ namespace Welveza.I2MS.IgMS
             IList<double> profileMasses = profileSpectrum.GetMz().ToList();
             IList<double> profileIntensities = profileSpectrum.GetIntensity().ToList();
 
-            IList<double> masses = centroidSpectrum.GetMz().ToList();
-            IList<double> intensities = centroidSpectrum.GetIntensity().ToList();
+            // Only centroids inside the mass range and outside the standard ranges take part.
+            double[] allCentroidMasses = centroidSpectrum.GetMz();
+            double[] allCentroidIntensities = centroidSpectrum.GetIntensity();
+            IList<double> masses = new List<double>();
+            IList<double> intensities = new List<double>();
+            for (int c = 0; c < allCentroidMasses.Length; c++)
+            {
+                double m = allCentroidMasses[c];
+                if (m >= massLow && m <= massHigh && !stdPeaks.Any(x => x.Item1 <= m && x.Item2 >= m))
+                {
+                    masses.Add(m);
+                    intensities.Add(allCentroidIntensities[c]);
+                }
+            }
 
             double totalIgGIntensity = profileIntensities.Sum();
             double currentSum = 0;
@@ -50,7 +62,7 @@ namespace Welveza.I2MS.IgMS
 
             IList < DOCResult.PeakInformation > peakResults = new List<DOCResult.PeakInformation>();
 
-            double maxCentroidPeak = intensities.Max();
+            double maxCentroidPeak = intensities.DefaultIfEmpty(0).Max();
 
             // Returns null when the strongest centroid is under the cutoff fraction of the tallest
             // standard point. If no standard point exceeds zero, maxPeakHeight is 0 and this check
