@@ -122,9 +122,9 @@ namespace Welveza.I2MS.IgMS
                         var density = GaussianDenisity(dist, intensity, mass, .05);
                         if (density < _cutoffpercent * maxBinValue)
                             break;
-                        // Assignment overwrites rather than adds, so where neighbouring peaks
-                        // overlap the last one processed wins.
-                        bins[bin--] = density;
+                        // Densities are added, so where neighbouring peaks overlap their
+                        // tails sum.
+                        bins[bin--] += density;
                     }
 
                     bin = binIndex + 1;
@@ -135,7 +135,7 @@ namespace Welveza.I2MS.IgMS
                         var density = GaussianDenisity(dist, intensity, mass, .05);
                         if (density < _cutoffpercent * maxBinValue)
                             break;
-                        bins[bin++] = density;
+                        bins[bin++] += density;
                     }
                 }
             }

@@ -197,9 +197,8 @@ namespace Welveza.I2MS.IgMS
                         }
                         else
                         {
-                            // Overlapping peaks overwrite each other instead of adding, so the
-                            // later centroid wins at each shared point.
-                            specArray[j] = newIntensity;
+                            // Overlapping peaks add, so their tails sum at each shared point.
+                            specArray[j] += newIntensity;
                         }
                     }
                     //Add from the center to the right
@@ -213,7 +212,7 @@ namespace Welveza.I2MS.IgMS
                         }
                         else
                         {
-                            specArray[j] = newIntensity;
+                            specArray[j] += newIntensity;
                         }
                     }
 
