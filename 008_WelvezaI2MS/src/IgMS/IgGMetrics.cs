@@ -216,7 +216,7 @@ public class IgGMetrics
         }
 
         // figure out noise
-        var averageNoiseLevel = foo.Average();
+        var averageNoiseLevel = foo.DefaultIfEmpty(0).Average();
         var StoN = 2.5;
 
         Func<double, double> fx = (double intensity) =>
