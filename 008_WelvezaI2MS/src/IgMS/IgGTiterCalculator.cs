@@ -107,8 +107,8 @@ public class IgGTiterCalculator
             }
         }
 
-        // If no point falls in the light-chain range, Average throws on the empty list.
-        var doC_CV = Statistics.StandardDeviation(IntensitiesInLCRange) / IntensitiesInLCRange.Average();
+        // If no point falls in the light-chain range, the CV is left at 0.
+        var doC_CV = IntensitiesInLCRange.Count == 0 ? 0 : Statistics.StandardDeviation(IntensitiesInLCRange) / IntensitiesInLCRange.Average();
 
 
         if (standardWeightInMicroGrams == 0)
