@@ -42,7 +42,7 @@ public class CachedSimulatedIon : ISimulatedIon, IHasMz
 
     public double GetSignal(double time)
     {
-        var preciseSampleIndex = time / _sampleRate;
+        var preciseSampleIndex = Math.Max(0.0, Math.Min(time / _sampleRate, _cache.Length - 1));
 
         var sampleIndex = (int)Math.Round(preciseSampleIndex);
 
@@ -56,8 +56,8 @@ public class CachedSimulatedIon : ISimulatedIon, IHasMz
             var rem = preciseSampleIndex - sampleIndex;
             if (rem > 0)
             {
-                // Interpolates toward the next sample. Times near the end of the cache, or
-                // negative times, fall outside the array and throw.
+                // Interpolates toward the next sample. Times beyond the cache, or negative
+                // times, are held at the last or first sample.
                 return _cache[sampleIndex] * (1.0 - rem) + _cache[sampleIndex + 1] * rem;
             }
             else
