@@ -71,18 +71,21 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
             if (noiseThresholdFilter[i] <= relativeNoiseThreshold * maxIntensityValue && subarrayEnd == -1)
             {
                 // subarrayEnd counts positions from the maximum to the first later peak at or
-                // below 1%; it stays -1 if none falls that low.
+                // below 1%; if none falls that low it counts to one past the last position.
                 subarrayEnd = i - maxIntensityIndex;
             }
+        }
+        if (subarrayEnd == -1)
+        {
+            subarrayEnd = noiseThresholdFilter.Length - maxIntensityIndex;
         }
 
         //Create new theoretical distribution filtered by noise threshold
         double[] filteredIsotopicValues = new double[subarrayStart + subarrayEnd + 1];
         for (int i = 0; i < noiseThresholdFilter.Length; i++)
         {
-            // Slot 0 is never written because of the strict "> 0" test, so the first retained
-            // offset keeps a reference value of 0.
-            if (i - maxIntensityIndex + subarrayStart < filteredIsotopicValues.Length && i - maxIntensityIndex + subarrayStart > 0)
+            // Each retained offset, starting at slot 0, holds its intensity relative to the maximum.
+            if (i - maxIntensityIndex + subarrayStart < filteredIsotopicValues.Length && i - maxIntensityIndex + subarrayStart >= 0)
             {
                 filteredIsotopicValues[i - maxIntensityIndex + subarrayStart] = noiseThresholdFilter[i] / maxIntensityValue;
             }
