@@ -178,6 +178,12 @@ public class DistributedSupportChargeAssigner : IChargeAssigner
                 }
             }
 
+            if (lateGuesses.Count == guesses.Count)
+            {
+                assignedIons.AddRange(lateGuesses);
+                break;
+            }
+
             guesses = lateGuesses;
         }
 
