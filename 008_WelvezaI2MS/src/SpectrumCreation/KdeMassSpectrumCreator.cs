@@ -265,7 +265,7 @@ namespace Welveza.I2MS.SpectrumCreation
 
                 if (charge != 0)
                 {
-                    var divisor = sampleRate;
+                    var divisor = sampleRate / charge;
 
                     for (int k = 0; k < combos.Length; k++)
                     {
@@ -277,8 +277,8 @@ namespace Welveza.I2MS.SpectrumCreation
 
                         while (i >= 0)
                         {
-                            // The start index comes from mass but steps move m/z by the same
-                            // sample rate, so the values are accumulated into mass cells.
+                            // The start index comes from mass and steps move m/z by the sample
+                            // rate divided by charge, so the values are accumulated into mass cells.
                             var mz = combos[k].Mz - ((startIndex - i) * divisor);
                             var val = kernel.Density(mz, combos[k].MzIntensity);
                             if (val < cutoff) break;
