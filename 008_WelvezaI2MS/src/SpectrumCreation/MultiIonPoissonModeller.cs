@@ -75,9 +75,9 @@ namespace Welveza.I2MS.SpectrumCreation
 
             // Halving restarts from the initial guess, not from the last doubled value.
             currentGuess = initialGuess;
-            // The counter is not reset, so if the doubling loop used 4 or more tries this loop
-            // does not run.
-            while (iterationCounter < (_maxIterations - 1) / 2)
+            // The counter is not reset, so this loop only uses the tries the doubling loop left
+            // over.
+            while (iterationCounter < _maxIterations)
             {
                 if (result.FunctionInfoAtMinimum.Value < _residualTolerance)
                 {
