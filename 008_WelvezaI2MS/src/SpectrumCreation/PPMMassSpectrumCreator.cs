@@ -43,9 +43,9 @@ namespace Welveza.I2MS.SpectrumCreation
             double maxMass = mzData[^1];
 
             double sampleRate = 0.05;
-            // 0.05 mass-unit grid; the final partial step is truncated, so the top peak sits past
-            // the last grid point.
-            int length = (int)(((maxMass - minMass) / sampleRate));
+            // 0.05 mass-unit grid; the final partial step is truncated, and one extra point keeps
+            // the top peak on the grid.
+            int length = (int)(((maxMass - minMass) / sampleRate)) + 1;
             double[] intensities = new double[length];
             double[] masses = new double[length];
 
