@@ -150,11 +150,10 @@ namespace Welveza.I2MS.SpectrumCreation
                         charge,
                         1.007276466);
 
-                    // A mass below MinMass gives a negative index, and both loops then add
-                    // nothing. The left loop has no upper bound check, so a mass above MaxMass
-                    // makes the index past the end and throws.
+                    // Each loop starts at the nearest grid point, so a mass outside
+                    // [MinMass, MaxMass] adds only the part of its kernel that lies on the grid.
                     int index = (int)((mass - minMass) / sampleRate);
-                    for (int j = index; j >= 0;)
+                    for (int j = Math.Min(index, _masses.Length - 1); j >= 0;)
                     {
                         double mass2 = mass - ((index - j) * sampleRate);
                         double density = kernel.Density(mass2);
@@ -164,7 +163,7 @@ namespace Welveza.I2MS.SpectrumCreation
                             break;
                         Utility.AtomicDoubleAdd(ref _intensities[j--], density * multiplier);
                     }
-                    for (int j = index + 1; j < _masses.Length;)
+                    for (int j = Math.Max(index + 1, 0); j < _masses.Length;)
                     {
                         double mass2 = mass + ((j - index) * sampleRate);
                         double density = kernel.Density(mass2);
