@@ -366,7 +366,7 @@ namespace Welveza.I2MS.Transients
 
                     // After a flat run, a valley counts only if the signal rises again. A run that
                     // keeps falling is not a minimum.
-                    if(intensities[i] < intensities[k]) // gone down false positive
+                    if(k < mz.Length && intensities[i] < intensities[k]) // gone down false positive
                     {
                         List<ISingleIon> mzIons = new();
 
