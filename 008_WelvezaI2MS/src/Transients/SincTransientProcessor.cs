@@ -254,7 +254,7 @@ public class SincTransientProcessor : ITransientProcessor
 
             // Linear interpolation between the last sample above the threshold and the first
             // sample below it gives a sub-sample crossing position. The same call on the left side
-            // uses minIndex - 1, which sits inside the peak.
+            // uses minIndex + 1, which sits inside the peak.
             double xMax = weightedMean(maxIndex.Value - 1,
                                   maxIndex.Value,
                                   Complex.Abs(_interpolatedSection.Section[maxIndex.Value - 1]),
@@ -274,10 +274,10 @@ public class SincTransientProcessor : ITransientProcessor
 
             if (minIndex == null) return null;
 
-            double xMin = weightedMean(minIndex.Value - 1,
-                                        minIndex.Value,
-                                        Complex.Abs(_interpolatedSection.Section[minIndex.Value - 1]),
+            double xMin = weightedMean(minIndex.Value,
+                                        minIndex.Value + 1,
                                         Complex.Abs(_interpolatedSection.Section[minIndex.Value]),
+                                        Complex.Abs(_interpolatedSection.Section[minIndex.Value + 1]),
                                         almostHalfMax);
 
             if (xMax < 0 | xMin < 0)
@@ -510,7 +510,7 @@ public class SincTransientProcessor : ITransientProcessor
             double estimatedIndex = (originalIndex - start) * density;
 
             int minIndex = Math.Max(0, (int)(estimatedIndex - density));
-            minIndex = GetMaxIndex(interpolatedSection, minIndex, minIndex + 2 * density);
+            minIndex = GetMaxIndex(interpolatedSection, minIndex, Math.Min(minIndex + 2 * density, interpolatedSection.Length - 1));
 
 
             return new FTSection(interpolatedSection, minIndex);
