@@ -82,6 +82,10 @@ public class SourceTests
         Assert.Equal(1, peak.NoiseMed, 1e-9);               // median of fifteen 1s and one 1000
         Assert.Equal(0, peak.NoiseMad, 1e-9);
         Assert.Equal(2, agg.GetCount(ThresholdEvent.IonCreated));
+        // Ions three bins apart: the first one's apex lies 11 bins into the second one's 16-bin section.
+        var closePath = Path.Combine(dir, "b.stori");
+        File.WriteAllBytes(closePath, TestData.Stori(8, [1200, 1201], height: 1000, chunk: 16));
+        Assert.Equal(11, Assert.Single(new StoriBytesReader().ReadFlatBuffer(closePath).Peaks[1].OtherPeaksInSection).Item1);
 
         var include = new MzFilter { IsIncludeFilter = true, Ranges = [new Range(1000, 1500)] };
         var filtered = new StoriBytesReader(include, agg).ReadFlatBuffer(path);

@@ -183,7 +183,7 @@ namespace Welveza.I2MS.Transients
                 while (i + row < ionCount)
                 {
                     var leftBorder = offsets[i + row];
-                    var rightBorder = leftBorder + sections.Length;
+                    var rightBorder = leftBorder + sections[i + row].Length;
                     if (apex >= leftBorder && apex <= rightBorder)
                     {
                         var indexInSection = apex - leftBorder;
@@ -204,7 +204,7 @@ namespace Welveza.I2MS.Transients
                 while (i - row > 0)
                 {
                     var leftBorder = offsets[i - row];
-                    var rightBorder = leftBorder + sections.Length;
+                    var rightBorder = leftBorder + sections[i - row].Length;
                     if (apex >= leftBorder && apex <= rightBorder)
                     {
                         var indexInSection = apex - leftBorder;
@@ -278,14 +278,23 @@ namespace Welveza.I2MS.Transients
             if (_mzFilter != null)
             {
                 var mzs = mz_from_khz(frequencies, st.B, st.C);
-                min = mzs.Min();
-                max = mzs.Max();
+                min = float.MaxValue;
+                max = float.MinValue;
                 peakCountAfterFilter = 0;
                 for (int i = 0; i < mzs.Length; i++)
                 {
                     var mz = mzs[i];
                     if (!ExcludeMz(mz))
+                    {
                         ++peakCountAfterFilter;
+                        min = Math.Min(min, mz);
+                        max = Math.Max(max, mz);
+                    }
+                }
+                if (peakCountAfterFilter == 0)
+                {
+                    min = 0;
+                    max = 0;
                 }
             }
 
@@ -416,6 +425,13 @@ namespace Welveza.I2MS.Transients
                 var diff = -1; 
                 while (diff < 0 && centroidIndex < additionalData.CentroidPeaks.Count - 1) 
                     diff = tolerance.IsWithinTolerance(additionalData.CentroidPeaks[++centroidIndex].Item1, mz);
+
+                // No centroid matched before the centroids ran out, so the ion has no match.
+                if (diff < 0)
+                {
+                    _aggregator?.Increment(ThresholdEvent.RawPeakFilter, 1);
+                    continue;
+                }
 
                 // A result of 1 means the centroid has passed this ion's m/z, so the ion has no
                 // match; stepping back lets the next ion retry the same centroid.
