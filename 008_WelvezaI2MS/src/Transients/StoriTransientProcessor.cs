@@ -503,10 +503,10 @@ public class StoriTransientProcessor : ITransientProcessor
 
                 if (first.Slope * acquisitionDuration > second.Slope * acquisitionDuration && second.Slope * acquisitionDuration < third.Slope * acquisitionDuration)
                 {
-                    // If the third slope is within 5% of the second (third × 1.05 > second), the
+                    // If the third slope is within 5% of the second (second × 1.05 >= third), the
                     // rise is treated as noise and the shape as a partial decay. For example, with
-                    // second slope 100 and third slope 96, 100.8 > 100, so PartialDecay.
-                    if (third.Slope * acquisitionDuration + third.Slope * acquisitionDuration * 0.05 > second.Slope * acquisitionDuration)
+                    // second slope 100 and third slope 104, 105 >= 104, so PartialDecay.
+                    if (second.Slope * acquisitionDuration + second.Slope * acquisitionDuration * 0.05 >= third.Slope * acquisitionDuration)
                     {
                         return StoriPlotShape.PartialDecay;
                     }
