@@ -76,7 +76,7 @@ public class StoriTransientProcessor : ITransientProcessor
                 // step or the return.
                 progress.Report((double)progressCount / transientInfo.Peaks.Count / 2d);
             }
-        }, default);
+        }, token);
 
         if (filterShoulderPeaks)
         {

@@ -84,10 +84,13 @@ public class TransientDirectoryProcessor
                 po,
                 ( file, state ) =>
                 {
-                    // Break stops new iterations but the current one still runs to completion;
+                    // Break stops new iterations and the current one returns at once;
                     // state may be null on the serial path.
                     if ( token.IsCancellationRequested )
+                    {
                         state?.Break();
+                        return;
+                    }
 
                     TransientInfo? ti;
                     try
