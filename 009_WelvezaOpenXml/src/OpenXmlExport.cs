@@ -71,17 +71,18 @@ public class OpenXmlExport
 
                 foreach (var cell in row)
                 {
-                    // Null entries produce no cell at all.
+                    // Null entries produce an empty cell, so the following values keep their columns.
                     if (cell == null)
                     {
+                        oxmlWriter.WriteElement(new Cell());
                         continue;
                     }
 
                     var text = cell.ToString() ?? string.Empty;
 
-                    // Text that parses as a double is written as a number in invariant form.
+                    // Text that parses as a finite double is written as a number in invariant form.
                     // Anything else is written as an inline formula-string cell ("str").
-                    if (double.TryParse(text, out double number))
+                    if (double.TryParse(text, out double number) && double.IsFinite(number))
                     {
                         oxmlWriter.WriteStartElement(new Cell { DataType = CellValues.Number });
                         text = number.ToString(CultureInfo.InvariantCulture);
