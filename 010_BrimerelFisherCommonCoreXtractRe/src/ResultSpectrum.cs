@@ -381,6 +381,11 @@ public class ResultSpectrum
             {
                 if (takeNearest)
                 {
+                    if (i > 0 && delta <= 0)
+                    {
+                        resultMass = m_masses[i - 1];
+                    }
+
                     // points to the closest peak to what was provided
                     if (i > 0 && Math.Abs(m - mass) > Math.Abs(mass - resultMass))
                     {
@@ -652,9 +657,8 @@ public class ResultSpectrum
                 {
                     // Stores the theoretical resolution over the measured one, as a percentage
                     // rounded by adding 0.5 before truncation. For example R400 = 60000 at mass
-                    // 800 gives 30000, and a measured 20000 gives 150. The column index only moves
-                    // past the resolution column when it is positive, so a zero resolution makes
-                    // the noise step below read that same column.
+                    // 800 gives 30000, and a measured 20000 gives 150. The column index moves
+                    // past the resolution column in both branches.
                     m_peakWeight[index - start] =
                         (short)((resolutionAt400 * 400 / m_masses[index - start])
                                / ((double[])spectrumList[index])[col++] * 100 + 0.5);
@@ -662,6 +666,7 @@ public class ResultSpectrum
                 else
                 {
                     m_peakWeight[index - start] = 100;
+                    col++;
                 }
             }
             if (withNoise)
