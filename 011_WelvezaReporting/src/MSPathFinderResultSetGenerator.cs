@@ -300,16 +300,15 @@ public class MSPathFinderResultSetGenerator : IResultSetGenerator
 
     private static string GetUniprotAccessionRegex()
     {
-        return "([OPQ][0-9][A-Z0-9]{3}[0-9]|[A-NR-Z][0-9][A-Z][A-Z0-9]{2}[0-9]{1,2})";
+        return "([OPQ][0-9][A-Z0-9]{3}[0-9]|[A-NR-Z][0-9](?:[A-Z][A-Z0-9]{2}[0-9]){1,2})";
     }
 
     private async Task<IScanInfo> FindPreviousScanInfoWithLevel(IInstrumentDataFileReader reader, int startIndex, int level)
     {
         var minScanNumber = reader.FirstScanNumber;
 
-        // The loop stops before FirstScanNumber, so that scan is never examined, and reaching it
-        // throws.
-        for (var scanNumber = startIndex - 1; scanNumber > minScanNumber; scanNumber--)
+        // The loop examines scans down to FirstScanNumber, and throws when none has the level.
+        for (var scanNumber = startIndex - 1; scanNumber >= minScanNumber; scanNumber--)
         {
             var precursorScanInfo = await reader.GetScanInfo(scanNumber);
             if (precursorScanInfo.Level == level)
