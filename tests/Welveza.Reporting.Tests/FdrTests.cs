@@ -172,5 +172,8 @@ public class FdrTests
         Assert.Equal(empirical[1].QValue, enhanced[1].QValue);
         Assert.Equal(Math.Min(empirical[0].QValue, gammaCorrected[0].QValue), enhanced[0].QValue);
         Assert.Throws<TopDownException>(() => new EnhancedQValueCalculator().CalculateQValues(Pairs(("a", 3)), Array.Empty<double>()));
+        // One positive decoy gives no gamma fit: the empirical q-values stand.
+        Assert.Equal(new EmpiricalQValueCalculator().CalculateQValues(Pairs(("a", 3), ("b", 8)), [6.0]).Results.Select(r => r.QValue),
+            new EnhancedQValueCalculator().CalculateQValues(Pairs(("a", 3), ("b", 8)), [6.0]).Results.Select(r => r.QValue));
     }
 }

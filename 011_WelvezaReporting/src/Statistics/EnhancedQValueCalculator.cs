@@ -26,7 +26,16 @@ public class EnhancedQValueCalculator : IQValueCalculator
         var empiricalResults = empiricalCalculations.Results.ToList();
 
         var gamma = new GammaQValueCalculator(1E-10, 1E-07);
-        var gammaResults = gamma.CalculateQValues(forwards, decoys, true).Results.ToList();
+        List<IQValueCalculatorResult<T>> gammaResults;
+        try
+        {
+            gammaResults = gamma.CalculateQValues(forwards, decoys, true).Results.ToList();
+        }
+        catch (ArgumentException)
+        {
+            // The gamma fit cannot be made from these decoys, so the empirical values are used.
+            gammaResults = empiricalResults;
+        }
 
         if (empiricalResults.Count != forwards.Count || gammaResults.Count != forwards.Count)
         {
