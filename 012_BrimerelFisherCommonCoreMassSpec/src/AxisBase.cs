@@ -941,7 +941,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 
         /// <summary>
         /// Runs only its rotation branch when GetAxisHeight found labels too wide; pixels per tick
-        /// must then be nonzero, since the step is an integer division by it.
+        /// below one count as one, since the step is an integer division by it.
         /// </summary>
         private double GetRotatedLabelStep(int height, int xValueForTick, double rotatedLabelStep, ref double textAngle, ref StringFormat stringFormat)
         {
@@ -963,7 +963,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             if (LinesForSlantedLabels > 0)
             {
                 // How many rotatedLabels need to share a slot.
-                rotatedLabelStep = (allowSpace/xValueForTick) + 1;
+                rotatedLabelStep = (allowSpace/Math.Max(1, xValueForTick)) + 1;
 
                 //We could have used ((1/Sin)Multiplied by charHeight) - if we want enough pixels to draw text
                 //if we only have 75% label width - we may allow upto 30% empty space in alloted width, so we

@@ -48,5 +48,16 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 Assert.Equal(10.0, control.XYPlot.Range.High);
             }
         }
+
+        [Fact]
+        public void DrawsMoreCategoriesThanPixels()
+        {
+            using (var control = new XYPlotControl())
+            {
+                var categories = Enumerable.Range(0, 2 * Plot.Width).Select(i => "C" + i).ToArray();
+                control.CreateCategoryPlot(categories, new[] { categories.Select(c => 1.0).ToArray() }, 0.5);
+                Assert.True(Plot.DrawnPixels(control.Draw) > 1000);
+            }
+        }
     }
 }
