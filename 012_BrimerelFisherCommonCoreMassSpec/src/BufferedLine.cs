@@ -57,6 +57,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         public void BeginPath()
         {
+            this.FlushLine();
             this._inPath = true;
         }
 
@@ -179,7 +180,18 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                     if (graphics != this._bufferGraphics || pen != this._bufferPen)
                     {
                         // We're using another, new canvas - flush the in-progress buffered line
+                        // and start the new run from its last point.
+                        var lastPoint = this._bufferedLine[this._bufferedCount - 1];
                         this.FlushLine();
+                        this._bufferedLine[0] = lastPoint;
+                        this._bufferedCount = 1;
+                        this._bufferGraphics = graphics;
+                        this._bufferPen = pen;
+
+                        if (this._collision != null)
+                        {
+                            this._collision.TraceHeight(lastPoint, new Point(endX, endY));
+                        }
                     }
                     else
                     {
@@ -203,6 +215,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                     // will be drawn with.
                     this._bufferGraphics = graphics;
                     this._bufferPen = pen;
+
+                    if (this._collision != null && this._bufferedCount == 1)
+                    {
+                        this._collision.TraceHeight(this._bufferedLine[0], new Point(endX, endY));
+                    }
                 }
 
                 this._bufferedLine[this._bufferedCount].X = endX;
