@@ -130,11 +130,43 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             this._curvePoints = plotToCopy._curvePoints;
             this._dataPeaks = plotToCopy._dataPeaks;
             this._excludeDataPeaks = plotToCopy._excludeDataPeaks;
-            this._excludeSymbolTrace = plotToCopy._excludeSymbolTrace;
             this._includeDataPeaks = plotToCopy._includeDataPeaks;
-            this._includeSymbolTrace = plotToCopy._includeSymbolTrace;
+            this._readOnlyIncludeDataPeaks = plotToCopy._readOnlyIncludeDataPeaks;
+            this._readOnlyExcludeDataPeaks = plotToCopy._readOnlyExcludeDataPeaks;
             this._maxCurvePoints = plotToCopy._maxCurvePoints;
-            this._traceList = plotToCopy._traceList;
+
+            this._trace.XYTraceMarker = this.AnnotationMarkerList;
+            this._trace.PercentYScale = false;
+            SetTraceData(this._trace, this._dataPeaks);
+            this._includeSymbolTrace.TraceId = plotToCopy._includeSymbolTrace.TraceId;
+            this._includeSymbolTrace.PercentYScale = false;
+            SetTraceData(this._includeSymbolTrace, this._includeDataPeaks);
+            this._excludeSymbolTrace.TraceId = plotToCopy._excludeSymbolTrace.TraceId;
+            this._excludeSymbolTrace.PercentYScale = false;
+            SetTraceData(this._excludeSymbolTrace, this._excludeDataPeaks);
+            this._readOnlyIncludeSymbolTrace.TraceId = plotToCopy._readOnlyIncludeSymbolTrace.TraceId;
+            this._readOnlyIncludeSymbolTrace.PercentYScale = false;
+            SetTraceData(this._readOnlyIncludeSymbolTrace, this._readOnlyIncludeDataPeaks);
+            this._readOnlyExcludeSymbolTrace.TraceId = plotToCopy._readOnlyExcludeSymbolTrace.TraceId;
+            this._readOnlyExcludeSymbolTrace.PercentYScale = false;
+            SetTraceData(this._readOnlyExcludeSymbolTrace, this._readOnlyExcludeDataPeaks);
+
+            this.IncludedSymbol = plotToCopy.IncludedSymbol;
+            this.ExcludedSymbol = plotToCopy.ExcludedSymbol;
+            this.ReadOnlyIncludedSymbol = plotToCopy.ReadOnlyIncludedSymbol;
+            this.ReadOnlyExcludedSymbol = plotToCopy.ReadOnlyExcludedSymbol;
+            this.IncludedSymbolColor = plotToCopy.IncludedSymbolColor;
+            this.ExcludedSymbolColor = plotToCopy.ExcludedSymbolColor;
+            this.ReadOnlyIncludedSymbolColor = plotToCopy.ReadOnlyIncludedSymbolColor;
+            this.ReadOnlyExcludedSymbolColor = plotToCopy.ReadOnlyExcludedSymbolColor;
+            this.IncludedSymbolSize = plotToCopy.IncludedSymbolSize;
+            this.ExcludedSymbolSize = plotToCopy.ExcludedSymbolSize;
+            this.ReadOnlyIncludedSymbolSize = plotToCopy.ReadOnlyIncludedSymbolSize;
+            this.ReadOnlyExcludedSymbolSize = plotToCopy.ReadOnlyExcludedSymbolSize;
+
+            this.CreateGraphFromTraceList();
+            this.SetGraphOverlay(true, 0d, 0d);
+            this.SetYAxisWidth(1.1);
             this.MarkerColor = plotToCopy.MarkerColor;
             this.MarkerThickness = plotToCopy.MarkerThickness;
             this.FittedCurveTraceColor = plotToCopy.FittedCurveTraceColor;
@@ -447,7 +479,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             }
         }
 
-        private static void SetTraceData(XYTrace trace, NamedPointArray data)
+        private static void SetTraceData(SymbolTrace trace, NamedPointArray data)
         {
             trace.SetPeaks(data);
             if (data.Length > 0)

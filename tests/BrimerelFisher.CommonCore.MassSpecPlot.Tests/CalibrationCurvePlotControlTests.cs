@@ -18,7 +18,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                         new NamedPoint { X = 2, Y = 20, Key = "Std1", PeakKey = "P1" },
                         new NamedPoint { X = 8, Y = 80, Key = "Std2", PeakKey = "P2" },
                     },
-                    new[] { new NamedPoint { X = 5, Y = 30, Key = "Outlier", PeakKey = "P3" } });
+                    new[] { new NamedPoint { X = 5, Y = 30, Key = "Outlier", PeakKey = "P3" } },
+                    new[] { new NamedPoint { X = 4, Y = 40, Key = "Earlier", PeakKey = "P4" } },
+                    null);
                 Assert.True(Plot.DrawnPixels(control.Draw) > 1000);
 
                 // Each symbol is found at its own pixel and reports its amount, response and keys;
@@ -43,6 +45,12 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 control.UnDo();
                 Assert.Equal(0.0, control.CalibrationCurve.Range.Low);
                 Assert.Equal(10.0, control.CalibrationCurve.Range.High);
+
+                // The restored copy draws its own symbols where the original drew them.
+                Plot.DrawnPixels(control.Draw);
+                region = Plot.Centre(control.CursorTranslator);
+                Assert.Equal("Std2", control.HitTest(new Point(region.XCoordinateAtValue(8), region.YCoordinateAtValue(80))).Key);
+                Assert.Equal("Earlier", control.HitTest(new Point(region.XCoordinateAtValue(4), region.YCoordinateAtValue(40))).Key);
                 control.ReDo();
                 Assert.Equal(7.5, control.CalibrationCurve.Range.High);
 
