@@ -163,17 +163,17 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 
                 // See if line end has dropped into box
                 int testY = startY + (int)(slope * (testBox.Left - startX));
-                if ((testY >= lowY) && (testY <= highY))
+                if ((testBox.Left >= lowX) && (testBox.Left <= highX) && (testY >= testBox.Top) && (testY <= testBox.Bottom))
                     return true;
 
                 testY = startY + (int)(slope * (testBox.Right - startX));
-                if ((testY >= lowY) && (testY <= highY))
+                if ((testBox.Right >= lowX) && (testBox.Right <= highX) && (testY >= testBox.Top) && (testY <= testBox.Bottom))
                     return true;
 
                 // A zero slope has already returned above, so this division is reached only with a
                 // non-zero slope.
                 int testX = startX + (int)((testBox.Top - startY) / slope);
-                if ((testX >= lowX) && (testX <= highX))
+                if ((testX >= lowX) && (testX <= highX) && (testX >= testBox.Left) && (testX <= testBox.Right))
                     return true;
             }
 
