@@ -74,7 +74,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         public Collision()
         {
-            _positiveTraceHeights = new int[0];
+            _positiveTraceHeights = new int[1];
         }
 
         /// <summary>
@@ -119,8 +119,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             for (i = 0; i < arraySize; i++)
                 returnValue[i] = ybottomPoint;
 
-            // The cache is not rebuilt here. Any existing _cachedPositiveHeights will be stale
+            // The cache is not rebuilt here. Any existing _cachedPositiveHeights is discarded
             // until CreateTraceHeightCache runs again.
+            _cachedPositiveHeights = null;
             return _positiveTraceHeights = returnValue;
         }
 
