@@ -172,9 +172,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             }
             x = firstXFromLeft + RectangleRegion.Left;
             maxY = (int)((largestIntensity - _startIntensity) * _intensityToPixel) + RectangleRegion.Bottom;
-            // firstIntensity is not amplified here, so the gap-fill start point uses the raw first
-            // intensity.
-            var lastPlottedY = (int)((firstIntensity - _startIntensity) * _intensityToPixel) + RectangleRegion.Bottom;
+            // The gap-fill start point uses the first intensity with the same amplification as the
+            // stroke.
+            var firstPlotIntensity = _useAmplifier && _amplifier != null ? firstIntensity * _amplifier.Factor(_data.X(firstAtPixel)) : firstIntensity;
+            var lastPlottedY = (int)((firstPlotIntensity - _startIntensity) * _intensityToPixel) + RectangleRegion.Bottom;
             // A column holding a single point is drawn as a plain clipped line. Several points
             // need a vertical stroke.
             return currentPeak == firstAtPixel ? PlotSimpleLine(currentPen, ref x, ref maxY) : PlotCompressedLine(currentPen, x, maxY, firstIntensity, currentIntensity, smallestIntensity, lastPlottedY);
@@ -193,12 +194,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 currentPen = _peakColorTable.GetPen(_data.X(currentPeak));
             }
             var trueX = _data.X(currentPeak);
-            if (_useAmplifier && _amplifier != null)
-            {
-                // The amplifier factor is applied again, using the last X in the column, after
-                // GetTallestAtPixel has already amplified largestIntensity.
-                largestIntensity *= _amplifier.Factor(trueX);
-            }
+            // GetTallestAtPixel has already amplified largestIntensity.
             var xFromLeft = (int)((trueX - XRange.Low) * _dataToPixel);
             x = xFromLeft + RectangleRegion.Left;
             maxY = (int)((largestIntensity - _startIntensity) * _intensityToPixel) + RectangleRegion.Bottom;
