@@ -60,6 +60,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 Plot.DrawnPixels(control.Draw);
                 Assert.Equal(0.0, control.CalibrationCurve.Range.Low);
                 Assert.Equal(10.0, control.CalibrationCurve.Range.High);
+
+                control.Dispose();
+                Assert.True(control.IsDisposed);
             }
         }
     }

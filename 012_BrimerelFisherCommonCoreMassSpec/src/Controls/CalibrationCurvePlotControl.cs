@@ -1068,6 +1068,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
                     _calibrationCurve.Dispose();
                     components.Dispose();
                 }
+
+                base.Dispose(disposing);
             }
 
             _disposed = true;
