@@ -47,6 +47,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 Assert.Equal(0.0, control.Chromatogram.Range.Low);
                 Assert.Equal(10.0, control.Chromatogram.Range.High);
                 Assert.Equal(100.0, control.Chromatogram.IntensityRange.High);
+
+                control.Dispose();
+                Assert.True(control.IsDisposed);
             }
         }
     }

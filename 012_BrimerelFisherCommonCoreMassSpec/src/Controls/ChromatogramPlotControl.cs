@@ -1984,7 +1984,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
             {
                 // CreateGraphics is called on every hit test, including each mouse move, to
                 // measure markers against the current drawing surface.
-                hitMarker = _chromatogram.HitTest(CreateGraphics(), point, region, _selectedTrace);
+                using (Graphics graphics = CreateGraphics())
+                {
+                    hitMarker = _chromatogram.HitTest(graphics, point, region, _selectedTrace);
+                }
             }
 
             if (hitMarker != null)
@@ -2057,11 +2060,15 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
 
             if (region != null)
             {
-                GraphicMarkerBase hitMarker = _chromatogram.HitTest(
-                    CreateGraphics(),
-                    point,
-                    region,
-                    _selectedTrace);
+                GraphicMarkerBase hitMarker;
+                using (Graphics graphics = CreateGraphics())
+                {
+                    hitMarker = _chromatogram.HitTest(
+                        graphics,
+                        point,
+                        region,
+                        _selectedTrace);
+                }
 
                 if (hitMarker != null)
                 {
@@ -2371,6 +2378,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
             }
 
             _disposed = true;
+            base.Dispose(disposing);
         }
 
         /// <summary>Raises the <see cref="E:System.Windows.Forms.Control.KeyUp"></see> event.</summary>
@@ -2421,16 +2429,19 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
                     PeaksPointArray peaks = _chromatogram.GetPeaks(_selectedTrace);
                     if (peaks != null)
                     {
-                        // The index from FindPoint is used directly to read the point. This relies
-                        // on a trace being present and the time being locatable on it.
+                        // The index from FindPoint is used to read the point only when the time
+                        // is locatable on the trace.
                         int indexforRT = peaks.FindPoint(cursorRegion.XdataValue(e.X, e.Y));
-                        PeaksPoint peak = peaks[indexforRT];
-                        _pick.DataStart = new Point
+                        if (indexforRT >= 0)
                         {
-                            X = cursorRegion.XCoordinateAtValue(peak.Position),
-                            Y = cursorRegion.YCoordinateAtValue(peak.Intensity)
-                        };
-                        _pick.SetTrace(peaks);
+                            PeaksPoint peak = peaks[indexforRT];
+                            _pick.DataStart = new Point
+                            {
+                                X = cursorRegion.XCoordinateAtValue(peak.Position),
+                                Y = cursorRegion.YCoordinateAtValue(peak.Intensity)
+                            };
+                            _pick.SetTrace(peaks);
+                        }
                     }
 
                     // Value is read directly, so it assumes the region yields a value at the click
@@ -2701,6 +2712,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
         /// <param name="e">An <see cref="T:System.EventArgs"></see> that contains the event data.</param>
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             plotScrollBar.Width = Size.Width;
             // The bar is placed 15 pixels above the bottom, which matches its maximum height.
             var p = new Point(0, Size.Height - 15);
