@@ -1,4 +1,6 @@
 using System.Collections.ObjectModel;
+using System.Globalization;
+using System.Threading;
 using BrimerelFisher.CommonCore.MassSpecPlot.Controls;
 using Xunit;
 
@@ -99,6 +101,27 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
             Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
             // Each band shown, from the start up, is a trace; only the peak's band has a base.
             Assert.Equal(new[] { band }, Enumerable.Range(0, 20).Where(trace => map.BaseForTrace(trace) > 0));
+        }
+
+        [Fact]
+        public void SettingsSendTheMassShownUnderACommaCulture()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var settings = new IonMapPlotSettingsControl())
+                {
+                    IonMapAttribute sent = null;
+                    settings.IonMapSettingsChanged += (sender, e) => sent = e.Attributes;
+                    settings.Initialize(new IonMapAttribute { Mode = IonMapAttribute.SpecMode.Precursor, ProductMass = 150.5 });
+                    Assert.Equal(150.5, sent.ProductMass);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -72,9 +72,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
             // already has the requested state.
             this.UpdateAvailableTextBoxes();
             // "F4" always writes four decimals, e.g. 500.5 becomes "500.5000".
-            this.m_precursorMassValue.Text = settings.PrecursorMass.ToString("F4", CultureInfo.CurrentCulture);
-            this.m_productMassValue.Text = settings.ProductMass.ToString("F4", CultureInfo.CurrentCulture);
-            this.m_neutralMassValue.Text = settings.NeutralMass.ToString("F4", CultureInfo.CurrentCulture);
+            this.m_precursorMassValue.Text = settings.PrecursorMass.ToString("F4", CultureInfo.InvariantCulture);
+            this.m_productMassValue.Text = settings.ProductMass.ToString("F4", CultureInfo.InvariantCulture);
+            this.m_neutralMassValue.Text = settings.NeutralMass.ToString("F4", CultureInfo.InvariantCulture);
             // Changing Checked here raises the check box handler, which notifies with the mode
             // last sent.
             this.m_extraMassLabelCheckBox.Checked = settings.LabelExtraMass;
