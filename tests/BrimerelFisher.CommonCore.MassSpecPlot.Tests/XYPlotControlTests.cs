@@ -46,6 +46,13 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 Plot.DrawnPixels(control.Draw);
                 Assert.Equal(0.0, control.XYPlot.Range.Low);
                 Assert.Equal(10.0, control.XYPlot.Range.High);
+
+                bool resized = false;
+                control.Resize += (sender, e) => resized = true;
+                control.Size = new Size(Plot.Width, Plot.Height);
+                Assert.True(resized);
+                control.Dispose();
+                Assert.True(control.IsDisposed);
             }
         }
 

@@ -1798,7 +1798,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
             if (region != null)
             {
                 // A marker hit anywhere in the region switches the crosshair to the small style.
-                GraphicMarkerBase graphicmarker = this._plot.HitTest(this.CreateGraphics(), point, region, this._selectedTrace);
+                GraphicMarkerBase graphicmarker;
+                using (var graphics = this.CreateGraphics())
+                {
+                    graphicmarker = this._plot.HitTest(graphics, point, region, this._selectedTrace);
+                }
                 if (graphicmarker != null)
                 {
                     crosshairstyle = CursorCrosshair.CrosshairStyle.SmallCrosshair;
@@ -1837,7 +1841,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
             IXYData pendingPeakData = null;
             if (region != null)
             {
-                GraphicMarkerBase graphicmarker = this._plot.HitTest(this.CreateGraphics(), point, region, this._selectedTrace);
+                GraphicMarkerBase graphicmarker;
+                using (var graphics = this.CreateGraphics())
+                {
+                    graphicmarker = this._plot.HitTest(graphics, point, region, this._selectedTrace);
+                }
                 if (graphicmarker != null)
                 {
                     // Left is the default. On equal distances the start end moves and EndPosition
@@ -2248,11 +2256,13 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
                     var dY = pointsY[p];
                     var dX = pointsX[p];
                     var length = dX.Length;
+                    var traceMax = -1e+50;
                     XYPoint[] points = new XYPoint[length];
                     for (int i = 0; i < length; i++)
                     {
                         points[i].Y = dY[i];
                         points[i].X = dX[i];
+                        traceMax = Math.Max(traceMax, dY[i]);
                     }
 
                     var trace = new XYTraceData();
@@ -2262,9 +2272,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
                     traceId = this._plot.AddTrace(trace, false, string.Empty);
 
                     // track tracerelement with maximum intensity
-                    if (-1e+50 > this._maxIntensity)
+                    if (traceMax > this._maxIntensity)
                     {
-                        this._maxIntensity = -1e+50;
+                        this._maxIntensity = traceMax;
                         this._traceIdForMaxIntensity = traceId;
                     }
                 }
@@ -2645,6 +2655,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
                         this.components.Dispose();
                     }
                 }
+
+                base.Dispose(disposing);
             }
 
             // The flag is set whichever branch runs, so a second call does nothing.
@@ -3324,6 +3336,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
         /// <param name="e">Event Argument</param>
         protected override void OnResize(EventArgs e)
         {
+            base.OnResize(e);
             //re-draw image
             this.Invalidate();
         }
