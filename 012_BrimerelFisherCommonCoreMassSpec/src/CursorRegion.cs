@@ -487,7 +487,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             var result = new CursorRegionPoint( )
             {
                 CursorInputType = _xdataType,
-                ConversionFactor = 100.0d
+                ConversionFactor = ConversionFactor
             };
             if( Skew != 0.0d )
             {
