@@ -721,6 +721,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                     break;
             }
 
+            this._currentFont ??= this.StringFont;
             SizeF stringSize = MeasureStringExact(this._graphics, text, this._currentFont);
 
             if (!this._measureOnly)
