@@ -139,9 +139,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             PercentYScale = graphReportToCopy.PercentYScale;
             GlobalYLabel = graphReportToCopy.GlobalYLabel;
             // The Graph is taken by reference, not copied, so the copy and the source draw through
-            // the same Graph object and share its traces, cursor and settings. Disposing either
-            // instance disposes that shared Graph.
+            // the same Graph object and share its traces, cursor and settings. Only the instance
+            // that created the Graph disposes it.
             _graph = graphReportToCopy._graph;
+            _graphShared = true;
 
             _xMin = graphReportToCopy._xMin;
             _xMax = graphReportToCopy._xMax;
@@ -1274,6 +1275,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 // after the on-screen rectangle has been restored.
                 this.CursorTranslator.Lock();
                 Rectangle rect = this.RectangleRegion;
+                try
+                {
                 // The Bitmap constructor throws for a zero or negative width or height, for
                 // example when RectangleRegion is still empty.
                 using (Bitmap myImage = new Bitmap(width, height))
@@ -1291,10 +1294,14 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                         this.Draw(gObj);
                         // Windows Forms clipboard calls need to run on an STA thread.
                         System.Windows.Forms.Clipboard.SetImage(myImage);
-                        this.RectangleRegion = rect;
                     }
                 }
-                this.CursorTranslator.Unlock();
+                }
+                finally
+                {
+                    this.RectangleRegion = rect;
+                    this.CursorTranslator.Unlock();
+                }
             }
         }
 
@@ -1511,6 +1518,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             // The graph captures the CursorTranslator and amplifier held at this moment. A later
             // cursor change reaches it only through AssignCursorInput.
             _graph = new Graph(traces, this.CursorTranslator, this._amplifier);
+            _graphShared = false;
         }
 
         /// <summary>
@@ -2688,7 +2696,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                         GraphFont.Dispose();
                     }
 
-                    if (_graph != null)
+                    if (_graph != null && !_graphShared)
                     {
                         _graph.Dispose();
                     }
@@ -2720,6 +2728,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// or returns a default.
         /// </summary>
         private Graph _graph;
+
+        /// <summary>
+        /// True when _graph was taken from another instance and is not disposed here.
+        /// </summary>
+        private bool _graphShared;
 
         /// <summary>
         /// Responsible for splitting the graph.
