@@ -625,8 +625,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             }
             if (symbolNotNone)
             {
-                double newStartIntensity = StartIntensity;
-                double newEndIntensity = EndIntensity;
+                double newStartIntensity;
+                double newEndIntensity;
                 double newStartPosition = StartPosition;
                 double newEndPosition = EndPosition;
 
@@ -637,6 +637,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 double xEndPos = region.XdataValue(innerRegion.Right, innerRegion.Bottom);
                 double yBottom = region.YdataValue(innerRegion.Bottom);
                 double yTop = region.YdataValue(innerRegion.Top);
+                CalculateIntensityScale(yBottom, yTop, out newStartIntensity, out newEndIntensity);
 
                 // Now test to see if x and y are inside this rectangle
                 Rectangle innerAmplify = region.Inner;
