@@ -48,7 +48,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             // The high end is never allowed below the low end, so an empty or inverted request
             // still gives a range of one index.
             int higher = Math.Max(lower, Search(endRange));
-            if (Convert(higher) > endRange)
+            if (Convert(higher) > endRange && higher > lower)
                 --higher;
             if (higher > m_highestIndex)
                 higher = m_highestIndex;
