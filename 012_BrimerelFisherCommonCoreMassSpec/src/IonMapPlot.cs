@@ -78,6 +78,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             _peaksTable = null;
             _scanTime = null;
             _rawScans = null;
+            _baseOfFile = 0;
             _dataValid = false;
         }
 
@@ -143,8 +144,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         public override void Draw(Graphics graphics)
         {
             RightAxisType = CursorRegion.CursorInputType.CursorProductMass;
-            // The order is not range-checked here, so an MS order outside 2 to 16 would index past
-            // the end of the array.
+            // Nothing is drawn for an MS order outside 2 to 16, which has no entry in the array.
+            if (_order < SFms2 || _order - SFms2 >= _massLimits.Length)
+                return;
             RangeInfo massLimits = _massLimits[_order - SFms2];
             if (_productStartMass < massLimits._minProduct)
                 _productStartMass = massLimits._minProduct;
