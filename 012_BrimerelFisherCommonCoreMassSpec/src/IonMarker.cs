@@ -739,9 +739,26 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 return;
             }
-            // Shares the same IonMarker objects with the source list; the markers themselves are
-            // not copied.
-            Add(markerListToCopy);
+            // Each IonMarker of the source list is copied, so the two lists never share markers.
+            if (markerListToCopy.m_AllIonMarkerList == null)
+            {
+                return;
+            }
+            m_AllIonMarkerList = new List<IonMarker>();
+            foreach (IonMarker ionMarker in markerListToCopy.m_AllIonMarkerList)
+            {
+                m_AllIonMarkerList.Add(ionMarker == null ? null : new IonMarker(ionMarker)
+                {
+                    IonName = ionMarker.IonName,
+                    IsImmonium = ionMarker.IsImmonium,
+                    IsZoomed = ionMarker.IsZoomed,
+                    LinePen = ionMarker.LinePen,
+                    TextBrush = ionMarker.TextBrush,
+                    Tolerance = ionMarker.Tolerance,
+                    MassToPixel = ionMarker.MassToPixel,
+                    SpecRectangleRegion = ionMarker.SpecRectangleRegion
+                });
+            }
         }
         #endregion
 
