@@ -150,7 +150,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                                 if (curText.X + stringSize.Width + (leftLegendMargin * 2) > StartX + Width)
                                 {
                                     curText.X = StartX + leftLegendMargin;
-                                    curText.Y = StartY + stringSize.Height + textLineSpacing;
+                                    curText.Y += stringSize.Height + textLineSpacing;
                                     // Extends the border to the wrapped line's top; this is set as
                                     // an absolute Y, not as a height relative to StartY.
                                     legendRectangle.Height = (int)curText.Y;
@@ -169,6 +169,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                             {
                                 // Draw the symbol either in the center of the line or to the left of the text.
                                 DrawSymbol(graphics, legendInfo, textFont, curText);
+                                if (legendInfo.LineStyle == TraceStyle.Scatter)
+                                {
+                                    curText.X += 5;
+                                }
                             }
                             //Make sure we have space for the text
                             if (legendInfo.LegendText != null)
