@@ -88,7 +88,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 					if (!peakColors[nPeaks].IsEmpty)
 						_pens[nPeaks] = new Pen(peakColors[nPeaks]);
                     else
-						_pens[nPeaks] = new Pen(System.Drawing.Color.FromArgb(t*nPeaks, 255-t*nPeaks, 128+t*nPeaks));
+						_pens[nPeaks] = new Pen(System.Drawing.Color.FromArgb(t*nPeaks, 255-t*nPeaks, Math.Min(255, 128+t*nPeaks)));
 				}
 
 				_initialized = true;

@@ -1,3 +1,4 @@
+using System.Drawing;
 using BrimerelFisher.CommonCore.MassSpecPlot.Controls;
 using Xunit;
 
@@ -5,6 +6,34 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
 {
     public class PlotPartsTests
     {
+        /// <summary>
+        /// A scan of m/z 100 to 600 with peaks at 200 and 400.
+        /// </summary>
+        private static GraphicsScan Scan(int number)
+        {
+            var peaks = new PeaksPointArray();
+            peaks.PointsArray(new[]
+            {
+                new PeaksPoint { Position = 200, Intensity = 500 },
+                new PeaksPoint { Position = 400, Intensity = 1000 },
+            });
+            var scan = new GraphicsScan(1) { ScanNumber = number, LowMass = 100, HighMass = 600, BasePeakIntensity = 1000 };
+            scan.SetReadings(peaks, 2, 0);
+            scan.SetSegmentMassRange(100, 600, 0);
+            return scan;
+        }
+
+        private static int DrawnSpectrum(GraphicsScan[] scans, BioPeak[] bioPeaks, Color[] bioPeakColors)
+        {
+            using (var control = new SpectrumPlotControl())
+            {
+                control.Spectrum.SetScans(scans, 1, scans.Length, true, 0, bioPeaks, bioPeakColors);
+                control.Spectrum.AssignCursorInput(control.CursorTranslator);
+                control.Spectrum.RangeFull();
+                return Plot.DrawnPixels(control.Draw);
+            }
+        }
+
         [Fact]
         public void IonMapOfAnMsOrderWithoutPrecursorsDrawsNoMap()
         {
@@ -13,6 +42,13 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 control.Map.MSOrder = 1;
                 Plot.DrawnPixels(control.Draw);
             }
+        }
+
+        [Fact]
+        public void SpectrumWithBioPeaksAndUnsetPeakColoursDraws()
+        {
+            var bioPeaks = new[] { new BioPeak(390, 0, 0, 400, 1000, 0, 410, 0, 0) };
+            Assert.True(DrawnSpectrum(new[] { Scan(1) }, bioPeaks, new Color[BioPeak.MaxMassColors]) > 1000);
         }
     }
 }
