@@ -142,13 +142,13 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 
         /// <summary>
         /// Uses the marker's FillColor when the marker is a GraphicMarker, and Salmon otherwise.
-        /// The brush passed in is disposed before it is replaced.
+        /// The brush passed in is disposed before it is replaced, unless it is the stock Black brush.
         /// </summary>
         private Brush GetPpdFillBrush(GraphicMarker m2, Brush ppdFillBrush, Color oldColor)
         {
             if (m2 != null)
                 oldColor = m2.FillColor;
-            if (ppdFillBrush != null)
+            if (ppdFillBrush != null && !Equals(ppdFillBrush, Brushes.Black))
                 ppdFillBrush.Dispose();
             ppdFillBrush = new SolidBrush(oldColor);
             return ppdFillBrush;
