@@ -41,11 +41,12 @@ internal class PenFromColorCreator : IPeakPen, IDisposable
     }
 
     /// <summary>
-    /// Only pass pens created by GetPen with a colour; disposing the shared stock black pen throws.
+    /// Frees a pen returned by GetPen; the shared stock black pen is left undisposed.
     /// </summary>
     public void FreePen(Pen pen)
     {
-        pen.Dispose();
+        if (!ReferenceEquals(pen, Pens.Black))
+            pen.Dispose();
     }
 
     public bool IsInitialized => true;
