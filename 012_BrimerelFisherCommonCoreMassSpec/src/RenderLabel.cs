@@ -1262,6 +1262,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                         break;
                     }
 
+                    pointsPicked = false;
                     if (TestClashBox)
                     {
                         pointsPicked = TestAgainstBoxes();
