@@ -360,7 +360,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 {
                     // fixed m/z scaling if segsegs is the same (use segments in range), there are two sets of segments
                     // and the m/z range matches that of the MassPlotData.  The segment values belong to the trace
-                    bool setFixedRange = _segmentedScansTheSame && scans[0].Segments > 1
+                    bool setFixedRange = _segmentedScansTheSame && scans[0] != null && scans[0].Segments > 1
                                          && XAxisDataMin >= XAxisDataStart && XAxisDataMax <= XAxisDataEnd;
                     var tempTrace = TraceList[q] as SpectrumTrace;
                     if (tempTrace != null)
@@ -561,8 +561,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             trace.SetMassLabelOffset(MassOffset);
             trace.TraceId = scanIndex;
             // Insert rather than Add keeps the trace at the scan's index when earlier positions
-            // exist; TraceId records that index.
-            TraceList.Insert(scanIndex, trace);
+            // exist, otherwise it goes at the end; TraceId records that index.
+            TraceList.Insert(Math.Min(scanIndex, TraceList.Count), trace);
         }
 
         public GraphicsScan[] GetScans()

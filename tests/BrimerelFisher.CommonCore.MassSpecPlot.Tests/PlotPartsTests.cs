@@ -50,5 +50,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
             var bioPeaks = new[] { new BioPeak(390, 0, 0, 400, 1000, 0, 410, 0, 0) };
             Assert.True(DrawnSpectrum(new[] { Scan(1) }, bioPeaks, new Color[BioPeak.MaxMassColors]) > 1000);
         }
+
+        [Fact]
+        public void SpectrumWhoseFirstScanIsMissingDrawsTheOthers()
+        {
+            Assert.True(DrawnSpectrum(new[] { null, Scan(2), Scan(3) }, null, null) > 1000);
+        }
     }
 }
