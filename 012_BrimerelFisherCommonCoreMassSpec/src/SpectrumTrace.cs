@@ -370,19 +370,19 @@ internal class SpectrumTrace : PeaksTrace
         if (firstPeak < 0)
             return;
 
-        // Bins are one mass unit wide and centred on integers, so 99.7 falls in the bin from 99.5
-        // to 100.5.
-        var beginMass = (int)(StartRange + 0.5) - 0.5;
+        // Bins match the bands DrawBand paints; one-unit bins are centred on integers, so 99.7
+        // falls in the bin from 99.5 to 100.5.
+        var beginMass = _massBand == 1 ? (int)(StartRange + 0.5) - 0.5 : StartRange - _massBand / 2;
         var binNumber = firstPeak;
         var isAmplified = Amplifier != null && Amplifier.Filled();
 
         if (isAmplified)
             Amplifier?.BeginPlot();
 
-        // Bins here are always one mass unit wide, whatever band width AllocateBandTable chose.
+        // Bins here are as wide as the band width AllocateBandTable chose.
         for (var index = 0; beginMass < EndRange && binNumber < pointCount && index < _tableLength; ++index)
         {
-            var nextMass = beginMass + 1;
+            var nextMass = beginMass + _massBand;
             double color = 0.0;
 
             // Each bin keeps the tallest peak it contains, after amplification.
