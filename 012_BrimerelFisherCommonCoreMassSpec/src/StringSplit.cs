@@ -171,7 +171,7 @@ internal abstract class StringSplit
     private static string GetStringSegment(ref string stringToSplit, int segmentLength)
     {
         string retValue;
-        var loc = stringToSplit.IndexOf("\n", 0, StringComparison.CurrentCulture);
+        var loc = stringToSplit.IndexOf("\n", 0, StringComparison.Ordinal);
         // A newline inside the limit ends the segment there, and the newline itself is consumed.
         if (loc >= 0 && loc < segmentLength)
         {
