@@ -289,18 +289,28 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
                 return;
             }
 
-            // Labels are copied one by one and go back through AddNewLabel. Lines whose SmallText
-            // flag is set already carry angle brackets from the source, so they gain a second
-            // pair.
+            // Labels are copied one by one and linked in the source order. Lines whose SmallText
+            // flag is set already carry angle brackets from the source, so they are not wrapped
+            // again.
+            PeakLabel tail = null;
             for (var label = textLabel._labels; label != null; label = label.Next) {
                 var newLabel = new PeakLabel(label);
-                AddNewLabel(newLabel);
+                newLabel.Next = null;
+                if (tail == null) {
+                    _labels = newLabel;
+                } else {
+                    tail.Next = newLabel;
+                }
+                tail = newLabel;
             }
 
             Rotate = textLabel.Rotate;
             Boxed = textLabel.Boxed;
             _maxShift = textLabel._maxShift;
             JoiningLine = textLabel.JoiningLine;
+            SmoothJoiningLine = textLabel.SmoothJoiningLine;
+            TestCollision = textLabel.TestCollision;
+            TestClashBox = textLabel.TestClashBox;
             LineColor = textLabel.LineColor;
             TextColor = textLabel.TextColor;
             LineThickness = textLabel.LineThickness;

@@ -56,5 +56,13 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
         {
             Assert.True(DrawnSpectrum(new[] { null, Scan(2), Scan(3) }, null, null) > 1000);
         }
+
+        [Fact]
+        public void CopiedLabelsKeepTheirSmallTextLines()
+        {
+            var labels = new TextLabel();
+            labels.AddNewLabel(new PeakLabel { Lines = 1, LineList = new[] { "b5" }, SmallText = new[] { true } });
+            Assert.Equal(new[] { new[] { new[] { "<b5>" } } }, new TextLabel(labels).GetLabelArray());
+        }
     }
 }
