@@ -411,7 +411,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             }
 
             // Width implied by the height; for example 20 / 1.4 truncates to 14.
-            int charWidth = (int)(charSizeHeight / CharAspectRatio);
+            int charWidth = Math.Max(1, (int)(charSizeHeight / CharAspectRatio));
 
             // If the columns would not fit across, the height is recomputed from the width
             // instead; for example 600 pixels with 60 columns gives 10 * 1.4 = 14.
@@ -443,7 +443,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 pointSize = (int)(iPixelsDownChar * 72.0 / 100.0);
             }
-            DrawFont = new Font(_fontName, pointSize);
+            DrawFont = new Font(_fontName, Math.Max(1, pointSize));
         }
 
         private static int GetBlockHeight(TextBlock block,

@@ -64,5 +64,16 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
             labels.AddNewLabel(new PeakLabel { Lines = 1, LineList = new[] { "b5" }, SmallText = new[] { true } });
             Assert.Equal(new[] { new[] { new[] { "<b5>" } } }, new TextLabel(labels).GetLabelArray());
         }
+
+        [Fact]
+        public void PlotOnlyAFewPixelsTallDraws()
+        {
+            using (var control = new XYPlotControl { MinimumFontSize = 0.001 })
+            {
+                control.AddTraces(new[] { new double[] { 0, 5, 10 } }, new[] { new double[] { 1, 4, 1 } }, 1);
+                control.DataUpdateComplete();
+                Plot.DrawnPixels(control.Draw, Plot.Width, 3);
+            }
+        }
     }
 }
