@@ -56,8 +56,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public TextBlock Heading
         {
-            get => _headingTextBlock;
-            set => _headingTextBlock = value;
+            get => _tile.Heading;
+            set => _tile.Heading = value;
         }
 
         /// <summary>
