@@ -331,6 +331,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             var num = this.Length;
             var num2 = this.Length + data.Length;
             Array.Resize<XYPoint>(ref this._Points, num2);
+            this._length = num2;
             foreach (XYPoint xypoint in data)
             {
                 this._Points[num] = xypoint;

@@ -75,5 +75,16 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 Plot.DrawnPixels(control.Draw, Plot.Width, 3);
             }
         }
+
+        [Fact]
+        public void AppendedPointsFollowTheEarlierOnes()
+        {
+            var data = new XYTraceData();
+            data.PointsArray(new[] { new XYPoint { X = 1, Y = 1 } });
+            data.Append(new[] { new XYPoint { X = 2, Y = 5 } });
+            data.Append(new[] { new XYPoint { X = 3, Y = 3 } });
+            Assert.Equal(new double[] { 1, 5, 3 }, data.PointsArray().Select(p => p.Y));
+            Assert.Equal(5, data.GetMaximumY());
+        }
     }
 }
