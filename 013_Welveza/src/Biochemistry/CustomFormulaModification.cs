@@ -42,7 +42,7 @@ public class CustomFormulaModification : CustomModificationBase
 
     public IModification Clone()
     {
-        return new CustomFormulaModification(CustomFormula, Name, AllowedResidueSymbols);
+        return new CustomFormulaModification(CustomFormula, Name, AllowedResidueSymbols, AllowedTermini);
     }
 
     public ChemicalFormula CustomFormula { get; private set; }

@@ -46,7 +46,7 @@ public class CustomMassModification : CustomModificationBase
 
     public IModification Clone()
     {
-        return new CustomMassModification(DeltaMass, Name, AllowedResidueSymbols);
+        return new CustomMassModification(DeltaMass, Name, AllowedResidueSymbols, AllowedTermini);
     }
 
     public override double GetDeltaMass(MassType massType)
