@@ -1,3 +1,4 @@
+using System.Globalization;
 using Welveza.Proteomics;
 using TopDownProteomics.Biochemistry;
 using TopDownProteomics.Chemistry;
@@ -37,8 +38,8 @@ public class CustomMassModification : CustomModificationBase
 
     public static CustomMassModification CreateFromFeature(IProteinFeature feature)
     {
-        // Parsing follows the current culture, so the decimal separator depends on it.
-        if (double.TryParse(feature.ReplacementSequence, out var addedMass))
+        // Parsing uses the invariant culture, so the decimal separator is always a dot.
+        if (double.TryParse(feature.ReplacementSequence, NumberStyles.Float, CultureInfo.InvariantCulture, out var addedMass))
             return new CustomMassModification(addedMass, feature.Description);
 
         throw new TopDownException("Could not parse '" + feature.ReplacementSequence + "' to a custom mass.");
