@@ -70,6 +70,6 @@ public class IndexedModificationIdentifier : IIndexedModificationIdentifier, IEq
 
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return HashCode.Combine(Index, ModificationId, ModificationSetId);
     }
 }
