@@ -59,7 +59,7 @@ public class TrimmingPartitioner<T> : IPartitioner<T>
                 // Scanning earlier items backwards lets removals not shift indices still to visit.
                 // The max is passed as the second argument here, matching the low-then-high order
                 // the predicate expects.
-                j--;
+                j = i - 1;
                 for (; j >= 0; j--)
                 {
                     if (_shouldStayInPartition(list[j], maxT))
