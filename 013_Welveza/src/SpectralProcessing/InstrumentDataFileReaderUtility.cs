@@ -436,7 +436,7 @@ public static class InstrumentDataFileReaderUtility
 
         public Task<DateTime?> GetDateAcquired(CancellationToken token = new CancellationToken())
         {
-            return Task.FromResult(DateTime.UtcNow as DateTime?);
+            return _reader is IInstrumentDataFileReaderExtended extended ? extended.GetDateAcquired(token) : Task.FromResult<DateTime?>(null);
         }
 
         public async Task<double> GetIsolationWindowWidth(int scanNumber)
