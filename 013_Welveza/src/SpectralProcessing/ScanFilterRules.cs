@@ -171,7 +171,7 @@ namespace Welveza.SpectralProcessing
             // precursors are never compared.
             if (precursorTargetMzs.Any())
             {
-                if (Precursors == null)
+                if (Precursors == null || Precursors.Count == 0)
                 {
                     // The other side has precursors but this filter has none, so this filter sorts
                     // after it.
