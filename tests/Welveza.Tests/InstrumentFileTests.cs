@@ -61,4 +61,12 @@ public class InstrumentFileTests
         var tic = await InstrumentDataFileReaderUtility.GetTotalIonChromatogram(new SingleSpectrumFileReader(empty, "empty.raw"));
         Assert.Equal(new[] { 0.0 }, tic.GetIntensities());
     }
+
+    [Fact]
+    public void ScanFilterTextKeepsThePrecursorOrderAndChainsEThcD()
+    {
+        var filter = new ScanFilterRules(3, precursors: new List<IScanFilterPrecursor>
+            { new ScanFilterPrecursor(FragmentationMethod.HCD, 800, 30), new ScanFilterPrecursor(FragmentationMethod.EThcD, 400, 25, 50) });
+        Assert.Equal("ms3 800.0000@hcd30.00 400.0000@etd50.00@hcd25.00", filter.WriteString());
+    }
 }

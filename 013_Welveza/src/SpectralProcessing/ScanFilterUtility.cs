@@ -108,9 +108,8 @@ namespace Welveza.SpectralProcessing
             // Write precursors
             if (scanFilter?.Precursors?.Any() == true)
             {
-                // Precursors are sorted by method and energies, not by list order, so equal rules
-                // always produce the same text.
-                foreach (var precursorInfo in scanFilter.Precursors.OrderBy(x=>x.FragmentationMethodId).ThenBy(x=>x.CollisionEnergy).ThenBy(x=>x.ReactionTime).ThenBy(x=>x.LaserPower))
+                // Precursors are written in list order, which follows the MSn stages.
+                foreach (var precursorInfo in scanFilter.Precursors)
                 {
                     // A precursor with no fragmentation method is left out of the text.
                     if (!string.IsNullOrEmpty(precursorInfo.FragmentationMethodId))
@@ -153,9 +152,8 @@ namespace Welveza.SpectralProcessing
                                 "EThcD" => "hcd",
                                 _ => throw new NotSupportedException(precursorInfo.FragmentationMethodId)
                             };
-                            // The two activations are written as two tokens that repeat the same
-                            // target m/z.
-                            segment = $"{precursorInfo.TargetMz:F4}@etd{precursorInfo.ReactionTime:F2} {precursorInfo.TargetMz:F4}@{collisionMethod}{precursorInfo.CollisionEnergy:F2}";
+                            // The two activations are chained on one token for the same target m/z.
+                            segment = $"{precursorInfo.TargetMz:F4}@etd{precursorInfo.ReactionTime:F2}@{collisionMethod}{precursorInfo.CollisionEnergy:F2}";
                         }
                         else
                         {
