@@ -17,6 +17,8 @@ public class CoreInformationTests
         // Carbon: 12C defines the scale; average = 12 * 0.9893 + 13.0033548 * 0.0107.
         Assert.Equal(12.0, Info.GetElement("C").GetMass(MassType.Monoisotopic), 9);
         Assert.Equal(12.0107, Info.GetElement(6).GetMass(MassType.Average), 4);
+        // Carbon pinned to 13C weighs its isotope's mass.
+        Assert.Equal(13.0033548, Info.GetElement("C", 13).GetMass(MassType.Monoisotopic), 6);
         // Glycine residue C2H3NO.
         Assert.Equal(57.02146, Info.GetResidue('G').GetMass(MassType.Monoisotopic), 5);
         // Unimod 21 (phospho) is HPO3.

@@ -209,7 +209,7 @@ public class MockElementProvider : IElementProvider
         var initialIsotope = element.Isotopes.Single(x=>x.NeutronCount == (fixedIsotopeNumber - element.AtomicNumber));
         // The new isotope gets abundance 1.0, so the single-isotope element puts all of its weight
         // on this one entry.
-        IIsotope isotope = new Isotope((double)element.AtomicNumber, initialIsotope.NeutronCount, 1.0);
+        IIsotope isotope = new Isotope(initialIsotope.AtomicMass, initialIsotope.NeutronCount, 1.0);
         // The symbol is prefixed with the mass number, for example "13C". This keeps a
         // fixed-isotope element distinguishable from the natural one. A new Element is created on
         // every call, so two calls never return the same instance.
