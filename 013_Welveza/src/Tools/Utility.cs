@@ -36,7 +36,7 @@ namespace Welveza.Tools
         {
             if (o is DBNull)
             {
-                return default;
+                return defaultValue;
             }
             else if (typeof(T).GetTypeInfo().IsEnum)
             {
