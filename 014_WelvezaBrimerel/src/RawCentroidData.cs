@@ -63,7 +63,7 @@ namespace Welveza.Brimerel
             {
                 // With no masses the reported range is 0 to double.MaxValue, so any m/z falls
                 // inside it.
-                if (_mz == null)
+                if (_mz == null || _mz.Length == 0)
                     return 0;
                 return _mz[0];
             }
@@ -73,7 +73,7 @@ namespace Welveza.Brimerel
         {
             get
             {
-                if (_mz == null)
+                if (_mz == null || _mz.Length == 0)
                     return double.MaxValue;
                 return _mz[_mz.Length - 1];
             }
