@@ -43,5 +43,5 @@ internal class FragmentSetDto : IFragmentSetWithSource
     public ICollection<IInferredNeutralMass>? Fragments { get; set; }
 
     [SQLite.Ignore]
-    public ICollection<int> ScanNumbers => ScanNumbersText?.Split(',').Select(x => Convert.ToInt32(x)).ToList();
+    public ICollection<int> ScanNumbers => ScanNumbersText?.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(x => Convert.ToInt32(x)).ToList();
 }

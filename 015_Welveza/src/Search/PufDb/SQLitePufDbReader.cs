@@ -252,7 +252,7 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
                 currentFragmentMasses.Add(new SQLitePufDbReaderFragmentInferredMass(x[i-1],chargeStates));
                 fragmentSets.Add(new ThreadSafeFragmentSet(currentFragmentationMethodId,
                     currentFragmentMasses,
-                    x[i - 1].FragmentScans.Split(',').Select(num => int.Parse(num)).ToList()));
+                    x[i - 1].FragmentScans.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(num => int.Parse(num)).ToList()));
 
                 chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(x[i])};
                 currentFragmentMasses = new List<IInferredNeutralMass>();
@@ -310,7 +310,7 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
         }
 
         fragmentSets.Add(new ThreadSafeFragmentSet(currentFragmentationMethodId, currentFragmentMasses,
-            fragmentInfo.FragmentScans.Split(',').Select(num => int.Parse(num)).ToList()));
+            fragmentInfo.FragmentScans.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(num => int.Parse(num)).ToList()));
 
         targetIdFragmentSetMapping.Add(currentTargetId, fragmentSets);
     }
