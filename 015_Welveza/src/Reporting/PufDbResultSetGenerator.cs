@@ -267,7 +267,7 @@ group by t.Id;";
 select f.BiologicalProteoformId as BiologicalProteoformId,
        f.StartIndex as StartIndex,
        f.EndIndex as EndIndex,
-       f.Type as Type,
+       f.Type as TypeId,
        f.OriginalType as OriginalType,
        f.Description as Description,
        f.ReplacementSequence as ReplacementSequence
