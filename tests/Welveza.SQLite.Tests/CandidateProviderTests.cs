@@ -78,6 +78,15 @@ public class CandidateProviderTests
         Assert.Equal(new[] { "P2" }, provider.GetProteinEntries().Select(e => e.AccessionNumber));
         using var all = new SQLiteApcCandidateProvider(path, Info, new SQLiteApcCandidateProvider.Parameters(TenPpm, filterIsoformsWithProteoforms: false));
         Assert.Equal(new[] { "MPEPTIDEK", "GGGGAAAA" }, all.GetProteinEntries().Select(e => e.Isoforms.Single().Sequence));
+
+        // An injected connection stays open through the progress count and a whole enumeration,
+        // and the accession filter counts through the entry table.
+        using var conn = new SQLiteConnection(path);
+        var parameters = new SQLiteApcCandidateProvider.Parameters(TenPpm);
+        parameters.SetParameter(SQLiteApcCandidateProvider.Parameters.ProtienEntryAccessionFilterKey, "P1");
+        using var injected = new SQLiteApcCandidateProvider(conn, Info, parameters);
+        Assert.Single(injected.GetCandidates(TargetAt(Peptide), null, default, new Progress<double>()));
+        Assert.Single(injected.GetCandidates(TargetAt(Peptide), null));
     }
 
     private static IProteinEntry Entry(string accession, string sequence)

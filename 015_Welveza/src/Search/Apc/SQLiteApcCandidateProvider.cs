@@ -289,11 +289,10 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
         else
         {
             // GetFormsInternalWithFiltering depends on this ordering and on orderedMasses being
-            // sorted ascending. It always compares monoisotopic masses, whatever precursorMassType
-            // is.
-            selectQuery += " order by p.MonoisotopicMass";
+            // sorted ascending. It compares the mass of precursorMassType.
+            selectQuery += precursorMassType == MassType.Monoisotopic ? " order by p.MonoisotopicMass" : " order by p.AverageMass";
             double[] orderedMasses = precursors.Select(x => x.Mass).OrderBy(x => x).ToArray();
-            resultCollection = GetFormsInternalWithFiltering(selectQuery, orderedMasses, progress, resultCount,
+            resultCollection = GetFormsInternalWithFiltering(selectQuery, orderedMasses, precursorMassType, progress, resultCount,
                 progressIncrement);
         }
 
@@ -331,9 +330,11 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
         var conn = connScope.GetConnection();
 
         var result = conn.ExecuteScalar<int>(countQuery);
-        // With an injected connection this closes the shared connection, which later queries on it
-        // will need reopened.
-        conn.Close();
+        // Only a connection opened by this scope is closed; an injected connection stays open.
+        if (_injectedConnection == null)
+        {
+            conn.Close();
+        }
         return result;
     }
 
@@ -434,17 +435,22 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
 
     private int GetNumProteoformsFromQuery(string filterString)
     {
-        string countQuery = $"SELECT count(*) FROM Proteoform AS p " + filterString;
+        string countQuery = $"SELECT count(*) FROM Proteoform AS p " +
+                            "inner join Isoform i on i.Id = p.IsoformId " +
+                            "inner join Entry e on e.Id = i.EntryId " + filterString;
         using var connScope = GetConnectionScope();
         var conn = connScope.GetConnection();
 
         var result = conn.ExecuteScalar<int>(countQuery);
-        conn.Close();
+        if (_injectedConnection == null)
+        {
+            conn.Close();
+        }
         return result;
     }
 
     private IEnumerable<ICandidateProteoform> GetFormsInternalWithFiltering(string query, double[] orderedMasses,
-        IProgress<double>? progress, int resultCount, int progressIncrement)
+        MassType massType, IProgress<double>? progress, int resultCount, int progressIncrement)
     {
         using var connScope = GetConnectionScope();
         var conn = connScope.GetConnection();
@@ -456,16 +462,17 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
         foreach (ProteoformRow proteoformRow in conn.DeferredQuery<ProteoformRow>(query))
         {
             // IsWithinTolerance returns 0 when the row mass is in tolerance of the precursor and a
-            // positive value when the row is heavier. Rows arrive ordered by monoisotopic mass, so
+            // positive value when the row is heavier. Rows arrive ordered by that mass, so
             // the precursor index only ever moves forward; a row lighter than the current
             // precursor is skipped without rewinding.
-            int comp = tolerance.IsWithinTolerance(proteoformRow.MonoisotopicMass, orderedMasses[precursorIndex]);
+            double rowMass = massType == MassType.Monoisotopic ? proteoformRow.MonoisotopicMass : proteoformRow.AverageMass;
+            int comp = tolerance.IsWithinTolerance(rowMass, orderedMasses[precursorIndex]);
             // The index stops at the last precursor, so once every precursor is passed, later rows
             // keep comparing against the heaviest one and are dropped.
             while (comp > 0 && precursorIndex < orderedMasses.Length - 1)
             {
                 precursorIndex++;
-                comp = tolerance.IsWithinTolerance(proteoformRow.MonoisotopicMass, orderedMasses[precursorIndex]);
+                comp = tolerance.IsWithinTolerance(rowMass, orderedMasses[precursorIndex]);
             }
 
             if (comp == 0)
@@ -481,7 +488,10 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
             count++;
         }
 
-        conn.Close();
+        if (_injectedConnection == null)
+        {
+            conn.Close();
+        }
     }
 
     private IEnumerable<ICandidateProteoform> GetFormsInternal(string query, IProgress<double>? progress, int resultCount,
@@ -502,7 +512,10 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
             count++;
         }
 
-        conn.Close();
+        if (_injectedConnection == null)
+        {
+            conn.Close();
+        }
     }
 
     private ICandidateProteoform GetCandidateProteoform(ProteoformRow row)
