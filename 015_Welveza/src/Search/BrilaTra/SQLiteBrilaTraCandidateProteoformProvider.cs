@@ -266,7 +266,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             {
                 // Ordering by mass is required by the single forward walk in
                 // GetFormsInternalWithFiltering.
-                query += " order by PF.monoMass";
+                query += precursorMassType == MassType.Monoisotopic ? " order by PF.monoMass" : " order by PF.avMass";
                 // Sorted ascending to pair with the mass-ordered rows.
                 double[] orderedMasses = allPrecursors.Select(x => x.Mass)
                                                       .OrderBy(x => x)
@@ -394,7 +394,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
             {
                 // OrderedMatching walks rows and precursors together, so rows must arrive
                 // ascending by mass.
-                query += " order by PF.monoMass";
+                query += precursorMassType == MassType.Monoisotopic ? " order by PF.monoMass" : " order by PF.avMass";
                 return GetCandidatePairsAbsoluteMass(query,
                                                      contextsArray,
                                                      numDecoys,
@@ -534,7 +534,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
 
                     // A row lighter than the lightest precursor is skipped. Its subsequences are
                     // shorter, so they cannot reach any precursor mass either.
-                    if (proteoform.monoMass < minimumPrecursorMass)
+                    if ((precursorMassType == MassType.Monoisotopic ? proteoform.monoMass : proteoform.avMass) < minimumPrecursorMass)
                     {
                         continue;
                     }
@@ -739,18 +739,21 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
                 int precursorIndex = 0;
                 ITolerance tolerance = _parameters.PrecursorTolerance;
                 int count = 0;
+                // The compared row mass follows the mass column the caller ordered the rows by.
+                bool useAverage = query.EndsWith(" order by PF.avMass");
                 foreach (var proteoform in conn.DeferredQuery<ProteoformRow>(query))
                 {
                     // This walk moves forward only. It is correct only while the rows come back
-                    // ordered by PF.monoMass and orderedMasses is ascending. A positive compare
+                    // ordered by the compared mass column and orderedMasses is ascending. A positive compare
                     // advances to the next precursor, and the index never goes back, so later rows
                     // are never tested against lighter precursors.
-                    int compare = tolerance.IsWithinTolerance(proteoform.monoMass, orderedMasses[precursorIndex]);
+                    double rowMass = useAverage ? proteoform.avMass : proteoform.monoMass;
+                    int compare = tolerance.IsWithinTolerance(rowMass, orderedMasses[precursorIndex]);
                     // The index stops at the last precursor. Rows heavier than every precursor
                     // then keep comparing against that last one and are not yielded.
                     while (compare > 0 && precursorIndex < orderedMasses.Length - 1)
                     {
-                        compare = tolerance.IsWithinTolerance(proteoform.monoMass, orderedMasses[++precursorIndex]);
+                        compare = tolerance.IsWithinTolerance(rowMass, orderedMasses[++precursorIndex]);
                     }
                     if (compare == 0)
                     {
