@@ -45,6 +45,8 @@ public class CandidateProviderTests
         var provider = new FastpCandidateProvider(path, Info, new FastpCandidateProvider.Parameters(TenPpm));
 
         Assert.Equal(3, provider.GetCandidates(null, null).Count());
+        // No targets at all fall back to the default range, as no precursors do.
+        Assert.Equal(3, provider.GetCandidates(Array.Empty<ITarget>(), null).Count());
 
         var candidate = Assert.Single(provider.GetCandidates(TargetAt(PhosphoPeptide), null));
         Assert.Equal("PEPTIDE", candidate.Proteoform.Sequence);
@@ -73,6 +75,7 @@ public class CandidateProviderTests
         Assert.Equal(("P1", "MPEPTIDEK"), (isoform.ProteinEntry.AccessionNumber, isoform.Sequence));
         Assert.Equal(1, candidate.Proteoform.BiologicalProteoform.StartIndex);
         Assert.Empty(provider.GetCandidates(TargetAt(Peptide + 1), null));
+        Assert.Single(provider.GetCandidates(Array.Empty<ITarget>(), null));
 
         // Isoforms with curated proteoforms are left out of the entries unless asked for.
         Assert.Equal(new[] { "P2" }, provider.GetProteinEntries().Select(e => e.AccessionNumber));

@@ -232,11 +232,11 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
 
         MassType precursorMassType = MassType.Monoisotopic;
         IEnumerable<IInferredNeutralMass>? precursors = null;
-        if (targets != null)
+        // Targets without any precursor are taken as no targets, so every row passes.
+        if (targets != null && targets.SelectMany(t => t.Precursors).Any())
         {
-            // The first precursor's mass type is taken as the reference, so targets must not be
-            // empty, and the first target must have at least one precursor, or First throws.
-            precursorMassType = targets.First().Precursors.First().MassType;
+            // The first precursor's mass type is taken as the reference.
+            precursorMassType = targets.SelectMany(t => t.Precursors).First().MassType;
             // One mass type decides which column the SQL filter reads, so mixed types are
             // rejected.
             if (targets.SelectMany(t => t.Precursors).Any(p => p.MassType != precursorMassType))

@@ -205,13 +205,13 @@ inner join gene g on g.ProteinSequenceid = s.id;";
             }
 
             var precursorMassType = MassType.Monoisotopic;
-            // Stays null when targets is null. The filter then has no mass windows, and every row
-            // passes to GetFormsInternal.
+            // Stays null when targets is null or has no precursor. The filter then has no mass
+            // windows, and every row passes to GetFormsInternal.
             IEnumerable<IInferredNeutralMass> allPrecursors = null;
-            if (targets != null)
+            if (targets != null && targets.SelectMany(t => t.Precursors).Any())
             {
                 // Get precursor mass type from the targets
-                precursorMassType = targets.First().Precursors.First().MassType;
+                precursorMassType = targets.SelectMany(t => t.Precursors).First().MassType;
 
                 // Check to make sure all the masses have the same mass type
                 if (targets.SelectMany(t => t.Precursors).Any(p => p.MassType != precursorMassType))

@@ -116,9 +116,9 @@ namespace Welveza.Search.Fastp
             MassType precursorMassType = default;
             if (targets != null && _parameters.PrecursorTolerance != null)
             {
-                // Throws if targets is empty or the first target has no precursors; the mass type
-                // of that first precursor becomes the one every other precursor must match.
-                precursorMassType = targets.First().Precursors.First().MassType;
+                // Stays the default when there are no precursors at all; otherwise the mass type
+                // of the first precursor becomes the one every other precursor must match.
+                precursorMassType = targets.SelectMany((t) => t.Precursors).Select((p) => p.MassType).FirstOrDefault();
 
                 if (
                     targets.SelectMany((t) => t.Precursors)
