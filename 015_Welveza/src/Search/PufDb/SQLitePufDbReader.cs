@@ -179,12 +179,11 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
                 inner join FragmentSet fs on fs.TargetId = t.Id
                 inner join Fragment f on f.FragmentSetId = fs.Id
                 inner join FragmentChargeState fcs on fcs.FragmentId = f.Id
-                order by t.Id , fcs.FragmentId, f.Id";
+                order by t.Id , fs.Id, fcs.FragmentId, f.Id";
 
-        // Rows arrive sorted by target id, then fragment id. The grouping loop below relies on
+        // Rows arrive sorted by target id, then fragment set id, then fragment id. The grouping loop below relies on
         // this, because a group closes as soon as a row's keys differ from the row before.
-        // Fragment set id is not in the sort, so fragments of one target are not guaranteed to
-        // stay together by set.
+        // Fragment set id is in the sort, so fragments of one target stay together by set.
         List<FragmentInfo> x = _conn.Query<FragmentInfo>(sqlCommand);
 
         if (x.Count == 0)
