@@ -179,42 +179,40 @@ namespace Welveza.MassSpectrometry
                     cTerminalFormula = cTerminalFormula.Add(cResidueFormula);
                     // The formulas are still accumulated before this check, so later fragments
                     // that are large enough keep the smaller prefixes in their formula.
-                    if (i + 1 < minimumFragmentSize)
+                    if (i + 1 >= minimumFragmentSize)
                     {
-                        continue;
+                        TheoreticalChemicalFragment nTerminalChemicalFragment = new TheoreticalChemicalFragment(
+                            nTerminalFormula
+                        );
+
+                        nTerminalChemicalFragment.NamedFragments.Add(
+                            new TheoreticalNamedFragment(nTerminalChemicalFragment)
+                            {
+                                NTerminalCleavageSiteIndex = 0,
+                                CTerminalCleavageSiteIndex = i + 1,
+                            }
+                        );
+
+                        // The residue just past the cleavage is stored, so a proline after an
+                        // N-terminal fragment can later be filtered for CZ ions.
+                        nTerminalFragments.Add((nTerminalChemicalFragment, residues.Span[i + 1]));
+
+                        TheoreticalChemicalFragment cTerminalChemicalFragment = new TheoreticalChemicalFragment(
+                            cTerminalFormula
+                        );
+
+                        cTerminalChemicalFragment.NamedFragments.Add(
+                            new TheoreticalNamedFragment(cTerminalChemicalFragment)
+                            {
+                                NTerminalCleavageSiteIndex = length - i - 1,
+                                CTerminalCleavageSiteIndex = length,
+                            }
+                        );
+
+                        // The stored residue is the first residue of the C-terminal fragment, and its
+                        // symbol later selects the W-ion loss.
+                        cTerminalFragments.Add((cTerminalChemicalFragment, residues.Span[length - i - 1]));
                     }
-
-                    TheoreticalChemicalFragment nTerminalChemicalFragment = new TheoreticalChemicalFragment(
-                        nTerminalFormula
-                    );
-
-                    nTerminalChemicalFragment.NamedFragments.Add(
-                        new TheoreticalNamedFragment(nTerminalChemicalFragment)
-                        {
-                            NTerminalCleavageSiteIndex = 0,
-                            CTerminalCleavageSiteIndex = i + 1,
-                        }
-                    );
-
-                    // The residue just past the cleavage is stored, so a proline after an
-                    // N-terminal fragment can later be filtered for CZ ions.
-                    nTerminalFragments.Add((nTerminalChemicalFragment, residues.Span[i + 1]));
-
-                    TheoreticalChemicalFragment cTerminalChemicalFragment = new TheoreticalChemicalFragment(
-                        cTerminalFormula
-                    );
-
-                    cTerminalChemicalFragment.NamedFragments.Add(
-                        new TheoreticalNamedFragment(cTerminalChemicalFragment)
-                        {
-                            NTerminalCleavageSiteIndex = length - i - 1,
-                            CTerminalCleavageSiteIndex = length,
-                        }
-                    );
-
-                    // The stored residue is the first residue of the C-terminal fragment, and its
-                    // symbol later selects the W-ion loss.
-                    cTerminalFragments.Add((cTerminalChemicalFragment, residues.Span[length - i - 1]));
                 }
 
                 // Proline filtering of internal fragments applies only when no non-CZ ion pair has

@@ -41,6 +41,11 @@ namespace Welveza.MassSpectrometry.Tests
             Assert.Equal((D + E + Water + 2 * Proton) / 2, Mz(ions, Terminus.C, 2, 2), 4);
             // y6 (EPTIDE): E + P + T + I + D + E + water.
             Assert.Equal(E + P + T + I + D + E + Water + Proton, Mz(ions, Terminus.C, 6, 1), 4);
+
+            // Internal fragments of at least 3 residues start at every inner index, EPT at 1 too.
+            var internals = TheoreticalFragmentation.CreateFromSequence("PEPTIDE", [b, y], Provider, minimumFragmentSize: 3)
+                .TheoreticalChemicalFragments.SelectMany(x => x.NamedFragments).Where(x => !x.IsTerminalFragment);
+            Assert.Equal([1, 2, 3], internals.Select(x => x.NTerminalCleavageSiteIndex).Distinct().Order());
         }
 
         [Fact]
