@@ -245,15 +245,20 @@ namespace Welveza.Oso
         }
 
         /// <summary>
-        /// A plain right release turns the X range of the drag into a box annotation and opens the
-        /// menu gate; any other release removes the band.
+        /// A plain right release that ends a drag turns the X range of the drag into a box annotation
+        /// and opens the menu gate; any other release removes the band.
         /// </summary>
         public override void OnModifierMouseUp(ModifierMouseArgs e)
         {
             var rect = _rectangle;
             var surface = ParentSurface;
 
-            bool GetMatchMouseEvent = (e.MouseButtons == MouseButtons.Right) && e.Modifier == MouseModifier.None;
+            if (e.IsMaster)
+            {
+                ModifierSurface.ReleaseMouseCapture();
+            }
+
+            bool GetMatchMouseEvent = _isDragging && (e.MouseButtons == MouseButtons.Right) && e.Modifier == MouseModifier.None;
 
             if (GetMatchMouseEvent)
             {
