@@ -98,6 +98,7 @@ namespace Welveza.Oso.Providers
 
             // The watcher is attached before existing files are listed, so a file created in
             // between is caught by the event or the listing, and the set removes the duplicate.
+            DisposeWatcher();
             _watcher = new FileSystemWatcher(this.FolderPath!)
             {
                 NotifyFilter = NotifyFilters.FileName | NotifyFilters.Attributes | NotifyFilters.Size
@@ -127,6 +128,22 @@ namespace Welveza.Oso.Providers
                     break;
                 }
             }
+
+            DisposeWatcher();
+        }
+
+        private void DisposeWatcher()
+        {
+            var watcher = _watcher;
+            _watcher = null;
+            if (watcher == null)
+            {
+                return;
+            }
+
+            watcher.EnableRaisingEvents = false;
+            watcher.Created -= Watcher_Created;
+            watcher.Dispose();
         }
 
         /// <summary>
@@ -684,9 +701,19 @@ namespace Welveza.Oso.Providers
         public void Dispose()
         {
             GC.SuppressFinalize(this);
-            _cancellationTokenSource?.Dispose();
-            _MonitoringTask?.Dispose();
-            _ProcessingTask?.Dispose();
+            _cancellationTokenSource?.Cancel();
+            if (_MonitoringTask == null || _MonitoringTask.IsCompleted)
+            {
+                _cancellationTokenSource?.Dispose();
+            }
+            if (_MonitoringTask?.IsCompleted == true)
+            {
+                _MonitoringTask.Dispose();
+            }
+            if (_ProcessingTask?.IsCompleted == true)
+            {
+                _ProcessingTask.Dispose();
+            }
         }
 
         private class FlatBufferInfo(
