@@ -903,8 +903,8 @@ public sealed class UtilityService
     }
 
     /// <summary>
-    /// SingleIonChargeAssigner has no branch here, so a type resolved as
-    /// SingleIonChargeAssigner.Parameters falls through to the exception.
+    /// A type resolved as SingleIonChargeAssigner.Parameters is built with the stored values
+    /// applied.
     /// </summary>
     public ParametersBase GetChargeAssignmentParameters(string groupName, IEnumerable<I2MS.Database.II2msParameter> chargeAssignerParameters)
     {
@@ -925,6 +925,15 @@ public sealed class UtilityService
         if (type == typeof(QuickVoteChargeAssigner.Parameters))
         {
             return GetQuickVoteParameters(chargeAssignerParameters);
+        }
+        if (type == typeof(SingleIonChargeAssigner.Parameters))
+        {
+            var singleIonParameters = GetChargeAssignerParameters(type);
+            foreach (var param in chargeAssignerParameters)
+            {
+                singleIonParameters.SetParameter(param.Name, param.Value, true);
+            }
+            return singleIonParameters;
         }
         
         throw new Exception("Couldn't find type for charge assignment.");
@@ -1130,7 +1139,7 @@ public sealed class UtilityService
         {
             return typeof(PingsVotingChargeAssignerV3.Parameters);
         }
-        if (groupName.Contains(OriginalVoting))
+        if (groupName.Contains(OriginalVoting) && !groupName.Contains(QuickVoting))
         {
             return typeof(PingsVotingChargeAssigner.Parameters);
         }
