@@ -26,9 +26,9 @@ namespace Welveza.Oso.ValidationAttributes
 
     public override bool IsValid(object value)
     {
-      // The cast throws for a non-string value; a null string throws when enumerated.
+      // The cast throws for a non-string value; a null string is accepted as empty.
       string fileName = (string)value;
-      if (ContainsInvalidCharacters(fileName, _invalidFileNameChars))
+      if (fileName != null && ContainsInvalidCharacters(fileName, _invalidFileNameChars))
       {
         ICollection<char> matchedInvalidCharacters = GetInvalidCharacters(fileName, _invalidFileNameChars);
         // ErrorMessage is rewritten on each failing call to list every distinct bad character,
