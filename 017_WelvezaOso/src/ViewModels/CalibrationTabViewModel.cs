@@ -57,34 +57,43 @@ public class CalibrationTabViewModel : ChildObservableObject
 
     public RelayCommand RunAutocalibrationCommand { get; set; }
     /// <summary>
-    /// async void, so exceptions from the background work are not observed by any caller. If one is
-    /// thrown, IsAutocalibrationRunning stays true and CanRunAutocalibration stays false.
+    /// async void, so exceptions from the background work are not observed by any caller. They are
+    /// reported to the user, and IsAutocalibrationRunning is reset in every case.
     /// </summary>
     private async void RunAutocalibrationCommandAux()
     {
         IsAutocalibrationRunning = true;
-        // Earlier results are cleared before the run starts, so a long run shows an empty plot
-        // rather than a stale one.
-        AutocalibrationRenderableSeries.Clear();
-        AutocalibrationAnnotations.Clear();
+        try
+        {
+            // Earlier results are cleared before the run starts, so a long run shows an empty plot
+            // rather than a stale one.
+            AutocalibrationRenderableSeries.Clear();
+            AutocalibrationAnnotations.Clear();
 
-        var autocalibration = new Autocalibration(InitialCoefficient);
+            var autocalibration = new Autocalibration(InitialCoefficient);
 
-        // CachedIons.Span is read inside the lambda, so the span is taken on the pool thread from
-        // the memory captured through this. BootStrap receives 0.75, 1.33 and 0.0025. The values
-        // suggest a coefficient range and step, but the signature is not shown here.
-        var scores = await Task.Run(() => autocalibration.BootStrap(CachedIons.Span, 0.75, 1.33, 0.0025));
+            // CachedIons.Span is read inside the lambda, so the span is taken on the pool thread from
+            // the memory captured through this. BootStrap receives 0.75, 1.33 and 0.0025. The values
+            // suggest a coefficient range and step, but the signature is not shown here.
+            var scores = await Task.Run(() => autocalibration.BootStrap(CachedIons.Span, 0.75, 1.33, 0.0025));
 
-        // The value 9 is passed through to FindCoefficient unchanged.
-        var coefficientPicked = await Task.Run(() => Autocalibration.FindCoefficient(scores, 9));
+            // The value 9 is passed through to FindCoefficient unchanged.
+            var coefficientPicked = await Task.Run(() => Autocalibration.FindCoefficient(scores, 9));
 
-        // This runs after the awaits, back on the captured UI context. That matters because the
-        // plot adds to bound ObservableCollections.
-        CreateAutocalibrationPlot(scores, coefficientPicked);
+            // This runs after the awaits, back on the captured UI context. That matters because the
+            // plot adds to bound ObservableCollections.
+            CreateAutocalibrationPlot(scores, coefficientPicked);
 
-        HasAutocalibrationData = true;
-
-        IsAutocalibrationRunning = false;
+            HasAutocalibrationData = true;
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(ex.Message, "Autocalibration");
+        }
+        finally
+        {
+            IsAutocalibrationRunning = false;
+        }
     }
 
     /// <summary>
@@ -184,10 +193,9 @@ public class CalibrationTabViewModel : ChildObservableObject
         // the data fits worse than its mean.
         RSquared = GoodnessOfFit.CoefficientOfDetermination(trendlineY, slopes);
         // The zoom is queued at background priority so it runs after the new series are rendered.
-        // Note that it targets the autocalibration viewport, not CalibrationViewportManager.
-        AutocalibrationViewportManager.BeginInvoke(() =>
+        CalibrationViewportManager.BeginInvoke(() =>
         {
-            AutocalibrationViewportManager.AnimateZoomExtents(TimeSpan.FromMilliseconds(250));
+            CalibrationViewportManager.AnimateZoomExtents(TimeSpan.FromMilliseconds(250));
         }, DispatchPriority.Background);
     }
 
