@@ -217,7 +217,14 @@ public class CompareDialogViewModel : ObservableObject
             {
                 // Files are added one at a time; each call sets and clears IsBusy itself, so the
                 // busy state turns off between files.
-                await this.AddCompareFileSpectrum(path);
+                try
+                {
+                    await this.AddCompareFileSpectrum(path);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show($"Could not open {Path.GetFileName(path)}: {ex.Message}");
+                }
             }
 
             // Zoom runs once after all selected files, not per file.
@@ -331,17 +338,19 @@ public class CompareDialogViewModel : ObservableObject
             {
                 var spectrum = await this.GetUpdatedSpectrum(file.CachedIons);
                 file.Spectrum = spectrum;
-                // A hidden spectrum has no chart id, so this adds it back to the chart even though
-                // IsVisible is false; it is added with UtilityService.Original and without the
-                // model's color or flip.
-                if (file.SpectrumId == null)
+                // A hidden spectrum has no chart id; only its stored spectrum is replaced, and it is
+                // drawn with the model's name, color and flip when shown again.
+                if (file.SpectrumId == null && file.IsVisible)
                 {
                     file.SpectrumId = await this.SpectrumChartViewModel.AddSpectralData(
                         file.Spectrum,
-                        UtilityService.Original,
-                        true);
+                        file.Name,
+                        true,
+                        null,
+                        file.Color,
+                        file.IsFlipped);
                 }
-                else
+                else if (file.SpectrumId != null)
                 {
                     await this.SpectrumChartViewModel.UpdateSpectralData(file.SpectrumId.Value, file.Spectrum);
                 }
