@@ -327,10 +327,27 @@ namespace Welveza.Oso.ViewModels
             {
                 // On confirm, the file at the currently selected summary's path is deleted and
                 // rewritten with the edited filters, so the selection decides which template gets
-                // overwritten. When creating from the "None" row, that path is the "None"
-                // summary's FullPath rather than a file in the template folder.
-                File.Delete(SelectedFilterTemplateSummary.FullPath);
-                UtilityService.SerializeFilterTemplate(SelectedFilterTemplateSummary.FullPath, GetPreprocessingFilters2(preTransientProcessingFilterViewModel.PreviewFilters));
+                // overwritten. When creating a new template, the user picks the file to write.
+                var filterTemplatePath = SelectedFilterTemplateSummary.FullPath;
+                if (filterTemplate == null)
+                {
+                    var saveFileDialog = new SaveFileDialog
+                    {
+                        InitialDirectory = Settings.Default.FilterTemplateFileDirectory,
+                        DefaultExt = ".json",
+                        Filter = "Filter template|*.json"
+                    };
+
+                    if (saveFileDialog.ShowDialog() != true)
+                    {
+                        return;
+                    }
+
+                    filterTemplatePath = saveFileDialog.FileName;
+                }
+
+                File.Delete(filterTemplatePath);
+                UtilityService.SerializeFilterTemplate(filterTemplatePath, GetPreprocessingFilters2(preTransientProcessingFilterViewModel.PreviewFilters));
 
                 processingWorkflowWizardInputFileViewModel.PreprocessedChartData = preTransientProcessingFilterViewModel.PreprocessedChartData;
                 processingWorkflowWizardInputFileViewModel.PreprocessedChartDataTrend = preTransientProcessingFilterViewModel.PreprocessedChartDataTrend;
