@@ -30,6 +30,7 @@ public class GenerateCalibrationFileViewModel : ObservableObject
 {
   private UtilityService _utilityService;
   private CancellationTokenSource? _cancellationTokenSource;
+  private Task? _autoCalTask;
 
   public GenerateCalibrationFileViewModel()
   {
@@ -248,6 +249,10 @@ public class GenerateCalibrationFileViewModel : ObservableObject
   {
     // Any running calibration is cancelled before the file is saved.
     CancelAutoCalProcess();
+    if (_autoCalTask != null)
+    {
+      await _autoCalTask;
+    }
     await WriteCalibrationFile();
   }
 
@@ -269,7 +274,7 @@ public class GenerateCalibrationFileViewModel : ObservableObject
 
       // The chosen file must match, by full path, one of the templates known to the utility
       // service.
-      SelectedFilterTemplate = templates.Where(x => x.FullPath == dlg.FileName).First();
+      SelectedFilterTemplate = templates.Where(x => x.FullPath == dlg.FileName).FirstOrDefault();
     }
   }
 
@@ -329,7 +334,8 @@ public class GenerateCalibrationFileViewModel : ObservableObject
 
     IsRunning = true;
 
-    await RunAutocalibration();
+    _autoCalTask = RunAutocalibration();
+    await _autoCalTask;
 
     IsRunning = false;
   }
@@ -343,6 +349,7 @@ public class GenerateCalibrationFileViewModel : ObservableObject
       IsRunning = true;
 
       _cancellationTokenSource = new CancellationTokenSource();
+      var token = _cancellationTokenSource.Token;
       ParallelOptions po = new() { MaxDegreeOfParallelism = Environment.ProcessorCount - 1 };
       var storiTransientProcessorParameters = new StoriTransientProcessor.Parameters();
       // The matrix is built once, off the UI thread, and shared by the processor for every file.
@@ -403,7 +410,7 @@ public class GenerateCalibrationFileViewModel : ObservableObject
         remainingInfos = false;
         foreach (var calibrationInputFileInfo in calibrationInputFileInfos)
         {
-          if (calibrationInputFileInfo.StoriBytesstoriBytesEnumerator.MoveNext())
+          if (!token.IsCancellationRequested && calibrationInputFileInfo.StoriBytesstoriBytesEnumerator.MoveNext())
           {
             remainingInfos = true;
             progressCount++;
@@ -526,7 +533,7 @@ public class GenerateCalibrationFileViewModel : ObservableObject
 
   private async Task WriteCalibrationFile()
   {
-    if (FinalProcessingInfos.Count == 0)
+    if (FinalProcessingInfos.Count == 0 || FinalProcessingInfos.All(x => x == null))
     {
       return;
     }
@@ -541,7 +548,7 @@ public class GenerateCalibrationFileViewModel : ObservableObject
     {
       StringBuilder sb = new();
       // The header's injection mode is taken from the first file only.
-      sb.Append($"#InjectionMode:{FinalProcessingInfos.First().InjectionModeType}{Environment.NewLine}Charge,Slope,StandardDeviation");
+      sb.Append($"#InjectionMode:{FinalProcessingInfos.First(x => x != null).InjectionModeType}{Environment.NewLine}Charge,Slope,StandardDeviation");
       if (FinalProcessingInfos.Count == 1)
       {
         var coefficient = FinalProcessingInfos.First().Coefficient;
