@@ -1500,11 +1500,11 @@ public class HeatmapTabViewModel : ChildObservableObject
 			int[,] countArray = new int[bucketsX, bucketsY];
 
 			// Parallel summation of counts
-			Parallel.ForEach(Partitioner.Create(0, _cachedIons.Length, 1000), po, (range, state) =>
+			Parallel.ForEach(Partitioner.Create(0, ions.Length, 1000), po, (range, state) =>
 			{
 				for (int i = range.Item1; i < range.Item2; i++)
 				{
-					var ion = _cachedIons[i];
+					var ion = ions[i];
 					var valueX = ParameterX.GetValue(ion);
 					var valueY = ParameterY.GetValue(ion);
 
@@ -1591,8 +1591,8 @@ public class HeatmapTabViewModel : ChildObservableObject
 							var xt = bucketX + j;
 							var yt = bucketY + (i - j);
 
-							if (xt >= bucketsX || yt >= bucketsY)
-								continue;
+							var xIn = xt < bucketsX;
+							var yIn = yt < bucketsY;
 
 							var probX = kernelX.Density(x, 1);
 							var probY = kernelY.Density(y, 1);
@@ -1606,7 +1606,8 @@ public class HeatmapTabViewModel : ChildObservableObject
 								continue;
 
 							isChanged = true;
-							AddToHeatmap(ref _heatmapArray, ref _heatmapVisibleMaxValue, xt, yt, intensity);
+							if (xIn && yIn)
+								AddToHeatmap(ref _heatmapArray, ref _heatmapVisibleMaxValue, xt, yt, intensity);
 
 							// These are the mirror indices across the source bucket. xd = 2 *
 							// bucketX - xt, so with bucketX 10 and xt 13, xd is 7.
@@ -1617,10 +1618,10 @@ public class HeatmapTabViewModel : ChildObservableObject
 							// themselves in one direction. These guards stop the same cell from
 							// being added twice, and the >= 0 checks drop mirrors that fall off
 							// the low edge.
-							if (j != i && yd >= 0)
+							if (j != i && xIn && yd >= 0)
 								AddToHeatmap(ref _heatmapArray, ref _heatmapVisibleMaxValue, xt, yd, intensity);
 
-							if (j != 0 && xd >= 0)
+							if (j != 0 && yIn && xd >= 0)
 								AddToHeatmap(ref _heatmapArray, ref _heatmapVisibleMaxValue, xd, yt, intensity);
 
 							if (j != 0 && j != i && xd >= 0 && yd >= 0)
@@ -1984,8 +1985,7 @@ public class HeatmapTabViewModel : ChildObservableObject
 		DisplayPolygonPointCount = false;
 		HeatmapPolygonPointCount = 0L;
 
-		// The flag is cleared before it is tested below.
-		this.MainViewModel.HeatmapHasBeenFiltered = false;
+		// The flag is tested below and cleared there when set.
 		CanFilterMessage = "Click to draw polygon filter.";
 		if (this.MainViewModel.HeatmapHasBeenFiltered)
 		{
