@@ -73,12 +73,17 @@ namespace Welveza.Oso.ViewModels
         /// <summary>
         /// Returns the selected set of the first group, in group order, whose selection is an
         /// instance of any given type, after copying the edited values back into it. A group with
-        /// no selection throws a NullReferenceException here.
+        /// no selection is skipped.
         /// </summary>
         public ParametersBase FindSelectedFromTypes(params System.Type[] types)
         {
             foreach (var group in ParameterGroups)
             {
+                if (group.SelectedParameters == null)
+                {
+                    continue;
+                }
+
                 foreach (var t in types)
                 {
                     if (t.IsInstanceOfType(group.SelectedParameters.ParametersBase))
