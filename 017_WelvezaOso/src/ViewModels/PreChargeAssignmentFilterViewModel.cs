@@ -46,6 +46,7 @@ namespace Welveza.Oso.ViewModels
         private bool _firstRSquaredUpdate;
         private bool _firstTimeOfDisappearanceUpdate;
         private UtilityService _utilityService;
+        private int _spectrumBuildVersion;
         #endregion
 
         #region Constructors
@@ -297,7 +298,14 @@ namespace Welveza.Oso.ViewModels
 
         private async void GenerateSpectrum()
         {
-            await CreateSpectrumRenderableSeries();
+            try
+            {
+                await CreateSpectrumRenderableSeries();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message);
+            }
         }
 
         /// <summary>
@@ -307,6 +315,7 @@ namespace Welveza.Oso.ViewModels
         /// </summary>
         private async Task CreateSpectrumRenderableSeries()
         {
+            var buildVersion = ++_spectrumBuildVersion;
             IsSpectrumBusy = true;
             SpectrumBusyMessage = "Generating Spectrum...";
 
@@ -316,7 +325,7 @@ namespace Welveza.Oso.ViewModels
             var spectralData = new XyDataSeries<double, double>();
 
 
-            await Task.Run(() =>
+            var buildTask = Task.Run(() =>
             {
                 var maxCharge = App.GetMaximumPossibleCharge();
 
@@ -371,8 +380,8 @@ namespace Welveza.Oso.ViewModels
                 }
                 else
                 {
-                    // Thrown inside Task.Run, so it surfaces at the await and IsSpectrumBusy stays
-                    // true.
+                    // Thrown inside Task.Run, so it surfaces at the await, which clears
+                    // IsSpectrumBusy for the latest build; GenerateSpectrum shows the message.
                     throw new Exception("Couldn't find parameters for charge assignment.");
                 }
 
@@ -381,6 +390,24 @@ namespace Welveza.Oso.ViewModels
 
                 spectralData.Append(sc.GetMz(), sc.GetIntensity());
             });
+
+            try
+            {
+                await buildTask;
+            }
+            catch
+            {
+                if (buildVersion == _spectrumBuildVersion)
+                {
+                    IsSpectrumBusy = false;
+                }
+                throw;
+            }
+
+            if (buildVersion != _spectrumBuildVersion)
+            {
+                return;
+            }
 
             SpectrumRenderableSeries.Add(new LineRenderableSeriesViewModel
             {
