@@ -588,19 +588,21 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Template filters are rebuilt with one range from floored Start to floored End. For an
-    /// ion-count filter these are counts rather than scan numbers, so its boxes sit at those X
-    /// positions.
+    /// Template filters are rebuilt with one range from floored Start to floored End. An
+    /// ion-count filter instead takes the scans whose plotted counts lie within its bounds when the
+    /// chart already holds counts.
     /// </summary>
     public void LoadPreviewFilters(UtilityService.FilterTemplate filterTemplate)
     {
         foreach (var previewFilter in filterTemplate.StoriGroupFilters)
         {
             AddFilter(previewFilter.IsInclude, previewFilter.Type, previewFilter.Start, previewFilter.End,
-                new List<Range>()
-                {
-                    new((int)Math.Floor(previewFilter.Start), (int)Math.Floor(previewFilter.End))
-                });
+                previewFilter.Type == UtilityService.ScanIonCount && ChromatogramRenderableSeries.FirstOrDefault()?.DataSeries?.Count > 0
+                    ? GetFilterRanges(previewFilter)
+                    : new List<Range>()
+                    {
+                        new((int)Math.Floor(previewFilter.Start), (int)Math.Floor(previewFilter.End))
+                    });
         }
     }
 
@@ -852,9 +854,9 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
     }
 
     /// <summary>
-    /// Returns zero-based scan indexes for points whose ion count lies within [Start, End]
-    /// inclusive. X values are one-based scan numbers, hence the minus one; for example, X = 12
-    /// with count 340 and a filter of 300 to 400 yields 11.
+    /// Returns one-based scan numbers for points whose ion count lies within [Start, End]
+    /// inclusive, taken directly from the X values; for example, X = 12 with count 340 and a
+    /// filter of 300 to 400 yields 12.
     /// </summary>
     private HashSet<int> GetScanIndexesToInclude(IStoriGroupFilter previewFilter)
     {
@@ -867,7 +869,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
         {
             if ((double)yValues[i] >= previewFilter.Start && (double)yValues[i] <= previewFilter.End)
             {
-                scanSet.Add(((int)xvalues[i]) - 1);
+                scanSet.Add(((int)xvalues[i]));
             }
         }
 
@@ -955,8 +957,8 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
 
             else if (filter.Type == UtilityService.ScanIonCount)
             {
-                // Recomputes which scans fall inside the edited ion-count window, using zero-based
-                // indexes as in GetScanIndexesToInclude.
+                // Recomputes which scans fall inside the edited ion-count window, using one-based
+                // scan numbers as in GetScanIndexesToInclude.
                 var scanSet = new HashSet<int>();
                 var xvalues = ((IList)ChromatogramRenderableSeries.First().DataSeries.XValues);
                 var yValues = ((IList)ChromatogramRenderableSeries.First().DataSeries.YValues);
@@ -964,7 +966,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
                 {
                     if ((double)yValues[i] >= filter.Start && (double)yValues[i] <= filter.End)
                     {
-                        scanSet.Add(((int)xvalues[i]) - 1);
+                        scanSet.Add(((int)xvalues[i]));
                     }
                 }
 
@@ -982,9 +984,12 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
                     annotationList.Add(includeScanRangeAnnotation);
                 }
 
-                // Clearing removes the boxes of every other chromatogram filter too, leaving only
-                // this filter's boxes on the chart.
-                ChromatogramAnnotations.Clear();
+                // Only this filter's previous boxes are removed, so the boxes of other
+                // chromatogram filters stay on the chart.
+                foreach (var annotation in filter.Annotations)
+                {
+                    ChromatogramAnnotations.Remove(annotation);
+                }
                 ChromatogramAnnotations.AddRange(annotationList);
 
                 filter.Annotations = annotationList;
@@ -1052,7 +1057,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
                 {
                     if ((double)yValues[i] >= filter.Start && (double)yValues[i] <= filter.End)
                     {
-                        scanSet.Add(((int)xvalues[i]) - 1);
+                        scanSet.Add(((int)xvalues[i]));
                     }
                 }
 
@@ -1070,7 +1075,10 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
                     annotationList.Add(excludeScanRangeAnnotation);
                 }
 
-                ChromatogramAnnotations.Clear();
+                foreach (var annotation in filter.Annotations)
+                {
+                    ChromatogramAnnotations.Remove(annotation);
+                }
                 ChromatogramAnnotations.AddRange(annotationList);
 
                 filter.Annotations = annotationList;
@@ -1204,7 +1212,22 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
         var result = saveFileDialog.ShowDialog();
         if (result == true)
         {
-            UtilityService.SerializeFilterTemplate(saveFileDialog.FileName, GetPreprocessingFilters(PreviewFilters));
+            var savedAnnotations = PreviewFilters
+                .Select(f => (Filter: f, Annotations: f.Annotations.ToList())).ToList();
+            try
+            {
+                UtilityService.SerializeFilterTemplate(saveFileDialog.FileName, GetPreprocessingFilters(PreviewFilters));
+            }
+            finally
+            {
+                foreach (var saved in savedAnnotations)
+                {
+                    foreach (var annotation in saved.Annotations)
+                    {
+                        saved.Filter.Annotations.Add(annotation);
+                    }
+                }
+            }
         }
     }
 
@@ -1467,9 +1490,9 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
             Y1 = 100000000,
             Y2 = 0
         };
-        // This m/z placeholder box goes on the chromatogram rather than the spectrum, and its 1e8
-        // top matches the chromatogram boxes.
-        ChromatogramAnnotations.Add(includeMzRangeAnnotation);
+        // This m/z placeholder box goes on the spectrum, and its 1e8 top matches the
+        // chromatogram boxes.
+        SpectrumAnnotations.Add(includeMzRangeAnnotation);
         annotationList.Add(includeMzRangeAnnotation);
 
         // First casts the first spectrum series, so it throws if Preview has not run.
@@ -1506,7 +1529,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
             Y1 = 100000000,
             Y2 = 0
         };
-        ChromatogramAnnotations.Add(exlcudeMzRangeAnnotation);
+        SpectrumAnnotations.Add(exlcudeMzRangeAnnotation);
         annotationList.Add(exlcudeMzRangeAnnotation);
 
         var filter = new ExcludeDoubleFilterViewModel()
@@ -1662,13 +1685,13 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
         var lastInt = (int)Math.Ceiling((double)ChromatogramAnnotations.Last().X2);
         try
         {
-            // The selection's X values are used directly as indexes into Y values, which assumes
-            // that point i holds scan i+1. Ceiling makes the loop stop before lastInt.
-            for (int scanNumber = firstInt; scanNumber < lastInt; scanNumber++)
+            // The selection's X values are one-based scan numbers and point i holds scan i+1, so
+            // each scan is read at index scanNumber - 1. Ceiling makes the loop stop before lastInt.
+            for (int scanNumber = Math.Max(firstInt, 1); scanNumber < lastInt; scanNumber++)
             {
-                if ((double)yValues[scanNumber] < minimumValue)
+                if ((double)yValues[scanNumber - 1] < minimumValue)
                 {
-                    minimumValue = (double)yValues[scanNumber];
+                    minimumValue = (double)yValues[scanNumber - 1];
                 }
             }
         }
@@ -1683,7 +1706,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
             {
                 if ((double)yValues[i] >= minimumValue)
                 {
-                    // Unlike GetScanIndexesToInclude, one-based scan numbers are kept here, and
+                    // One-based scan numbers are kept here, as in GetScanIndexesToInclude, and
                     // scans at or below 0 are skipped.
                     if (((int)xvalues[i]) > 0)
                     {
@@ -1759,13 +1782,13 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
 
         double maximumValue = double.MinValue;
 
-        // Selection bounds index Y values directly; a selection past the data throws, since this
-        // method has no try block.
-        for (int i = firstInt; i < lastInt; i++)
+        // Selection bounds are one-based scan numbers, read at index i - 1; a selection past the
+        // data throws, since this method has no try block.
+        for (int i = Math.Max(firstInt, 1); i < lastInt; i++)
         {
-            if ((double)yValues[i] >= maximumValue)
+            if ((double)yValues[i - 1] >= maximumValue)
             {
-                maximumValue = (double)yValues[i];
+                maximumValue = (double)yValues[i - 1];
             }
         }
 
@@ -2007,7 +2030,14 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
 
     public async void ProcessInputDirectoryCommandAux()
     {
-        await Preview();
+        try
+        {
+            await Preview();
+        }
+        catch (Exception e)
+        {
+            MessageBox.Show(e.Message);
+        }
     }
 
     #region Chart Stuff
@@ -2093,7 +2123,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
 
     /// <summary>
     /// Each completed transient is numbered by a running count starting at 1, which becomes the
-    /// one-based scan X that the filters subtract 1 from. count is never reset, so repeated
+    /// one-based scan X that the filters take as the scan number. count is never reset, so repeated
     /// previews continue the numbering.
     /// </summary>
     private void Preview_TransientReadCompleted(object sender, TransientPreviewEventArgs e)
