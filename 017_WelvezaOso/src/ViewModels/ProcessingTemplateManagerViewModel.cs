@@ -260,9 +260,10 @@ public class ProcessingTemplateManagerViewModel : ObservableObject
     /// </summary>
     private void SelectTemplateCommandAux()
     {
+        // Needs a highlighted row; with none, SelectedParameterTemplate is null and nothing changes.
+        if (SelectedParameterTemplate is null) return;
         foreach (var parameterTemplate in TemplateSummaries)
             parameterTemplate.IsSelectedTemplate = false;
-        // Needs a highlighted row; with none, SelectedParameterTemplate is null and this throws.
         SelectedParameterTemplate.IsSelectedTemplate = true;
         Settings.Default.ParameterTemplate = SelectedParameterTemplate.FullPath;
     }
@@ -301,9 +302,9 @@ public class ProcessingTemplateManagerViewModel : ObservableObject
         if (w.ShowDialog() == true)
         {
             var parameters = _utilityService.GetSelectedParameters(vm.ParameterGroups);
-            // The old file is deleted before the new one is written, so a rename does not leave
-            // the old copy behind; if the write then fails, the template is lost.
-            File.Delete(filepath);
+            // The old file is deleted after the new one is written, so a rename does not leave
+            // the old copy behind.
+            var oldFilepath = filepath;
             if (vm.Filename != SelectedParameterTemplate.Name)
             {
                 filepath = Path.Combine(Path.GetDirectoryName(SelectedParameterTemplate.FullPath), $"{vm.Filename}.json");
@@ -313,6 +314,8 @@ public class ProcessingTemplateManagerViewModel : ObservableObject
                     Settings.Default.ParameterTemplate = filepath;
             }
             UtilityService.WriteParametersFile(filepath, parameters);
+            if (!string.Equals(oldFilepath, filepath, StringComparison.OrdinalIgnoreCase))
+                File.Delete(oldFilepath);
             UpdateTemplateSummaries(filepath);
         }
     }
