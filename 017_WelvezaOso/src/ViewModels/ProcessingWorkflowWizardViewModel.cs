@@ -1365,6 +1365,7 @@ namespace Welveza.Oso.ViewModels
                         for (int i = 0; i < groupedExistingIons.Count; i++)
                         {
                             Log(logLines, "Info: Processing SingleIons from: " + processingViewModel.FilePath);
+                            currentIons.Clear();
                             await GenerateCurrentIons(storiGroups, groupedScanCounts[i], currentIons, groupedExistingIons[i].ToArray(), multipleStoriGroupScanOffset);
 
                             if (!_cancellationTokenSource.Token.IsCancellationRequested)
@@ -1394,6 +1395,7 @@ namespace Welveza.Oso.ViewModels
             catch (Exception e)
             {
                 Log(logLines, e);
+                throw;
             }
         }
 
@@ -1457,7 +1459,7 @@ namespace Welveza.Oso.ViewModels
                             var transientProcessor = new StoriTransientProcessor(storiParameters, matrix, agg);
                             var transientDirectoryProcessor = new TransientDirectoryProcessor(agg);
 
-                            foreach (var ion in transientDirectoryProcessor.ProcessDirectory(storiBytesProvider, reader, transientProcessor, storiGroup, filter, po, CancellationToken.None, progress))
+                            foreach (var ion in transientDirectoryProcessor.ProcessDirectory(storiBytesProvider, reader, transientProcessor, storiGroup, filter, po, _cancellationTokenSource.Token, progress))
                             {
                                 currentIons.Add(ion);
                             }
