@@ -239,9 +239,10 @@ public class RealTimeProcessingWizardViewModel : ViewModelInitializeBase
         set
         {
             if (_selectedCalibrationFile == value) return;
-            // No change notification is raised here, so bindings do not see changes made in code
+            // A change notification is raised here, so bindings see changes made in code
             // after the first read.
             _selectedCalibrationFile = value;
+            OnPropertyChanged(SelectedCalibrationFilePropertyName);
         }
     }
 
