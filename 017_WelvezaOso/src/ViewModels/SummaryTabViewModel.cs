@@ -157,16 +157,17 @@ namespace Welveza.Oso.ViewModels
             }
 
             // The charge-assigner type is taken from the first listed parameter, so every shown
-            // charge parameter is taken to belong to one assigner. First() throws when the list is
-            // empty.
-            var chargeAssignmentParameters =_utilityService.GetChargeAssignerParameters(ChargeAssignmentParameters.First().Type);
+            // charge parameter is taken to belong to one assigner. When the list is empty, no
+            // charge-assigner parameters are added.
+            var chargeAssignmentParameters = ChargeAssignmentParameters.Count > 0 ? _utilityService.GetChargeAssignerParameters(ChargeAssignmentParameters.First().Type) : null;
             foreach (var parameter in ChargeAssignmentParameters)
             {
                 chargeAssignmentParameters.SetParameter(parameter.Name, parameter.Value, true);
             }
 
             _utilityService.AddTransientProcessorParameters(groups, new ParametersBase[] { flatBufferParameters });
-            _utilityService.AddChargeAssignmentParameters(groups, new ParametersBase[] { chargeAssignmentParameters });
+            if (chargeAssignmentParameters != null)
+                _utilityService.AddChargeAssignmentParameters(groups, new ParametersBase[] { chargeAssignmentParameters });
 
             var parameters = _utilityService.GetSelectedParameters(groups);
             UtilityService.WriteParametersFile(fileName, parameters);
@@ -174,7 +175,7 @@ namespace Welveza.Oso.ViewModels
 
         public RelayCommand ExportSummaryParametersToCSVCommand { get; set; }
 
-        private void ExportSummaryParametersToCSVCommandAux()
+        private async void ExportSummaryParametersToCSVCommandAux()
         {
             var saveFileDialog = new SaveFileDialog();
             saveFileDialog.DefaultExt = ".csv";
@@ -182,9 +183,15 @@ namespace Welveza.Oso.ViewModels
             var fileDialogSuccess = saveFileDialog.ShowDialog();
             if (fileDialogSuccess ?? false)
             {
-                // The export runs without being awaited, so any failure while writing is not seen
-                // here.
-                _ = ExportSummaryParametersToCSV(saveFileDialog.FileName);
+                // The export is awaited, so any failure while writing is shown to the user.
+                try
+                {
+                    await ExportSummaryParametersToCSV(saveFileDialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 
@@ -207,7 +214,7 @@ namespace Welveza.Oso.ViewModels
 
         public RelayCommand ExportIonsFiltersToCSVCommand { get; set; }
 
-        private void ExportIonsFiltersToCSVCommandAux()
+        private async void ExportIonsFiltersToCSVCommandAux()
         {
             var saveFileDialog = new SaveFileDialog();
             saveFileDialog.DefaultExt = ".csv";
@@ -215,9 +222,15 @@ namespace Welveza.Oso.ViewModels
             var fileDialogSuccess = saveFileDialog.ShowDialog();
             if (fileDialogSuccess ?? false)
             {
-                // This is not awaited either, so errors inside ExportIonsFiltersToCSV go
-                // unreported.
-                _ = ExportIonsFiltersToCSV(saveFileDialog.FileName);
+                // This is awaited too, so errors inside ExportIonsFiltersToCSV are shown.
+                try
+                {
+                    await ExportIonsFiltersToCSV(saveFileDialog.FileName);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message);
+                }
             }
         }
 
@@ -237,7 +250,7 @@ namespace Welveza.Oso.ViewModels
             // The first row is the unfiltered starting count, so its percentages are written as
             // fixed values. Values must hold at least two points, because the final row below
             // reads values[Count - 2]; with only one point that index is -1 and throws.
-            writer.WriteLine($"{ThresholdXAxisLabelProvider.FormatLabel(0)}, {startCount}, 0, 1, 0,100,0");
+            writer.WriteLine($"{ThresholdXAxisLabelProvider.FormatLabel(0)}, {startCount}, 0, 1, 0,1,0");
             for (int i = 1; i < values.Count - 1; i++)
             {
                 var previousCount = Convert.ToInt32(values[i - 1]);
@@ -289,13 +302,20 @@ namespace Welveza.Oso.ViewModels
                 // chart stays cleared.
                 if(thresholdAggregates.Any(x => x.Event == ThresholdEvent.EventIgnored && x.Count > 0))
                 {
-                    // The inner lambda is async, so this await ends at the first await inside it.
-                    // IsGeneratingPlot can go false before the histogram has finished building.
-                    await Application.Current.Dispatcher.InvokeAsync(
-                            async () =>
-                            {
-                                await CreateThresholdAggregateHistograms(thresholdAggregates, message.IsFiltered);
-                            });
+                    // The inner lambda is async, so the task it returns is awaited as well, and
+                    // IsGeneratingPlot stays true until the histogram has finished building or failed.
+                    try
+                    {
+                        await await Application.Current.Dispatcher.InvokeAsync(
+                                async () =>
+                                {
+                                    await CreateThresholdAggregateHistograms(thresholdAggregates, message.IsFiltered);
+                                });
+                    }
+                    finally
+                    {
+                        IsGeneratingPlot = false;
+                    }
                 }
             }
 
