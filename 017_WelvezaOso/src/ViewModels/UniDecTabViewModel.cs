@@ -8,6 +8,7 @@ using SciChart.Charting.Model.DataSeries.Heatmap2DArrayDataSeries;
 using SciChart.Charting.ViewportManagers;
 using SciChart.Charting.Visuals.RenderableSeries;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Windows;
 using System.Windows.Media;
@@ -279,7 +280,7 @@ public class UniDecTabViewModel : ChildViewModelBase
         #region UniDecParameters
 
         string parameters =
-$@"version 5.1.0
+FormattableString.Invariant($@"version 5.1.0
 imflag 0
 cdmsflag 1
 input {inputPath}
@@ -344,7 +345,7 @@ CDres 0.0
 csig 0.0
 smoothdt 0.0
 subbufdt 0.0
-";
+");
         #endregion
 
         await File.WriteAllTextAsync(configPath, parameters);
@@ -439,7 +440,7 @@ subbufdt 0.0
                 }
             }
 
-            using (var writer = new StreamWriter(File.OpenWrite(filePath)))
+            using (var writer = new StreamWriter(File.Create(filePath)))
             {
                 for (int mzIndex = 0; mzIndex < mzCount; mzIndex++)
                 {
@@ -449,7 +450,7 @@ subbufdt 0.0
                         // Cells are written m/z-major and normalized to the fullest cell, so
                         // values lie in 0..1, matching the palette range. If no ion falls in the
                         // grid, maxCount stays 0 and the division gives NaN.
-                        await writer.WriteLineAsync($"{mz} {chargeIndex + minCharge} {input[mzIndex, chargeIndex] / maxCount}");
+                        await writer.WriteLineAsync(FormattableString.Invariant($"{mz} {chargeIndex + minCharge} {input[mzIndex, chargeIndex] / maxCount}"));
                     }
                 }
             }
@@ -519,7 +520,7 @@ subbufdt 0.0
 
                         var s = await reader.ReadLineAsync();
 
-                        mzHeatmap[chargeIndex, mzIndex] = Convert.ToDouble(s);
+                        mzHeatmap[chargeIndex, mzIndex] = Convert.ToDouble(s, CultureInfo.InvariantCulture);
 
                         var mass = ProteomicsUtility.ConvertMzToMass(minMz + mzIndex, minCharge + chargeIndex, 1.007276466);
                         minMass = Math.Min(mass, minMass);
