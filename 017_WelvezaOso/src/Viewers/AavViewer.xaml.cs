@@ -54,7 +54,7 @@ namespace Welveza.Oso.Viewers
 
                 // The clipboard gets a file drop list rather than a bitmap, so the temp PNG must
                 // stay on disk for a paste to succeed and is not deleted here.
-                var tempPath = Path.GetTempFileName();
+                var tempPath = Path.Combine(Path.GetTempPath(), Path.ChangeExtension(Path.GetRandomFileName(), ".png"));
                 chart.ExportToFile(tempPath, SciChart.Core.ExportType.Png, true);
                 Clipboard.SetFileDropList(new System.Collections.Specialized.StringCollection { tempPath });
 
