@@ -241,9 +241,13 @@ namespace BrimerelFisher.CommonCore.Element
 
             // Will apply transformations
             // Also sets the first characters
-           elements.MakeParseTables();
-           // MakeParseTables may return false on bad symbols or duplicate symbols, but that result
-           // is not checked here, so the table is returned either way.
+           if (!elements.MakeParseTables())
+           {
+               return null;
+           }
+
+           // MakeParseTables returns false on bad symbols or duplicate symbols, and then null is
+           // returned instead of the table.
            return elements;
         }
 
