@@ -44,7 +44,11 @@ namespace BrimerelFisher.CommonCore.Element
         /// <returns>True when equal in value.</returns>
         public override bool Equals(object obj)
         {
-            // The cast throws if obj is not a CentroidResult.
+            // Null or an object of another type is never equal.
+            if (!(obj is CentroidResult))
+            {
+                return false;
+            }
             var cr = (CentroidResult)obj;
             return this.Flags == cr.Flags && this.Intensity == cr.Intensity && this.Mass == cr.Mass &&
                    this.Resolution == cr.Resolution;
