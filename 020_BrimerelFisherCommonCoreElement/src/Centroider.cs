@@ -44,8 +44,8 @@ namespace BrimerelFisher.CommonCore.Element
         private uint _profileCount;
         private int _profileIndex;
         /// <summary>
-        /// Sample index just past the last peak found. Only Initialize sets it to zero, so
-        /// SetProfile does not rewind it.
+        /// Sample index just past the last peak found. Initialize and the public SetProfile set it
+        /// to zero.
         /// </summary>
         private double _profilePosition;
         private double _rawSample;
@@ -286,6 +286,7 @@ namespace BrimerelFisher.CommonCore.Element
 
             _profileCount = (uint)numberOfPoints;
             _profileIndex = 0;
+            _profilePosition = 0.0;
             if (numberOfPoints >= 2)
             {
 
@@ -498,7 +499,7 @@ namespace BrimerelFisher.CommonCore.Element
             {
                 // Smoothing works on a copy, so _inputAbundances stays raw for the mass and
                 // intensity sums.
-                abundances = new double[_profileCount];
+                abundances = new double[_inputAbundances.Length];
                 _inputAbundances.CopyTo(abundances, 0);
                 SmoothData(abundances, _outputPoints, this.SmoothPoints, this.SmoothTimes);
             }

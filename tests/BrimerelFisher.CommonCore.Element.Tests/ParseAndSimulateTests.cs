@@ -53,6 +53,18 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             Assert.True(profile.Length > 50);
             Assert.Equal(ion, profile.OrderByDescending(p => p.Abundance).First().Mass, 3);
 
+            // a centroider given a second profile finds its peaks as on the first
+            var centroider = new Centroider();
+            centroider.SetProfile(profile, profile.Length, 10);
+            var first = centroider.FindPeaks();
+            centroider.SetProfile(profile, profile.Length, 10);
+            Assert.NotEmpty(first);
+            Assert.Equal(first, centroider.FindPeaks());
+            // arrays longer than the point count, smoothed
+            double[] Padded(System.Func<SimulationResult, double> value) => profile.Select(value).Concat(new double[10]).ToArray();
+            var smoothed = new Centroider(Padded(p => p.Mass), Padded(p => p.Abundance), profile.Length) { Smooth = true, Algorithm = CentroidAlgorithm.InterpolationMat }.FindPeaks();
+            Assert.Equal(ion, smoothed[0].Mass, 3);
+
             var centroids = new Simulation
             {
                 FormulaToSimulate = "C6H12O6", Style = Simulation.OutputStyle.Centroid, ResolvingPower = 20000,
