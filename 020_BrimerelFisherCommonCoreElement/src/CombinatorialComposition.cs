@@ -228,6 +228,8 @@ namespace BrimerelFisher.CommonCore.Element
                 useLow = (int)((_lowMassLimit - newMass) / isotopeMass);
                 if (useLow < 0)
                     useLow = 0;
+                if (useLow < low)
+                    useLow = low;
             }
             newMass += useLow * isotopeMass;
             var newRdb = rdb + (useLow * isotopeRdb);

@@ -29,6 +29,14 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             composition.RDBLimits = new RDBLimit { RDBLow = 2, RDBHigh = 10 };
             composition.CalculateComposition(6 * C + 12 * H + 6 * O);
             Assert.Empty(composition.ResultList);
+
+            // the general search keeps to an atom's lower limit: water has one O, below the minimum of 3
+            var table = new RepresentativeElements();
+            composition = new Composition { MassTolerance = new MassTolerance(2, ToleranceMode.Ppm), Charge = 0, UseCarbonHydrogenNitrogenAlgorithm = false };
+            composition.AddIsotope(Isotope.FromSymbol(table, "H", 1, 0, 4));
+            composition.AddIsotope(Isotope.FromSymbol(table, "O", 16, 3, 10));
+            composition.CalculateComposition(2 * H + O);
+            Assert.Empty(composition.ResultList);
         }
 
         [Fact]
