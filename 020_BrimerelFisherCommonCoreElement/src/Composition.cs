@@ -274,6 +274,7 @@ namespace BrimerelFisher.CommonCore.Element
             _targetMassCharge1 = from._targetMassCharge1;
             _targetMassChargeX = from._targetMassChargeX;
             _charge = from._charge;
+            _originalCharge = from._originalCharge;
             _chargeDivisor = from._chargeDivisor;
             _chargeIsPositive = from._chargeIsPositive;
 
@@ -1638,6 +1639,8 @@ namespace BrimerelFisher.CommonCore.Element
             InputIntensity = inputIntensity;
             InputNoise = inputNoise;
 
+            MsMsFormula = null;
+            _msMsPeaks = null;
             CreateMeasuredCentroids(centroidMass, centroidIntensity, sliceOffset);
             CalculateIntensityThreshold(inputIntensity, inputNoise);
             bool ret = CalculateComposition(inputMass);
@@ -1646,8 +1649,8 @@ namespace BrimerelFisher.CommonCore.Element
 
             if (ReRankSpectralDistanceResults)
             {
-                // The MS-only overload never builds MsMsFormula here, but a value left by an
-                // earlier MS/MS call is still passed to the workers.
+                // The MS-only overload never builds MsMsFormula here, so the workers get no
+                // MS/MS calculator.
                 CalculateMsScores(_spectralDistanceResults, centroidMass, centroidIntensity);
                 ComputeCombinedScoreForMsResults();
                 SdCreateFinalResultsListFromCombinedScore();
