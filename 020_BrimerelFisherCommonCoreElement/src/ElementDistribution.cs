@@ -166,6 +166,14 @@ namespace BrimerelFisher.CommonCore.Element
                             RecurseIsotopeDistCountOnly(1, 1, 1, quantity, 0);
                             limitedAllocated = _currentElement._tableElementsAllocated;
                         }
+                        else if (descriptionsNeeded)
+                        {
+                            // Cached count is after pruning; count the full walk to size the buffers.
+                            CreatePowerTable(_currentElement, quantity);
+                            _currentElement._tableElementsAllocated = 0;
+                            RecurseIsotopeDistCountOnly(1, 1, 1, quantity, 0);
+                            limitedAllocated = _currentElement._tableElementsAllocated;
+                        }
                         else
                         {
                             limitedAllocated = cutoff.Count;
@@ -209,6 +217,7 @@ namespace BrimerelFisher.CommonCore.Element
                     else
                     {
                         //WANT THIS WITHOUT DESCRIPTIONS
+                        _currentElement.Simulated = null;
                         if (!CheckIfAlreadySorted(cutoff))
                         {
                             _currentElement._abundances = new double[limitedAllocated];

@@ -49,6 +49,15 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             var c13 = pattern.Single(p => System.Math.Abs(p.Mass - (ion + 1.0033548378)) < 1e-4);
             Assert.InRange(c13.Abundance / pattern[0].Abundance, 0.062, 0.068);
 
+            // a run without isotope descriptions fills the element cache that a run with them then reads
+            Simulation.ClearCaches();
+            var cached = new Simulation { FormulaToSimulate = "C6H12O6", Style = Simulation.OutputStyle.Pattern, IncludeIsotopeDescriptionsWithPattern = false };
+            cached.PatternOptimizations.ElementIsotopeCutoffTableOptimization = true;
+            cached.PatternOptimizations.ElementIsotopeCutoffKeepAbundances = 300;
+            cached.Simulate();
+            cached.IncludeIsotopeDescriptionsWithPattern = true;
+            Assert.Equal(pattern.Length, cached.Simulate().Length);
+
             var profile = new Simulation { FormulaToSimulate = "C6H12O6", Style = Simulation.OutputStyle.Profile, ResolvingPower = 20000 }.Simulate();
             Assert.True(profile.Length > 50);
             Assert.Equal(ion, profile.OrderByDescending(p => p.Abundance).First().Mass, 3);
