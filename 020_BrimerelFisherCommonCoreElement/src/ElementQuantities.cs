@@ -222,30 +222,35 @@ namespace BrimerelFisher.CommonCore.Element
             {
                 element.MinOccurrence = ranges.LowC;
                 element.MaxOccurrence = ranges.HighC;
+                element.IsRelative = false;
             }
 
             if (element.Mnemonic == "H")
             {
                 element.MinOccurrence = ranges.LowH;
                 element.MaxOccurrence = ranges.HighH;
+                element.IsRelative = false;
             }
 
             if (element.Mnemonic == "N")
             {
                 element.MinOccurrence = ranges.LowN;
                 element.MaxOccurrence = ranges.HighN;
+                element.IsRelative = false;
             }
 
             if (element.Mnemonic == "O")
             {
                 element.MinOccurrence = ranges.LowO;
                 element.MaxOccurrence = ranges.HighO;
+                element.IsRelative = false;
             }
 
             if (element.Mnemonic == "S")
             {
                 element.MinOccurrence = ranges.LowS;
                 element.MaxOccurrence = ranges.HighS;
+                element.IsRelative = false;
             }
         }
 
