@@ -874,7 +874,7 @@ namespace BrimerelFisher.CommonCore.Element
                     {
                         check.Quantity += quantity;
                     }
-                    else if (check.Quantity > 0)
+                    else if (quantity > 0 && check.Quantity > 0)
                     {
                         check.Quantity += quantity;
                     }
