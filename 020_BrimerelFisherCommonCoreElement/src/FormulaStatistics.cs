@@ -62,7 +62,12 @@ namespace BrimerelFisher.CommonCore.Element
         /// </returns>
         public override bool Equals(object obj)
         {
-            // The cast throws for a null or a non-FormulaStatistics argument.
+            // A null or a non-FormulaStatistics argument is never equal.
+            if (!(obj is FormulaStatistics))
+            {
+                return false;
+            }
+
             var statisticsToCompare = (FormulaStatistics)obj;
             return _averageIsotopeMass == statisticsToCompare._averageIsotopeMass &&
                    _largestIsotopeMass == statisticsToCompare._largestIsotopeMass &&

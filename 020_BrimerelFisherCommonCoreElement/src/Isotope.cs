@@ -555,9 +555,8 @@ namespace BrimerelFisher.CommonCore.Element
         /// </returns>
         public override bool Equals(object obj)
         {
-            // A non-Isotope argument makes the cast throw, while null compares unequal unless both
-            // sides are null.
-            return this == (Isotope)obj;
+            // Null or a non-Isotope argument is never equal.
+            return this == (obj as Isotope);
         }
 
         /// <summary>
