@@ -58,13 +58,12 @@ namespace BrimerelFisher.CommonCore.PlotCore
         }
 
         /// <summary>
-        /// Equality compares both ends exactly; a non-null object of another type throws on the
-        /// cast rather than returning false.
+        /// Equality compares both ends exactly; an object of another type is not equal.
         /// </summary>
         public override bool Equals(object obj)
         {
             bool isEqual = false;
-            if (obj != null)
+            if (obj is DoubleRange)
             {
                 if (this._low == ((DoubleRange)obj)._low
                   && this._high == ((DoubleRange)obj)._high)
