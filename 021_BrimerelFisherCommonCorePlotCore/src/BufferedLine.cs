@@ -96,6 +96,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// </summary>
         public void BeginPath()
         {
+            this.FlushLine();
             this._inPath = true;
         }
 
@@ -205,7 +206,18 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     if (graphics != this._bufferGraphics || pen != this._bufferPen)
                     {
                         // We're using another, new canvas - flush the in-progress buffered line
+                        // and start the new run from its last point.
+                        var lastPoint = this._bufferedLine[this._bufferedCount - 1];
                         this.FlushLine();
+                        this._bufferedLine[0] = lastPoint;
+                        this._bufferedCount = 1;
+                        this._bufferGraphics = graphics;
+                        this._bufferPen = pen;
+
+                        if (this._collision != null)
+                        {
+                            this._collision.TraceHeight(lastPoint, new PlotPoint(endX, endY), TraceIsNegative);
+                        }
                     }
                     else
                     {
@@ -229,6 +241,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     // will be drawn with.
                     this._bufferGraphics = graphics;
                     this._bufferPen = pen;
+
+                    if (this._collision != null && this._bufferedCount == 1)
+                    {
+                        this._collision.TraceHeight(this._bufferedLine[0], new PlotPoint(endX, endY), TraceIsNegative);
+                    }
                 }
 
                 this._bufferedLine[this._bufferedCount].X = endX;

@@ -164,6 +164,29 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void ProfileSpectrumColouredByABioPeakIsOneUnbrokenLine()
+        {
+            var masses = Enumerable.Range(0, 41).Select(i => 300.0 + i * 5).ToArray();
+            var points = PeaksPointArray.FromArrays(masses.Select(m => 1000 * Math.Exp(-Math.Pow((m - 400) / 30, 2))).ToArray(), masses);
+            var scan = new GraphicsScan(1);
+            scan.SetReadings(points, points.Length, 0);
+            scan.SetSegmentMassRange(300, 500, 0);
+            var peak = new BioPeak(380, 640, 0, 400, 1000, 0, 420, 640, 0) { ShowColor = true };
+            var plotter = new SpectrumPlotter();
+            plotter.CreateSpectrumWithBioPeakData(new[] { scan }, new[] { new BioPeakData { PeakInformation = new[] { peak }, PeakColors = new[] { PlotColor.Red } } }, null, null);
+            var recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+
+            // The coloured part is drawn with its own pen; each part starts where the one before ended.
+            FastFigureRender[] parts = recorder.RenderList.OfType<FastFigureRender>().ToArray();
+            Assert.True(parts.Length > 1);
+            for (var i = 1; i < parts.Length; i++)
+            {
+                Assert.Equal(parts[i - 1].Points[^1], parts[i].Points[0]);
+            }
+        }
+
+        [Fact]
         public void SpectrumLabelsOnlyTheTallerOfTwoClashingPeaks()
         {
             var points = PeaksPointArray.FromArrays(new double[] { 100000, 60000 }, new double[] { 400.00, 400.05 });
