@@ -107,13 +107,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 {
                     return true;
                 }
-
-                // Any box overlapping the segment's bounding rectangle counts as a hit, even if
-                // the line itself passes by its corner.
-                if ((lowX <= box.Right) && (highX >= box.Left) && (lowY <= box.Bottom) && (highY >= box.Top))
-                {
-                    return true;
-                }
             }
             return false;
         }
@@ -136,19 +129,19 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 }
 
                 int y1 = startY + (int)(slope * (testBox.Left - startX));
-                if ((y1 >= lowY) && (y1 <= highY))
+                if ((testBox.Left >= lowX) && (testBox.Left <= highX) && (y1 >= testBox.Top) && (y1 <= testBox.Bottom))
                 {
                     return true;
                 }
 
                 int y2 = startY + (int)(slope * (testBox.Right - startX));
-                if ((y2 >= lowY) && (y2 <= highY))
+                if ((testBox.Right >= lowX) && (testBox.Right <= highX) && (y2 >= testBox.Top) && (y2 <= testBox.Bottom))
                 {
                     return true;
                 }
 
                 int x = startX + (int)((testBox.Top - startY) / slope);
-                if ((x >= lowX) && (x <= highX))
+                if ((x >= lowX) && (x <= highX) && (x >= testBox.Left) && (x <= testBox.Right))
                 {
                     return true;
                 }

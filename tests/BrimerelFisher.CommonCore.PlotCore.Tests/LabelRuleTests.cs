@@ -52,6 +52,16 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.Equal(new[] { "c" }, Texts(labels));
         }
 
+        [Fact]
+        public void OnlyALineThatCrossesALabelBoxClashesWithIt()
+        {
+            var boxes = new ClashBox();
+            boxes.Add(10, 20, 0, 5, null);
+            // y = 40 - x passes below the box (y 30..20 across it), though its bounding rectangle covers the box.
+            Assert.False(boxes.TestLine(0, 40, 40, 0));
+            Assert.True(boxes.TestLine(15, 20, 16, -10));
+        }
+
         private static string[] Texts(TextLabel labels)
         {
             var texts = new List<string>();
