@@ -536,11 +536,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="y">The Y coordinate of a point</param>
         public CursorRegionPoint XValue(int x, int y)
         {
-            // X points always carry a conversion factor of 100, not the region's ConversionFactor.
+            // X points carry the region's ConversionFactor, as Y points do.
             var result = new CursorRegionPoint
             {
                 CursorInputType = _xdataType,
-                ConversionFactor = 100.0,
+                ConversionFactor = ConversionFactor,
             };
 
             // Undoes the skew before mapping. The pixel is moved left by the offset the skewed
