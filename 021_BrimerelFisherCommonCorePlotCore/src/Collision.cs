@@ -35,6 +35,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         public Collision()
         {
             // use Create to set range
+            _positiveTraceHeights = new int[1];
+            _negativeTraceHeights = new int[1];
         }
 
         public bool SamePoistion(int xstartPoint, int xendPoint, int ybottomPoint)
@@ -53,6 +55,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // same.
             var priorSize = _endX - _startX + 1; // excludes invalid case of start > end
             _created = true;
+            // Any cache of the old heights is discarded until CreateTraceHeightCache runs again.
+            _cachedPositiveHeights = null;
             _startX = xstartPoint;
             _endX = xendPoint;
             _bottomOfGraph = ybottomPoint;
