@@ -654,8 +654,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 {
 
                     bool foundGraphicMarkerInXrange = false;
-                    var startIntensity = StartIntensity;
-                    var endIntensity = EndIntensity;
+                    CalculateIntensityScale(bottomIntensity, topIntensity, out var startIntensity, out var endIntensity);
                     var startPosition = StartPosition;
                     var endPosition = EndPosition;
                     {
@@ -698,8 +697,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         if ((traceId < 0) || (TraceMarkerDrawnOn == traceId))
                         {
                             bool foundGraphicMarkerInXrange = false;
-                            var startIntensity = StartIntensity;
-                            var endIntensity = EndIntensity;
+                            CalculateIntensityScale(bottomIntensity, topIntensity, out var startIntensity, out var endIntensity);
                             var startPosition = StartPosition;
                             var endPosition = EndPosition;
 
@@ -715,9 +713,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             {
                                 if ((traceId < 0) || (TraceMarkerDrawnOn == traceId))
                                 {
-                                    // The end points come from the raw StartIntensity and
-                                    // EndIntensity, with no Percent or FullTrace conversion,
-                                    // unlike drawing.
+                                    // The end points take the Percent or FullTrace conversion,
+                                    // as drawing does.
                                     PlotPoint start = new PlotPoint(region.XCoordinateAtValue(startPosition), region.YCoordinateAtValue(startIntensity));
                                     PlotPoint end = new PlotPoint(region.XCoordinateAtValue(endPosition), region.YCoordinateAtValue(endIntensity));
 
