@@ -288,8 +288,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			{
 				_points[endV + i] = data[i];
 			}
-			// _length is not updated here, so Length and the Y extreme methods do not cover the
-			// appended points.
+			_length = endV + data.Length;
 			CountAdditionalPoints = data.Length;
 		}
 

@@ -219,6 +219,17 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void AppendedPointsFollowTheEarlierOnes()
+        {
+            var data = new XYTraceData();
+            data.PointsArray(new[] { new XYPoint { X = 1, Y = 1 } });
+            data.Append(new[] { new XYPoint { X = 2, Y = 5 } });
+            data.Append(new[] { new XYPoint { X = 3, Y = 3 } });
+            Assert.Equal(new double[] { 1, 5, 3 }, data.PointsArray().Select(p => p.Y));
+            Assert.Equal(5, data.GetMaximumY());
+        }
+
+        [Fact]
         public void XyPlotterZoomsAboutTheCentrePansAndResets()
         {
             var plotter = new XyPlotter();
