@@ -53,11 +53,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
             FontSize = textLabel.FontSize;
             FontFamily = textLabel.FontFamily;
 
-            // Each label is copied into a new PeakLabel and passes through AddNewLabel, so the
-            // copies are re-inserted by priority and small-text lines are wrapped again.
+            // Each label is copied into a new PeakLabel and re-inserted by priority. Small-text
+            // lines already carry their angle brackets, so they are not wrapped again.
             for (LabelNode<PeakLabel> listLabel = textLabel.Labels; listLabel != null; listLabel = listLabel.Next)
             {
-                AddNewLabel(new PeakLabel(listLabel.Label));
+                Insert(new PeakLabel(listLabel.Label), listLabel.Label.Priority);
             }
             // Shared label attributes are copied after the labels, and the values assigned below
             // then override whatever that copy set.

@@ -53,6 +53,14 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void CopiedLabelsKeepTheirSmallTextLines()
+        {
+            var labels = new TextLabel();
+            labels.AddNewLabel(new PeakLabel { Lines = 1, LineList = new[] { "b5" }, SmallText = new[] { true } });
+            Assert.Equal(new[] { "<b5>" }, Texts(new TextLabel(labels)));
+        }
+
+        [Fact]
         public void OnlyALineThatCrossesALabelBoxClashesWithIt()
         {
             var boxes = new ClashBox();
