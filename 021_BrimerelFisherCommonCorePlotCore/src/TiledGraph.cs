@@ -74,13 +74,12 @@ public abstract class TiledGraph
     }
 
     /// <summary>
-    /// This only changes the stored field; it does not reach the tile, so use SetTopHeader to have
-    /// a heading drawn.
+    /// The tile's top heading, as SetTopHeader sets it.
     /// </summary>
     public TextBlock Heading
     {
-        get => this._headingTextBlock;
-        set => this._headingTextBlock = value;
+        get => _tile.Heading;
+        set => _tile.Heading = value;
     }
 
     public bool PaintBorder
