@@ -49,7 +49,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 lowestIndex = _highestIndex;
             // last index at or below the end mass
             int highestIndex = Math.Max(lowestIndex, Search(endRange));
-            if (Convert(highestIndex) > endRange)
+            if (Convert(highestIndex) > endRange && highestIndex > lowestIndex)
                 highestIndex--;
             if (highestIndex > _highestIndex)
                 highestIndex = _highestIndex;
