@@ -170,7 +170,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         private static string GetStringSegment(ref string stringToSplit, int segmentLength)
         {
             string retString;
-            var n = stringToSplit.IndexOf("\n", 0, StringComparison.CurrentCulture);
+            var n = stringToSplit.IndexOf("\n", 0, StringComparison.Ordinal);
 
             //we want to split on the first new line if it exists and the size is less than the width given
             if (n >= 0 && n < segmentLength)
