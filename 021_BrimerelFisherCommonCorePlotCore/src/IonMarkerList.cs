@@ -37,11 +37,23 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="markerListToCopy">The source markers</param>
         public IonMarkerList(IonMarkerList markerListToCopy)
         {
-            // The markers are shared by reference, not copied, so both lists hold the same
-            // IonMarker objects.
-            if (markerListToCopy == null)
+            // Each IonMarker of the source list is copied, so the two lists never share markers.
+            if (markerListToCopy?._allIonMarkerList == null)
                 return;
-            Add(markerListToCopy);
+            _allIonMarkerList = new List<IonMarker>();
+            foreach (IonMarker ionMarker in markerListToCopy._allIonMarkerList)
+            {
+                _allIonMarkerList.Add(ionMarker == null ? null : new IonMarker(ionMarker)
+                {
+                    IonName = ionMarker.IonName,
+                    IsImmonium = ionMarker.IsImmonium,
+                    IsZoomed = ionMarker.IsZoomed,
+                    TextBrush = ionMarker.TextBrush,
+                    Tolerance = ionMarker.Tolerance,
+                    MassToPixel = ionMarker.MassToPixel,
+                    SpecRectangleRegion = ionMarker.SpecRectangleRegion
+                });
+            }
         }
 
         /// <summary>
