@@ -274,6 +274,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
 
                 proteoforms = GetFormsInternalWithFiltering(query,
                                                             orderedMasses,
+                                                            precursorMassType,
                                                             progress,
                                                             rowCount,
                                                             progressIncrement);
@@ -730,6 +731,7 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
         /// <returns>All candidate proteoforms that match the given filtering and query</returns>
         private IEnumerable<ICandidateProteoform> GetFormsInternalWithFiltering(string query,
                                                                                 double[] orderedMasses,
+                                                                                MassType massType,
                                                                                 IProgress<double> progress,
                                                                                 int resultCount,
                                                                                 int progressIncrement)
@@ -739,15 +741,13 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
                 int precursorIndex = 0;
                 ITolerance tolerance = _parameters.PrecursorTolerance;
                 int count = 0;
-                // The compared row mass follows the mass column the caller ordered the rows by.
-                bool useAverage = query.EndsWith(" order by PF.avMass");
                 foreach (var proteoform in conn.DeferredQuery<ProteoformRow>(query))
                 {
                     // This walk moves forward only. It is correct only while the rows come back
                     // ordered by the compared mass column and orderedMasses is ascending. A positive compare
                     // advances to the next precursor, and the index never goes back, so later rows
                     // are never tested against lighter precursors.
-                    double rowMass = useAverage ? proteoform.avMass : proteoform.monoMass;
+                    double rowMass = massType == MassType.Monoisotopic ? proteoform.monoMass : proteoform.avMass;
                     int compare = tolerance.IsWithinTolerance(rowMass, orderedMasses[precursorIndex]);
                     // The index stops at the last precursor. Rows heavier than every precursor
                     // then keep comparing against that last one and are not yielded.
