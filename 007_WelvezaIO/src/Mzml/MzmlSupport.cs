@@ -21,4 +21,15 @@ internal static class XmlReaderUtility
     /// </summary>
     public static async Task<long> ReadElementContentAsLongAsync(XmlReader reader)
         => XmlConvert.ToInt64((await reader.ReadElementContentAsStringAsync()).Trim());
+
+    /// <summary>
+    /// Reads the text of the current element and leaves the reader on its end tag, or on the
+    /// element itself when it is empty.
+    /// </summary>
+    public static string ReadElementText(XmlReader reader)
+    {
+        using XmlReader subtree = reader.ReadSubtree();
+        subtree.MoveToContent();
+        return subtree.ReadElementContentAsString();
+    }
 }

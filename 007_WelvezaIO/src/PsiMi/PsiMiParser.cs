@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Xml;
+using static Welveza.IO.Mzml.XmlReaderUtility;
 
 namespace Welveza.IO.PsiMi;
 
@@ -498,16 +499,6 @@ public class PsiMiParser {
         }
 
         return obj;
-    }
-
-    /// <summary>
-    /// Reads the text of the current element and leaves the reader on its end tag, or on the
-    /// element itself when it is empty.
-    /// </summary>
-    private static string ReadElementText(XmlReader reader) {
-        using XmlReader subtree = reader.ReadSubtree();
-        subtree.MoveToContent();
-        return subtree.ReadElementContentAsString();
     }
 
     /// <summary>

@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using System.Xml;
+using static Welveza.IO.Mzml.XmlReaderUtility;
 
 namespace Welveza.IO.UniProt;
 
@@ -1191,17 +1192,6 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
             }
 
             return toRet;
-        }
-
-        /// <summary>
-        /// Reads the text of the current element and leaves the reader on its end tag, or on the
-        /// element itself when it is empty.
-        /// </summary>
-        private static string ReadElementText(XmlReader reader)
-        {
-            using XmlReader subtree = reader.ReadSubtree();
-            subtree.MoveToContent();
-            return subtree.ReadElementContentAsString();
         }
 
         /// <summary>
