@@ -204,6 +204,8 @@ namespace BrimerelFisher.CommonCore.Element
                 PatternPoint.SortInMassOrder(isotopeList, _mayUseThreads);
 
                 var newSize = CompactSmallPeaks((massTolerance * isotopeList[0].Mass) / monoMass, isotopeList, isotopeList.Length, cutoff, ratio);
+                PatternPoint.SortInAbundanceOrder(isotopeList,0,newSize);
+                ReplaceIsotopes(element, isotopeList, newSize);
                 rejectionFactor *= newSize;
             }
 
@@ -315,7 +317,7 @@ namespace BrimerelFisher.CommonCore.Element
                     var data2 = points[isotopesToReView].Abundance;
                     // With ratio 10 and a running sum of 1.0, a neighbour of abundance 0.5 stops
                     // the group, while 0.05 or 20 would be merged.
-                    if( !( data2 < ( tempData2 / ratio )) && !( ( data2 / ratio ) < tempData2 ) )
+                    if( !( data2 < ( tempData2 / ratio )) && !( tempData2 < ( data2 / ratio ) ) )
                     {
                         break;
                     }
