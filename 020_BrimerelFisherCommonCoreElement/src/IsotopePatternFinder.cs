@@ -138,14 +138,14 @@ namespace BrimerelFisher.CommonCore.Element
         }
 
         /// <summary>
-        /// Every search starts from cleared flags, which also clears the Excluded flag set from the
-        /// intensity threshold when peaks were built.
+        /// Every search starts from cleared flags, except the Excluded flag set from the
+        /// intensity threshold when peaks were built, which is kept.
         /// </summary>
         private static void ClearFlags(IEnumerable<IsotopePatternPeak> peaks)
         {
             foreach (var peak in peaks)
             {
-                peak.Flags = PatternFlags.NotFlagged;
+                peak.Flags &= PatternFlags.Excluded;
             }
         }
 

@@ -24,6 +24,9 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             Assert.Equal(1, found.Peaks[1].MatchedCharge);
             Assert.True(found.Peaks[2].Flags.HasFlag(PatternFlags.PartOfPattern));
             Assert.Equal(1, found.Peaks[2].PeakType);
+
+            // a peak below the intensity threshold stays Excluded and is not searched
+            Assert.Equal(PatternFlags.Excluded, finder.FindIsotopePatterns(peaks, 6e5).Peaks[0].Flags);
         }
 
         [Fact]
