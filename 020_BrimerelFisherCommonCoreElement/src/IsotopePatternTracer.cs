@@ -96,8 +96,8 @@ namespace BrimerelFisher.CommonCore.Element
 				// Compares the scan spectrum to the Filter
 				Tuple<List<double>, List<double>> pattern = FindPatternInScan(filter, scan.Masses, scan.Intensities, scan.Noises);
 
-				// Only save the pattern match if all attribute elements are found in the scan
-				if (pattern.Item1.Count == filter.Length) { masterList.Add(pattern); }
+				// Only save the pattern match if all required attribute elements are found in the scan
+				if (pattern.Item1.Count > 0) { masterList.Add(pattern); }
 			}
 
 			// Matches that share a peak are reduced to the one with the larger summed intensity.
@@ -127,8 +127,8 @@ namespace BrimerelFisher.CommonCore.Element
 				// Compares the scan spectrum to the Filter
 				Tuple<List<double>, List<double>> pattern = FindPatternInScan(filter, scan.PreferredMasses, scan.PreferredIntensities, scan.PreferredNoises);
 
-				// Only save the pattern match if all attribute elements are found in the scan
-				if (pattern.Item1.Count == filter.Length) { masterList.Add(pattern); }
+				// Only save the pattern match if all required attribute elements are found in the scan
+				if (pattern.Item1.Count > 0) { masterList.Add(pattern); }
 			}
 
 			RemoveOverlappingPatternsInScan(masterList);
@@ -183,7 +183,13 @@ namespace BrimerelFisher.CommonCore.Element
 				}
 
 				// Pattern does not match
-				if (matchIndexList.Count == 0) { break; }
+				if (matchIndexList.Count == 0)
+				{
+					if (!isotopeFilter.IsRequiredList[oIndex]) { continue; }
+					fitMasses.Clear();
+					fitIntensities.Clear();
+					break;
+				}
 
 				// Pattern matches, update the match indexes
 				fitMasses.Add(massArray.Where((x, index) => matchIndexList.Contains(index)).Average());
@@ -275,6 +281,7 @@ namespace BrimerelFisher.CommonCore.Element
 			public List<double> MassOffsetList { get; }
 			public List<double> IntensityList { get; }
 			public List<bool> IsReferenceList { get; set; }
+			public List<bool> IsRequiredList { get; }
 			public List<Tolerance> MassTolerances { get; }
 			public List<double> IntensityTolerances { get; }
 
@@ -303,6 +310,7 @@ namespace BrimerelFisher.CommonCore.Element
 				MassOffsetList = patternList.Select(x => x.MassOffset).ToList();
 				IntensityList = patternList.Select(x => x.Intensity).ToList();
 				IsReferenceList = patternList.Select(x => x.IsReference).ToList();
+				IsRequiredList = patternList.Select(x => x.IsRequired).ToList();
 				MassTolerances = patternList.Select(x => x.MassTolerance).ToList();
 				IntensityTolerances = patternList.Select(x => x.IntensityTolerance).ToList();
 

@@ -46,6 +46,10 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             var match = Assert.Single(tracer.FindAllPatternsInCentroidScan(scan));
             Assert.Equal(new[] { 200.0, 201.99705 }, match.Item1);
             Assert.Equal(new[] { 1000.0, 320.0 }, match.Item2);
+
+            // an optional peak missing from the scan does not cost the match
+            tracer.AddMassPatternToFilter(3.0, 10, 0.2, isRequired: false);
+            Assert.Equal(new[] { 200.0, 201.99705 }, Assert.Single(tracer.FindAllPatternsInCentroidScan(scan)).Item1);
         }
     }
 }
