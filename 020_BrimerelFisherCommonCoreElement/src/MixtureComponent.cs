@@ -135,7 +135,7 @@ namespace BrimerelFisher.CommonCore.Element
 		#endregion ICloneable Members
 
 		/// <summary>
-		/// A string formatting of the mixture where each component of the formula is separated by a plus sign and the multiplier is separated from the formula by a star. The formula of the molecular mixture concatenated with the CurrentCulture ToString of the multiple for that formula. 
+		/// A string formatting of the mixture where each component of the formula is separated by a plus sign and the multiplier is separated from the formula by a star. The formula of the molecular mixture concatenated with the InvariantCulture ToString of the multiple for that formula. 
 		/// </summary>
 		public override string ToString()
 		{
@@ -144,7 +144,7 @@ namespace BrimerelFisher.CommonCore.Element
 			if (!String.IsNullOrEmpty(Formula))
 			{
 				// Format defaults to "F2", so a multiplier of 2.5 is written as "2.50".
-				return Formula + "*" + Multiplier.ToString(Format, CultureInfo.CurrentCulture);
+				return Formula + "*" + Multiplier.ToString(Format, CultureInfo.InvariantCulture);
 			}
 			return string.Empty;
 		}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using BrimerelFisher.CommonCore.Data.Business;
 using Xunit;
@@ -23,6 +24,19 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             Assert.Equal(34 * C + 51 * H + 7 * N + 14 * O, parser.Parse("PEPTIDE").MonoisotopicMass, 6);
             // Gly + 3 Ala + Lys residues: C2H3NO + 3 C3H5NO + C6H12N2O = C17H30N6O5
             Assert.Equal(17 * C + 30 * H + 6 * N + 5 * O, parser.Parse("GlyAla3K").MonoisotopicMass, 6);
+
+            // a mixture written under a comma-decimal culture parses back with its multiplier
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var text = MixtureComponent.ToString(new[] { new MixtureComponent { Formula = "H2O", Multiplier = 2.5 } });
+                Assert.Equal(2.5, MixtureComponent.GetMixtureComponents(text)[0].Multiplier);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
