@@ -155,7 +155,9 @@ public class MsMsFormula
         // explained by sub-formulas of this candidate.
         ConvertFormulaToElementSet(interResult);
 
-        List<MsMsFormula.FormulaOuts> fullList = CalculateFullList(mass, intensity, noise, (int)_composition.Charge);
+        var storedCharge = _composition.Charge;
+        List<MsMsFormula.FormulaOuts> fullList = CalculateFullList(mass, intensity, noise, (int)storedCharge);
+        _composition.Charge = storedCharge;
         molecularFormula = ScoreFragments(interResult, fullList);
         return molecularFormula;
     }
@@ -171,7 +173,9 @@ public class MsMsFormula
         MsMsFormula.Scores molecularFormula;
         ConvertFormulaToElementSet(interResult);
 
-        List<MsMsFormula.FormulaOuts> fullList = CalculateFullList(peakList, (int)_composition.Charge);
+        var storedCharge = _composition.Charge;
+        List<MsMsFormula.FormulaOuts> fullList = CalculateFullList(peakList, (int)storedCharge);
+        _composition.Charge = storedCharge;
         molecularFormula = ScoreFragments(interResult, fullList);
         return molecularFormula;
     }
@@ -534,8 +538,8 @@ public class MsMsFormula
 
     private bool ProcessOneMsMsPeak(double mass, double intensity, double noise, List<FormulaOuts> msmsFormulaList, int charge)
     {
-        // Charge on the shared composition is overwritten per attempt, so the constructor's charge
-        // does not survive a scoring call.
+        // Charge on the shared composition is overwritten per attempt; the scoring methods
+        // restore the stored charge afterwards.
         _composition.Charge = charge * Polarity;
 
         if (_composition.CalculateComposition(mass))
