@@ -129,11 +129,11 @@ namespace BrimerelFisher.CommonCore.Element
                 /* Main Loop - do 200-300 times
                          get the mass and abundance of the profile point */
                 double curMass = pattern[i].Mass;
-                // Masses below the low limit give a negative log and index, which is not rejected
+                // Masses below the low limit give a negative log and index, which is skipped
                 // here.
                 int position = (int)(Math.Log(curMass * lowMassMult) * logFactorMult);
 
-                if (position >= flaggedDataLength)
+                if (position < 0 || position >= flaggedDataLength)
                 {
                     continue; /* lies above end of table */
                 }
