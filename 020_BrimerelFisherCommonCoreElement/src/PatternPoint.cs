@@ -347,7 +347,9 @@ namespace BrimerelFisher.CommonCore.Element
 
                     k++;
 
-                    if (input[k].Abundance <= keyFloat)
+                    // Strict less-than here sends equal keys at alternate positions to the right
+                    // side, so runs of equal abundances split evenly.
+                    if (input[k].Abundance < keyFloat)
                     {
                         temp = input[k];
                         input[k] = input[iLm1];

@@ -100,6 +100,16 @@ namespace BrimerelFisher.CommonCore.Element.Tests
         }
 
         [Fact]
+        public void SortsALargeRunOfEqualAbundances()
+        {
+            // zero abundances with one peak, as many empty points give
+            var points = new PatternPoint[100000];
+            points[7].Abundance = 1;
+            PatternPoint.SortInAbundanceOrder(points, 0, points.Length);
+            Assert.Equal(1, points[^1].Abundance);
+        }
+
+        [Fact]
         public void ACustomCarbonAbundanceChangesThePattern()
         {
             var custom = new CustomElements(new RepresentativeElements());
