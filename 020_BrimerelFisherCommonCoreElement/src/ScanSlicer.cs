@@ -111,9 +111,9 @@ namespace BrimerelFisher.CommonCore.Element
             {
                 // the first item is in range
                 int lastAfter = masses.FirstAfter( lastMassInRange );
-                // A result that is not past the start means there is no mass above the upper
+                // A result before the start means there is no mass above the upper
                 // bound, so the range runs to the end of the array.
-                if (lastAfter > firstMassInRangeIndex)
+                if (lastAfter >= firstMassInRangeIndex)
                 {
                     // Example: with a start at index 4 and the first mass past the upper bound at
                     // index 9, five packets (4 to 8) are counted.

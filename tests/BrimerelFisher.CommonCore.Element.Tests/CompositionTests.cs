@@ -73,6 +73,15 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             Assert.True(distance[0].Score > distance.Skip(1).Max(r => r.Score));
         }
 
+        [Fact]
+        public void ScanSlicerGivesNoPacketsWhenNoMassLiesInTheWindow()
+        {
+            var slicer = new ScanSlicer { WindowBelow = 1, WindowAbove = 3 };
+            // 149..153 holds no mass, though 200 and 300 lie above it
+            Assert.Equal(0, slicer.SliceScan(new[] { 100.0, 200.0, 300.0 }, new[] { 1.0, 2.0, 3.0 }, 150, out var masses, out _));
+            Assert.Null(masses);
+        }
+
         private static Composition NewChnoComposition()
         {
             var table = new RepresentativeElements();
