@@ -927,7 +927,11 @@ namespace BrimerelFisher.CommonCore.Element
                     var elements = ParseElements(workingIon, adductCount, elementParser, electrons, ref aminoAcid);
                     // If any combination fails to parse, the whole simulation returns null, and
                     // results gathered so far are dropped.
-                    if (elements == null) return null;
+                    if (elements == null)
+                    {
+                        totalIons = 0;
+                        return null;
+                    }
                     double chAverageIsotopeMass, chLargestIsotopeMass;
                     if (parsedElementsRequired)
                         parsedElements = ElementList.CalculateStats(elements, Charge, out chAverageIsotopeMass, out chLargestIsotopeMass);
@@ -1020,6 +1024,7 @@ namespace BrimerelFisher.CommonCore.Element
         private SimulationResult[] SimulatePipelined(string formula, ProfileBuilder builder, Distribution distribution, ref double minMass, ref double maxMass)
         {
             builder.ValleyDefinition = ValleyDefinition;
+            builder.CustomValleyPercent = CustomValleyPercent;
             builder.PeakWidth = PeakWidth;
             builder.SamplesPerSimulatedPeak = SamplesPerPeak;
             builder.Algorithm(CentroidAlgorithm, MergeWidth);

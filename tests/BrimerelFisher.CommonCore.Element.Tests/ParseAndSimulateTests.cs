@@ -47,6 +47,8 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             Assert.Equal("Cl", table.ChemicalSymbol[table.FindElement("Cl")]);
             Assert.Equal("C", table.ChemicalSymbol[table.FindElement('c')]);
             Assert.Equal(-1, table.FindElement("Q"));
+            // an adduct that does not parse, met after the protonated ion was simulated
+            Assert.Null(new Simulation { FormulaToSimulate = "C6H12O6", Adduct = "Xx", AdductConcentration = Simulation.Concentration.Low }.Simulate());
             // average mass of carbon: 0.9893 * 12 + 0.0107 * 13.0033548378
             Assert.Equal(12.010736, table.AverageMasses[table.FindElement("C")], 5);
         }
@@ -97,6 +99,14 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             // unresolved isotopologues merge into one centroid per nominal mass, about 1.003 apart
             Assert.Equal(1.003, centroids[1].Mass - centroids[0].Mass, 2);
             Assert.True(centroids[0].Abundance > centroids[1].Abundance);
+
+            // the pipelined path centroids with the same custom valley percent
+            Simulation Valley(bool pipelined) => new Simulation
+            {
+                FormulaToSimulate = "C6H12O6", Style = Simulation.OutputStyle.Centroid, ResolvingPower = 20000, CentroidAlgorithm = CentroidAlgorithm.InterpolationMat,
+                ValleyDefinition = ValleyDefinition.CustomPercentPeakDefinition, CustomValleyPercent = 10, PipelinedMode = pipelined
+            };
+            Assert.Equal(1, Valley(true).Simulate()[0].Abundance / Valley(false).Simulate()[0].Abundance, 2);
         }
 
         [Fact]
