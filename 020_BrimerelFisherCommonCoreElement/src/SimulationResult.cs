@@ -70,7 +70,9 @@ namespace BrimerelFisher.CommonCore.Element {
                 // The wrapper is created lazily over the current list. It is a view, so later
                 // changes to that list show through it. Because this is a struct, a copy made
                 // before the first read keeps its own null cache and builds a wrapper of its own.
-                this._readOnlyIsotopes ??= new ReadOnlyCollection<SimulatedIsotope>(this._isotopes);
+                this._readOnlyIsotopes ??= this._isotopes is null
+                    ? null
+                    : new ReadOnlyCollection<SimulatedIsotope>(this._isotopes);
 
                 return this._readOnlyIsotopes;
             }
@@ -575,9 +577,8 @@ namespace BrimerelFisher.CommonCore.Element {
         /// End index.
         /// </param>
         private static void QuickSortAbundance(SimulationResult[] input, int left, int right) {
-            // Only the left part is sorted by recursion; the right part loops. The
-            // smaller-or-equal side therefore sets the stack depth, but a worst-case split can
-            // still recurse deeply.
+            // Only the smaller part is sorted by recursion; the larger part loops. The stack
+            // depth therefore stays logarithmic even for a worst-case split.
             while (left < right) {
                 int last = right - 1;
 
@@ -637,13 +638,21 @@ namespace BrimerelFisher.CommonCore.Element {
                 // put the pivot in its sorted spot
                 input[resultIndex] = pivot;
 
-                // sort the left hand
+                // sort the smaller hand
                 // ok - we are sorting less for each depth, so 'recursion' through the stack (this saves
                 // stack depth in worst-case behavior).
-                QuickSortAbundance(input, left, resultIndex - 1);
+                if (resultIndex - left < right - resultIndex) {
+                    QuickSortAbundance(input, left, resultIndex - 1);
 
-                // Instead of recursing on the right hand, continue the loop with it
-                left = resultIndex + 1;
+                    // Instead of recursing on the larger hand, continue the loop with it
+                    left = resultIndex + 1;
+                }
+                else {
+                    QuickSortAbundance(input, resultIndex + 1, right);
+
+                    // Instead of recursing on the larger hand, continue the loop with it
+                    right = resultIndex - 1;
+                }
             }
         }
         #endregion Public Methods

@@ -117,6 +117,11 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             points[7].Abundance = 1;
             PatternPoint.SortInAbundanceOrder(points, 0, points.Length);
             Assert.Equal(1, points[^1].Abundance);
+
+            var results = new SimulationResult[100000];
+            results[7].Abundance = 1;
+            SimulationResult.SortInAbundanceOrder(results, 0, results.Length);
+            Assert.Equal(1, results[^1].Abundance);
         }
 
         [Fact]
