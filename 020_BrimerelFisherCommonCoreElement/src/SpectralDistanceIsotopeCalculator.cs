@@ -590,17 +590,16 @@ namespace BrimerelFisher.CommonCore.Element
                 {
                     for (int i = 0; i < iLoop; i++)
                     {
-                        distance = spectrumDistanceDetails.ContributionPercent(i) * 100 / integralForContributions;
-                        spectrumDistanceDetails.ContributionPercent(i, distance);
+                        double share = spectrumDistanceDetails.ContributionPercent(i) * 100 / integralForContributions;
+                        spectrumDistanceDetails.ContributionPercent(i, share);
                     }
                 }
 
                 spectrumDistanceDetails.MatchedWithNoPenalty = numberOfNonMatches;
             }
 
-            // In the details branch the variable was reused for the contribution loop, so the
-            // distance written here is only the pattern distance when details are null or have no
-            // packets.
+            // The contribution loop uses its own variable, so the distance written here is the
+            // pattern distance.
             entry.SpectralDistance = distance;
             entry.MatchedWithNoPenalty = numberOfNonMatches;
         }
@@ -873,10 +872,11 @@ namespace BrimerelFisher.CommonCore.Element
             }
 
             // Matching runs twice; the first call's results are overwritten, and
-            // MeasuredNonZeroIntensityPackets is incremented by both.
+            // MeasuredNonZeroIntensityPackets is reset before the second.
             FindMatchingPackets(match);
 
             details = new SdSpectrumDistanceDetails(match.IsotopePattern.Count);
+            match.MeasuredNonZeroIntensityPackets = 0;
             FindMatchingPackets(match);
 
             double delta_amu;

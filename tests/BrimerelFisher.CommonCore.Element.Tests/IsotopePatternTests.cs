@@ -24,6 +24,8 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             Assert.Equal(1, found.Peaks[1].MatchedCharge);
             Assert.True(found.Peaks[2].Flags.HasFlag(PatternFlags.PartOfPattern));
             Assert.Equal(1, found.Peaks[2].PeakType);
+            // the pattern's distance, not the last packet's share of it in percent
+            Assert.InRange(found.Peaks[1].ResultList[0].SpectralDistance, 0, 1);
 
             // a peak below the intensity threshold stays Excluded and is not searched
             Assert.Equal(PatternFlags.Excluded, finder.FindIsotopePatterns(peaks, 6e5).Peaks[0].Flags);
