@@ -606,9 +606,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 double axisPixelScale;
 
                 // The label spacing in pixels is turned into a data-unit distance along whichever
-                // direction holds fewer labels. DrawTextLabelForTickMark uses it to suppress a
+                // direction holds more labels. DrawTextLabelForTickMark uses it to suppress a
                 // tick label too close to the final value.
-                if (maxLabelsAcross <= maxLabelsDown)
+                if (maxLabelsAcross >= maxLabelsDown)
                 {
                     axisPixelScale = Math.Abs(DataRange * labelXSpacing / Width);
                 }

@@ -61,6 +61,16 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void ChromatogramOfTwoTracesLabelsEachIntensityAxis()
+        {
+            var plotter = Chromatogram();
+            plotter.AddChromatogramTrace(1, new double[] { 0, 1, 2, 3, 4 }, new double[] { 0, 20, 50, 10, 0 });
+
+            // Besides the time axis, each trace's own intensity axis is labelled from 0.
+            Assert.Equal(3, Regex.Matches(plotter.RenderSvgString(400, 300, Metrics), ">0</text>").Count);
+        }
+
+        [Fact]
         public void ChromatogramOfAPeakShowsHeadingPeakLabelAndMarkerAndZooms()
         {
             // A Gaussian of height 1000 at 2 min, sampled every 0.1 min over 0..4, with its detected peak.
