@@ -73,6 +73,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 _draw.DrawLines(_enhancePen, _enhancedLines.ToArray());
             }
+            _lines.Clear();
+            _enhancedLines.Clear();
         }
 
         /// <summary>
