@@ -88,6 +88,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
                 var formattedOutputLength = formattedOutput.Length;
 
+                // The output never holds more characters than the formatted text
+                outBuffer = new char[Math.Max(MaxCharacterCount, formattedOutputLength)];
+
                 // Copy the mantissa
                 while (formatPosition < formattedOutputLength && formattedOutput[formatPosition] != 'E')
                 {

@@ -70,6 +70,12 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.True(boxes.TestLine(15, 20, 16, -10));
         }
 
+        [Fact]
+        public void ExponentialTextKeepsFifteenDigitsOfASmallNegativeValue()
+        {
+            Assert.Equal("-1.234567890123457E-5", new BaseFormat(-1.23456789012345678e-5, 15).ValueAsString());
+        }
+
         private static string[] Texts(TextLabel labels)
         {
             var texts = new List<string>();
