@@ -260,6 +260,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			// data changed through one graph shows in the other. The read-only traces are new
 			// instances and do not hold the source's read-only points.
 			_curvePoints = plotToCopy._curvePoints;
+			_trace = plotToCopy._trace;
 			_dataPeaks = plotToCopy._dataPeaks;
 			_excludeDataPeaks = plotToCopy._excludeDataPeaks;
 			_excludeSymbolTrace = plotToCopy._excludeSymbolTrace;
@@ -365,6 +366,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			if (curveData != null && includedData != null && excludedData != null)
 			{
 				InitializeCurveData(curveData.GetLength(0));
+				_curvePoints = curveData;
 				_dataPeaks.PointsArray(curveData);
 				_includeDataPeaks.PointsArray(includedData);
 				_excludeDataPeaks.PointsArray(excludedData);

@@ -295,6 +295,21 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.False(plotter.HitTest(new PlotPoint(x - (x - double.Parse(line.Groups[1].Value)) * 0.3, y)).Hit);
         }
 
+        [Fact]
+        public void CalibrationCurvePointReplacedAfterAddingDataIsDrawn()
+        {
+            var plotter = new CalibrationCurvePlotter();
+            plotter.AddData(new[] { new XYPoint { X = 0, Y = 0 }, new XYPoint { X = 10, Y = 100 } }, new[] { new NamedPoint { X = 5, Y = 50, Key = "L1" } }, new NamedPoint[0]);
+            plotter.PlotBase.InitializeDataRange();
+            double[] Line() => Regex.Match(plotter.RenderSvgString(600, 400, Metrics), @"<path d=""M([\d.]+),([\d.]+)L([\d.]+),([\d.]+)"" class=""s\d+"" />\s*</g>")
+                .Groups.Values.Skip(1).Select(g => double.Parse(g.Value)).ToArray();
+            double[] before = Line();
+
+            // The end of the curve moves from 100 to 50: half way down on the same scale.
+            plotter.ReplaceCurveData(1, 10, 50);
+            Assert.Equal((before[1] + before[3]) / 2, Line()[3], 0);
+        }
+
         private sealed class Point : ICalibrationCurvePointAccess
         {
             public double Amount { get; init; }
