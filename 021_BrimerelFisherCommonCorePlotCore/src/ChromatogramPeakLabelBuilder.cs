@@ -1137,9 +1137,12 @@ namespace BrimerelFisher.CommonCore.PlotCore
             AllowLabelsBelowPeakApex = from.AllowLabelsBelowPeakApex;
             BoxLabels = from.BoxLabels;
 
-            // CopyFrom does not copy the text prefixes, suitability strings, ShowSuitabilityFlags,
-            // ShowPeakWidthHalfHeight, RetentionTimeFormat, BlendJoiningLine or the elbow diagonal
-            // setting; those keep the target's own values.
+            ShowSuitabilityFlags = from.ShowSuitabilityFlags;
+            ShowPeakWidthHalfHeight = from.ShowPeakWidthHalfHeight;
+            RetentionTimeFormat = from.RetentionTimeFormat;
+
+            // CopyFrom does not copy the text prefixes, suitability strings, BlendJoiningLine or
+            // the elbow diagonal setting; those keep the target's own values.
             CharsPerLabel = from.CharsPerLabel;
             LinesPerLabel = from.LinesPerLabel;
             LineThickness = from.LineThickness;
