@@ -66,8 +66,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
             var newSize = _endX - _startX + 1;
 
-            // Negative heights are only cleared when the arrays are reallocated; a reused array
-            // keeps earlier negative values.
+            // Arrays are reallocated only when the width changes; a reused array is cleared
+            // below, negative heights included.
             if ((_positiveTraceHeights == null) || (priorSize != newSize))
             {
                 _positiveTraceHeights = new int[newSize];
@@ -78,6 +78,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             for (start = 0; start < newSize; start++)
             {
                 _positiveTraceHeights[start] = ybottomPoint;
+                _negativeTraceHeights[start] = 0;
             }
         }
 
@@ -124,8 +125,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 for (int i = xleft - _startX, j = xright - _startX; i <= j; i++)
                 {
                     // Compares with negative heights as well, so a fresh zero-filled negative
-                    // array makes any y of 0 or more collide.
-                    if (y <= _positiveTraceHeights[i] || y >= _negativeTraceHeights[i])
+                    // array makes any y of 0 or less collide.
+                    if (y >= _positiveTraceHeights[i] || y <= _negativeTraceHeights[i])
                     {
                         return true;
                     }
@@ -419,10 +420,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
         {
             int ix0 = (int)start.X;
             int ix1 = (int)end.X;
-            // Both ends in one column: record the higher point, the smaller y.
+            // Both ends in one column: record the higher point, the smaller y, or for a negative
+            // trace the lower point, the larger y.
             if (ix0 == ix1)
             {
-                TraceHeight(ix0, (int)Math.Min(start.Y, end.Y), traceIsNegative);
+                TraceHeight(ix0, (int)(traceIsNegative ? Math.Max(start.Y, end.Y) : Math.Min(start.Y, end.Y)), traceIsNegative);
                 return;
             }
             if (start.X > end.X)

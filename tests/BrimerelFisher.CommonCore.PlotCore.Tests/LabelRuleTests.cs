@@ -76,6 +76,16 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.Equal("-1.234567890123457E-5", new BaseFormat(-1.23456789012345678e-5, 15).ValueAsString());
         }
 
+        [Fact]
+        public void OnlyALabelEdgeBelowTheTraceTopCollidesWithIt()
+        {
+            // A peak rising to y = 40 in column 5 of a graph whose base is y = 100 (screen y grows downward).
+            var collision = new Collision(0, 9, 100);
+            collision.TraceHeight(5, 40);
+            Assert.False(collision.Collides(0, 9, 30));
+            Assert.True(collision.Collides(0, 9, 60));
+        }
+
         private static string[] Texts(TextLabel labels)
         {
             var texts = new List<string>();
