@@ -274,10 +274,6 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // The symbol is placed at the column's last merged point; its Y is the column's
             // largest value.
             double plottedX = _data.X(currentPeak);
-            if (_useAmplifier)
-            {
-                currentIntensity *= _amplifier.Factor(plottedX);
-            }
             // The X pixel is recomputed from this point rather than reusing the column's first
             // point.
             firstXFromLeft = (int)((plottedX - XRange.Low) * _dataToPixel);
