@@ -266,7 +266,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // Both ends must share one region unless the start region is a drag source; otherwise
             // null is returned. endCursorRegion may still be null here when a drag source start is
             // paired with clipToEndRegion.
-            if (startCursorRegion != null && (ReferenceEquals(startCursorRegion, endCursorRegion) || startCursorRegion.DragDropSource()))
+            if (startCursorRegion != null && endCursorRegion != null && (ReferenceEquals(startCursorRegion, endCursorRegion) || startCursorRegion.DragDropSource()))
             {
                 var startPoint = startCursorRegion.XValue((int)startCursor.X, (int)startCursor.Y);
                 double cursorStartX = startPoint.Value;
