@@ -351,7 +351,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 _traceType = regionToCopy._traceType;
 
                 // The style is rebuilt from the copied fields instead of being copied. The
-                // drag-drop flag is not one of the flags set here.
+                // drag-drop flag is taken from the source region.
                 if (_xdataType != CursorInputType.CursorNone)
                 {
                     _style |= CursorRegionProperties.CursorRegionConvertX;
@@ -376,6 +376,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 if (_traceNumber != -1)
                 {
                     _style |= CursorRegionProperties.CursorRegionTraceNumber;
+                }
+
+                if (regionToCopy.DragDropSource())
+                {
+                    _style |= CursorRegionProperties.CursorRegionDragDropSource;
                 }
             }
         }
