@@ -135,9 +135,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             Alignment = PlotTextAlignment.Left
                         };
 
-                        // This path draws at Xstart and Ystart, so the centering and
-                        // right-alignment changes made above do not apply to it.
-                        TextRotate.DrawRotatedString(Graphics, text, _currentFont, _angle, Xstart, Ystart, brush, format);
+                        // This path draws at the aligned start, so the centering and
+                        // right-alignment changes made above apply to it.
+                        TextRotate.DrawRotatedString(Graphics, text, _currentFont, _angle, xstart, ystart, brush, format);
                     }
                     else
                     {
@@ -146,7 +146,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             LineAlignment = _isTopAligned ? PlotStringAlignment.Far : PlotStringAlignment.Near,
                             Alignment = PlotTextAlignment.Left
                         };
-                        TextRotate.DrawRotatedString(Graphics, text, _currentFont, 0, Xstart, Ystart, brush, format);
+                        TextRotate.DrawRotatedString(Graphics, text, _currentFont, 0, xstart, ystart, brush, format);
                     }
                 }
             }
@@ -586,9 +586,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 partText.Length = 0;
                 partText.Append(text);
-                // With no ">>>", this returns the text length in characters rather than a pixel
-                // position, and nothing is drawn.
-                return text.Length;
+                // With no ">>>", the whole text is drawn as normal script.
+                return this.WritePartFormula(start, TextMode.NormalScript, partText.ToString(), brush);
             }
             partText.Length = 0;
             partText.Append(text.Substring(0, indexOfThreeArrows));
@@ -656,7 +655,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     }
                     // Super, sub and low script modes all switch to the small font. It is restored
                     // to StringFont after the part is drawn.
-                    _currentFont = _subscriptSuperFont;
+                    _currentFont = _subscriptSuperFont ?? StringFont;
                     break;
                 case TextMode.SubScript:
                     if (_isRotated)
@@ -681,7 +680,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             offset = 0.0;
                         }
                     }
-                    _currentFont = _subscriptSuperFont;
+                    _currentFont = _subscriptSuperFont ?? StringFont;
                     break;
                 case TextMode.LowScript:
                     if (_isRotated)
@@ -706,7 +705,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             offset = 0.0;
                         }
                     }
-                    _currentFont = _subscriptSuperFont;
+                    _currentFont = _subscriptSuperFont ?? StringFont;
                     break;
             }
             var actualSize = MeasureStringExact(Graphics, text, _currentFont);

@@ -1586,7 +1586,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         string topTitle = traceItem.TopTitle;
                         EnhancedStringDisplay setOne = new EnhancedStringDisplay(topTitle, string.Empty, graphics, width, (int)sizeOfSingleCharacter.Height, 1, true, true, top + 1, this.CenterTraceTopTitle, false, false, false, DrawFont, true);
                         setOne.StringFont = this.DrawFont;
-                        setOne.Xstart = testLeft;
+                        // A centred title is drawn centred on Xstart, so Xstart is the middle of the width.
+                        setOne.Xstart = this.CenterTraceTopTitle ? testLeft + width / 2 : testLeft;
                         setOne.Ystart = top;
                         setOne.DisplaySplit(brush);
                         EnhancedStringDisplay measure = new EnhancedStringDisplay(topTitle, string.Empty, graphics, width, (int)sizeOfSingleCharacter.Height, 1, true, true, top + 1, this.CenterTraceTopTitle, false, false, false, DrawFont, true);
@@ -1595,7 +1596,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         measure.Ystart = top;
                         int result = measure.GetLength();
                         // Records the title's space so other drawn items can avoid it.
-                        boxList.Add(testLeft, testLeft + result, rectangleTrace.Top, (int)(rectangleTrace.Top + sizeOfSingleCharacter.Height * 1.1), null);
+                        int titleLeft = this.CenterTraceTopTitle ? testLeft + (width - result) / 2 : testLeft;
+                        boxList.Add(titleLeft, titleLeft + result, rectangleTrace.Top, (int)(rectangleTrace.Top + sizeOfSingleCharacter.Height * 1.1), null);
                     }
                 }
             }

@@ -61,6 +61,15 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void FormulaWithASuperscriptMarkerButNoLowMarkerIsMeasuredInPixels()
+        {
+            var labels = new TextLabel { DrawFont = new PlotFont("Arial", 14) };
+            labels.AddNewLabel(new PeakLabel { Lines = 1, LineList = new[] { "CO2<<<2/<" }, Formula = new[] { true } });
+            // With no ">>>" the whole text is drawn as normal script: wider than "CO2" alone (30 pixels).
+            Assert.True(labels.CalculateExactBoundingBox(new RenderRecorder(400, 300, new CrudeTextMetricProvider())).Width > 30);
+        }
+
+        [Fact]
         public void OnlyALineThatCrossesALabelBoxClashesWithIt()
         {
             var boxes = new ClashBox();
