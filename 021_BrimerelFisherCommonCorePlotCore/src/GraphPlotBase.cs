@@ -224,6 +224,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             _scaleAllSame = graphReportToCopy._scaleAllSame;
 
             YAxisMinimum = graphReportToCopy.YAxisMinimum;
+            _unitsOfYAxisMinMax = graphReportToCopy._unitsOfYAxisMinMax;
             _maximumYAxisValue = graphReportToCopy._maximumYAxisValue;
 
             _rightGapChars = graphReportToCopy._rightGapChars;
@@ -2298,10 +2299,10 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     Properties.Resources.GraphPlotBase_ExpandVertical_Factor_must_be_greater_than_one);
             }
 
-            double range = _endOfXDataRange - _startOfXDataRange;
+            double range = (_endOfXDataRange - _startOfXDataRange) * factor / 2.0;
             // With 10..30 and factor 2: range 20, mid 20, giving 0..40 before clamping to the data
             // limits.
-            double mid = _startOfXDataRange + (_endOfXDataRange - _startOfXDataRange)/factor;
+            double mid = (_endOfXDataRange + _startOfXDataRange) / 2.0;
             double newStart = Math.Max(_dataMinimumX, mid - range);
             double newEnd = Math.Min(_dataMaximumX, mid + range);
             // When clamping leaves both ends where they were, nothing changes and false is
