@@ -190,6 +190,17 @@ namespace BrimerelFisher.CommonCore.PlotCore
             Thickness = markerToCopy.Thickness;
             DashStyle = markerToCopy.DashStyle;
             SymbolAtMarkerEnds = markerToCopy.SymbolAtMarkerEnds;
+            ExcludeFromScaling = markerToCopy.ExcludeFromScaling;
+            PathPoints = markerToCopy.PathPoints;
+            ClipIntensityToTrace = markerToCopy.ClipIntensityToTrace;
+            RemoveWhenMinimal = markerToCopy.RemoveWhenMinimal;
+            HasRollover = markerToCopy.HasRollover;
+            RolloverText = markerToCopy.RolloverText;
+            TextColor = markerToCopy.TextColor;
+            TextScale = markerToCopy.TextScale;
+            BoldText = markerToCopy.BoldText;
+            TextOffsetX = markerToCopy.TextOffsetX;
+            TextOffsetY = markerToCopy.TextOffsetY;
         }
 
         #endregion
@@ -452,13 +463,13 @@ namespace BrimerelFisher.CommonCore.PlotCore
             PlotPoint arrowBase = new PlotPoint();
             PlotPoint staffTop = new PlotPoint();
 
-            // Pixel Y grows downward, so the point with the larger Y is the lower one on screen.
-            // The arrowhead goes there.
+            // Pixel Y grows downward, so the point with the smaller Y is the upper one on screen.
+            // The arrowhead goes there, pointing down.
             if (start.Y > end.Y)
             {
                 arrowBase.X = end.X;
                 // The head is 8 pixels wide and 6 pixels tall. Its tip sits 8 pixels below the
-                // lower end, and its base edge 2 pixels below that end.
+                // upper end, and its base edge 2 pixels below that end.
                 arrowBase.Y = end.Y + 8;
                 staffTop.X = start.X;
                 staffTop.Y = start.Y;
