@@ -554,22 +554,22 @@ namespace BrimerelFisher.CommonCore.PlotCore
             for (int subStep = 0; subStep < readingsInSegment; subStep++)
             {
                 // Points whose position does not increase are dropped. Note that pos and inten are
-                // read without the segment offset, while the copy loop below adds it.
-                if ((pos[subStep]) > prevLabel)
+                // read with the segment offset, as in the copy loop below.
+                if ((pos[subStep + segmentStart]) > prevLabel)
                 {
                     convertToLabelData[subStep] = true;
                     ++count;
-                    prevLabel = pos[subStep];
+                    prevLabel = pos[subStep + segmentStart];
 
                     // now look for just one more data point to be sure that the "peak" isn't
                     // centroid or fm in the labels we have.
-                    if (inten[subStep] == 0)
+                    if (inten[subStep + segmentStart] == 0)
                     {
                         int traverse;
 
                         for (traverse = subStep;
                             (traverse < readingsInSegment)
-                            && (inten[traverse] == 0);
+                            && (inten[traverse + segmentStart] == 0);
                             ++traverse)
                         {
                         }
@@ -595,11 +595,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             // resumes at the next non-zero point.
                             subStep = traverse - 1;
 
-                            if ((pos[subStep]) > prevLabel)
+                            if ((pos[subStep + segmentStart]) > prevLabel)
                             {
                                 convertToLabelData[subStep] = true;
                                 ++count;
-                                prevLabel = pos[subStep];
+                                prevLabel = pos[subStep + segmentStart];
                             }
                         }
                     }

@@ -197,6 +197,26 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void EachSegmentOfAProfileScanIsThinnedByItsOwnPoints()
+        {
+            // The first segment opens with a run of zeros, of which only the first and last are kept;
+            // the second segment has no zeros, so all its points are kept.
+            var data = new SegmentedScan
+            {
+                Positions = new[] { 100.0, 101, 102, 103, 200, 201, 202, 203 },
+                Intensities = new[] { 0.0, 0, 0, 5, 1, 2, 3, 4 },
+                Flags = new PeakOptions[8],
+                SegmentLengths = new[] { 4, 4 },
+                MassRanges = new[] { new Data.Business.Range(100, 103), new Data.Business.Range(200, 203) },
+            };
+            var scan = new GraphicsScan(2);
+            scan.AttachSegmentedScanData(data);
+
+            Assert.Equal(3, scan.GetNumberOfReadings(0));
+            Assert.Equal(4, scan.GetNumberOfReadings(1));
+        }
+
+        [Fact]
         public void SpectrumLabelsOnlyTheTallerOfTwoClashingPeaks()
         {
             var points = PeaksPointArray.FromArrays(new double[] { 100000, 60000 }, new double[] { 400.00, 400.05 });
