@@ -214,7 +214,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                             // DrawNextTile assumes the previous tile shares this cell's left edge.
                             if ((p == 0) || noPriorColor)
                             {
-                                tileRender.DrawFirstTile(solid, DrawPen, quadrilateral);
+                                tileRender.DrawFirstTile(useColorScale ? solid : brush as PlotSolidColorBrush, DrawPen, quadrilateral);
                                 noPriorColor = false;
                             }
                             else
@@ -223,7 +223,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                                 // previous trace, the only points not shared with the cell before.
                                 optimizedSegment[0] = quadrilateral[2];
                                 optimizedSegment[1] = quadrilateral[3];
-                                tileRender.DrawNextTile(solid, DrawPen, optimizedSegment);
+                                tileRender.DrawNextTile(useColorScale ? solid : brush as PlotSolidColorBrush, DrawPen, optimizedSegment);
                             }
                         }
                         else
