@@ -474,7 +474,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 markerAttempt.VerticalMarkerTried = true;
                 if (!TryVerticalMarker(bottom, largestValidY))
-                    return false;
+                    return TryAnotherPosition(bottom, horizontalCentre, largestValidY, top, markerAttempt);
             }
 
             return true;
