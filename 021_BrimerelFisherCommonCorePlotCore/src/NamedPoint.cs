@@ -68,9 +68,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <returns>true if they are equal</returns>
         public static bool operator ==(NamedPoint first, NamedPoint second)
         {
-            // This operator ignores PeakKey, unlike Equals. Points that differ only in PeakKey are
-            // == but not Equals.
-            return (first.X == second.X) && (first.Y == second.Y) && (first.Key == second.Key);
+            // This operator compares all four fields, like Equals.
+            return (first.X == second.X) && (first.Y == second.Y) && (first.Key == second.Key) && (first.PeakKey == second.PeakKey);
         }
 
         /// <summary>
