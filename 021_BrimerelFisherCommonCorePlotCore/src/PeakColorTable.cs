@@ -45,7 +45,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 				_width = width;
 			}
 			_bioPeaks = bioPeaks;
-			if (bioPeaks != null)
+			if (bioPeaks != null && bioPeaks.Length > 0)
 			{
 				// make own copy to not modify caller's
 				_bioPeaks = new BioPeak[bioPeaks.Length];

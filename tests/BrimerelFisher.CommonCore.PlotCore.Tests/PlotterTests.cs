@@ -194,6 +194,12 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             {
                 Assert.Equal(parts[i - 1].Points[^1], parts[i].Points[0]);
             }
+
+            // With an empty list of bio peaks the spectrum is drawn in one plain figure.
+            plotter.CreateSpectrumWithBioPeakData(new[] { scan }, new[] { new BioPeakData { PeakInformation = new BioPeak[0], PeakColors = new PlotColor[0] } }, null, null);
+            recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+            Assert.Single(recorder.RenderList.OfType<FastFigureRender>());
         }
 
         [Fact]
