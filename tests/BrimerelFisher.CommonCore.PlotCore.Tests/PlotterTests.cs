@@ -322,6 +322,22 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void CalibrationCurveWithoutExternalStandardsKeepsNoneOfTheCurveBefore()
+        {
+            var plotter = new CalibrationCurvePlotter();
+            var external = new ReadOnlyCollection<ICalibrationCurvePointAccess>(new ICalibrationCurvePointAccess[] { new Point { Amount = 10, Response = 100, Key = "E1" } });
+            plotter.CreateCalibrationCurve(new Curve { ExternalIncludedPoints = external }, "ng/mL", "Caffeine", RegressionMethod.FirstOrder, Weighting.Equal, true, false);
+            Match line = Regex.Match(plotter.RenderSvgString(600, 400, Metrics), @"<path d=""M([\d.]+),([\d.]+)L([\d.]+),([\d.]+)"" class=""s\d+"" />\s*</g>");
+            var end = new PlotPoint(double.Parse(line.Groups[3].Value), double.Parse(line.Groups[4].Value));
+            Assert.Equal("E1", plotter.HitTest(end).Key);
+
+            // A curve whose external collections are missing is drawn, and the external point of the one before is gone.
+            plotter.CreateCalibrationCurve(new Curve { ExternalIncludedPoints = null, ExternalExcludedPoints = null }, "ng/mL", "Caffeine", RegressionMethod.FirstOrder, Weighting.Equal, true, false);
+            Assert.Contains("Caffeine", plotter.RenderSvgString(600, 400, Metrics));
+            Assert.False(plotter.HitTest(end).Hit);
+        }
+
+        [Fact]
         public void CalibrationCurvePointReplacedAfterAddingDataIsDrawn()
         {
             var plotter = new CalibrationCurvePlotter();
@@ -354,8 +370,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             public ReadOnlyCollection<ICalibrationCurvePointAccess> FittedLinePoints => Points(new Point { Amount = 0, Response = 0 }, new Point { Amount = 10, Response = 100 });
             public ReadOnlyCollection<ICalibrationCurvePointAccess> IncludedPoints => Points(new Point { Amount = 2, Response = 20, Key = "L1" }, new Point { Amount = 5, Response = 50, Key = "L2" }, new Point { Amount = 8, Response = 80, Key = "L3" });
             public ReadOnlyCollection<ICalibrationCurvePointAccess> ExcludedPoints => Points(new Point { Amount = 6, Response = 30, Key = "X1" });
-            public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalIncludedPoints => Points();
-            public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalExcludedPoints => Points();
+            public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalIncludedPoints { get; init; } = Points();
+            public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalExcludedPoints { get; init; } = Points();
         }
     }
 }

@@ -239,8 +239,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
             var externalIncludedPoints = calibrationCurveData.ExternalIncludedPoints;
             var externalExcludedPoints = calibrationCurveData.ExternalExcludedPoints;
 
-            // The two external collections are not checked here, so a null in either reaches
-            // CreateCalibrationPoints, which reads Count without a guard.
+            // The two external collections are not checked here; a null in either is drawn as no
+            // points, so no external points of an earlier curve are left on the plot.
             if ((fittedPoints == null) || (includedPoints == null) || (excludedPoints == null))
             {
                 return;
@@ -260,8 +260,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
 
             var included = CreateCalibrationPoints(includedPoints);
             var excluded = CreateCalibrationPoints(excludedPoints);
-            var externalIncluded = CreateCalibrationPoints(externalIncludedPoints);
-            var externalExcluded = CreateCalibrationPoints(externalExcludedPoints);
+            var externalIncluded = externalIncludedPoints == null ? Array.Empty<NamedPoint>() : CreateCalibrationPoints(externalIncludedPoints);
+            var externalExcluded = externalExcludedPoints == null ? Array.Empty<NamedPoint>() : CreateCalibrationPoints(externalExcludedPoints);
 
             var plotbase = PlotBase;
 
