@@ -5,6 +5,7 @@ using BrimerelFisher.CommonCore.Data.Business;
 using BrimerelFisher.CommonCore.Data.Interfaces;
 using BrimerelFisher.CommonCore.PeakDetect;
 using BrimerelFisher.CommonCore.PlotCore;
+using BrimerelFisher.CommonCore.PlotCore.Interfaces;
 using BrimerelFisher.CommonCore.PlotCore.Plotters;
 using BrimerelFisher.CommonCore.PlotCore.Renderers;
 using Xunit;
@@ -106,6 +107,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             points = TracePoints(recorder);
             double middle = (points[0].X + points[^1].X) / 2;
             Assert.InRange(points.OrderBy(p => p.Y).First().X, middle - 1, middle + 1);
+        }
+
+        [Fact]
+        public void ChromatogramFromTraceDataLabelsItsPeaks()
+        {
+            var signal = new ChromatogramSignal(new double[] { 0, 1, 2, 3, 4 }, new double[] { 0, 10, 100, 10, 0 }, new[] { 1, 2, 3, 4, 5 });
+            var peak = new Peak { Apex = new PeakPoint(2.0, 3, 100, 0), Left = new PeakPoint(1.0, 2, 0, 0), Right = new PeakPoint(3.0, 4, 0, 0), Area = 120 };
+            var plotter = new ChromatogramPlotter();
+            plotter.CreateChromatogramFromTraceData(new IChromatogramTraceData[] { new TraceData { Points = signal, Peaks = new IPeakAccess[] { peak }, LabelOptions = new ChromatogramTraceLabelOptions() } },
+                new DoubleRange(0, 4), "/data/run42.raw", false, false, false, 0);
+
+            Assert.Contains(">RT: 2.00</text>", plotter.RenderSvgString(400, 300, Metrics));
         }
 
         [Fact]
@@ -372,6 +385,16 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             public ReadOnlyCollection<ICalibrationCurvePointAccess> ExcludedPoints => Points(new Point { Amount = 6, Response = 30, Key = "X1" });
             public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalIncludedPoints { get; init; } = Points();
             public ReadOnlyCollection<ICalibrationCurvePointAccess> ExternalExcludedPoints { get; init; } = Points();
+        }
+
+        private sealed class TraceData : IChromatogramTraceData
+        {
+            public IChromatogramSignalAccess Points { get; set; }
+            public IPeakAccess[] Peaks { get; set; }
+            public string TitleAboveTrace { get; set; }
+            public string TitleToRight { get; set; }
+            public int MassPrecision { get; set; }
+            public ChromatogramTraceLabelOptions LabelOptions { get; set; }
         }
     }
 }

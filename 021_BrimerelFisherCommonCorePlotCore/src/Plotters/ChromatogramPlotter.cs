@@ -412,6 +412,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
             Plot.CenterTraceTopTitle = false;
 
             Plot.PPDEnvelopeMarkerList = _envelope;
+            Plot.ClearAnnotation();
 
             var options = new ChromatogramTraceLabelOptions[numChros];
             for (var chro = 0; chro < numChros; chro++)
@@ -430,8 +431,9 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
                 Peaks.Clear();
                 var detectedPeaks = trace.Peaks;
                 var hasPeaks = AppendTracePeakCollection(overSample, detectedPeaks, points, chro);
-                // Labels for this trace are built but not added as an annotation in this method.
+                // Labels for this trace are built and added as an annotation.
                 Labeller.SetPeakLabelsAndMarkers(this, textLabel, chro, Peaks, trace.LabelOptions.BasePeakDecimals);
+                Plot.AddAnnotation(textLabel);
 
                 var traceX = Plot.AddChromatogramTrace(traceDescription, traceCounter, false, rightPadding,
                     showTitlesAbove ? topText : string.Empty);
