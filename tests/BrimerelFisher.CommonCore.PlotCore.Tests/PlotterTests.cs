@@ -252,6 +252,22 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void StackedSpectraLabelEachScanFromItsOwnCentroids()
+        {
+            static Scan Centroid(double mass) => new Scan
+            {
+                CentroidScan = new CentroidStream { Masses = new[] { mass }, Intensities = new[] { 1000.0 }, Resolutions = new[] { 60000.0 } },
+                SegmentedScan = SegmentedScan.FromPoints(new[] { mass }, new[] { 1000.0 }, 200, 600),
+            };
+            var plotter = new SpectrumPlotter();
+            plotter.CentroidStreamLabelBuilder.LabelSettings.LabelResolution = true;
+            plotter.CreatePlots(new IScanAccess[] { Centroid(300), Centroid(500) }, new[] { "a", "b" });
+
+            // Each scan, not only the last, has its peak labelled with the resolution of its centroid.
+            Assert.Equal(2, Regex.Matches(plotter.RenderSvgString(400, 400, Metrics), ">R=60000</text>").Count);
+        }
+
+        [Fact]
         public void XyPlotterDrawsItsPointsToRecordedCalls()
         {
             var plotter = new XyPlotter();

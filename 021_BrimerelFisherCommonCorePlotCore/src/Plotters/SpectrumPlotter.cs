@@ -486,10 +486,13 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
         /// <param name="traceId">The trace the labels belong to.</param>
         private void AddLabels(ICentroidStreamAccess labels, int traceId)
         {
-            // ClearLabels runs on every call, so in a loop over traces only the label data for the
-            // last trace id is kept after the loop, unless SetLabelData keeps per-trace data that
-            // ClearLabels leaves alone.
-            CentroidStreamLabelBuilder.ClearLabels();
+            // ClearLabels runs only for the first trace, so in a loop over traces the label data
+            // for every trace id is kept after the loop.
+            if (traceId == 0)
+            {
+                CentroidStreamLabelBuilder.ClearLabels();
+            }
+
             CentroidStreamLabelBuilder.SetLabelData(traceId, labels);
             PeakLabelBuilder = CentroidStreamLabelBuilder;
         }
