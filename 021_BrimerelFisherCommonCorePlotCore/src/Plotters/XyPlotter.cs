@@ -21,8 +21,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
         /// </summary>
         private int _traceIdForMaxIntensity;
         /// <summary>
-        /// Starts at 1.0, and AddTraces only replaces it with a value greater than itself, so the
-        /// constant it compares against never wins and the trace id is never updated there.
+        /// Starts at 1.0, and AddTraces only replaces it with a value greater than itself, taken
+        /// from the largest Y value of each added trace.
         /// </summary>
         private double _maxIntensity = 1.0;
 
@@ -354,20 +354,23 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
                         int chroLength = chroRange.Length;
                         // The point count follows the X array, so extra Y values are ignored.
                         XYPoint[] points = new XYPoint[chroLength];
+                        double traceMax = -1.0E+50;
                         for (int index = 0; index < chroLength; index++)
                         {
                             points[index].Y = chroIn[index];
+                            if (chroIn[index] > traceMax)
+                                traceMax = chroIn[index];
                             points[index].X = chroRange[index];
                         }
                         XYTraceData trace = new XYTraceData();
                         trace.PointsArray(points);
                         id = Plot.AddTrace(trace, false, string.Empty);
-                        // This compares against a constant rather than the trace's data; since
-                        // _maxIntensity starts at 1.0 the branch is never taken.
-                        if (-1.0E+50 > _maxIntensity)
+                        // Record this trace when its largest value exceeds the largest seen so far.
+                        if (traceMax > _maxIntensity)
                         {
-                            _maxIntensity = -1.0E+50;
-                            _traceIdForMaxIntensity = id;
+                            _maxIntensity = traceMax;
+                            // AddTrace returns -1; the new trace's id is its index in TraceList.
+                            _traceIdForMaxIntensity = Plot.TraceList.Count - 1;
                         }
                     }
                 }
