@@ -1090,12 +1090,17 @@ void AutoPlacePointerLine(IBox box) //Helper method for above, so we can have an
                     collides = TraceCollision.Collides(left, right, lowest);
                 }
 
-                // The clash test uses the label's own box, which is already in ClashBoxList, so
-                // with TestClashBox on this test meets that box. When it collides, the line is
-                // neither drawn nor recorded.
+                // The clash test uses the line's bounding rectangle against the boxes stored before
+                // the label's own box and marker boxes. When it collides, the line is neither drawn
+                // nor recorded.
                 if (Attributes.TestClashBox && !collides)
                 {
-                    collides = ClashBoxList.Test(_left - MarginAdjustment, _right + MarginAdjustment, top - MarginAdjustment, bottom + MarginAdjustment);
+                    ClashBox earlierBoxes = new ClashBox();
+                    foreach (BoundingBox stored in ClashBoxList.Boxes.TakeWhile(stored => stored != box))
+                    {
+                        earlierBoxes.Add(stored);
+                    }
+                    collides = earlierBoxes.Test(left, right, highest, lowest);
                 }
             }
 

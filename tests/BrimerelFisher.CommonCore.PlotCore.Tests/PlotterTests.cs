@@ -136,6 +136,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void ProtectedAnnotationDrawsItsPointerLine()
+        {
+            var plotter = Chromatogram();
+            plotter.AddAnnotation(new AnnotationAttribute { AnnotationText = "note", IsPointer = true, LabelProtection = true }, new DoubleRange(2.5, 3.5), new DoubleRange(20, 60), 0);
+            var recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+
+            // The pointer runs from the label at (3.5, 60) down to the left, to (2.5, 20).
+            Assert.Contains(recorder.RenderList.OfType<RenderSimpleLine>(), l => l.Second.X < l.First.X && l.Second.Y > l.First.Y);
+        }
+
+        [Fact]
         public void ChromatogramDrawsToHtmlCanvas()
         {
             string html = Chromatogram().RenderHtmlString(400, 300);
