@@ -155,6 +155,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.Contains("<canvas", html);
             Assert.Contains("fillText(\"RT(min)\"", html);
             Assert.Contains("fillText(\"2.00\"", html);
+
+            // A culture with a decimal comma writes the same page, with points as decimal separators.
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(html, Chromatogram().RenderHtmlString(400, 300));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.Text;
 using BrimerelFisher.CommonCore.PlotCore;
 using BrimerelFisher.CommonCore.PlotCore.Interfaces;
@@ -38,8 +39,9 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
             _page.Append(");");
             _page.Append("grd.addColorStop(0,\"" + ConvertColor(startColor) + "\");");
             _page.Append("grd.addColorStop(1,\"" + ConvertColor(endColor) + "\");");
-            // The cached fill colour is left unchanged although the canvas fill style is now the
+            // The cached fill colour is marked unknown because the canvas fill style is now the
             // gradient.
+            _currentConext.FillColorSaved = false;
             _page.AppendLine("c.fillStyle=grd;");
             _page.AppendLine("c.fillRect(" + ConvertRectangle(rectangle) + ");");
         }
@@ -528,10 +530,10 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
             int integer = (int)(pixel+ 0.5);
             if (Math.Abs(pixel - (int)(pixel + 0.5)) < 0.1) // integer
             {
-                return integer.ToString();
+                return integer.ToString(CultureInfo.InvariantCulture);
             }
 
-            return pixel.ToString("F1");
+            return pixel.ToString("F1", CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -898,7 +900,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
                 EmitTileNextStroke();
             }
             _page.Append("tns(");
-            ConvertPoints(points, validPoints);
+            ConvertPoints(points, validPoints, false);
             _page.AppendLine(");");
         }
 
