@@ -84,7 +84,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers.SvgElements
             {
                 // Setting Value writes Text as a single text node, and XElement escapes the XML
                 // special characters.
-                element.Value = Text;
+                element.Value = Text ?? string.Empty;
             }
             return element;
         }
