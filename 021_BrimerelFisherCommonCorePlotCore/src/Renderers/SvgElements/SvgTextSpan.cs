@@ -20,7 +20,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers.SvgElements
         public override XElement CreateSvgXElement()
         {
             var result = CreateSvgXElement( "tspan" );
-            result.Value = Text;
+            result.Value = Text ?? string.Empty;
             return result;
         }
     }
