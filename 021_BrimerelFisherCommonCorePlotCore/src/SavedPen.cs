@@ -55,7 +55,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         pen.DashStyle = dashStyle;
       }
 
-      // The replaced pen is not disposed here; only ForgetPen disposes the current pen.
+      // The replaced pen is disposed before the new one is created.
+      ForgetPen();
       var render = _render.CreatePen(pen);
       _theRenderPen = render;
       _color = lineColor;
