@@ -471,8 +471,16 @@ namespace BrimerelFisher.CommonCore.PlotCore
         return;
       }
 
-      // Bands are centred on integer masses, so the band for mass 100 covers 99.5 to 100.5.
-      double bandStart = ((int)(StartRange + 0.5)) - 0.5;  // the first band begins half an amu early.
+      // Unit bands are centred on integer masses, so the band for mass 100 covers 99.5 to 100.5.
+      double bandStart;
+      if (_massBand == 1.0)
+      {
+        bandStart = ((int)(StartRange + 0.5)) - 0.5;  // the first band begins half an amu early.
+      }
+      else
+      {
+        bandStart = StartRange - (_massBand / 2);
+      }
       int point = peakIndex;
 
       bool amplifier = Amplifier != null && Amplifier.Filled();
@@ -484,8 +492,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
       // The loop stops at the table length, so it cannot write past the end of the table.
       while ((bandStart < EndRange) && (point < numPeaks) && (i < _tableLength))
       {
-        // Filling always steps one mass unit per entry, whatever _massBand was chosen.
-        double bandEnd = bandStart + 1;
+        // Filling steps one band width per entry, as DrawBand does.
+        double bandEnd = bandStart + _massBand;
         double bandUnits = 0.0;                                // the sum of all the amplitude bits in this band
 
         while (point < numPeaks && DataToPlot[point].Position < bandEnd)
