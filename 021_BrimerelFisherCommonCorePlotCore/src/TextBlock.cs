@@ -102,7 +102,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         public PlotSize InitialPixelSize(PlotSize singleChar) {
             // A zero or negative font scale is treated as 1 so the size never collapses to zero.
             double correctedFontScale = (FontScale > 0) ? FontScale : 1.0;
-            PlotSize ctSize = Size;
+            PlotSize ctSize = InitialSize;
             // Character counts are multiplied by the character size in pixels, for example 3 lines
             // by 14 pixels at scale 1.5 gives 63.
             int height = (int)(ctSize.Height * singleChar.Height * correctedFontScale);
