@@ -275,6 +275,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     System.Math.Max(botEdge, 0), (RectangleRegion.Top + headingHeight) - 1);
                 Heading.RectangleRegion = headingRect;
                 headingHeight = GetBlockHeight(Heading, charWidthAndHeight, graphics);
+                headingRect = DrawnRectangle.CreateRectangle(topEdge, RectangleRegion.Top,
+                    System.Math.Max(botEdge, 0), (RectangleRegion.Top + headingHeight) - 1);
             }
             else
             {
@@ -291,6 +293,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 footerRect = DrawnRectangle.CreateRectangle(leftEdge, (RectangleRegion.Bottom - footerHeight) + 1, rightEdge, RectangleRegion.Bottom);
                 Footer.RectangleRegion = footerRect;
                 footerHeight = GetBlockHeight(Footer, charWidthAndHeight, graphics);
+                footerRect = DrawnRectangle.CreateRectangle(leftEdge, (RectangleRegion.Bottom - footerHeight) + 1, rightEdge, RectangleRegion.Bottom);
             }
             else
             {

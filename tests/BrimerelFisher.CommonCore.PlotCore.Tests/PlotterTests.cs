@@ -372,6 +372,9 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
 
             // Half way between two points there is nothing to hit.
             Assert.False(plotter.HitTest(new PlotPoint(x - (x - double.Parse(line.Groups[1].Value)) * 0.3, y)).Hit);
+
+            // Too narrow for one line, the heading wraps and its last entry is still drawn.
+            Assert.Contains(">Weighting</text>", plotter.RenderSvgString(200, 400, Metrics));
         }
 
         [Fact]
