@@ -1805,9 +1805,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // RE-create graph because some trace objects may have exchaned inside _traceList.
             CreateGraph(_traceList.AsReadOnly()); 
 
-            // Only the first symbol trace sets the X range; later ones widen only the data bounds,
-            // and they reuse the stored start and end, not their own.
-            if (_traceList.Count == 1)
+            // Each symbol trace sets its own X range and widens the data bounds with its own start
+            // and end.
+            if (_traceList.Count >= 1)
             {
                 XAxisDataStart = dataPeaks.X(0);
                 XAxisDataEnd = dataPeaks.X(dataPeaks.Length - 1);

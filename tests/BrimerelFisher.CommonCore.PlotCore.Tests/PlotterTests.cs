@@ -308,6 +308,23 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void XyPlotterAxisSpansEverySymbolTrace()
+        {
+            static XYTraceData Points(params double[] x)
+            {
+                var data = new XYTraceData();
+                data.PointsArray(x.Select(v => new XYPoint { X = v, Y = 10 * v }).ToArray());
+                return data;
+            }
+            var plotter = new XyPlotter();
+            plotter.XYPlot.AddSymbolTrace(Points(1, 2), 0, false, "a", new Symbol(Symbol.SymbolType.Caret), PlotColor.Red, PlotColor.Red, 0.1);
+            plotter.XYPlot.AddSymbolTrace(Points(5, 6), 1, false, "b", new Symbol(Symbol.SymbolType.Caret), PlotColor.Blue, PlotColor.Blue, 0.1);
+
+            // The X axis runs on to the second trace's last point.
+            Assert.Contains(">6</text>", plotter.RenderSvgString(400, 300, Metrics));
+        }
+
+        [Fact]
         public void AppendedPointsFollowTheEarlierOnes()
         {
             var data = new XYTraceData();
