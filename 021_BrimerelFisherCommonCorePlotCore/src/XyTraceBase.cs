@@ -226,9 +226,12 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 EndRange = StartRange;
             }
             // Display-range caches are invalidated because they depend on StartRange and EndRange.
-            // The alternate range caches are not reset here.
+            // The alternate range caches are reset too, as the alternate range may have changed or
+            // may fall back to the display range.
             NormalizeToDisplayRangeValid = false;
             NormalizeToDisplayRangeMinValid = false;
+            NormalizeToAltRangeValid = false;
+            NormalizeToAltRangeMinValid = false;
         }
 
         public override double MaximumYdataValue()

@@ -46,7 +46,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         public void ChromatogramScalesTheApexToTheTopAndZeroToTheAxis()
         {
             var recorder = new RenderRecorder(400, 300, Metrics);
-            Chromatogram().Draw(recorder, 400, 300);
+            var plotter = Chromatogram();
+            plotter.Draw(recorder, 400, 300);
             PlotPoint[] points = TracePoints(recorder);
 
             Assert.Equal(5, points.Length);
@@ -59,6 +60,12 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.True(height > 100);
             Assert.Equal(points[0].Y - height / 10, points[1].Y, 0);
             Assert.Equal(points[0].Y, points[4].Y);
+
+            // Zoomed to 3..4 min, the 10 at 3 min is the tallest point shown and reaches the apex's height.
+            plotter.RetentionTimeRange = new DoubleRange(3, 4);
+            recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+            Assert.Equal(points[2].Y, TracePoints(recorder).Min(p => p.Y));
         }
 
         [Fact]
