@@ -91,7 +91,7 @@ namespace BrimerelFisher.CommonCore.Element
 				filter.CompileFilter(scan.Masses[i], scan.Intensities[i]);
 
 				// Filter all noisy patterns
-				if (Settings.MinimumIntensity > 0 && filter.IntensityRanges.Any(x => x.End < Settings.MinimumIntensity)) { continue; }
+				if (Settings.MinimumIntensity > 0 && filter.IntensityRanges.Where((x, k) => filter.IsRequiredList[k]).Any(x => x.End < Settings.MinimumIntensity)) { continue; }
 
 				// Compares the scan spectrum to the Filter
 				Tuple<List<double>, List<double>> pattern = FindPatternInScan(filter, scan.Masses, scan.Intensities, scan.Noises);
@@ -122,7 +122,7 @@ namespace BrimerelFisher.CommonCore.Element
 				filter.CompileFilter(scan.PreferredMasses[i], scan.PreferredIntensities[i]);
 
 				// Filter all noisy patterns
-				if (Settings.MinimumIntensity > 0 && filter.IntensityRanges.Any(x => x.End < Settings.MinimumIntensity)) { continue; }
+				if (Settings.MinimumIntensity > 0 && filter.IntensityRanges.Where((x, k) => filter.IsRequiredList[k]).Any(x => x.End < Settings.MinimumIntensity)) { continue; }
 
 				// Compares the scan spectrum to the Filter
 				Tuple<List<double>, List<double>> pattern = FindPatternInScan(filter, scan.PreferredMasses, scan.PreferredIntensities, scan.PreferredNoises);
