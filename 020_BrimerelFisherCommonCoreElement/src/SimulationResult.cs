@@ -596,7 +596,7 @@ namespace BrimerelFisher.CommonCore.Element {
                 int pivotIndex = (left + right) / 2;
                 SimulationResult pivot = input[pivotIndex];
                 // This holds the pivot's abundance even though the name says mass. Items with an
-                // equal abundance go to the low side.
+                // equal abundance go to both sides, alternately.
                 double pivotMass = pivot.Abundance;
 
                 // move the pivot out of the way into the high extreme
@@ -616,8 +616,8 @@ namespace BrimerelFisher.CommonCore.Element {
                         input[resultIndex++] = temp;
                     }
 
-                    // unroll for speed
-                    if (input[++i].Abundance <= pivotMass) {
+                    // unroll for speed; strict less-than sends every other equal item high
+                    if (input[++i].Abundance < pivotMass) {
                         SimulationResult temp = input[i];
                         input[i] = input[resultIndex];
                         input[resultIndex++] = temp;
