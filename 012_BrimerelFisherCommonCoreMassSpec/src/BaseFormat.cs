@@ -56,6 +56,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 // marker; "E6" formats 1.2 as "1.200000E+000".
                 char[] baseChars = baseValue.ToString(formatter, new NumberFormatInfo ()).ToCharArray();
                 int charArrayLength = baseChars.Length;
+                // The output never holds more characters than the formatted text
+                returnArray = new char[Math.Max(MaxCharaterCount, charArrayLength)];
                 while (readIndex < charArrayLength && baseChars[readIndex] != 'E')
                 {
                     returnArray[returnIndex++] = baseChars[readIndex++];
