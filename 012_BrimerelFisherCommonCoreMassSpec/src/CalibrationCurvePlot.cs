@@ -420,6 +420,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             if (curveData != null && includedData != null && excludedData != null)
             {
                 this.InitializeCurveData(curveData.GetLength(0));
+                this._curvePoints = curveData;
 
                 this._dataPeaks.PointsArray(curveData);
                 this._includeDataPeaks.PointsArray(includedData);
