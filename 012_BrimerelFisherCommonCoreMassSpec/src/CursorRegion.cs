@@ -308,8 +308,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 _xdataType = regionToCopy._xdataType;
                 _ydataType = regionToCopy._ydataType;
-                // The DragDropSource flag is not carried over, because _style is rebuilt from the
-                // other fields.
+                // _style is rebuilt from the other fields; the DragDropSource flag is taken from
+                // the source region.
                 Outer = regionToCopy.Outer;
                 Inner = regionToCopy.Inner;
                 _dataXLeft = regionToCopy._dataXLeft;
@@ -342,6 +342,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 if( _traceNumber != -1 )
                 {
                     _style |= CursorRegionProperties.CursorRegionTraceNumber;
+                }
+                if( regionToCopy.DragDropSource( ) )
+                {
+                    _style |= CursorRegionProperties.CursorRegionDragDropSource;
                 }
             }
             else
