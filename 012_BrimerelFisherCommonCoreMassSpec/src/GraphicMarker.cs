@@ -278,9 +278,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 _fillDirection = markerToCopy._fillDirection;
                 Thickness = markerToCopy.Thickness;
                 // The symbol reference is shared, not cloned: DrawMarker sets Diameter on it, so
-                // that change reaches every marker holding the same instance, and
-                // ClipIntensityToTrace is left at false.
+                // that change reaches every marker holding the same instance.
                 SymbolAtMarkerEnds = markerToCopy.SymbolAtMarkerEnds;
+                ClipIntensityToTrace = markerToCopy.ClipIntensityToTrace;
             }
         }
         #endregion
