@@ -40,6 +40,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         private int _splitPoint;
         private int _xLeft;
         private int _xRight;
+        private int _boxesBeforeLabel;
         private int _boxCollisionMargin;
         private int _boxHeight;
         private int _boxWidth;
@@ -380,6 +381,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         private void AddMarkerClashBoxes(int yBottom, int yTop)
         {
             //this box is to make sure that nothing else is drawn within the text.
+            _boxesBeforeLabel = ClashBoxList.Boxes.Count;
             ClashBoxList.Add(_xLeft - MarginAdjustment, _xRight + MarginAdjustment, yTop - MarginAdjustment, yBottom + MarginAdjustment, _labelToDraw.ClientData);
 
             var yStart = Math.Min(_markerStartY, _markerEndY);
@@ -1114,7 +1116,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 if (!abandonLine)
                 {
-                    abandonLine = ClashBoxList.Test(_xLeft - MarginAdjustment, _xRight + MarginAdjustment, yTop - MarginAdjustment, yBottom + MarginAdjustment);
+                    // The line's bounding rectangle is tested against the boxes stored before the
+                    // label's own box and marker boxes.
+                    var earlierBoxes = new ClashBox();
+                    earlierBoxes.Boxes.AddRange(ClashBoxList.Boxes.GetRange(0, _boxesBeforeLabel));
+                    abandonLine = earlierBoxes.Test(xMin, xMax, yMin, yMax);
                 }
             }
 
