@@ -517,9 +517,15 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// <returns>a new position</returns>
         private int ProcessThreeArrowSubscriptFormat(string text, int start, StringBuilder partText, Brush brush)
         {  // show text using subscript superscript string
-            // Expects the form "base>>>low/>" with "<<<high/<" somewhere in it. If any marker is
-            // missing, IndexOf returns -1 and Substring throws.
+            // Expects the form "base>>>low/>" with "<<<high/<" somewhere in it. With no ">>>" the
+            // whole text is drawn as normal script; if "/>" or "/<" is missing, IndexOf returns -1
+            // and Substring throws.
             var index = text.IndexOf(">>>", 0, StringComparison.CurrentCulture);
+            if (index < 0)
+            {
+                return this.WritePartFormula(start, TextMode.NormalScript, text, brush);
+            }
+
             partText.Length = 0;
             partText.Append(text.Substring(0, index));
 
