@@ -73,9 +73,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 		/// <returns>equal</returns>
 		public static bool operator ==(NamedPoint first, NamedPoint second)
 		{
-			// The == operator does not compare PeakKey, so == and Equals can disagree for points
-			// that differ only in PeakKey.
-			return first.X == second.X && first.Y == second.Y && first.Key == second.Key;
+			// The == operator compares all four fields, like Equals.
+			return first.X == second.X && first.Y == second.Y && first.Key == second.Key && first.PeakKey == second.PeakKey;
 		}
 
 		/// <summary>
