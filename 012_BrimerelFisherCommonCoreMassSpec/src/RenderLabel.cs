@@ -1323,7 +1323,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 markerAttempt.VerticalMarkerTried = true;
                 if (!TryVerticalMarker(yBottom, yLargestValid))
                 {
-                    return false;
+                    return TryAnotherPosition(yBottom, xCentre, yLargestValid, yTop, markerAttempt);
                 }
             }
 
