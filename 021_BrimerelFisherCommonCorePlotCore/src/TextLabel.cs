@@ -509,8 +509,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
             else
             {
                 PlotFont smallFont = new PlotFont(DrawFont.Face, DrawFont.Size * _smallFontReduction);
-                // Only the first label in the list is measured. An empty list makes Labels null
-                // here.
+                // Only the first label in the list is measured. An empty list gives a 0 x 0 size.
+                if (Labels == null)
+                {
+                    return new PlotSize(0.0, 0.0);
+                }
                 bool rotate = Rotate || Labels.Label.Rotated;
                 return CalculateBoundingBox(graphics, 0, Labels.Label, "\r", rotate, smallFont);
             }

@@ -70,6 +70,13 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void AnEmptyLabelListMeasuresZero()
+        {
+            var labels = new TextLabel { DrawFont = new PlotFont("Arial", 14) };
+            Assert.Equal(0, labels.CalculateExactBoundingBox(new RenderRecorder(400, 300, new CrudeTextMetricProvider())).Width);
+        }
+
+        [Fact]
         public void OnlyALineThatCrossesALabelBoxClashesWithIt()
         {
             var boxes = new ClashBox();
