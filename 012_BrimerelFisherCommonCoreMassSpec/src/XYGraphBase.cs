@@ -1064,9 +1064,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
       // The graph receives a read-only view over the live list, not a copy.
       CreateGraph(new System.Collections.ObjectModel.ReadOnlyCollection<TraceBase>(_traceList));
 
-      // The x range is taken only for the first trace. It uses the first and last points, which
-      // assumes x ascends.
-      if (_traceList.Count == 1) {
+      // Each trace sets its own x range from its first and last points, which assumes x ascends.
+      if (_traceList.Count >= 1) {
         XAxisDataStart = dataPeaks.X(0);
         XAxisDataEnd = dataPeaks.X(dataPeaks.Length - 1);
         SetXRange(_traceList.Count - 1, XAxisDataStart, XAxisDataEnd, AlternateRangeStart, AlternateRangeEnd);
