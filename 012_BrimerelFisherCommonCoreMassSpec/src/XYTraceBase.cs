@@ -96,9 +96,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 			{
 				EndRange = StartRange;
 			}
-			// The display-range maximum depends on StartRange and EndRange, so the cached value is
-			// marked stale here.
+			// The display-range maximum depends on StartRange and EndRange, and the alternate-range
+			// maximum on the alternate range set here or on the same range, so both are marked stale.
 			NormalizeToDisplayRangeValid = false;
+			NormalizeToAltRangeValid = false;
 		}
 
 		/// <summary>
