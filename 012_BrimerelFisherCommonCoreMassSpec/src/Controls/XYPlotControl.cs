@@ -2275,7 +2275,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Controls
                     if (traceMax > this._maxIntensity)
                     {
                         this._maxIntensity = traceMax;
-                        this._traceIdForMaxIntensity = traceId;
+                        // AddTrace returns -1; the new trace's id is its index in TraceList.
+                        this._traceIdForMaxIntensity = this._plot.TraceList.Count - 1;
                     }
                 }
             }
