@@ -56,7 +56,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
             {
                 return "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
             }
-            return "rgba(" + color.R.ToString() + "," + color.G.ToString() + "," + color.B.ToString() + "," + (color.A / 255.0).ToString("F3") + ")";
+            return "rgba(" + color.R.ToString() + "," + color.G.ToString() + "," + color.B.ToString() + "," + (color.A / 255.0).ToString("F3", CultureInfo.InvariantCulture) + ")";
         }
 
         /// <summary>
@@ -293,8 +293,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 
         private string ConvertRectangle(PlotRectangleExact rectangle)
         {
-            return rectangle.X.ToString("F3") + "," + rectangle.Y.ToString("F3") + ","
-                   + rectangle.Width.ToString("F3") + "," + rectangle.Height.ToString("F3");
+            return rectangle.X.ToString("F3", CultureInfo.InvariantCulture) + "," + rectangle.Y.ToString("F3", CultureInfo.InvariantCulture) + ","
+                   + rectangle.Width.ToString("F3", CultureInfo.InvariantCulture) + "," + rectangle.Height.ToString("F3", CultureInfo.InvariantCulture);
         }
 
         public void DrawFilledRectangle(PlotColor fillColor, PlotRectangle rectangle)
@@ -369,7 +369,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
                 // Point size is multiplied by 1.3 for the pixel size, written with one decimal; a
                 // 10 point font becomes "13.0px".
                 var size = font.Size * PointToCharSize;
-                _page.AppendLine("c.font=\"" + size.ToString("F1") + "px " + EscapeScriptString($"{font.Face.FontFamily}") + "\";");
+                _page.AppendLine("c.font=\"" + size.ToString("F1", CultureInfo.InvariantCulture) + "px " + EscapeScriptString($"{font.Face.FontFamily}") + "\";");
             }
         }
 
@@ -610,7 +610,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
                 _page.Append("rt(");
                 // Degrees to radians, written with three decimals; 90 degrees becomes 1.571.
                 var radians = angle * Math.PI / 180;
-                _page.Append(radians.ToString("F3"));
+                _page.Append(radians.ToString("F3", CultureInfo.InvariantCulture));
                 _page.Append(',');
                 _page.Append(PixelString(x));
                 _page.Append(',');
@@ -632,18 +632,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
                     }
                     else
                     {
-                        _page.AppendLine("c.fillText(\"" + text + "\"," + ((int)x) + "," + y.ToString("F3") + ");");
+                        _page.AppendLine("c.fillText(\"" + text + "\"," + ((int)x) + "," + y.ToString("F3", CultureInfo.InvariantCulture) + ");");
                     }
                 }
                 else
                 {
                     if (y == (int)y)
                     {
-                        _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3") + "," + ((int)y) + ");");
+                        _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3", CultureInfo.InvariantCulture) + "," + ((int)y) + ");");
                     }
                     else
                     {
-                        _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3") + "," + y.ToString("F3") + ");");
+                        _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3", CultureInfo.InvariantCulture) + "," + y.ToString("F3", CultureInfo.InvariantCulture) + ");");
                     }
                 }
             }
@@ -1450,18 +1450,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
                 }
                 else
                 {
-                    _page.AppendLine("c.fillText(\"" + text + "\"," + ((int)x) + "," + y.ToString("F3") + ");");
+                    _page.AppendLine("c.fillText(\"" + text + "\"," + ((int)x) + "," + y.ToString("F3", CultureInfo.InvariantCulture) + ");");
                 }
             }
             else
             {
                 if (y == (int)y)
                 {
-                    _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3") + "," + ((int)y) + ");");
+                    _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3", CultureInfo.InvariantCulture) + "," + ((int)y) + ");");
                 }
                 else
                 {
-                    _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3") + "," + y.ToString("F3") + ");");
+                    _page.AppendLine("c.fillText(\"" + text + "\"," + x.ToString("F3", CultureInfo.InvariantCulture) + "," + y.ToString("F3", CultureInfo.InvariantCulture) + ");");
                 }
 
             }
