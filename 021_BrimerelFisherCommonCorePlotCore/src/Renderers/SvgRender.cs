@@ -223,7 +223,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 			if (element == null || font == null)
 				return;
 
-			element.FontSize = font.Size + "pt";
+			element.FontSize = font.Size.ToString(CultureInfo.InvariantCulture) + "pt";
 
 			if (font.Face != null)
 			{
@@ -271,7 +271,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 					builder.Append(';');
 				builder.Append(attribute.Key);
 				builder.Append(':');
-				builder.Append(attribute.Value);
+				builder.Append(Convert.ToString(attribute.Value, CultureInfo.InvariantCulture));
 			}
 
 			// An existing Style comes first and the collected attributes follow it.
@@ -628,9 +628,9 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 		private void AppendPointPathData(StringBuilder builder, char commandChar, double x, double y)
 		{
 			builder.Append(commandChar);
-			builder.Append(Round(x));
+			builder.Append(Round(x).ToString(CultureInfo.InvariantCulture));
 			builder.Append(',');
-			builder.Append(Round(y));
+			builder.Append(Round(y).ToString(CultureInfo.InvariantCulture));
 		}
 
 		private void AppendLinePathData(StringBuilder builder, PlotPoint startPoint, PlotPoint endPoint)
@@ -854,7 +854,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 			// Rotates around the text's own anchor point, so the rotation doesn't move the anchor.
 			if (angle != 0)
 			{
-				element.Transform = $"rotate({Round(angle)} {Round(x)} {Round(y)})";
+				element.Transform = FormattableString.Invariant($"rotate({Round(angle)} {Round(x)} {Round(y)})");
 			}
 
 			if (font.UseAlternateSubAndSuperScripts)
@@ -868,7 +868,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 				}
 				else
 				{
-					var fontSize = $"{Math.Round(font.Size * 0.75, 2)}pt";
+					var fontSize = FormattableString.Invariant($"{Math.Round(font.Size * 0.75, 2)}pt");
 					foreach (var region in regions)
 					{
 						var span = new SvgTextSpan {Text = region.PlainText};
