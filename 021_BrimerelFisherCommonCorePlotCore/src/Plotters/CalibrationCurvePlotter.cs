@@ -260,8 +260,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
 
             var included = CreateCalibrationPoints(includedPoints);
             var excluded = CreateCalibrationPoints(excludedPoints);
-            var externalIncluded = externalIncludedPoints == null ? Array.Empty<NamedPoint>() : CreateCalibrationPoints(externalIncludedPoints);
-            var externalExcluded = externalExcludedPoints == null ? Array.Empty<NamedPoint>() : CreateCalibrationPoints(externalExcludedPoints);
+            var externalIncluded = CreateCalibrationPoints(externalIncludedPoints);
+            var externalExcluded = CreateCalibrationPoints(externalExcludedPoints);
 
             var plotbase = PlotBase;
 
@@ -426,8 +426,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
         private static NamedPoint[] CreateCalibrationPoints(ReadOnlyCollection<ICalibrationCurvePointAccess> points)
         {
             // Amount maps to X and response to Y, with Key and PeakKey copied along so a hit test
-            // can report which standard lies under the mouse.
-            var count = points.Count;
+            // can report which standard lies under the mouse. A null collection gives no points.
+            var count = points?.Count ?? 0;
             var retVal = new NamedPoint[count];
 
             for (var i = 0; i < count; i++)
