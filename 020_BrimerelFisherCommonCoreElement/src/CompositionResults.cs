@@ -95,8 +95,8 @@ namespace BrimerelFisher.CommonCore.Element
         /// <param name="countOfIsotopes"></param>
         public void SetNextResult(double mass, double rdb, int[] countOfIsotopes)
         {
-            int num;
-            num = _results.Count;
+            int countBefore;
+            countBefore = _results.Count;
             double deltaMass;
             double absDeltaMass;
             deltaMass = _targetMass - mass;
@@ -106,7 +106,7 @@ namespace BrimerelFisher.CommonCore.Element
             // list and is dropped early.
             if (absDeltaMass > _largestDeviation)
             {
-                if (num >= _maxListSize)
+                if (countBefore >= _maxListSize)
                     return;
                 _largestDeviation = absDeltaMass;
             }
@@ -116,7 +116,7 @@ namespace BrimerelFisher.CommonCore.Element
             _totalDeviation += absDeltaMass;
             // Uses the count from before the add, so pruning starts once the list holds more than
             // twice the target size.
-            if (num >= _maxInternalListSize)
+            if (countBefore >= _maxInternalListSize)
             {
                 Tuple<int,double> cutoff = FindCutoff();
                 KeepItemsBelowCutoff(cutoff);
@@ -133,14 +133,14 @@ namespace BrimerelFisher.CommonCore.Element
             double value = cutoff.Item2;
             foreach (CompositionResult latestResult in _results)
             {
-                double num2 = latestResult.AbsDeltaMass;
+                double absDeltaMass = latestResult.AbsDeltaMass;
                 // Strictly below the cutoff; a result equal to it is dropped.
-                if (num2 < value)
+                if (absDeltaMass < value)
                 {
                     newResults.Add(latestResult);
                     if (latestResult.AbsDeltaMass > _largestDeviation)
                         _largestDeviation = latestResult.AbsDeltaMass;
-                    _totalDeviation += num2;
+                    _totalDeviation += absDeltaMass;
                 }
             }
             _results = newResults;
@@ -255,11 +255,11 @@ namespace BrimerelFisher.CommonCore.Element
         /// <param name="item"></param>
         public void Add(CompositionResult item)
         {
-            int num;
-            num = _results.Count;
+            int countBefore;
+            countBefore = _results.Count;
             // The first item sets the largest deviation even when it is zero, so later comparisons
             // have a baseline.
-            if (num == 0)
+            if (countBefore == 0)
             {
                 _largestDeviation = item.AbsDeltaMass;
             }
@@ -275,7 +275,7 @@ namespace BrimerelFisher.CommonCore.Element
             _totalDeviation += item.AbsDeltaMass;
             // Pruning happens before the new item is appended, so the incoming item is never
             // pruned by this call and the list may end one over the internal limit.
-            if (num >= _maxInternalListSize)
+            if (countBefore >= _maxInternalListSize)
             {
                 Tuple<int,double> cutoff = FindCutoff();
                 KeepItemsBelowCutoff(cutoff);
