@@ -75,10 +75,10 @@ namespace BrimerelFisher.CommonCore.Element
             GaussianPeakShapeNew[0] = 1.0;
             for (int j = 1; j < PointsInGaussianEnv; j++)
             {
-                double num = j * PointNumberToX;
+                double x = j * PointNumberToX;
                 // the spacing of entries is constant, so no need to subtract (i - 1) * pointNumberToX
                 // Use previously calculated values to calculate the success.    
-                GaussianDeltaNew[j - 1] = ( GaussianPeakShapeNew[j] = Math.Exp(-num * num) ) - GaussianPeakShapeNew[j - 1];
+                GaussianDeltaNew[j - 1] = ( GaussianPeakShapeNew[j] = Math.Exp(-x * x) ) - GaussianPeakShapeNew[j - 1];
             }
         }
 
