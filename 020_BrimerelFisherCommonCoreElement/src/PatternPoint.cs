@@ -321,13 +321,13 @@ namespace BrimerelFisher.CommonCore.Element
 
                 // The middle element is the pivot; it is parked at the right end and written back
                 // into its final slot after partitioning.
-                int i2 = (left + right) / 2;
+                int middle = (left + right) / 2;
 
-                key = input[i2];
+                key = input[middle];
                 keyFloat = key.Abundance;
 
                 // swaps middle element with right most element.
-                input[i2] = input[right];
+                input[middle] = input[right];
 
                 iLm1 = left;
                 k = left;
@@ -894,13 +894,13 @@ namespace BrimerelFisher.CommonCore.Element
                     return;
                 }
 
-                int i2 = (left + right) / 2;
+                int middle = (left + right) / 2;
 
-                key = input[i2];
+                key = input[middle];
                 keyFloat = key.Mass;
 
                 // swaps middle element with right most element.
-                input[i2] = input[right];
+                input[middle] = input[right];
 
                 iLm1 = left;
                 k = left;
