@@ -295,7 +295,7 @@ namespace BrimerelFisher.CommonCore.Element
             // stack depth.
             while (left < right)
             {
-                int item0;
+                int first;
                 PatternPoint temp;
                 PatternPoint key;
                 double keyFloat;
@@ -303,10 +303,10 @@ namespace BrimerelFisher.CommonCore.Element
                 int k;
 
                 int i0 = right - 1;
-                item0 = left;
+                first = left;
 
                 // if array has only two elements.
-                if (i0 == item0)
+                if (i0 == first)
                 {
                     // With exactly two elements a single compare-and-swap finishes the range.
                     if (input[left].Abundance > input[right].Abundance)
@@ -871,7 +871,7 @@ namespace BrimerelFisher.CommonCore.Element
         {
             while (left < right)
             {
-                int item0;
+                int first;
                 PatternPoint temp;
                 PatternPoint key;
                 double keyFloat;
@@ -879,10 +879,10 @@ namespace BrimerelFisher.CommonCore.Element
                 int k;
 
                 int i0 = right - 1;
-                item0 = left;
+                first = left;
 
                 // if array has only two elements.
-                if (i0 == item0)
+                if (i0 == first)
                 {
                     if (input[left].Mass > input[right].Mass)
                     {
