@@ -77,7 +77,7 @@ namespace Welveza.Tools
                 // Fisher-Yates: position i swaps with a position in [0, i], which can be i itself.
                 // This gives each ordering equal probability. Narrowing the range would bias the
                 // result.
-                int index = GetRandomInt((int)(i + 1));
+                int index = GetRandomInt(i + 1);
                 Swap(itemsCopy, i, index);
             }
 
@@ -115,7 +115,7 @@ namespace Welveza.Tools
                 }
                 else
                 {
-                    index = GetRandomInt((int)(i + 1));
+                    index = GetRandomInt(i + 1);
                 }
 
                 Swap(chars, i, index);
@@ -178,7 +178,7 @@ namespace Welveza.Tools
             {
                 // Uses the caller's generator without the lock. The caller owns that generator's
                 // thread safety.
-                int index = GetRandomInt((int)(i + 1), random);
+                int index = GetRandomInt(i + 1, random);
                 Swap(itemsCopy, i, index);
             }
 
