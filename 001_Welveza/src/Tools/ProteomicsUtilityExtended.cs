@@ -33,7 +33,7 @@ namespace Welveza.Tools
             double avMass = infoProvider.GetWaterMass(MassType.Average);
             foreach (char t in sequence)
             {
-                var residue = ((IResidueProvider)infoProvider).GetResidue(t);
+                var residue = infoProvider.GetResidue(t);
                 monoMass += residue.GetMass(MassType.Monoisotopic);
                 avMass += residue.GetMass(MassType.Average);
             }
@@ -148,7 +148,7 @@ namespace Welveza.Tools
             // Starts from water to account for the chain termini, matching the mass calculations
             // above.
             ChemicalFormula chemicalFormula = ChemicalFormula.Water(infoProvider);
-            IResidue[] residues = chemicalProteoform.Sequence.Select(aa => ((IResidueProvider)infoProvider).GetResidue(aa)).ToArray();
+            IResidue[] residues = chemicalProteoform.Sequence.Select(aa => infoProvider.GetResidue(aa)).ToArray();
             for (int i = 0; i < residues.Length; i++)
             {
                 chemicalFormula = chemicalFormula.Add(residues[i].GetChemicalFormula());
@@ -619,7 +619,7 @@ namespace Welveza.Tools
 
             for (int i = 0; i < chemicalProteoform.Sequence.Length; i++)
             {
-                IResidue residue = ((IResidueProvider)infoProvider).GetResidue(chemicalProteoform.Sequence[i]);
+                IResidue residue = infoProvider.GetResidue(chemicalProteoform.Sequence[i]);
                 residues[i] = residue;
             }
 
