@@ -41,8 +41,8 @@ public class IonType : IIonType, IDualMass,
         IonPair = ionType.IonPair;
         Terminus = ionType.Terminus;
         MonoisotopicShift =
-            ((IDualMass)ionType).GetMass(MassType.Monoisotopic);
-        AverageShift = ((IDualMass)ionType).GetMass(MassType.Average);
+            ionType.GetMass(MassType.Monoisotopic);
+        AverageShift = ionType.GetMass(MassType.Average);
         BaseAdditionFormula = ionType.BaseAdditionFormula;
         BaseSubtractFormula = ionType.BaseSubtractFormula;
         CustomAdditionFormula = ionType.CustomAdditionFormula;
