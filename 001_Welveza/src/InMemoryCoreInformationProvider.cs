@@ -260,7 +260,7 @@ namespace Welveza{
                 // The lookup goes through GetModification on this instance, so the per-set tables
                 // filled by InitializeModifications must already be set. This is why the
                 // constructor builds groups after modifications.
-                modsByGroup[group.Id] = modsForGroup.Select(x => GetModification((IModificationIdentifier)x) as Welveza.Biochemistry.Modification ??
+                modsByGroup[group.Id] = modsForGroup.Select(x => GetModification(x) as Welveza.Biochemistry.Modification ??
                                                                  throw new InvalidCastException(
                                                                      $"Error converting mod {x.Name} to {typeof(Welveza.Biochemistry.Modification)}")).ToArray();
             }
