@@ -1102,7 +1102,7 @@ namespace BrimerelFisher.CommonCore.Element
                     }
                     lastNum = prob;
                     // Steps to the next binomial term; the amplifier factor stays fixed.
-                    remainder *= ratio*(double) (numberOfAtoms - i)/(i + 1);
+                    remainder *= ratio*(numberOfAtoms - i)/(i + 1);
                     i++;
                 }
             } else {
@@ -1135,7 +1135,7 @@ namespace BrimerelFisher.CommonCore.Element
                         break; //transient state probabilities have started to decrease
                     }
                     lastNum = remainder;
-                    remainder *= ratio*(double) (numberOfAtoms - i)/(i + 1);
+                    remainder *= ratio*(numberOfAtoms - i)/(i + 1);
                     i++;
                 }
             }
@@ -1190,7 +1190,7 @@ namespace BrimerelFisher.CommonCore.Element
                         break; //transient state probabilities have started to decrease
                     }
                     lastNum = prob;
-                    remainder *= ratio*(double) (numberOfAtoms - i)/(i + 1);
+                    remainder *= ratio*(numberOfAtoms - i)/(i + 1);
                     i++;
                 }
 
@@ -1211,7 +1211,7 @@ namespace BrimerelFisher.CommonCore.Element
                         break; //transient state probabilities have started to decrease
                     }
                     lastNum = remainder;
-                    remainder *= ratio*(double) (numberOfAtoms - i)/(i + 1);
+                    remainder *= ratio*(numberOfAtoms - i)/(i + 1);
                     i++;
                 }
             }
@@ -1258,7 +1258,7 @@ namespace BrimerelFisher.CommonCore.Element
                         break; //transient state probabilities have started to decrease
                     }
                     lastNum = prob;
-                    remainder *= ratio*(double) (numberOfAtoms - c)/(c + 1);
+                    remainder *= ratio*(numberOfAtoms - c)/(c + 1);
                     c++;
                 }
             } else
@@ -1276,7 +1276,7 @@ namespace BrimerelFisher.CommonCore.Element
                         break; //transient state probabilities have started to decrease
                     }
                     lastNum = remainder;
-                    remainder *= ratio*(double) (numberOfAtoms - c)/(c + 1);
+                    remainder *= ratio*(numberOfAtoms - c)/(c + 1);
                     c++;
                 }
             }
