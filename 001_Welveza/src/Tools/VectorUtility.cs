@@ -22,7 +22,7 @@ public static class VectorUtility
         // slots, and the last slot stays a zero vector; for 5 complexes the third slot holds the
         // odd value plus two fill lanes.
         Vector128<float>[] results = new Vector128<float>[(array.Length / 2) + 1];
-        int i1 = 0;
+        int resultIndex = 0;
         for (int i = 0; i < array.Length; i += 2)
         {
             Vector128<float> item;
@@ -49,7 +49,7 @@ public static class VectorUtility
                 item = item.WithElement(3, Convert.ToSingle(array[i + 1].Imaginary));
             }
 
-            results[i1++] = item;
+            results[resultIndex++] = item;
         }
 
         return results;
@@ -63,7 +63,7 @@ public static class VectorUtility
     {
         Span<Complex> array = input[shift..];
         Vector256<double>[] results = new Vector256<double>[(array.Length / 2) + 1];
-        int i1 = 0;
+        int resultIndex = 0;
         for (int i = 0; i < array.Length; i += 2)
         {
             Vector256<double> item;
@@ -82,7 +82,7 @@ public static class VectorUtility
                 array[i + 1].Imaginary);
             }
 
-            results[i1++] = item;
+            results[resultIndex++] = item;
         }
 
         return results;
@@ -102,26 +102,26 @@ public static class VectorUtility
         // A padded vector is added only when a remainder exists, so an exact multiple of four
         // leaves no spare slot.
         Vector128<float>[] results = new Vector128<float>[(array.Length / Vector128<float>.Count) + (modulo > 0 ? 1 : 0)];
-        int i1 = 0;
+        int resultIndex = 0;
         int i = 0;
         while (i < end)
         {
-            results[i1++] = Vector128.Create(array[i], array[i + 1], array[i + 2], array[i + 3]);
+            results[resultIndex++] = Vector128.Create(array[i], array[i + 1], array[i + 2], array[i + 3]);
 
             i += Vector128<float>.Count;
         }
 
         if (modulo == 3)
         {
-            results[i1++] = Vector128.Create(array[i], array[i + 1], array[i + 2], fill); ;
+            results[resultIndex++] = Vector128.Create(array[i], array[i + 1], array[i + 2], fill); ;
         }
         else if (modulo == 2)
         {
-            results[i1++] = Vector128.Create(array[i], array[i + 1], fill, fill); ;
+            results[resultIndex++] = Vector128.Create(array[i], array[i + 1], fill, fill); ;
         }
         else if (modulo == 1)
         {
-            results[i1++] = Vector128.Create(array[i], fill, fill, fill);
+            results[resultIndex++] = Vector128.Create(array[i], fill, fill, fill);
         }
 
         return results;
@@ -139,11 +139,11 @@ public static class VectorUtility
 
 
         Vector256<float>[] results = new Vector256<float>[(array.Length / 4) + (modulo > 0 ? 1 : 0)];
-        int i1 = 0;
+        int resultIndex = 0;
         int i = 0;
         while (i < end)
         {
-            results[i1++] = Vector256.Create(Convert.ToSingle(array[i].Real),
+            results[resultIndex++] = Vector256.Create(Convert.ToSingle(array[i].Real),
                 Convert.ToSingle(array[i].Imaginary),
                 Convert.ToSingle(array[i + 1].Real),
                 Convert.ToSingle(array[i + 1].Imaginary),
@@ -157,7 +157,7 @@ public static class VectorUtility
 
         if (modulo == 3)
         {
-            results[i1++] = Vector256.Create(Convert.ToSingle(array[i].Real),
+            results[resultIndex++] = Vector256.Create(Convert.ToSingle(array[i].Real),
                 Convert.ToSingle(array[i].Imaginary),
                 Convert.ToSingle(array[i + 1].Real),
                 Convert.ToSingle(array[i + 1].Imaginary),
@@ -168,7 +168,7 @@ public static class VectorUtility
         }
         else if (modulo == 2)
         {
-            results[i1++] = Vector256.Create(Convert.ToSingle(array[i].Real),
+            results[resultIndex++] = Vector256.Create(Convert.ToSingle(array[i].Real),
                 Convert.ToSingle(array[i].Imaginary),
                 Convert.ToSingle(array[i + 1].Real),
                 Convert.ToSingle(array[i + 1].Imaginary),
@@ -179,7 +179,7 @@ public static class VectorUtility
         }
         else if (modulo == 1)
         {
-            results[i1++] = Vector256.Create(Convert.ToSingle(array[i].Real),
+            results[resultIndex++] = Vector256.Create(Convert.ToSingle(array[i].Real),
                 Convert.ToSingle(array[i].Imaginary),
                 float.NaN,
                 float.NaN,
