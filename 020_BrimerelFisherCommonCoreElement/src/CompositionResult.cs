@@ -275,7 +275,7 @@ namespace BrimerelFisher.CommonCore.Element
 						// Writes the digits back to front so the most significant comes first;
 						// adding 48 maps 0 to 9 onto the characters '0' to '9'. A count of 12 is
 						// stored as 2,1 and written "12".
-						array[position + digitCount - 1 - j] = (char)((int)(ushort)digits[j] + 48);
+						array[position + digitCount - 1 - j] = (char)(digits[j] + 48);
 					}
 					// The count is always written, including 1, so "C1" rather than "C".
 					position += digitCount;
@@ -341,7 +341,7 @@ namespace BrimerelFisher.CommonCore.Element
 
                     // Digits map to '0' to '9'; the sign slot becomes 45, the '-' character. A
                     // count of -3 is written "-3".
-                    buffer[currentIndex + len - 1 - j] = (char) (number[j] != '-' ? (ushort)number[j] + 48 : 45);
+                    buffer[currentIndex + len - 1 - j] = (char) (number[j] != '-' ? number[j] + 48 : 45);
                 }
 
                 currentIndex += len;
