@@ -70,16 +70,16 @@ namespace Welveza.MassSpectrometry
             double monoisotopicMz = ProteomicsUtility.ConvertMassToMz(mass, charge, distribution.ChargeCarrier);
 
             // Shift peaks so monoisotopic m/z matches the converted target
-            double massDiff = distribution.MonoisotopicMz - monoisotopicMz;
+            double mzDiff = distribution.MonoisotopicMz - monoisotopicMz;
             // The returned distribution is centred on the target m/z and not on the neutral mass.
             double centerMz = monoisotopicMz;
             // The shift is written into the array returned by GetMz, which is then passed to the
             // new distribution.
-            double[] masses = distribution.GetMz();
+            double[] mzs = distribution.GetMz();
             for(int i = 0; i < distribution.Length; i++)
-                masses[i] -= massDiff;
+                mzs[i] -= mzDiff;
 
-            return new ChargedIsotopicDistribution(centerMz, masses, distribution.GetIntensity(), charge, distribution.ChargeCarrier);
+            return new ChargedIsotopicDistribution(centerMz, mzs, distribution.GetIntensity(), charge, distribution.ChargeCarrier);
         }
 
         /// <summary>
