@@ -421,7 +421,7 @@ namespace BrimerelFisher.CommonCore.Element
             {
                 if (groups[groupIndex])
                 {
-                    var maxIndex = Math.Min((int)length, index + 50);
+                    var maxIndex = Math.Min(length, index + 50);
                     for (var innerIndex = index; innerIndex < maxIndex; innerIndex++)
                     {
                         if (abundance[innerIndex] != 0.0)

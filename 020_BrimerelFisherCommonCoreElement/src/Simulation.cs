@@ -807,7 +807,7 @@ namespace BrimerelFisher.CommonCore.Element
                     if (!buffer.BufferGroup[i/BinSize])
                         continue;
 
-                    var maxI = (int) Math.Min(size, i + BinSize);
+                    var maxI = Math.Min(size, i + BinSize);
                     for (var j = i; j < maxI; j++)
                     {
                         double val;
