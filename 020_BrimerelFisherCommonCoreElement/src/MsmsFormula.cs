@@ -55,7 +55,7 @@ public class MsMsFormula
         Polarity = polarity;
         ProteinElements = useProteinElements;
         // The element table decides which isotopes GetElementForMnemonic resolves against later.
-        _elementTable = ProteinElements ? (IElementTable)new ProteinElements() : new RepresentativeElements();
+        _elementTable = ProteinElements ? new ProteinElements() : new RepresentativeElements();
     }
 
     /// <summary>
