@@ -407,13 +407,13 @@ namespace BrimerelFisher.CommonCore.Element
             pointsList = new PatternPoint[binner.BinsFilled];
             resultsFilled = 0;
 
-            var temp1 = binner.Bins;
-            var groups = temp1.BufferGroup;
-            var temp2 = temp1.Buffer;
-            var mass = temp2.MassArray;
-            var abundance = temp2.IntensityArray;
+            var bins = binner.Bins;
+            var groups = bins.BufferGroup;
+            var buffer = bins.Buffer;
+            var mass = buffer.MassArray;
+            var abundance = buffer.IntensityArray;
 
-            var length = temp1.Length;
+            var length = bins.Length;
             var index = 0;
             var groupIndex = 0;
 
