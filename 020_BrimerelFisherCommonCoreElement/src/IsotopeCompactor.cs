@@ -273,19 +273,19 @@ namespace BrimerelFisher.CommonCore.Element
                 var maxMass = points[startIndex].Mass + massTolerance;
                 var startPoint =  points[startIndex];
 
-                double tempData1 = startPoint.Mass * startPoint.Abundance;
-                double tempData2 = startPoint.Abundance;
+                double weightedMassSum = startPoint.Mass * startPoint.Abundance;
+                double abundanceSum = startPoint.Abundance;
 
                 while( isotopesToReView < isoptopes && points[isotopesToReView].Mass < maxMass )
                 {
-                    var startPoint1 = points[isotopesToReView++];
-                    tempData2 += startPoint1.Abundance;
-                    tempData1 += startPoint1.Mass*startPoint1.Abundance;
+                    var groupPoint = points[isotopesToReView++];
+                    abundanceSum += groupPoint.Abundance;
+                    weightedMassSum += groupPoint.Mass*groupPoint.Abundance;
                 }
 
-                if( tempData2 > cutoff )
+                if( abundanceSum > cutoff )
                 {
-                    points[isotopesFilled++] = new PatternPoint {Mass= (tempData1 /tempData2), Abundance = tempData2};
+                    points[isotopesFilled++] = new PatternPoint {Mass= (weightedMassSum /abundanceSum), Abundance = abundanceSum};
                 }
 
             }
@@ -309,27 +309,27 @@ namespace BrimerelFisher.CommonCore.Element
                 var maxMass = points[startIndex].Mass + massTolerance;
                 var startPoint =  points[startIndex];
 
-                double tempData1 = startPoint.Mass * startPoint.Abundance;
-                double tempData2 = startPoint.Abundance;
+                double weightedMassSum = startPoint.Mass * startPoint.Abundance;
+                double abundanceSum = startPoint.Abundance;
 
                 while( isotopesToReView < isoptopes && points[isotopesToReView].Mass < maxMass )
                 {
-                    var data2 = points[isotopesToReView].Abundance;
+                    var nextAbundance = points[isotopesToReView].Abundance;
                     // With ratio 10 and a running sum of 1.0, a neighbour of abundance 0.5 stops
                     // the group, while 0.05 or 20 would be merged.
-                    if( !( data2 < ( tempData2 / ratio )) && !( tempData2 < ( data2 / ratio ) ) )
+                    if( !( nextAbundance < ( abundanceSum / ratio )) && !( abundanceSum < ( nextAbundance / ratio ) ) )
                     {
                         break;
                     }
                     
-                    var startPoint1 = points[isotopesToReView++];
-                    tempData2 += startPoint1.Abundance;
-                    tempData1 += startPoint1.Mass*startPoint1.Abundance;
+                    var groupPoint = points[isotopesToReView++];
+                    abundanceSum += groupPoint.Abundance;
+                    weightedMassSum += groupPoint.Mass*groupPoint.Abundance;
                 }
 
-                if( tempData2 > cutoff )
+                if( abundanceSum > cutoff )
                 {
-                    points[isotopesFilled++] = new PatternPoint {Mass= (tempData1 /tempData2), Abundance = tempData2};
+                    points[isotopesFilled++] = new PatternPoint {Mass= (weightedMassSum /abundanceSum), Abundance = abundanceSum};
                 }
 
             }
