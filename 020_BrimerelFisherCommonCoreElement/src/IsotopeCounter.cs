@@ -118,15 +118,15 @@ namespace BrimerelFisher.CommonCore.Element
                 var nextElement = currentElement.Next;
                 var limit = _countingLimit;
 
-                var data1 = abundances[0];
+                var firstAbundance = abundances[0];
                 // When the smallest abundance cannot pass, only the high entries down to the limit
                 // are walked. Otherwise every entry passes and no bound check is needed.
-                if (data1 <= nextLimit)
+                if (firstAbundance <= nextLimit)
                 {
-                    double data2;
-                    while ((data2 = abundances[--sizeCurrent]) > nextLimit)
+                    double abundance;
+                    while ((abundance = abundances[--sizeCurrent]) > nextLimit)
                     {
-                        CountWithLongFinal(nextElement, probabilitySpace * data2);
+                        CountWithLongFinal(nextElement, probabilitySpace * abundance);
                         if (_ionsOfCompound >= limit)
                         {
                             return;
