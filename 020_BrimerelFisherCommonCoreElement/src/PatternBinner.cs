@@ -293,16 +293,16 @@ namespace BrimerelFisher.CommonCore.Element
                     {
                         // Main Loop - Do for every profile point
                         abundanceAccumulator = probabilitySpace * abundanceAccumulator;
-                        var f = massToDate + masses[i--];
-                        int position = (int)(Math.Log(f * lowMassMult) * logFactorMult);
+                        var currentMass = massToDate + masses[i--];
+                        int position = (int)(Math.Log(currentMass * lowMassMult) * logFactorMult);
                         if (_binAbundances[position] != 0)
                         {
-                            _binMasses[position] += f * abundanceAccumulator;
+                            _binMasses[position] += currentMass * abundanceAccumulator;
                             _binAbundances[position] += abundanceAccumulator;
                             continue;
                         }
 
-                        _binMasses[position] = f * abundanceAccumulator;
+                        _binMasses[position] = currentMass * abundanceAccumulator;
                         _binAbundances[position] = abundanceAccumulator;
                         Bins.BufferGroup[position / 50] = true;
                         BinsFilled++;
