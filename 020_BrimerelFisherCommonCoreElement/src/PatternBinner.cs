@@ -317,7 +317,7 @@ namespace BrimerelFisher.CommonCore.Element
                     // Multiply by the absolute probability of this isotope, 
                     // translate by massToDate,
                     // and get the relevant entry in the profile array.
-                    double tTemp = abundances[i] * probabilitySpace;
+                    double abundanceAccumulator = abundances[i] * probabilitySpace;
 
                     // Now add this to the profile array.
                     // Update the index for this isotope level.
@@ -327,13 +327,13 @@ namespace BrimerelFisher.CommonCore.Element
                     // Overshooting array not checked!
                     if (_binAbundances[position] != 0)
                     {
-                        _binMasses[position] += currentMass * tTemp;
-                        _binAbundances[position] += tTemp;
+                        _binMasses[position] += currentMass * abundanceAccumulator;
+                        _binAbundances[position] += abundanceAccumulator;
                     }
                     else
                     {
-                        _binMasses[position] = currentMass * tTemp;
-                        _binAbundances[position] = tTemp;
+                        _binMasses[position] = currentMass * abundanceAccumulator;
+                        _binAbundances[position] = abundanceAccumulator;
                         Bins.BufferGroup[position / 50] = true;
                         BinsFilled++;
                     }
