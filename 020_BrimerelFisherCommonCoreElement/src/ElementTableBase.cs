@@ -540,14 +540,12 @@ namespace BrimerelFisher.CommonCore.Element
             {
                 // Values stored in the table are the index plus 1, so an unset or invalid letter
                 // comes back as -1. Lowercase letters map to the same table.
-                var index = AlphaCharToElement[firstChar - 'A'] - 1;
-                return index;
+                return AlphaCharToElement[firstChar - 'A'] - 1;
             }
 
             if (firstChar >= 'a' && firstChar <= 'z')
             {
-                var index = AlphaCharToElement[firstChar - 'a'] - 1;
-                return index;
+                return AlphaCharToElement[firstChar - 'a'] - 1;
             }
 
             return -1;
