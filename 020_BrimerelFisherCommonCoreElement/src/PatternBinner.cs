@@ -99,7 +99,7 @@ namespace BrimerelFisher.CommonCore.Element
                     localCount++;
 
                     //// Groups are 50
-                    group[position / 50] = true;
+                    group[position / FlaggedDataBuffer.BufferGroupStep] = true;
 
                     abundances[position] = curInt;
                     masses[position] = curMass * curInt;
@@ -150,7 +150,7 @@ namespace BrimerelFisher.CommonCore.Element
                 else
                 {
                     // Groups are composed of 50 bins
-                    group[position / 50] = true;
+                    group[position / FlaggedDataBuffer.BufferGroupStep] = true;
                     masses[position] = curMass * (abundances[position] = curInt = pattern[i].Abundance);
                     localCount++;
                 }
@@ -215,7 +215,7 @@ namespace BrimerelFisher.CommonCore.Element
                             profileArrayAbundance[position] = abundanceAccumulator;
 
                             //// Groups are 50
-                            groupFlag[position / 50] = true;
+                            groupFlag[position / FlaggedDataBuffer.BufferGroupStep] = true;
                             localCount++;
                         }
                     }
@@ -249,7 +249,7 @@ namespace BrimerelFisher.CommonCore.Element
                             profileArrayAbundance[position] = abundanceAccumulator;
 
                             //// Groups are 50
-                            groupFlag[position / 50] = true;
+                            groupFlag[position / FlaggedDataBuffer.BufferGroupStep] = true;
                             localCount++;
                         }
                     }
@@ -304,7 +304,7 @@ namespace BrimerelFisher.CommonCore.Element
 
                         _binMasses[position] = currentMass * abundanceAccumulator;
                         _binAbundances[position] = abundanceAccumulator;
-                        Bins.BufferGroup[position / 50] = true;
+                        Bins.BufferGroup[position / FlaggedDataBuffer.BufferGroupStep] = true;
                         BinsFilled++;
                     }
 
@@ -334,7 +334,7 @@ namespace BrimerelFisher.CommonCore.Element
                     {
                         _binMasses[position] = currentMass * abundanceAccumulator;
                         _binAbundances[position] = abundanceAccumulator;
-                        Bins.BufferGroup[position / 50] = true;
+                        Bins.BufferGroup[position / FlaggedDataBuffer.BufferGroupStep] = true;
                         BinsFilled++;
                     }
                 }
