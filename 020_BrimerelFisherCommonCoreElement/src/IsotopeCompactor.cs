@@ -421,7 +421,7 @@ namespace BrimerelFisher.CommonCore.Element
             {
                 if (groups[groupIndex])
                 {
-                    var maxIndex = Math.Min(length, index + 50);
+                    var maxIndex = Math.Min(length, index + FlaggedDataBuffer.BufferGroupStep);
                     for (var innerIndex = index; innerIndex < maxIndex; innerIndex++)
                     {
                         if (abundance[innerIndex] != 0.0)
@@ -432,7 +432,7 @@ namespace BrimerelFisher.CommonCore.Element
                     }
                 }
 
-                index += 50;
+                index += FlaggedDataBuffer.BufferGroupStep;
                 groupIndex++;
             }
         }
