@@ -762,7 +762,7 @@ namespace BrimerelFisher.CommonCore.Element
 
         private void CreateProfileFromCoarseBins(FlaggedDataBuffer buffer)
         {
-            bool[] byteArray = buffer.BufferGroup;
+            bool[] groupFlags = buffer.BufferGroup;
             ProfileBuffer buildBuffer = buffer.Buffer;
             double[] massArray = buildBuffer.MassArray;
             double[] intensityArray = buildBuffer.IntensityArray;
@@ -773,7 +773,7 @@ namespace BrimerelFisher.CommonCore.Element
             // skipped entirely.
             while (profileStepLocation < scanSegmentLength)
             {
-                if (byteArray[k])
+                if (groupFlags[k])
                 {
                     int maxSubSample = Math.Min((int)scanSegmentLength, profileStepLocation + NumberOfSubSamples);
                     // The loop body reads bin through bin + 3. Stopping at maxSubSample - 3 keeps
@@ -829,7 +829,7 @@ namespace BrimerelFisher.CommonCore.Element
 
         private void CreateProfileFromCoarseNonNormalBins(FlaggedDataBuffer buffer)
         {
-            bool[] byteArray = buffer.BufferGroup;
+            bool[] groupFlags = buffer.BufferGroup;
             ProfileBuffer buildBuffer = buffer.Buffer;
             double[] massArray = buildBuffer.MassArray;
             double[] intensityArray = buildBuffer.IntensityArray;
@@ -838,7 +838,7 @@ namespace BrimerelFisher.CommonCore.Element
             int k = 0;
             while (profileStepLocation < scanSegmentLength)
             {
-                if (byteArray[k])
+                if (groupFlags[k])
                 {
                     int maxSubSample = Math.Min((int)scanSegmentLength, profileStepLocation + NumberOfSubSamples);
                     int sampleLimit = maxSubSample - 3;
