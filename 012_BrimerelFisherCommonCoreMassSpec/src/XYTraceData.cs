@@ -70,28 +70,28 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 return 0;
             }
-            var num2 = 0;
-            var num3 = length - 1;
-            if (this._Points[num3].X < rangeStart)
+            var low = 0;
+            var high = length - 1;
+            if (this._Points[high].X < rangeStart)
             {
                 return -1;
             }
-            // Invariant: X at num2 is below rangeStart and X at num3 is not, so num3 ends as the
+            // Invariant: X at low is below rangeStart and X at high is not, so high ends as the
             // first point at or after rangeStart. For X values 1, 3, 5, 7 and rangeStart 4 the
             // result is index 2.
-            while (num3 > (num2 + 1))
+            while (high > (low + 1))
             {
-                var index = (num3 + num2) / 2;
+                var index = (high + low) / 2;
                 if (this._Points[index].X < rangeStart)
                 {
-                    num2 = index;
+                    low = index;
                 }
                 else
                 {
-                    num3 = index;
+                    high = index;
                 }
             }
-            return num3;
+            return high;
         }
 
         /// <summary>
@@ -164,25 +164,25 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 return 0;
             }
-            var num2 = 0;
-            var num3 = length - 1;
-            if (this._Points[num3].X < start)
+            var low = 0;
+            var high = length - 1;
+            if (this._Points[high].X < start)
             {
                 return -1;
             }
-            while (num3 > (num2 + 1))
+            while (high > (low + 1))
             {
-                var index = (num3 + num2) / 2;
+                var index = (high + low) / 2;
                 if (this._Points[index].X < start)
                 {
-                    num2 = index;
+                    low = index;
                 }
                 else
                 {
-                    num3 = index;
+                    high = index;
                 }
             }
-            return num3;
+            return high;
         }
 
         public int CountAdditionalPoints
