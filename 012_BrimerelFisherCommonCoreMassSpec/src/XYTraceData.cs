@@ -100,12 +100,12 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         public int FindPointBeforeStart(double start, double end)
         {
-            var num = this.FindFirstPointAfterStart(start, end);
-            if (num > 0)
+            var index = this.FindFirstPointAfterStart(start, end);
+            if (index > 0)
             {
-                num--;
+                index--;
             }
-            return num;
+            return index;
         }
 
         /// <summary>
@@ -123,26 +123,26 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 return -1;
             }
-            var num2 = this.FindFirstPeak(find);
-            if (num2 >= 0)
+            var index = this.FindFirstPeak(find);
+            if (index >= 0)
             {
-                if ((num2 == 0) || (length == 1))
+                if ((index == 0) || (length == 1))
                 {
                     return 0;
                 }
                 // Compares against the point just before the first one at or after find. For X
                 // values 1 and 3 and find 1.5, index 0 is nearer. On a tie the later point wins.
-                var num3 = num2 - 1;
-                if (Math.Abs((this._Points[num3].X - find)) < Math.Abs((this._Points[num2].X - find)))
+                var previous = index - 1;
+                if (Math.Abs((this._Points[previous].X - find)) < Math.Abs((this._Points[index].X - find)))
                 {
-                    return num3;
+                    return previous;
                 }
             }
             else
             {
-                num2 = length - 1;
+                index = length - 1;
             }
-            return num2;
+            return index;
         }
 
         /// <summary>
@@ -194,60 +194,60 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         public double GetMaximumY()
         {
             // With no points the result is 0.0, not an infinity.
-            double num = 0.0;
+            double maximum = 0.0;
             if (_length > 0)
             {
-                num = _Points[0].Y;
+                maximum = _Points[0].Y;
             }
             for (var i = 1; i < _length; i++)
             {
-                var num3 = _Points[i].Y;
-                if (num3 > num)
+                var y = _Points[i].Y;
+                if (y > maximum)
                 {
-                    num = num3;
+                    maximum = y;
                 }
             }
-            return num;
+            return maximum;
         }
 
         public double GetMinimumY()
         {
-            double num = 0.0;
+            double minimum = 0.0;
             if (_length > 0)
             {
-                num = _Points[0].Y;
+                minimum = _Points[0].Y;
             }
             for (var i = 1; i < _length; i++)
             {
-                var num3 = _Points[i].Y;
-                if (num3 < num)
+                var y = _Points[i].Y;
+                if (y < minimum)
                 {
-                    num = num3;
+                    minimum = y;
                 }
             }
-            return num;
+            return minimum;
         }
 
         public int GetIndexOfMaximumY()
         {
             // Returns 0 both when there are no points and when the first point is the largest; the
             // first index wins ties because only a strictly greater value moves it.
-            var num = 0;
-            double num2 = 0.0;
+            var maximumIndex = 0;
+            double maximum = 0.0;
             if (_length > 0)
             {
-                num2 = _Points[0].Y;
+                maximum = _Points[0].Y;
             }
             for (var i = 1; i < _length; i++)
             {
-                var num4 = _Points[i].Y;
-                if (num4 > num2)
+                var y = _Points[i].Y;
+                if (y > maximum)
                 {
-                    num2 = num4;
-                    num = i;
+                    maximum = y;
+                    maximumIndex = i;
                 }
             }
-            return num;
+            return maximumIndex;
         }
 
         /// <summary>
@@ -256,29 +256,29 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         public double GetMaximumYOverXRange(double startRange, double endRange)
         {
-            double num = 0.0;
-            var num2 = FindFirstPeak(startRange);
-            if (num2 < 0)
+            double maximum = 0.0;
+            var index = FindFirstPeak(startRange);
+            if (index < 0)
             {
                 return 0.0;
             }
             // Seeds the maximum from the first point in range so that ranges of negative values
             // still give their true maximum.
-            if ((num2 < _length) && (_Points[num2].X <= endRange))
+            if ((index < _length) && (_Points[index].X <= endRange))
             {
-                num = _Points[num2].Y;
-                num2++;
+                maximum = _Points[index].Y;
+                index++;
             }
-            while ((num2 < _length) && (_Points[num2].X <= endRange))
+            while ((index < _length) && (_Points[index].X <= endRange))
             {
-                var num3 = _Points[num2].Y;
-                if (num3 > num)
+                var y = _Points[index].Y;
+                if (y > maximum)
                 {
-                    num = num3;
+                    maximum = y;
                 }
-                num2++;
+                index++;
             }
-            return num;
+            return maximum;
         }
 
         /// <summary>
@@ -286,30 +286,30 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         public int GetIndexOfMaximumYOverXRange(double startRange, double endRange)
         {
-            double num = 0.0;
-            var num2 = 0;
-            var num3 = FindFirstPeak(startRange);
-            if (num3 < 0)
+            double maximum = 0.0;
+            var maximumIndex = 0;
+            var index = FindFirstPeak(startRange);
+            if (index < 0)
             {
                 return 0;
             }
-            if ((num3 < _length) && (_Points[num3].X <= endRange))
+            if ((index < _length) && (_Points[index].X <= endRange))
             {
-                num = _Points[num3].Y;
-                num2 = num3;
-                num3++;
+                maximum = _Points[index].Y;
+                maximumIndex = index;
+                index++;
             }
-            while ((num3 < _length) && (_Points[num3].X <= endRange))
+            while ((index < _length) && (_Points[index].X <= endRange))
             {
-                var num4 = _Points[num3].Y;
-                if (num4 > num)
+                var y = _Points[index].Y;
+                if (y > maximum)
                 {
-                    num = num4;
-                    num2 = num3;
+                    maximum = y;
+                    maximumIndex = index;
                 }
-                num3++;
+                index++;
             }
-            return num2;
+            return maximumIndex;
         }
 
         public double X(int index) => _Points[index].X;
@@ -328,14 +328,14 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         public void Append(XYPoint[] data)
         {
-            var num = this.Length;
-            var num2 = this.Length + data.Length;
-            Array.Resize<XYPoint>(ref this._Points, num2);
-            this._length = num2;
+            var index = this.Length;
+            var newLength = this.Length + data.Length;
+            Array.Resize<XYPoint>(ref this._Points, newLength);
+            this._length = newLength;
             foreach (XYPoint xypoint in data)
             {
-                this._Points[num] = xypoint;
-                num++;
+                this._Points[index] = xypoint;
+                index++;
             }
             CountAdditionalPoints = data.Length;
         }
