@@ -542,7 +542,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
         /// <returns>true if the label is associated and actively being drawn, false otherwise.</returns>
         public bool Flagged(object clientData) {
             var label = _labels;
-            bool flag = false;
+            bool flagged = false;
 
             // A PointF arrives boxed, so reference equality would never match a fresh box. Point
             // data is therefore unboxed and compared by value, and the first matching label
@@ -550,30 +550,30 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
             if (clientData is PointF same) {
                 // Point data is compared by value.
                 while (label != null) {
-                    var labels = label.ClientData;
+                    var labelData = label.ClientData;
                     // The cast assumes every non-null ClientData in the list is a PointF when
                     // searching by point. Any other type here throws InvalidCastException.
-                    if (labels != null && (PointF)labels == same) {
+                    if (labelData != null && (PointF)labelData == same) {
                         // We have found the label that matches what is being searched for.
-                        flag = label.CanDraw;
+                        flagged = label.CanDraw;
                         break;
                     }
                     label = label.Next;
                 }
 
-                return flag;
+                return flagged;
             }
 
             while (label != null) {
                 // Other client data is matched by reference, and only the first match is reported.
                 if (label.ClientData == clientData) {
                     // We have found the label that matches what is being searched for.
-                    flag = label.CanDraw;
+                    flagged = label.CanDraw;
                     break;
                 }
                 label = label.Next;
             }
-            return flag;
+            return flagged;
         }
         /// <summary>
         /// Removes the labels that are tagging the associated data peak point (clientData).  A clientData use is intended
@@ -591,9 +591,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
                 // Point data is compared by value.
                 while (label != null) {
                     PeakLabel next = label.Next;
-                    var labels = label.ClientData;
-                    if (labels != null) {
-                        if ((PointF)labels == same) {
+                    var labelData = label.ClientData;
+                    if (labelData != null) {
+                        if ((PointF)labelData == same) {
                             // We have found the label that matches what is being searched for, so
                             // it can be removed.
                             removed = true;
