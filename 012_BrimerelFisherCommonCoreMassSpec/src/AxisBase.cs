@@ -18,9 +18,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// </summary>
         /// <param name="x1">The beginning x coordinate.</param>
         /// <param name="y1">The beginning y coordinate</param>
-        /// <param name="x3">The ending x coordinate.</param>
+        /// <param name="x2">The ending x coordinate.</param>
         /// <param name="y2">The ending y coordinate.</param>
-        internal delegate void DrawLine(int x1, int y1, int x3, int y2);
+        internal delegate void DrawLine(int x1, int y1, int x2, int y2);
         /// <summary>
         /// The signature of the delegate to draw rotated text.
         /// </summary>
@@ -285,7 +285,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             LineDelegate = NoLine;
         }
 
-        private void NoLine(int x1, int y1, int x3, int y2)
+        private void NoLine(int x1, int y1, int x2, int y2)
         {
         }
 
