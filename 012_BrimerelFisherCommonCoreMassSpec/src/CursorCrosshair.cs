@@ -156,7 +156,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 				_leftbottom = new Point(inner.Left, inner.Bottom);
 				// Skew is in degrees. For example, a skew of 45 gives a tangent of 1, so each
 				// pixel above the bottom shifts x right by one pixel.
-				double tanSkew = Math.Tan((double)region.Skew * (System.Math.PI / 180.0));
+				double tanSkew = Math.Tan(region.Skew * (System.Math.PI / 180.0));
 				_skewTangent = tanSkew;
 				// This is the horizontal offset at the cursor's height. Subtracting it maps the
 				// cursor back onto the unskewed bottom edge for the bounds test.
@@ -352,7 +352,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 			CursorRegion cursorRegion = cursorInput.Find(dataValue, pickStyle, regionTraceType);
 			if (cursorRegion != null)
 			{
-				double tanSkew = Math.Tan((double)cursorRegion.Skew * (System.Math.PI / 180.0));
+				double tanSkew = Math.Tan(cursorRegion.Skew * (System.Math.PI / 180.0));
 				_skewTangent = tanSkew;
 				Rectangle inner = cursorRegion.Inner;
 				Point start = new Point(0, 0);

@@ -335,7 +335,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
 		/// </summary>
 		private void InitializeSymbolPlot() {
 			this.m_curveData = new PeaksPointArray();
-			this.m_symbolTrace.SetPeaks((IXYData)this.m_curveData);
+			this.m_symbolTrace.SetPeaks(this.m_curveData);
 			// This replaces the symbol with a new Box in every case, discarding the symbol type or
 			// custom symbol given to the constructor.
 			this.m_symbolTrace.SymbolType = Symbol.SymbolType.Box;

@@ -1095,7 +1095,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 				{
 					if (peakColorTable != null)
 					{
-						((IDisposable)peakColorTable).Dispose();
+						peakColorTable.Dispose();
 					}
 				}
 			}
