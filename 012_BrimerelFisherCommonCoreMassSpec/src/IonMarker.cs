@@ -481,7 +481,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 // Despite its name this holds a pixel x: the band is centred on the gap edge and
                 // extends Tolerance in m/z on each side.
-                double startMass = lineCoordinate - (double)Tolerance * MassToPixel;
+                double startMass = lineCoordinate - Tolerance * MassToPixel;
                 Rectangle toolToleranceLine = new Rectangle
                 {
                     X = (int)startMass,
