@@ -567,8 +567,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// <returns>PlotBase new object</returns>
         public override object Clone()
         {
-            var plot = new CalibrationCurvePlot(this);
-            return plot;
+            return new CalibrationCurvePlot(this);
         }
 
         /// <summary>

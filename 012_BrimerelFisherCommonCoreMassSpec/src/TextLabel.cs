@@ -1021,8 +1021,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
                 // Only the head label, which has the highest priority, is measured. Rotation
                 // applies if either this object or that label asks for it.
                 var rotateThisLabel = (Rotate || _labels.Rotated);
-                var labelRect = CalculateBoundingBox(graphics, marginPixels, _labels, splitAtString, rotateThisLabel, smallFont);
-                return labelRect;
+                return CalculateBoundingBox(graphics, marginPixels, _labels, splitAtString, rotateThisLabel, smallFont);
             }
         }
 
@@ -1067,8 +1066,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
 
             using (var smallFont = new Font(DrawFont.FontFamily, DrawFont.Size * _smallFontReduction, DrawFont.Style)) {
                 var rotateThisLabel = (Rotate || _labels.Rotated);
-                var labelRect = CalculateBoundingBox(graphics, 0/*marginPixels*/, _labels, splitAtString, rotateThisLabel, smallFont);
-                return labelRect;
+                return CalculateBoundingBox(graphics, 0/*marginPixels*/, _labels, splitAtString, rotateThisLabel, smallFont);
             }
         }
 
