@@ -305,7 +305,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                 arrowY = RectangleRegion.Bottom - arrowLength;
                 // A non-zero Skew (in degrees) slants the bracket sides. The top corners shift by
                 // height × tan(Skew). For example, 40 px high at 45° gives a 40 px shift.
-                int skewOffset = (int)((arrowY - lineY) * Math.Tan(Skew * 0.017453292519943295));
+                int skewOffset = (int)((arrowY - lineY) * Math.Tan(Skew * Constants.DegreesToRadians));
                 topLeftX = leftX + skewOffset;
                 topRightX = rightX + skewOffset;
                 graphics.DrawLine(LinePen, topLeftX, lineY, leftX, arrowY);

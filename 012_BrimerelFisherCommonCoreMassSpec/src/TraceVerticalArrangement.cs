@@ -134,7 +134,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 // Elevation is in degrees and converted to radians; for example 30 degrees over
                 // 300 pixels gives an offset of 150, leaving 150 for the plot.
-                TraceOffsetHeight = (int) (traceHeights * Math.Sin(elevation * 0.017453292519943295));
+                TraceOffsetHeight = (int) (traceHeights * Math.Sin(elevation * Constants.DegreesToRadians));
                 TracePlotHeight = traceHeights - TraceOffsetHeight;
                 OffsetBetweenTraces = (double) TraceOffsetHeight / (traceCount - 1);
             }
