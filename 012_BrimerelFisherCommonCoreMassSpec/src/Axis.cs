@@ -406,7 +406,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             {
                 // Turns the slope into a title angle in degrees. Adding 180 flips the text. For a
                 // vertical axis the skew is 0, which gives 270°, reading bottom to top.
-                angle = 90.0 + skewAngle * 180.0 / 3.141592653589793;
+                angle = 90.0 + skewAngle * 180.0 / Math.PI;
                 angle += 180.0;
             }
             // Moves the title away from the axis by the label area. For example, at skew 0 the
@@ -495,7 +495,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             double result;
             if (SetSkew)
             {
-                result = Skew * 3.141592653589793 / 180.0;
+                result = Skew * Math.PI / 180.0;
             }
             else if (axisHeight != 0)
             {
