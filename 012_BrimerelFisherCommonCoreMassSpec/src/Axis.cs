@@ -394,9 +394,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             int left = Math.Min(XStart, XEnd);
             int right = Math.Max(XStart, XEnd);
             int axisCentreX = (XStart + XEnd) / 2;
-            // Despite the name, this is the vertical centre of the axis, or of the alternate name
-            // range when that is set.
-            int xaxisCentre = (top + bottom) / 2;
+            // The vertical centre of the axis, or of the alternate name range when that is set.
+            int axisCentreY = (top + bottom) / 2;
             int axisLength = right - left;
             int axisHeight = bottom - top;
             SizeF nameSize = EnhancedStringDisplay.MeasureStringExact(graphics, Name, DrawFont);
@@ -425,10 +424,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                         switch (tickDirection)
                         {
                             case TickDirection.TickVertical:
-                                DrawHorizontalAxisText(graphics, angle, nameYOffset, nameSize, graphicXaxisLength, textRotate, axisCentreX, nameXOffset, xaxisCentre, brush);
+                                DrawHorizontalAxisText(graphics, angle, nameYOffset, nameSize, graphicXaxisLength, textRotate, axisCentreX, nameXOffset, axisCentreY, brush);
                                 return;
                             case TickDirection.TickHorizontal:
-                                DrawVerticalAxisText(graphics, angle, nameYOffset, nameSize, textRotate, axisCentreX, nameXOffset, xaxisCentre, brush, yclip);
+                                DrawVerticalAxisText(graphics, angle, nameYOffset, nameSize, textRotate, axisCentreX, nameXOffset, axisCentreY, brush, yclip);
                                 break;
                         }
                     }
