@@ -479,12 +479,12 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             float lineHeightCoordinate = Collision.Above((int)endMass, (int)endMass);
             if (lineHeightCoordinate > 0)
             {
-                // Despite its name this holds a pixel x: the band is centred on the gap edge and
-                // extends Tolerance in m/z on each side.
-                double startMass = lineCoordinate - Tolerance * MassToPixel;
+                // The left pixel x of the band, which is centred on the gap edge and extends
+                // Tolerance in m/z on each side.
+                double bandLeft = lineCoordinate - Tolerance * MassToPixel;
                 Rectangle toolToleranceLine = new Rectangle
                 {
-                    X = (int)startMass,
+                    X = (int)bandLeft,
                     Y = (int)heightCoordinate,
                     Width = (int)(Tolerance * MassToPixel * 2),
                     Height = (int)(lineHeightCoordinate - heightCoordinate)
