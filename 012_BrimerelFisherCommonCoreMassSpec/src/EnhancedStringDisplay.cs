@@ -520,32 +520,32 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             // Expects the form "base>>>low/>" with "<<<high/<" somewhere in it. With no ">>>" the
             // whole text is drawn as normal script; if "/>" or "/<" is missing, IndexOf returns -1
             // and Substring throws.
-            var index = text.IndexOf(">>>", 0, StringComparison.CurrentCulture);
-            if (index < 0)
+            var subscriptOpen = text.IndexOf(">>>", 0, StringComparison.CurrentCulture);
+            if (subscriptOpen < 0)
             {
                 return this.WritePartFormula(start, TextMode.NormalScript, text, brush);
             }
 
             partText.Length = 0;
-            partText.Append(text.Substring(0, index));
+            partText.Append(text.Substring(0, subscriptOpen));
 
-            var pos2 = this.WritePartFormula(start, TextMode.NormalScript, partText.ToString(), brush);
-            var index2 = text.IndexOf("/>", index, StringComparison.CurrentCulture);
+            var scriptsStart = this.WritePartFormula(start, TextMode.NormalScript, partText.ToString(), brush);
+            var subscriptClose = text.IndexOf("/>", subscriptOpen, StringComparison.CurrentCulture);
             partText.Length = 0;
-            partText.Append(text.Substring(index + 3, index2 - index - 3));
-            var pos3 = this.WritePartFormula(pos2, TextMode.LowScript, partText.ToString(), brush);
+            partText.Append(text.Substring(subscriptOpen + 3, subscriptClose - subscriptOpen - 3));
+            var subscriptEnd = this.WritePartFormula(scriptsStart, TextMode.LowScript, partText.ToString(), brush);
 
-            var index3 = text.IndexOf("<<<", 0, StringComparison.CurrentCulture);
-            var index4 = text.IndexOf("/<", index3, StringComparison.CurrentCulture);
+            var superscriptOpen = text.IndexOf("<<<", 0, StringComparison.CurrentCulture);
+            var superscriptClose = text.IndexOf("/<", superscriptOpen, StringComparison.CurrentCulture);
             partText.Length = 0;
-            partText.Append(text.Substring(index3 + 3, index4 - index3 - 3));
-            // The superscript starts at the same x as the subscript, pos2, so the two are stacked;
+            partText.Append(text.Substring(superscriptOpen + 3, superscriptClose - superscriptOpen - 3));
+            // The superscript starts at the same x as the subscript, scriptsStart, so the two are stacked;
             // the end position is the wider of the two.
-            var pos4 = this.WritePartFormula(pos2, TextMode.SuperScript, partText.ToString(), brush);
+            var superscriptEnd = this.WritePartFormula(scriptsStart, TextMode.SuperScript, partText.ToString(), brush);
 
             partText.Length = 0;
 
-            start = Math.Max(pos3, pos4);
+            start = Math.Max(subscriptEnd, superscriptEnd);
             return start;
         }
 
