@@ -82,8 +82,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
                     if (firstTimeInPpdSection)
                     {
                         firstTimeInPpdSection = false;
-                        var m2 = markerItem as GraphicMarker;
-                        ppdFillBrush = GetPpdFillBrush(m2, ppdFillBrush, oldColor);
+                        var graphicMarker = markerItem as GraphicMarker;
+                        ppdFillBrush = GetPpdFillBrush(graphicMarker, ppdFillBrush, oldColor);
                         BeginLine(markerItem, intensityToPixel, dataToPixel, line);
                     }
                     var markerStartYpos = IntensityToPixel(markerItem.StartIntensity, intensityToPixel);
@@ -144,10 +144,10 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
         /// Uses the marker's FillColor when the marker is a GraphicMarker, and Salmon otherwise.
         /// The brush passed in is disposed before it is replaced, unless it is the stock Black brush.
         /// </summary>
-        private Brush GetPpdFillBrush(GraphicMarker m2, Brush ppdFillBrush, Color oldColor)
+        private Brush GetPpdFillBrush(GraphicMarker graphicMarker, Brush ppdFillBrush, Color oldColor)
         {
-            if (m2 != null)
-                oldColor = m2.FillColor;
+            if (graphicMarker != null)
+                oldColor = graphicMarker.FillColor;
             if (ppdFillBrush != null && !Equals(ppdFillBrush, Brushes.Black))
                 ppdFillBrush.Dispose();
             ppdFillBrush = new SolidBrush(oldColor);
