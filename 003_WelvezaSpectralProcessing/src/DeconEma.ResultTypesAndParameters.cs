@@ -295,7 +295,7 @@ public class DeconParameters : ParametersBase
 
     public static string UseSummmedIntensity = "UseSummmedIntensity";
 
-    //#991 Persist User Settings
+    // Search for additional masses around the found masses
     public static string LookForAdditionalMasses = "LookForAdditionalMasses";
     public static string MzToleranceWhenLookingForAdditionalMasses = "MzToleranceWhenLookingForAdditionalMasses";
 
@@ -326,7 +326,7 @@ public class DeconParameters : ParametersBase
         SetParameter(MoreEfficientErrorChecking, true, false);
         SetParameter(UseSummmedIntensity, false, false);
 
-        //#991 Persist User Settings
+        // Search for additional masses around the found masses
         SetParameter(LookForAdditionalMasses, false, false);
         SetParameter(MzToleranceWhenLookingForAdditionalMasses, 12, false);
 
