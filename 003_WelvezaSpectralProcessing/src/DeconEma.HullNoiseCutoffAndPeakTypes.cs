@@ -298,7 +298,7 @@ namespace Welveza.SpectralProcessing
 
             public QuickerHull(Point[] originalPoints)
             {
-                Point[] points = (Point[])originalPoints;
+                Point[] points = originalPoints;
                 qhull(points, 0, 0);
                 reorderPoints(hullPoints);
             }
@@ -314,7 +314,7 @@ namespace Welveza.SpectralProcessing
                 // calc average
                 for (int i = 0; i < v.Count; i++)
                 {
-                    Point pt = (Point)v[i];
+                    Point pt = v[i];
                     xc += pt.x;
                     yc += pt.y;
                 }
@@ -400,19 +400,19 @@ namespace Welveza.SpectralProcessing
                                 int idxNextFarthest = selectPoints(dots0, pXMin, pXMax, true, vLeft);
                                 if (idxNextFarthest >= 0 && vLeft.Count > 0)
                                 {
-                                    Point pNextFarthest = (Point)vLeft[idxNextFarthest];
+                                    Point pNextFarthest = vLeft[idxNextFarthest];
                                     // recursively build hull for points above line through pXMin & pNextFarthest
                                     vRight.RemoveRange(0, vRight.Count);
                                     selectPoints(vLeft, pXMin, pNextFarthest, true, vRight);
                                     // selectPoints appends both line endpoints, so each sub-call
                                     // always has at least two points and records the endpoints
                                     // again. addHullPoint removes those duplicates.
-                                    Object[] _dots = (Object[])vRight.ToArray();
+                                    Object[] _dots = vRight.ToArray();
                                     qhull(_dots, 1, step + 1);
                                     vRight.RemoveRange(0, vRight.Count);
                                     // recursively build hull for points above line through pNextFarthest & pXMax
                                     selectPoints(vLeft, pNextFarthest, pXMax, true, vRight);
-                                    _dots = (Object[])vRight.ToArray();
+                                    _dots = vRight.ToArray();
                                     qhull(_dots, 1, step + 1);
                                 }
                             }
@@ -423,16 +423,16 @@ namespace Welveza.SpectralProcessing
                                 int idxNextFarthest = selectPoints(dots0, pXMax, pXMin, false, vLeft);
                                 if (idxNextFarthest >= 0 && vLeft.Count > 0)
                                 {
-                                    Point pNextFarthest = (Point)vLeft[idxNextFarthest];
+                                    Point pNextFarthest = vLeft[idxNextFarthest];
                                     // recursively build hull for points below line through pXMax & pNextFarthest
                                     vRight.RemoveRange(0, vRight.Count);
                                     selectPoints(vLeft, pXMax, pNextFarthest, false, vRight);
-                                    Object[] _dots = (Object[])vRight.ToArray();
+                                    Object[] _dots = vRight.ToArray();
                                     qhull(_dots, -1, step + 1);
                                     vRight.RemoveRange(0, vRight.Count);
                                     // recursively build hull for points below line through pNextFarthest & pXMin
                                     selectPoints(vLeft, pNextFarthest, pXMin, false, vRight);
-                                    _dots = (Object[])vRight.ToArray();
+                                    _dots = vRight.ToArray();
                                     qhull(_dots, -1, step + 1);
                                 }
                             }
@@ -465,7 +465,7 @@ namespace Welveza.SpectralProcessing
 
                 // When both points share an x value, k becomes infinite or NaN. The comparisons
                 // below are then false for every point, and nothing but the endpoints is selected.
-                double k = ((double)(pRight.y - pLeft.y)) / (pRight.x - pLeft.x);
+                double k = (pRight.y - pLeft.y) / (pRight.x - pLeft.x);
                 // a & b are coefficients of the line equation
                 double a = -k; // b = 1
                 double b = 1;
@@ -514,7 +514,7 @@ namespace Welveza.SpectralProcessing
                 int idxResult = -1;
                 if (vIn == null || vOut == null) return idxResult;
                 // calc a line through pLeft & pRight
-                double k = ((double)(pRight.y - pLeft.y)) / (pRight.x - pLeft.x);
+                double k = (pRight.y - pLeft.y) / (pRight.x - pLeft.x);
                 // a & b are coefficients of the line equation
                 double a = -k; // b = 1
                 double b = 1;
@@ -524,7 +524,7 @@ namespace Welveza.SpectralProcessing
                 double max = 0;
                 for (int i = 0; i < vIn.Count; i++)
                 {
-                    Point pointOfInterest = (Point)vIn[i];
+                    Point pointOfInterest = vIn[i];
                     if (pointOfInterest.Equals(pLeft) || pointOfInterest.Equals(pRight))
                     {
                         continue;
