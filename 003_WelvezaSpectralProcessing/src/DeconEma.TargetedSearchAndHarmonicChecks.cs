@@ -43,7 +43,7 @@ namespace Welveza.SpectralProcessing
                 {
                     if (chargeState.MostAbundantMz != null)
                     {
-                        var mostAbundantMass = (double)chargeState.MostAbundantMz.Value;
+                        var mostAbundantMass = chargeState.MostAbundantMz.Value;
                         var thisChargePeak = new MSPeak(mostAbundantMass, chargeState.Intensity, 0, null, "");
 
                         // Index of the peak whose m/z is closest to, or equal to, the charge
@@ -207,18 +207,18 @@ namespace Welveza.SpectralProcessing
         public static MSPeakCollection FormPeaksFromSpectrum(DeconParameters deconParameters, Welveza.MassSpectrometry.IMzSpectrum data, double startMZ, double endMZ)
         {
             // An empty spectrum gives an empty peak collection.
-            if (((IMzIntensityData)data).Length == 0)
+            if (data.Length == 0)
             {
                 return new MSPeakCollection();
             }
-            double[,] spectrum = new double[2, ((IMzIntensityData)data).Length];
-            double[] mz = ((IMzIntensityData)data).GetMz();
-            double[] intensity = ((IMzIntensityData)data).GetIntensity();
+            double[,] spectrum = new double[2, data.Length];
+            double[] mz = data.GetMz();
+            double[] intensity = data.GetIntensity();
             double[,] cutoffSpectrum;
             // The spectrum is cropped only when startMZ differs from the first m/z and endMZ
             // differs from the last. If either bound equals the spectrum's edge, the whole
             // spectrum is used.
-            if (startMZ != ((IMzIntensityData)data).FirstMz && endMZ != ((IMzIntensityData)data).LastMz)
+            if (startMZ != data.FirstMz && endMZ != data.LastMz)
             {
                 int startIndex = -1;
                 int endIndex = 0;
@@ -254,7 +254,7 @@ namespace Welveza.SpectralProcessing
             }
             else
             {
-                for (int i = 0; i < ((IMzIntensityData)data).Length; i++)
+                for (int i = 0; i < data.Length; i++)
                 {
                     // creates an array of m/z (row 0) and intensity (row 1) corresponding to the mass spectrum
                     spectrum[0, i] = mz[i];
