@@ -105,13 +105,13 @@ namespace Welveza.SpectralProcessing.Deconvolution
                 {
                     // point_from_mz gives the index of the first point at or above the m/z, so
                     // end_point may sit one point past end_mz.
-                    end_point = (int)(point_from_mz( end_mz, mzArray ));
+                    end_point = point_from_mz( end_mz, mzArray );
                 }
 
                 int begin_point = 0;
                 if (begin_mz > mzArray[0])
                 {
-                    begin_point = (int)(point_from_mz(begin_mz, mzArray));
+                    begin_point = point_from_mz(begin_mz, mzArray);
                 }
 
                 int noise_start_search_point = noiseMz.Length - 1;
