@@ -74,13 +74,13 @@ namespace Welveza.SpectralProcessing.Deconvolution
         {
             // SignalToNoiseCutoff defaults to an int 3 while the constructor stores a double, so
             // the stored type depends on which path set it.
-            SetParameter(SignalToNoiseCutoff, (int)3, false);
+            SetParameter(SignalToNoiseCutoff, 3, false);
             SetParameter(SignalToNoiseCutoffForLowMass, 1.5, false);
             // MinimumMass and MaximumMass default to 150 and 60000 and are stored as ints,
             // matching the constructor's int arguments.
             SetParameter(MinimumMass, 150, false);
             SetParameter(MaximumMass, 60000, false);
-            SetParameter(MinimumRL, (double)0.9, false);
+            SetParameter(MinimumRL, 0.9, false);
             SetParameter(MinimumCharge, 1, false);
             SetParameter(MaximumCharge, 25, false);
             SetParameter(AveragineToleranceInPpm, (double)3, false);
@@ -89,12 +89,12 @@ namespace Welveza.SpectralProcessing.Deconvolution
             SetParameter(ChargeStateBinningMassTolerance, "10ppm", false);
             SetParameter(MinimumMassVotingScore, 0, false);
             SetParameter(MaximumHarmonic, 5, false);
-            SetParameter(UseWindowExtension, (bool)false, false);
-            SetParameter(AlwaysUseRL, (bool)false, false);
-            SetParameter(PlusOneChargeFilter, (bool)false, false);
-            SetParameter(WindowSize, (double)1.0, false);
+            SetParameter(UseWindowExtension, false, false);
+            SetParameter(AlwaysUseRL, false, false);
+            SetParameter(PlusOneChargeFilter, false, false);
+            SetParameter(WindowSize, 1.0, false);
             // Polarity defaults to -1 here and in the constructor.
-            SetParameter(Polarity, (int)-1, false);
+            SetParameter(Polarity, -1, false);
         }
     }
 }
