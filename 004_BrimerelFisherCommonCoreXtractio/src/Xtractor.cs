@@ -236,7 +236,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
             if (xtractAttribute.UseCustomAdductMass)
             {
                 double adductMass = xtractAttribute.CustomAdductMass;
-                return (dMass + (iCharge * adductMass)) / (int)Math.Abs(iCharge);
+                return (dMass + (iCharge * adductMass)) / Math.Abs(iCharge);
             }
             else
             {
@@ -257,7 +257,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
             if (xtractAttribute.UseCustomAdductMass)
             {
                 double adductMass = xtractAttribute.CustomAdductMass;
-                return dMtoz * (int)Math.Abs(iCharge) - (iCharge * adductMass);
+                return dMtoz * Math.Abs(iCharge) - (iCharge * adductMass);
             }
             else
             {
