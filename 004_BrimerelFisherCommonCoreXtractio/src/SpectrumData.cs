@@ -644,7 +644,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
             }
             if (index >= 0 && index < _referenceMasses.Count)
             {
-                if (index + 1 < _referenceMasses.Count && (double)_referenceMasses[index + 1] < newMass)
+                if (index + 1 < _referenceMasses.Count && _referenceMasses[index + 1] < newMass)
                     _referenceMasses[index] = newMass;
                 else
                     _referenceMasses[index] = newMass;
