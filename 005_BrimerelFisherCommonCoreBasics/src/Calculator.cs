@@ -150,11 +150,11 @@ namespace BrimerelFisher.CommonCore.Basics
                 {
                     // Adding 0.5 before the cast rounds positive quotients to the nearest whole
                     // number. Example: mass 1000 and m/z 501.0073 give about 2.
-                    charge = (int)((double)mass / (massToCharge - Formula.ProtonMass) + 0.5);
+                    charge = (int)(mass / (massToCharge - Formula.ProtonMass) + 0.5);
                 }
                 else
                 {
-                    charge = (int)((double)mass / (massToCharge + Formula.ProtonMass) + 0.5);
+                    charge = (int)(mass / (massToCharge + Formula.ProtonMass) + 0.5);
                 }
             }
             else
