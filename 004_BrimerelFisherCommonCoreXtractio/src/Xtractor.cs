@@ -326,7 +326,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                     double subtractPeakIntensity = (averagineEntry.GetIntensity(j) / 100)
                                                    * editMatchResult.NormalizedMostIntensity;
                     /*	find mass of the isotopic peak */
-                    double massToSubtract = mostAbundantEstMass + (j * (1.0023 / charge));
+                    double massToSubtract = mostAbundantEstMass + (j * (Formula.DeltaC13Mass / charge));
 
                     // Isotopes under 3 % are flagged so the subtraction can treat them leniently.
                     bool isIntensityBelowThreshold = averagineEntry.GetIntensity(j) < 3;
@@ -350,7 +350,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                 // Re-enables the mass window of this cluster, with a 0.5 margin, so its leftover
                 // peaks stay available for later passes.
                 _inputSpectrum.EnableMassRange(true, mostAbundantEstMass - 0.5,
-                                               mostAbundantEstMass + (averagineEntry.NumberOfEntries * (1.0023 / charge)) + 0.5);
+                                               mostAbundantEstMass + (averagineEntry.NumberOfEntries * (Formula.DeltaC13Mass / charge)) + 0.5);
             }
 
             ResultGroup resultGroup = WriteToResult(matchResults, averagineSearchMass);
@@ -900,8 +900,8 @@ namespace BrimerelFisher.CommonCore.Xtraction
             const double head = 1.0;
             double nominalCharge = detectedCharge;
             // Candidate apex positions are searched within one isotope spacing either side of mz.
-            double startMz = mz - head * 1.0023 / nominalCharge;
-            double endMz = mz + head * 1.0023 / nominalCharge;
+            double startMz = mz - head * Formula.DeltaC13Mass / nominalCharge;
+            double endMz = mz + head * Formula.DeltaC13Mass / nominalCharge;
 
             var index = 0;
             var peakData = _inputSpectrum.FirstPeakByMass(startMz, out index);
@@ -924,7 +924,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                 candidateMass = peakData.Mass;
                 // Shifts from the apex candidate back to the pattern start by the index of the
                 // most abundant isotope.
-                var candidateMz = candidateMass - averagineEntry.IndexOfMostAbundant * 1.0023 / nominalCharge;
+                var candidateMz = candidateMass - averagineEntry.IndexOfMostAbundant * Formula.DeltaC13Mass / nominalCharge;
                 double normalizedFittingResultSum = 0.0;
                 int normalizedFittingCount = 0;
                 for (int j = 0; j < averagineEntry.NumberOfEntries; j++)
@@ -934,7 +934,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                         continue;
                     }
 
-                    double am = candidateMz + j * (1.0023 / nominalCharge);
+                    double am = candidateMz + j * (Formula.DeltaC13Mass / nominalCharge);
                     peakData = _inputSpectrum.PeakByMass(am);
                     if (peakData == null || peakData.Intensity <= 0)
                     {
@@ -1098,7 +1098,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                     }
 
                     if (detectedCharge > detectionEndCharge || detectedCharge < _attributes.StartCharge
-                        || (2 * 1.0023 / detectedCharge) < (maxIntensityMass / _inputSpectrum.CalculateResolution(maxIntensityMass)))
+                        || (2 * Formula.DeltaC13Mass / detectedCharge) < (maxIntensityMass / _inputSpectrum.CalculateResolution(maxIntensityMass)))
                     /*
                      *  Note: If deltaIsoTDa > FWHM Peak width then split deconvolution will not make sense, the following
                      *  three lines are added to protect against that.
@@ -1126,10 +1126,10 @@ namespace BrimerelFisher.CommonCore.Xtraction
                     // width.
                     averagineEntry.LimitEntriesByMinThreshold(5);
                     double mostAbundantEstMass = (estMass -
-                                                 averagineEntry.IndexOfMostAbundant * 1.0023 /
+                                                 averagineEntry.IndexOfMostAbundant * Formula.DeltaC13Mass /
                                                  detectedCharge);
                     mostAbundantEstMass = CorrectMassByDisabledRange(mostAbundantEstMass,
-                        averagineEntry.NumberOfLimitedEntries() * 1.0023 / detectedCharge);
+                        averagineEntry.NumberOfLimitedEntries() * Formula.DeltaC13Mass / detectedCharge);
 
                     double ma = MtozToMass(mostAbundantEstMass, (detectedCharge * _polarity), _attributes);
                     // Charge range from the start and end m/z limits; e.g. mass 10000 with window
@@ -1223,7 +1223,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                 double moz = MassToMtoz(monoisotopicMass, (i * _polarity), _attributes);
                 AveragineEntry averagineEntry = _averagineTable.GetInterpolatedAveragineDistribution(monoisotopicMass);
                 averagineEntry.LimitEntriesByMinThreshold(5);
-                double mostAbundantEstMass = moz + (averagineEntry.IndexOfMostAbundant * 1.0023 / i);
+                double mostAbundantEstMass = moz + (averagineEntry.IndexOfMostAbundant * Formula.DeltaC13Mass / i);
                 if (_inputSpectrum.PeakByMass(mostAbundantEstMass) != null)
                 {
                     var resultList = new ArrayList();
@@ -1319,7 +1319,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
             {
                 var moz = MassToMtoz(averagineEntry.MonoisotopicMass, (charge * _polarity), _attributes);
                 moz = AdjustToPattern(moz, averagineEntry, charge);
-                moz -= (averagineEntry.IndexOfMostAbundant * 1.0023 / charge);
+                moz -= (averagineEntry.IndexOfMostAbundant * Formula.DeltaC13Mass / charge);
                 monoisotopicMass = MtozToMass(moz, (charge * _polarity), _attributes);
             }
 
@@ -1857,8 +1857,8 @@ namespace BrimerelFisher.CommonCore.Xtraction
             double moz = MassToMtoz(monoisotopicMass, i * _polarity, _attributes);
             // Candidate monoisotopic positions span about half the pattern width either side;
             // constraint mode tests just the given position.
-            var minMz = moz - (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (1.0023 / i);
-            var maxMz = moz + (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (1.0023 / i);
+            var minMz = moz - (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (Formula.DeltaC13Mass / i);
+            var maxMz = moz + (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (Formula.DeltaC13Mass / i);
             if (isConstraint)
             {
                 minMz = moz;
@@ -1872,7 +1872,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
             /* enumerate simulations */
             while (minMz < maxMz)
             {
-                double thisMz = minMz + averagineEntry.IndexOfMostAbundant * (1.0023 / i);
+                double thisMz = minMz + averagineEntry.IndexOfMostAbundant * (Formula.DeltaC13Mass / i);
                 var matchResult = new MatchResult()
                 {
                     Charge = i,
@@ -1883,7 +1883,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                 resultList.Add(matchResult);
                 nSummationEntries++;
 
-                minMz += 1.0023 / i;
+                minMz += Formula.DeltaC13Mass / i;
             }
 
             var distributionThreshold = minIsInTheoreticPattern;
@@ -1915,7 +1915,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                 var chargeMoz = MassToMtoz(monoisotopicMass, i * _polarity, _attributes);
 
                 minMz = MassToMtoz(currentMonoisotopicMass, i * _polarity, _attributes);
-                double thisMz = minMz + averagineEntry.IndexOfMostAbundant * (1.0023 / i);
+                double thisMz = minMz + averagineEntry.IndexOfMostAbundant * (Formula.DeltaC13Mass / i);
                 var currentInputPeak = _inputSpectrum.PeakByMass(thisMz);
                 if (currentInputPeak == null)
                 {
@@ -1928,11 +1928,11 @@ namespace BrimerelFisher.CommonCore.Xtraction
                 thisMz = minMz + deltaInputMass;
                 currentMonoisotopicMass = MtozToMass(thisMz, i * _polarity, _attributes);
 
-                minMz = thisMz - (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (1.0023 / i);
+                minMz = thisMz - (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (Formula.DeltaC13Mass / i);
                 // offset keeps the grid anchored at the unshifted m/z so row masses stay
                 // comparable across charges for the by-mass grouping.
-                var offset = chargeMoz - (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (1.0023 / i);
-                maxMz = thisMz + (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (1.0023 / i);
+                var offset = chargeMoz - (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (Formula.DeltaC13Mass / i);
+                maxMz = thisMz + (int)(averagineEntry.NumberOfEntries / 2.0 + 0.5) * (Formula.DeltaC13Mass / i);
                 if (isConstraint)
                 {
                     minMz = thisMz;
@@ -1940,7 +1940,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                     offset = chargeMoz;
                 }
 
-                double spacing = 1.0023 / i;
+                double spacing = Formula.DeltaC13Mass / i;
                 // Convert.ToInt32 rounds, so one extra step may be produced; the millz < maxMz
                 // test below stops it.
                 int numCentreTests = 1 + Convert.ToInt32((maxMz - minMz) / spacing);
@@ -1952,7 +1952,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                         break;
                     }
                     double millzOffset = offset + k * spacing;
-                    thisMz = millz + averagineEntry.IndexOfMostAbundant * (1.0023 / i);
+                    thisMz = millz + averagineEntry.IndexOfMostAbundant * (Formula.DeltaC13Mass / i);
 
                     /*	get intensity for the monoisotopic peak */
                     currentInputPeak = _inputSpectrum.PeakByMass(thisMz);
@@ -2017,7 +2017,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
                         }
 
                         isotopicPeakStarted = true;
-                        var testMz = millz + m * (1.0023 / i);
+                        var testMz = millz + m * (Formula.DeltaC13Mass / i);
                         theoreticalIntensities[limitedEntrieIndex] = currentEntryIntensity;
 
                         /* currentInputPeak is better then only local as it bound from one test candidate to another */
@@ -2030,7 +2030,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
 
                             // Subtracts each isotope's offset so the sum estimates the
                             // monoisotopic m/z; averaged over numberOfPeaks below.
-                            weightedSpacingSum += massValues[limitedEntrieIndex] - (m * (1.0023 / i));
+                            weightedSpacingSum += massValues[limitedEntrieIndex] - (m * (Formula.DeltaC13Mass / i));
                             numberOfPeaks++;
                         }
                         else
