@@ -82,7 +82,7 @@ public static class SpectrumUtility
         var finalIntensityArray = new double[initialMzLength];
         // Without resolution in every spectrum the merged result carries none.
         var finalResolutionArray = hasResolution ? new double[initialMzLength] : null;
-        var i1 = 0;
+        var mergedIndex = 0;
 
         while (pq.Count > 0)
         {
@@ -90,21 +90,21 @@ public static class SpectrumUtility
             var minIndex = pq.Dequeue();
             var mzAndIndex = minIndex.Item2;
             var spectra = mzIntensityDatas[minIndex.Item1];
-            var arrays1 = arrays[minIndex.Item1];
+            var sourceArrays = arrays[minIndex.Item1];
 
-            finalMzArray[i1] = arrays1.Mz[mzAndIndex];
-            finalIntensityArray[i1] = arrays1.Intensity[mzAndIndex];
+            finalMzArray[mergedIndex] = sourceArrays.Mz[mzAndIndex];
+            finalIntensityArray[mergedIndex] = sourceArrays.Intensity[mzAndIndex];
 
-            if (hasResolution && arrays1.Resolution != null && finalResolutionArray != null)
+            if (hasResolution && sourceArrays.Resolution != null && finalResolutionArray != null)
             {
-                finalResolutionArray[i1] = arrays1.Resolution[mzAndIndex];
+                finalResolutionArray[mergedIndex] = sourceArrays.Resolution[mzAndIndex];
             }
             
-            i1++;
+            mergedIndex++;
 
             if (mzAndIndex + 1 < spectra.Length)
             {
-                pq.Enqueue(Tuple.Create(minIndex.Item1, mzAndIndex + 1), arrays1.Mz[mzAndIndex + 1]);
+                pq.Enqueue(Tuple.Create(minIndex.Item1, mzAndIndex + 1), sourceArrays.Mz[mzAndIndex + 1]);
             }
         }
 
