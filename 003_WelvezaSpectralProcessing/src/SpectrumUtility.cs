@@ -197,13 +197,13 @@ public static class SpectrumUtility
         var intensityData = new double[realArraySize + 2];
 
         var previousTrimPoint = -1;
-        var nonZeroBefore = true;
+        var zeroBefore = true;
 
         for (var i = start; i < realArraySize; i++)
         {
             if (intensity[i] > 0)
             {
-                if (nonZeroBefore)
+                if (zeroBefore)
                 {
                     int trimPoint = i - 1;
                     // Keeps up to trimmingSize zeros before a rise, but never goes back over zeros
@@ -225,11 +225,11 @@ public static class SpectrumUtility
                 mzData[count] = mz[i];
                 intensityData[count] = intensity[i];
                 count++;
-                nonZeroBefore = false;
+                zeroBefore = false;
             }
             else
             {
-                if (!nonZeroBefore)
+                if (!zeroBefore)
                 {
                     // Keeps up to trimmingSize zeros after a peak, and previousTrimPoint records
                     // the last one to avoid duplicates.
@@ -242,7 +242,7 @@ public static class SpectrumUtility
                     }
                 }
 
-                nonZeroBefore = true;
+                zeroBefore = true;
             }
         }
 
