@@ -290,7 +290,7 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
 
                         var winExpMz = r.WindowExperimentalPeaks.GetMz();
                         var winExpIntensity = r.WindowExperimentalPeaks.GetIntensity();
-                        var winTheoIntensity2 = r.WindowTheoreticalPeaks1.GetMz();
+                        var winTheoMz = r.WindowTheoreticalPeaks1.GetMz();
                         var winTheoIntensity = r.WindowTheoreticalPeaks1.GetIntensity();
                         var winExpEnvelopeMz = r.WindowExprimentalFitPeaks.GetMz();
                         var winExpEnvelopeIntensity = r.WindowExprimentalFitPeaks.GetIntensity();
@@ -301,7 +301,7 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
                         var envInte2 = new List<double>();
                         for (var iii = 0; iii < winExpEnvelopeMz.Length; iii++)
                         {
-                            var mzt = TransformToBaseCharge(baseCharge, z, winTheoIntensity2, iii);
+                            var mzt = TransformToBaseCharge(baseCharge, z, winTheoMz, iii);
                             var mzt2 = TransformToBaseCharge(baseCharge, z, winExpEnvelopeMz, iii);
 
                             envMz.Add(mzt2);
