@@ -332,11 +332,11 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
                             }
                         }
 
-                        var minI = envMz.Min();
-                        var maxI = envMz.Max();
+                        var minEnvMz = envMz.Min();
+                        var maxEnvMz = envMz.Max();
 
-                        var minI2 = envInte.Average();
-                        var maxI2 = envInte.Max();
+                        var averageEnvIntensity = envInte.Average();
+                        var maxEnvIntensity = envInte.Max();
 
                         // These are intensity values, not m/z. Membership tests whether a window
                         // peak's intensity equals one of the envelope intensities.
@@ -348,17 +348,17 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
                             var mzin = winExpIntensity[iii];
                             // Window peaks more than 0.01 outside the envelope's converted m/z
                             // range are skipped.
-                            if (mzt < minI - 0.01 || mzt > maxI + 0.01)
+                            if (mzt < minEnvMz - 0.01 || mzt > maxEnvMz + 0.01)
                             {
                                 //Ignore since it isn't in envelope region
                                 continue;
                             }
-                            else if (sn < 100 && mzin > maxI2)
+                            else if (sn < 100 && mzin > maxEnvIntensity)
                             {
                                 //Low sn, ignore if greater than the max theoretical peak
                                 continue;
                             }
-                            else if (sn > 100 && !aggEnvMz.Contains(mzin) && mzin > minI2)
+                            else if (sn > 100 && !aggEnvMz.Contains(mzin) && mzin > averageEnvIntensity)
                             {
                                 //High s/n, ignore if isn't part of original envelope and is above the average envelope intensity
                                 continue;
