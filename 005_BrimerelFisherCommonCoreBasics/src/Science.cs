@@ -401,8 +401,8 @@ namespace BrimerelFisher.CommonCore.Basics
 			double[] intensityTheory, ref double[] intensityInterpolated, ref double[] intensityCommon)
 		{
 			double measInt;
-			double tmp1;
-			double tmp2;
+			double intDiff;
+			double massDiff;
 			double theoryInt;
 			double intLeft;
 			double intRight;
@@ -476,11 +476,11 @@ namespace BrimerelFisher.CommonCore.Basics
 
 				if (massLeft <= massTh && massTh <= massRight)
 				{
-					tmp1 = intLeft - intRight;
-					tmp2 = massLeft - massRight;
+					intDiff = intLeft - intRight;
+					massDiff = massLeft - massRight;
 					// This is the straight line through (massLeft, intLeft) and (massRight,
 					// intRight) evaluated at massTh. Negative results are clamped to 0.
-					measInt = ((massTh * tmp1) / tmp2) + intLeft - (tmp1 / tmp2 * massLeft);
+					measInt = ((massTh * intDiff) / massDiff) + intLeft - (intDiff / massDiff * massLeft);
 					if (measInt < 0)
 					{
 						measInt = 0;
