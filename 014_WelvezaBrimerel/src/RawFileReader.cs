@@ -937,8 +937,7 @@ namespace Welveza.Brimerel
         {
             // The trailing 1 is passed to MassOptions as its third argument. Units other than ppm
             // and m/z throw.
-            var tolerance = new MassOptions(massTolerance.Value, GetBrimerelToleranceUnits(massTolerance.Unit), 1);
-            return tolerance;
+            return new MassOptions(massTolerance.Value, GetBrimerelToleranceUnits(massTolerance.Unit), 1);
         }
 
         private ToleranceUnits GetBrimerelToleranceUnits(MassUnit massUnit)
