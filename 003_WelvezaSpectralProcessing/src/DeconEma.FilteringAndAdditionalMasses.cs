@@ -840,26 +840,26 @@ namespace Welveza.SpectralProcessing
                                 resultCollectionNew = runIntensePeakFaster(chargeState.Charge, minCharge, chargeState.Charge, maxCharge, peakTolerancePPM, peak, peakCollection, resultCollectionNew, 0, useSummedIntensity);
                                 if (resultCollectionNew.Any())
                                 {
-                                    foreach (var result2 in resultCollectionNew)
+                                    foreach (var candidate in resultCollectionNew)
                                     {
                                         // Fewer than three peaks is treated as too weak to form a
                                         // new mass.
-                                        if (result2.PeakList.Count >= 3)
+                                        if (candidate.PeakList.Count >= 3)
                                         {
                                             bool isUnique = true;
-                                            foreach (var result3 in cumulativeResults)
+                                            foreach (var existing in cumulativeResults)
                                             {
                                                 // IsWithinTolerance returns 0 here for values inside
                                                 // the tolerance, and any such match marks the
                                                 // candidate as a duplicate.
-                                                if (additionalChargeStateTolerance.IsWithinTolerance(result3.Mass, result2.AverageMass) == 0)
+                                                if (additionalChargeStateTolerance.IsWithinTolerance(existing.Mass, candidate.AverageMass) == 0)
                                                 {
                                                     isUnique = false;
                                                 }
                                             }
                                             if (isUnique)
                                             {
-                                                var newResult = CreateInferredMass(result2);
+                                                var newResult = CreateInferredMass(candidate);
                                                 cumulativeResults.Add(newResult);
                                                 generatedResults.Add(newResult);
                                             }
@@ -875,21 +875,21 @@ namespace Welveza.SpectralProcessing
                                 resultCollectionNew = runIntensePeakFaster(chargeState.Charge, minCharge, chargeState.Charge, maxCharge, peakTolerancePPM, peak, peakCollection, resultCollectionNew, 0, useSummedIntensity);
                                 if (resultCollectionNew.Any())
                                 {
-                                    foreach (var result2 in resultCollectionNew)
+                                    foreach (var candidate in resultCollectionNew)
                                     {
-                                        if (result2.PeakList.Count >= 3)
+                                        if (candidate.PeakList.Count >= 3)
                                         {
                                             bool isUnique = true;
-                                            foreach (var result3 in cumulativeResults)
+                                            foreach (var existing in cumulativeResults)
                                             {
-                                                if (additionalChargeStateTolerance.IsWithinTolerance(result3.Mass, result2.AverageMass) == 0)
+                                                if (additionalChargeStateTolerance.IsWithinTolerance(existing.Mass, candidate.AverageMass) == 0)
                                                 {
                                                     isUnique = false;
                                                 }
                                             }
                                             if (isUnique)
                                             {
-                                                var newResult = CreateInferredMass(result2);
+                                                var newResult = CreateInferredMass(candidate);
                                                 cumulativeResults.Add(newResult);
                                                 generatedResults.Add(newResult);
                                             }
@@ -956,14 +956,14 @@ namespace Welveza.SpectralProcessing
                                 resultCollectionNew = runIntensePeakFaster(chargeState.Charge, minCharge, chargeState.Charge, maxCharge, peakTolerancePPM, peak, peakCollection, resultCollectionNew, 0, useSummedIntensity);
                                 if (resultCollectionNew.Any())
                                 {
-                                    foreach (var result2 in resultCollectionNew)
+                                    foreach (var candidate in resultCollectionNew)
                                     {
-                                        if (result2.PeakList.Count >= 3)
+                                        if (candidate.PeakList.Count >= 3)
                                         {
                                             bool isUnique = true;
-                                            foreach (var result3 in cumulativeResults)
+                                            foreach (var existing in cumulativeResults)
                                             {
-                                                if (additionalChargeStateTolerance.IsWithinTolerance(result3.Mass, result2.AverageMass) == 0)
+                                                if (additionalChargeStateTolerance.IsWithinTolerance(existing.Mass, candidate.AverageMass) == 0)
                                                 {
                                                     isUnique = false;
                                                 }
@@ -977,14 +977,14 @@ namespace Welveza.SpectralProcessing
                                                     // The candidate is compared against this particular
                                                     // parent mass plus each shift, so a modified form is
                                                     // tied to the mass it was found next to.
-                                                    if (modificationTolerance.IsWithinTolerance(result2.AverageMass, result.Mass + modification) == 0)
+                                                    if (modificationTolerance.IsWithinTolerance(candidate.AverageMass, result.Mass + modification) == 0)
                                                     {
                                                         inModificationWindow = true;
                                                     }
                                                 }
                                                 if (inModificationWindow)
                                                 {
-                                                    var newResult = CreateInferredMass(result2);
+                                                    var newResult = CreateInferredMass(candidate);
                                                     cumulativeResults.Add(newResult);
                                                     generatedResults.Add(newResult);
                                                 }
