@@ -283,7 +283,6 @@ namespace BrimerelFisher.CommonCore.Xtraction
                         ReplaceMassInMassList(subtMass, subtPeak.Mass, 0);
                     }
 
-                    _ = subtPeak.Intensity;
                     if (height < heightTotal * (remainderThreshold / 100.0))
                     {
                         targetIntensity = subtPeak.Intensity;
