@@ -225,7 +225,7 @@ namespace BrimerelFisher.CommonCore.Xtraction
 
                 //Correct peak mass if it is not the top intensity peak (wide side peaks).
                 var deltaM = subtPeak.Mass - mass;
-                var i = subtPeak.Intensity;
+                var originalIntensity = subtPeak.Intensity;
                 var ratio = subtPeak.HalfHeightPeakWidthRelation;
                 var widthRatioFactor = subtPeak.HalfHeightPeakWidth / subtPeak.HalfHeightPeakWidthRelation;
                 var heightTotal = subtPeak.Intensity * subtPeak.HalfHeightPeakWidthRelation;
@@ -266,9 +266,9 @@ namespace BrimerelFisher.CommonCore.Xtraction
                     subtPeak.Intensity = oldHeightTotal / subtPeak.HalfHeightPeakWidthRelation;
                     // Option bit 4: shift a wide peak toward the side that is left after
                     // subtraction, capped at 1.5 * PPM_WIN relative (9.75 ppm).
-                    if ((optionalFlags & 4) > 0 && ratio > 1.2 && i > subtPeak.Intensity * 0.3)
+                    if ((optionalFlags & 4) > 0 && ratio > 1.2 && originalIntensity > subtPeak.Intensity * 0.3)
                     {
-                        var deltaMDash = (deltaM * i / subtPeak.Intensity);
+                        var deltaMDash = (deltaM * originalIntensity / subtPeak.Intensity);
                         if (Math.Abs(deltaMDash) > PPM_WIN * 1.5 * mass)
                         { // we don't want to adjust more than 9.75ppm of the original peak position
                             if (deltaMDash < 0)
