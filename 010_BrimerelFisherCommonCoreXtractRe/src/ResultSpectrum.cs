@@ -541,7 +541,7 @@ public class ResultSpectrum
     /// <param name="ppmWindow">ppm window size for masses</param>
     public void AddRemainderPeaks(ArrayList remainder, double ppmWindow)
     {
-        var i = 0;
+        var resumeIndex = 0;
 
         if (remainder == null)
         {
@@ -554,7 +554,7 @@ public class ResultSpectrum
 
         for (var spectrumIdx = 0; spectrumIdx < m_masses.GetLength(0); spectrumIdx++)
         {
-            for (var remainderIndex = i; remainderIndex < remainder.Count; remainderIndex++)
+            for (var remainderIndex = resumeIndex; remainderIndex < remainder.Count; remainderIndex++)
             {
                 var remainderArray = (double[])remainder[remainderIndex];
 
@@ -566,7 +566,7 @@ public class ResultSpectrum
                 {
                     // this is the peak!
                     m_remainingIntensities[spectrumIdx] = (short)(((remainderArray[1] / m_intensities[spectrumIdx]) * 100) + 0.5);
-                    i = remainderIndex + 1;
+                    resumeIndex = remainderIndex + 1;
                     break;
                 }
 
