@@ -248,7 +248,7 @@ public class OpenXmlExport
                 // offset.
                 var numberingFormat = new NumberingFormat
                 {
-                    NumberFormatId = (UInt32Value)(uint)(i + 6),
+                    NumberFormatId = (uint)(i + 6),
                     FormatCode = header.DataFormat,
                 };
 
@@ -311,7 +311,7 @@ public class OpenXmlExport
             // i + 2 indexing holds for every column.
             if (!string.IsNullOrEmpty(header.DataFormat))
             {
-                dataStyle.NumberFormatId = (UInt32Value)(uint)(i + 6);
+                dataStyle.NumberFormatId = (uint)(i + 6);
                 dataStyle.ApplyNumberFormat = true;
             }
 
@@ -561,8 +561,8 @@ public class OpenXmlExport
             ExportColumn head = headers[i];
             cols.Append(new Column
             {
-                Min = (UInt32Value)(uint)(i + 1),
-                Max = (UInt32Value)(uint)(i + 1),
+                Min = (uint)(i + 1),
+                Max = (uint)(i + 1),
                 Width = head.Width > 0 ? head.Width : 12D,
                 BestFit = true,
                 CustomWidth = true,
@@ -640,7 +640,7 @@ public class OpenXmlExport
                         // The cell formats are laid out as 0 = default, 1 = header, then one per
                         // column from 2, so column i uses format i + 2. This must stay in step
                         // with the loop in GenerateWorkbookStylesPart1Content.
-                        cell.StyleIndex = (UInt32Value)(uint)(i + 2);
+                        cell.StyleIndex = (uint)(i + 2);
                         cell.DataType = CellValues.Number;
 
                         // Infinite values are replaced by large finite values of the same sign,
