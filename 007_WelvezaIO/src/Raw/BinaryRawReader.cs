@@ -415,7 +415,7 @@ namespace Welveza.IO.Raw
 
             // Read the index containing the Erorrs in a neat table
             List<ErrorLogEntry> errorLog = new List<ErrorLogEntry>();
-            for (int i = 0; i < (long)runHeader.NumberOfErrors; i++)
+            for (int i = 0; i < runHeader.NumberOfErrors; i++)
             {
                 float entry = reader.ReadSingle();
                 string message = reader.ReadUnicodeString();
@@ -500,7 +500,7 @@ namespace Welveza.IO.Raw
         {
             EnsureReadable(reader, numberOfScans, 72);
             var result = new ScanIndexEvent[(int)numberOfScans];
-            for (int packetIndex = 0; packetIndex < (long)numberOfScans; packetIndex++)
+            for (int packetIndex = 0; packetIndex < numberOfScans; packetIndex++)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 result[packetIndex] = ReadScanIndex(reader, version);
@@ -615,7 +615,7 @@ namespace Welveza.IO.Raw
             EnsureReadable(reader, segmentCount, 8);
             var ranges = new Range<float>[(int)segmentCount];
 
-            for (int i = 0; i < (long)segmentCount; i++)
+            for (int i = 0; i < segmentCount; i++)
             {
                 var si_first_value = reader.ReadSingle();
                 var si_last_value = reader.ReadSingle();
@@ -823,7 +823,7 @@ namespace Welveza.IO.Raw
             EnsureReadable(reader, arrayLength, 4);
             var peakOptions = new PeakOptions[arrayLength];
             var peakBaselines = new short[arrayLength];
-            for (int i = 0; i < (long)arrayLength; i++)
+            for (int i = 0; i < arrayLength; i++)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 reader.ReadUInt16(); // startValue
@@ -843,7 +843,7 @@ namespace Welveza.IO.Raw
             var intensity = new List<double>((int)arrayLength);
 
             int prevIndex = -1;
-            for (int i = 0; i < (long)arrayLength; i++)
+            for (int i = 0; i < arrayLength; i++)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // Start and count of each profile index. The start value is in 16ths for observation frequency.
@@ -933,7 +933,7 @@ namespace Welveza.IO.Raw
             var frequencyNoise = new double[(int)tripletDataSize];
             var intensityNoise = new double[(int)tripletDataSize];
             var baselineNoise = new double[(int)tripletDataSize];
-            for (int i = 0; i < (long)tripletDataSize; i++)
+            for (int i = 0; i < tripletDataSize; i++)
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 // Weird enough, according to thermos in dumps the noise entries have
@@ -1140,7 +1140,7 @@ namespace Welveza.IO.Raw
                 var frequencyNoise = new double[tripletDataSize];
                 var intensityNoise = new double[tripletDataSize];
                 var baselineNoise = new double[tripletDataSize];
-                for (int i = 0; i < (long)tripletDataSize; i++)
+                for (int i = 0; i < tripletDataSize; i++)
                 {
                     // Weird enough, according to thermos in dumps the noise entries have
                     // frequency, baseline, intensity.
@@ -1421,7 +1421,7 @@ namespace Welveza.IO.Raw
                 EnsureReadable(reader, arrayLength, 4);
                 var masks = new PeakOptions[arrayLength];
                 var peaksFlagged = new short[arrayLength];
-                for (int i = 0; i < (long)arrayLength; i++)
+                for (int i = 0; i < arrayLength; i++)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     reader.ReadUInt16(); // startValue
@@ -1455,7 +1455,7 @@ namespace Welveza.IO.Raw
                     Array.Resize(ref fudges, (int)binCount);
                 }
 
-                for (int i = 0; i < (long)arrayLength; i++)
+                for (int i = 0; i < arrayLength; i++)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     int start = reader.ReadInt32();
