@@ -446,7 +446,7 @@ namespace Welveza.IO.Mzml
             await foreach (var spectrum in GetFilteredMzmlSpectrumElements(scanLimits, dataTypes, filterRules, token))
             {
                 scans.Add(spectrum.ScanNumber);
-                times.Add((double)(spectrum.RetentionTime ?? throw new TopDownException("Retention time is required for chromatograms.")));
+                times.Add(spectrum.RetentionTime ?? throw new TopDownException("Retention time is required for chromatograms."));
                 double intensity;
                 switch (traceType)
                 {

@@ -102,11 +102,11 @@ namespace Welveza.IO.Raw
             Console.WriteLine("Total Size:\t" + FormatMegabytes(length));
             Console.WriteLine($"File Start:\t{FormatMegabytes(rawFileInfo.MethodInfo?.StartLocation)}\t\t{rawFileInfo.MethodInfo?.StartLocation / (double)length:p2}");
             Console.WriteLine($"Method File:\t{FormatMegabytes(rawFileInfo.MethodInfo?.Size)}\t\t{rawFileInfo.MethodInfo?.Size / (double)length:p2}");
-            Console.WriteLine($"Data Payload:\t{FormatUnsignedMegabytes(runHeader.OwnAddress - runHeader.DataAddress)}\t{(double)(long)(runHeader.OwnAddress - runHeader.DataAddress) / (double)length:p2}");
-            Console.WriteLine($"Run Header:\t{FormatUnsignedMegabytes(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress)}\t\t{(double)(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress) / (double)length:p2}");
-            Console.WriteLine($"Status Log:\t{FormatUnsignedMegabytes(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress)}\t\t{(double)(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress) / (double)length:p2}");
-            Console.WriteLine($"Err+Tune:\t{FormatUnsignedMegabytes(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress)}\t\t{(double)(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress) / (double)length:p2}");
-            Console.WriteLine($"Scan Index:\t{FormatMegabytes(length - (long)runHeader.ScanIndexAddress)}\t\t{(double)(length - (long)runHeader.ScanIndexAddress) / (double)length:p2}");
+            Console.WriteLine($"Data Payload:\t{FormatUnsignedMegabytes(runHeader.OwnAddress - runHeader.DataAddress)}\t{(double)(long)(runHeader.OwnAddress - runHeader.DataAddress) / length:p2}");
+            Console.WriteLine($"Run Header:\t{FormatUnsignedMegabytes(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress)}\t\t{(double)(runHeader.InstrumentLogHeaderAddress - runHeader.OwnAddress) / length:p2}");
+            Console.WriteLine($"Status Log:\t{FormatUnsignedMegabytes(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress)}\t\t{(double)(runHeader.ErrorLogAddress - runHeader.InstrumentLogHeaderAddress) / length:p2}");
+            Console.WriteLine($"Err+Tune:\t{FormatUnsignedMegabytes(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress)}\t\t{(double)(runHeader.ScanIndexAddress - runHeader.ErrorLogAddress) / length:p2}");
+            Console.WriteLine($"Scan Index:\t{FormatMegabytes(length - (long)runHeader.ScanIndexAddress)}\t\t{(double)(length - (long)runHeader.ScanIndexAddress) / length:p2}");
         }
 
         private static async Task<RawFileInfo> ReadFileStart(ISubStreamFactory chunkProvider)
