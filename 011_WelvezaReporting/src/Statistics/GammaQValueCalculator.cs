@@ -209,7 +209,7 @@ public class GammaQValueCalculator(
         }
 
         // Closed-form starting guess for the shape, which Newton steps then refine.
-        var shape = (double)(3 - s + Math.Sqrt((s - 3) * (s - 3) + 24 * s)) / (12 * s);
+        var shape = (3 - s + Math.Sqrt((s - 3) * (s - 3) + 24 * s)) / (12 * s);
 
         var error = false;
 

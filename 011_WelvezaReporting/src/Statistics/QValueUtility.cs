@@ -68,7 +68,7 @@ namespace Welveza.Reporting.Statistics
 
                     // Score times the consumed count over the number of unique hits emitted so
                     // far. Example: 0.01 * 6 / 4 = 0.015.
-                    var pValue = hit.Score * q / (double)uniqueValues.Count;
+                    var pValue = hit.Score * q / uniqueValues.Count;
 
                     yield return new HitScorePair<T>(hit.Hit, pValue);
                 }
