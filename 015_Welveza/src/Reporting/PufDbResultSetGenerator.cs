@@ -64,7 +64,7 @@ public class PufDbResultSetGenerator : IResultSetGenerator
             }
         }, c =>
         {
-            progress?.Report((double)c / (double)fileInfos.Length);
+            progress?.Report((double)c / fileInfos.Length);
         }, cancellationToken);
 
         return accessions.Keys;
@@ -127,7 +127,7 @@ public class PufDbResultSetGenerator : IResultSetGenerator
 
                 // Interlocked is used for the increment even though this loop runs serially.
                 Interlocked.Increment(ref progressArray[0]);
-                progress?.Report((double)progressArray[0] / (double)fileInfos.Length);
+                progress?.Report((double)progressArray[0] / fileInfos.Length);
             }
         });
 
