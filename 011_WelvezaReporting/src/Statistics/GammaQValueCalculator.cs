@@ -72,9 +72,7 @@ public class GammaQValueCalculator(
         forwardHits = forwardHits.OrderByDescending(h => h.Score);
         var list = forwardHits.ToList();
 
-        var qvalues = CalculateQValuesAux(list, decoyScores, applyDependencyCorrection);
-
-        return qvalues;
+        return CalculateQValuesAux(list, decoyScores, applyDependencyCorrection);
     }
 
     private Gamma FitGammaDistributionMaximumLikelihood(IEnumerable<double> data)
@@ -110,9 +108,7 @@ public class GammaQValueCalculator(
 
         var list = forwardScores.ToList();
 
-        var qvalues = CalculateQValuesAux(list, _distribution, applyDependencyCorrection);
-
-        return qvalues;
+        return CalculateQValuesAux(list, _distribution, applyDependencyCorrection);
     }
 
     private IQValueCalculatorResultSet<T> CalculateQValuesAux<T>(
