@@ -1185,8 +1185,7 @@ namespace Welveza.IO.Mzml
                         string timestamp = reader.GetAttribute("startTimeStamp");
                         if (!String.IsNullOrEmpty(timestamp))
                         {
-                            var solutionDate = DateTime.Parse(timestamp);
-                            return solutionDate;
+                            return DateTime.Parse(timestamp);
                         }
                     }
                 }
