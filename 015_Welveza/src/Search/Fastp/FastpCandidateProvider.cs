@@ -161,11 +161,10 @@ namespace Welveza.Search.Fastp
             IChemicalProteoform chemicalProteoform,
             ICoreInformationProvider infoProvider)
         {
-            ICandidateProteoform result = GetCandidateProteoform(
+            return GetCandidateProteoform(
                 entry, 
                 chemicalProteoform, 
                 infoProvider);
-            return result;
         }
 
         private static ICandidateProteoform GetCandidateProteoform(

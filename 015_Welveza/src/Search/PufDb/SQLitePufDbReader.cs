@@ -145,8 +145,7 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
                 t.Mz as Mz,
                 t.PrecursorScanNumbers as PrecursorScanNumbers
                 from Target t";
-        ICollection<TargetInfo> toReturn = _conn.Query<TargetInfo>(sqlCommand);
-        return toReturn;
+        return _conn.Query<TargetInfo>(sqlCommand);
     }
 
     private Dictionary<int, ICollection<IFragmentSetWithSource>>? GetTargetFragmentSetMappings()
