@@ -61,9 +61,9 @@ namespace Welveza.Reporting
 
             result.DecoyWrappers = decoyHitsWrappers;
 
-            Dictionary<AggregationLevel, IList<double>>? hitSequences = null;
+            Dictionary<AggregationLevel, IList<double>>? decoyScoresByLevel = null;
             if (decoyHitsWrappers.Count > 0) 
-                hitSequences = GroupByAggregationLevels(decoyHitsWrappers,
+                decoyScoresByLevel = GroupByAggregationLevels(decoyHitsWrappers,
                     (level, x) => GenerateDecoyCalculator(x, level, result));
 
             // Forward groups are kept as plain lists so the q-value calculator can score each
@@ -77,23 +77,23 @@ namespace Welveza.Reporting
             foreach (var aggregationLevel in new[] { AggregationLevel.Protein, AggregationLevel.Entry, AggregationLevel.Isoform, AggregationLevel.Proteoform })
             {
                 var forwardResults = grouped[aggregationLevel];
-                CalculateQValuesForForwards(applyDependencyCorrection, hitSequences, wrapperOfRecord, aggregationLevel, forwardResults);
+                CalculateQValuesForForwards(applyDependencyCorrection, decoyScoresByLevel, wrapperOfRecord, aggregationLevel, forwardResults);
             }
             result.Wrappers.AddRange(wrapperOfRecord.Values);
 
             return result;
         }
 
-        private void CalculateQValuesForForwards(bool applyDependencyCorrection, Dictionary<AggregationLevel, IList<double>>? qValueCalculatorLevels,
+        private void CalculateQValuesForForwards(bool applyDependencyCorrection, Dictionary<AggregationLevel, IList<double>>? decoyScoresByLevel,
             Dictionary<IHitHash, IMinimalHitWrapper> wrapperOfRecord, AggregationLevel aggregationLevel,
             List<IMinimalHitWrapper> forwardResults)
         {
-            if (qValueCalculatorLevels != null)
+            if (decoyScoresByLevel != null)
             {
-                var qvalueCalculator = qValueCalculatorLevels[aggregationLevel];
+                var decoyScores = decoyScoresByLevel[aggregationLevel];
                 var forwardPairs = forwardResults.Select(h => new HitScorePair<IMinimalHitWrapper>(h, h.ScoreForDecoy));
 
-                var resultSetsInstance = _qValueCalculator.CalculateQValues(forwardPairs, qvalueCalculator, applyDependencyCorrection);
+                var resultSetsInstance = _qValueCalculator.CalculateQValues(forwardPairs, decoyScores, applyDependencyCorrection);
                 double dependency = resultSetsInstance.DependencyCorrection;
                 Console.WriteLine($"Local FDR for {aggregationLevel}, dependency factor: {dependency}.");
 
@@ -176,7 +176,7 @@ namespace Welveza.Reporting
         private IList<double> GenerateDecoyCalculator(IEnumerable<IMinimalHitWrapper> values, 
             AggregationLevel level, FdrResult result)
         {
-            IList<double> queues = new List<double>();
+            IList<double> decoyScores = new List<double>();
             foreach (var value in values)
             {
                 var best = value.ScoreForDecoy;
@@ -186,9 +186,9 @@ namespace Welveza.Reporting
                 if (best <= 0) best = double.Epsilon;
                 
                 result.DecoyScores.Add(new DecoyScore(level, best));
-                queues.Add(best);
+                decoyScores.Add(best);
             }
-            return queues;
+            return decoyScores;
         }
 
         /// <summary>
