@@ -125,7 +125,7 @@ namespace Welveza.Reporting
         /// isoform id (Isoform) and by entry id (Entry). Each group is reduced to its best-scoring
         /// hit, with the score for decoy set by the aggregate type.
         /// </summary>
-        private Dictionary<AggregationLevel, TOutput> GroupByAggregationLevels<TOutput>(List<IMinimalHitWrapper> dictionary,
+        private Dictionary<AggregationLevel, TOutput> GroupByAggregationLevels<TOutput>(List<IMinimalHitWrapper> hits,
             Func<AggregationLevel, IEnumerable<IMinimalHitWrapper>, TOutput> createOutput,
             bool onlyCharacterized = false)
         {
@@ -133,7 +133,7 @@ namespace Welveza.Reporting
 
             var count = 0;
 
-            var unique = dictionary;
+            var unique = hits;
 
             var dictionaryHits = new Dictionary<string, HitAggregate>();
             var proteoformHits = new Dictionary<int, HitAggregate>();
