@@ -133,14 +133,12 @@ namespace Welveza.Reporting
 
             var count = 0;
 
-            var unique = hits;
-
             var dictionaryHits = new Dictionary<string, HitAggregate>();
             var proteoformHits = new Dictionary<int, HitAggregate>();
             var isoformHits = new Dictionary<int, HitAggregate>();
             var entryHits = new Dictionary<int, HitAggregate>();
 
-            foreach (var proteoformHit in unique)
+            foreach (var proteoformHit in hits)
             {
                 if (onlyCharacterized && !proteoformHit.HitHash.IsCharacterized) continue;
 
