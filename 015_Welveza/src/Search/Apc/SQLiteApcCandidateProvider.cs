@@ -372,12 +372,12 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
             {
                 var ranges = precursors.Select(p =>
                 {
-                    var mz = p.Mass;
-                    var tol = _parameters.PrecursorTolerance.GetTolerance(mz);
+                    var precursorMass = p.Mass;
+                    var tol = _parameters.PrecursorTolerance.GetTolerance(precursorMass);
 
                     // For example, a mass of 10000 with a tolerance of 0.1 gives the range 9999.9
-                    // to 10000.1. The variable is named mz but holds a neutral mass.
-                    return new Range(mz - tol, mz + tol);
+                    // to 10000.1.
+                    return new Range(precursorMass - tol, precursorMass + tol);
                 }).ToList();
 
                 ICollection<Range> mergedRanges = Range.Merge(ranges).ToList();
