@@ -533,13 +533,13 @@ public class SQLiteApcCandidateProvider : SlidingCandidateProteoformProvider, IP
         string entryDescription = row.EntryDescription;
         string isoformDescription = row.IsoformDescription;
         string proteoformSequence = parentProteoform.Sequence;
-        string saveSequence = row.IsoformSequence;
+        string isoformSequence = row.IsoformSequence;
         // StartIndex is -1 when the stored proteoform sequence is not found in the isoform
         // sequence. EndIndex then reports -1 as well.
-        int startIndex = saveSequence.IndexOf(proteoformSequence);
+        int startIndex = isoformSequence.IndexOf(proteoformSequence);
         return new CandidateProteoform(residues,
             proteoformSequence,
-            saveSequence,
+            isoformSequence,
             parentProteoform.NTerminalModification,
             parentProteoform.Modifications,
             row.MonoisotopicMass,
