@@ -183,9 +183,9 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
         // Rows arrive sorted by target id, then fragment set id, then fragment id. The grouping loop below relies on
         // this, because a group closes as soon as a row's keys differ from the row before.
         // Fragment set id is in the sort, so fragments of one target stay together by set.
-        List<FragmentInfo> x = _conn.Query<FragmentInfo>(sqlCommand);
+        List<FragmentInfo> rows = _conn.Query<FragmentInfo>(sqlCommand);
 
-        if (x.Count == 0)
+        if (rows.Count == 0)
         {
             return null;
         }
@@ -193,11 +193,11 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
         Dictionary<int, ICollection<IFragmentSetWithSource>> toReturn =
             new Dictionary<int, ICollection<IFragmentSetWithSource>>();
         // The current keys are seeded from the first row. This makes the first pass fall into the
-        // same-fragment branch, so x[i - 1] is never read at i = 0.
-        int currentTargetId = x[0].TargetId;
-        int? currentFragmentSetId = x[0].FragmentSetId;
-        int? currentFragmentId = x[0].FragmentId;
-        string currentFragmentationMethodId = x[0].FragmentSetFragmentationMethodId;
+        // same-fragment branch, so rows[i - 1] is never read at i = 0.
+        int currentTargetId = rows[0].TargetId;
+        int? currentFragmentSetId = rows[0].FragmentSetId;
+        int? currentFragmentId = rows[0].FragmentId;
+        string currentFragmentationMethodId = rows[0].FragmentSetFragmentationMethodId;
 
         List<IFragmentSetWithSource> fragmentSets = new List<IFragmentSetWithSource>();
         List<IInferredNeutralMass> currentFragmentMasses = new List<IInferredNeutralMass>();
@@ -205,7 +205,7 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
         // Each row is one charge state. Charge states build up into a fragment mass, masses into a
         // fragment set, and sets into a target's list. A group is only closed when the next row's
         // keys change. The groups still open when the loop ends are closed after it.
-        for (int i = 0; i < x.Count; i++)
+        for (int i = 0; i < rows.Count; i++)
         {
             // This checks the method id of the previous row, or of row 0 on the first pass. It
             // runs before the row is grouped, so the last row's method id is checked only after
@@ -218,41 +218,41 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
 
             // Despite the name, this is true when the row belongs to the same target as the
             // previous row.
-            bool isInSameFragmentSet = currentTargetId == x[i].TargetId;
-            bool isTheSameFragmentSet = currentFragmentSetId == x[i].FragmentSetId;
-            bool isCurrentFragmentId = currentFragmentId == x[i].FragmentId;
+            bool isInSameFragmentSet = currentTargetId == rows[i].TargetId;
+            bool isTheSameFragmentSet = currentFragmentSetId == rows[i].FragmentSetId;
+            bool isCurrentFragmentId = currentFragmentId == rows[i].FragmentId;
 
             if (isInSameFragmentSet && isTheSameFragmentSet && isCurrentFragmentId)
             {
                 // Same target, fragment set and fragment means another charge state of the
                 // fragment being built.
-                chargeStates.Add(new SQLitePufDbReaderFragmentChargeState(x[i]));
+                chargeStates.Add(new SQLitePufDbReaderFragmentChargeState(rows[i]));
             }
             else if (isInSameFragmentSet && isTheSameFragmentSet)
             {
                 //add fragment at current
-                currentFragmentMasses.Add(new SQLitePufDbReaderFragmentInferredMass(x[i-1],chargeStates));
+                currentFragmentMasses.Add(new SQLitePufDbReaderFragmentInferredMass(rows[i-1],chargeStates));
                 // A new fragment in the same set closes the previous fragment with the charge
                 // states gathered so far. The new list starts with this row's charge state, so
                 // that row is not lost.
-                chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(x[i])};
+                chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(rows[i])};
             }
             else if (isInSameFragmentSet)//isTheSameFragmentSet == false
             {
                 //Add the fragment
-                if (x[i - 1].FragmentScans == null)
+                if (rows[i - 1].FragmentScans == null)
                 {
                     // The scan list is taken from the previous row, which is the last row of the
                     // set being closed. Every row of a set carries the same fs.ScanNumbers.
                     throw new TopDownException("Must have fragment scans to create a new fragment set.");
                 }
 
-                currentFragmentMasses.Add(new SQLitePufDbReaderFragmentInferredMass(x[i-1],chargeStates));
+                currentFragmentMasses.Add(new SQLitePufDbReaderFragmentInferredMass(rows[i-1],chargeStates));
                 fragmentSets.Add(new ThreadSafeFragmentSet(currentFragmentationMethodId,
                     currentFragmentMasses,
-                    x[i - 1].FragmentScans.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(num => int.Parse(num)).ToList()));
+                    rows[i - 1].FragmentScans.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(num => int.Parse(num)).ToList()));
 
-                chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(x[i])};
+                chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(rows[i])};
                 currentFragmentMasses = new List<IInferredNeutralMass>();
             }
             else
@@ -261,16 +261,16 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
                 // previous row as their source.
                 AddTargetIdFragmentSetMapping(toReturn, currentTargetId, fragmentSets,
                     currentFragmentationMethodId,
-                    x[i - 1], currentFragmentMasses, chargeStates );
-                chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(x[i])};
+                    rows[i - 1], currentFragmentMasses, chargeStates );
+                chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(rows[i])};
                 currentFragmentMasses = new List<IInferredNeutralMass>();
                 fragmentSets = new List<IFragmentSetWithSource>();
             }
 
-            currentTargetId = x[i].TargetId;
-            currentFragmentSetId = x[i].FragmentSetId;
-            currentFragmentationMethodId = x[i].FragmentSetFragmentationMethodId;
-            currentFragmentId = x[i].FragmentId;
+            currentTargetId = rows[i].TargetId;
+            currentFragmentSetId = rows[i].FragmentSetId;
+            currentFragmentationMethodId = rows[i].FragmentSetFragmentationMethodId;
+            currentFragmentId = rows[i].FragmentId;
         }
 
         // This checks the method id of the final row, which the loop never checked, before closing
@@ -281,10 +281,10 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
         }
 
         // This is always true here, because an empty result already returned null above.
-        if (x.Count >= 1)
+        if (rows.Count >= 1)
         {
             AddTargetIdFragmentSetMapping(toReturn, currentTargetId, fragmentSets, currentFragmentationMethodId,
-                x[^1],
+                rows[^1],
                 currentFragmentMasses, chargeStates);
         }
         return toReturn;
