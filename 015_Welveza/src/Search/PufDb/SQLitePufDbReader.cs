@@ -216,19 +216,17 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
             }
 
 
-            // Despite the name, this is true when the row belongs to the same target as the
-            // previous row.
-            bool isInSameFragmentSet = currentTargetId == rows[i].TargetId;
+            bool isSameTarget = currentTargetId == rows[i].TargetId;
             bool isTheSameFragmentSet = currentFragmentSetId == rows[i].FragmentSetId;
             bool isCurrentFragmentId = currentFragmentId == rows[i].FragmentId;
 
-            if (isInSameFragmentSet && isTheSameFragmentSet && isCurrentFragmentId)
+            if (isSameTarget && isTheSameFragmentSet && isCurrentFragmentId)
             {
                 // Same target, fragment set and fragment means another charge state of the
                 // fragment being built.
                 chargeStates.Add(new SQLitePufDbReaderFragmentChargeState(rows[i]));
             }
-            else if (isInSameFragmentSet && isTheSameFragmentSet)
+            else if (isSameTarget && isTheSameFragmentSet)
             {
                 //add fragment at current
                 currentFragmentMasses.Add(new SQLitePufDbReaderFragmentInferredMass(rows[i-1],chargeStates));
@@ -237,7 +235,7 @@ public class SQLitePufDbReader : ITargetCreator,IDisposable
                 // that row is not lost.
                 chargeStates = new List<IInferredChargeState>(){new SQLitePufDbReaderFragmentChargeState(rows[i])};
             }
-            else if (isInSameFragmentSet)//isTheSameFragmentSet == false
+            else if (isSameTarget)//isTheSameFragmentSet == false
             {
                 //Add the fragment
                 if (rows[i - 1].FragmentScans == null)
