@@ -270,8 +270,8 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
         var intensity = spectrum.Intensity;
         var noiseArr = spectrum.Noise;
         var baselineArr = spectrum.Baseline;
-        double trash2 = 0.0;
-        double trash1 = 0.0;
+        double sndDeltaM = 0.0;
+        double sndPeakIntensity = 0.0;
 
         int k = 0;
 
@@ -329,8 +329,8 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
                         // peak's m/z, it is also recorded as the second-peak match.
                         if (Math.Abs(mz[bestIndex] - sndMonoMz) < maxPpmError * sndMonoMz * .000001)
                         {
-                            trash1 = deltaM;
-                            trash2 = bestDeltaM;
+                            sndPeakIntensity = deltaM;
+                            sndDeltaM = bestDeltaM;
                             sndPeakFound = true;
                         }
                         bestIndex = i;
@@ -341,10 +341,10 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
                     }
 
                     //Check all ex peaks for a possible second mono
-                    else if (Math.Abs(mz[i] - sndMonoMz) < maxPpmError * sndMonoMz * .000001 && intensity[i] > trash1 && intensity[i] > minPeakInt)
+                    else if (Math.Abs(mz[i] - sndMonoMz) < maxPpmError * sndMonoMz * .000001 && intensity[i] > sndPeakIntensity && intensity[i] > minPeakInt)
                     {
-                        trash1 = intensity[i];
-                        trash2 = mz[i] - sndMonoMz;
+                        sndPeakIntensity = intensity[i];
+                        sndDeltaM = mz[i] - sndMonoMz;
                         sndPeakFound = true;
                     }
                 }
@@ -362,7 +362,7 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
         {
             // The m/z displacement is averaged from the two strongest theoretical peaks. Without
             // ScoreEverything, both must be found or no fit is attempted.
-            averageDeltaM = (bestDeltaM + trash2) / 2;
+            averageDeltaM = (bestDeltaM + sndDeltaM) / 2;
         }
 
         else if (ScoreEverything)
