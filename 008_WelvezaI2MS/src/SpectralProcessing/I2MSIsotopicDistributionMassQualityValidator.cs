@@ -221,7 +221,7 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
         var sndMonoMz = 0.0;
         var sndInt = 0.0;
         var mostIntMz = 0.0;
-        var deltaM = 0.0;
+        var mostIntPeakIntensity = 0.0;
         var mostIntIndex = 0;
         var bestDeltaM = 0.0;
         var averageDeltaM = 0.0;
@@ -323,18 +323,18 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
                     }
 
                     //check for ex peaks close to the mono that have the same intensity
-                    if (Math.Abs(mz[i] - mostIntMz) < maxPpmError * mostIntMz * .000001 && intensity[i] > deltaM && intensity[i] > minPeakInt)
+                    if (Math.Abs(mz[i] - mostIntMz) < maxPpmError * mostIntMz * .000001 && intensity[i] > mostIntPeakIntensity && intensity[i] > minPeakInt)
                     {
                         // If the previous best most-intense match actually sat on the second
                         // peak's m/z, it is also recorded as the second-peak match.
                         if (Math.Abs(mz[bestIndex] - sndMonoMz) < maxPpmError * sndMonoMz * .000001)
                         {
-                            sndPeakIntensity = deltaM;
+                            sndPeakIntensity = mostIntPeakIntensity;
                             sndDeltaM = bestDeltaM;
                             sndPeakFound = true;
                         }
                         bestIndex = i;
-                        deltaM = intensity[i];
+                        mostIntPeakIntensity = intensity[i];
                         bestDeltaM = mz[i] - mostIntMz;
 
                         peakFound = true;
@@ -401,7 +401,7 @@ public class I2MSIsotopicDistributionMassQualityValidator : II2MSIsotopicDistrib
             {
                 if (i == mostIntIndex)
                 {
-                    displacedInt[i] = deltaM;
+                    displacedInt[i] = mostIntPeakIntensity;
                 }
                 else
                 {
