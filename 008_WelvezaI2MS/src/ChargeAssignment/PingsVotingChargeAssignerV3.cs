@@ -1003,11 +1003,11 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
                 var ratio = kvp.Value.ChargeStateArray[0];
                 if (ratio > upper || ratio < lower)
                 {
-                    var muley = kvp.Key;
-                    _OCC.Remove(muley);
+                    var binKey = kvp.Key;
+                    _OCC.Remove(binKey);
                     // Counts every ion in the removed bin, using its vote multiplier, not one
                     // event per bin.
-                    _aggregator?.Increment(ThresholdEvent.RemovedAsPossibleDoubleIon, _VoteMultiplier[muley]);
+                    _aggregator?.Increment(ThresholdEvent.RemovedAsPossibleDoubleIon, _VoteMultiplier[binKey]);
                 }
             }
             _OCCKeys = [.. _OCC.Keys];
