@@ -13,29 +13,29 @@ public class MultipleThresholdAggregator(params IThresholdAggregator[] aggregato
     private readonly IThresholdAggregator[] _aggregators = aggregators;
 
     /// <inheritdoc/>
-    public void Increment(ThresholdEvent ionCreated, int amount = 1)
+    public void Increment(ThresholdEvent thresholdEvent, int amount = 1)
     {
         foreach (var aggregator in _aggregators)
         {
-            aggregator.Increment(ionCreated, amount);
+            aggregator.Increment(thresholdEvent, amount);
         }
     }
 
     /// <inheritdoc/>
-    public void Increment(ThresholdEvent ionCreated, ISingleIon rejectedIon, int amount = 1)
+    public void Increment(ThresholdEvent thresholdEvent, ISingleIon rejectedIon, int amount = 1)
     {
         foreach (var aggregator in _aggregators)
         {
-            aggregator.Increment(ionCreated, rejectedIon, amount);
+            aggregator.Increment(thresholdEvent, rejectedIon, amount);
         }
     }
 
     /// <inheritdoc/>
-    public void Increment(ThresholdEvent ionCreated, RejectedIon rejectedIon, int amount = 1)
+    public void Increment(ThresholdEvent thresholdEvent, RejectedIon rejectedIon, int amount = 1)
     {
         foreach (var aggregator in _aggregators)
         {
-            aggregator.Increment(ionCreated, rejectedIon, amount);
+            aggregator.Increment(thresholdEvent, rejectedIon, amount);
         }
     }
 }
@@ -48,17 +48,17 @@ public interface IThresholdAggregator
     /// <summary>
     /// Increment event.
     /// </summary>
-    /// <param name="ionCreated">The event.</param>
+    /// <param name="thresholdEvent">The event.</param>
     /// <param name="amount">The number to increment by.</param>
-    void Increment(ThresholdEvent ionCreated, int amount = 1);
+    void Increment(ThresholdEvent thresholdEvent, int amount = 1);
 
     /// <summary>
     /// Increment event
     /// </summary>
-    /// <param name="ionCreated">The event</param>
+    /// <param name="thresholdEvent">The event</param>
     /// <param name="rejectedIon">The Ion</param>
     /// <param name="amount">The number to increment by.</param>
-    void Increment(ThresholdEvent ionCreated, ISingleIon rejectedIon, int amount = 1);
+    void Increment(ThresholdEvent thresholdEvent, ISingleIon rejectedIon, int amount = 1);
 
     /// <summary>
     /// Increment event
@@ -132,27 +132,27 @@ public class ThresholdAggregator(bool diagnosticMode = true) : IThresholdAggrega
     public bool DiagnosticMode { get; } = diagnosticMode;
 
     /// <inheritdoc/>
-    public void Increment(ThresholdEvent ionCreated, int amount = 1)
-        => Interlocked.Add(ref _agg[(int)ionCreated], amount);
+    public void Increment(ThresholdEvent thresholdEvent, int amount = 1)
+        => Interlocked.Add(ref _agg[(int)thresholdEvent], amount);
 
     /// <inheritdoc/>
-    public void Increment(ThresholdEvent ionCreated, ISingleIon rejectedIon, int amount = 1)
+    public void Increment(ThresholdEvent thresholdEvent, ISingleIon rejectedIon, int amount = 1)
     {
-        Increment(ionCreated, amount);
+        Increment(thresholdEvent, amount);
         // Rejected ions are kept only in diagnostic mode, but the count is always tallied.
         if (DiagnosticMode)
-            RejectedIons.Add(new RejectedIon(rejectedIon, ionCreated));
+            RejectedIons.Add(new RejectedIon(rejectedIon, thresholdEvent));
     }
 
     /// <inheritdoc/>
-    public void Increment(ThresholdEvent ionCreated, RejectedIon rejectedIon, int amount = 1)
+    public void Increment(ThresholdEvent thresholdEvent, RejectedIon rejectedIon, int amount = 1)
     {
-        Increment(ionCreated, amount);
+        Increment(thresholdEvent, amount);
         if (DiagnosticMode)
         {
             // This overwrites the event on the passed instance, so the same object is reused and
             // not copied.
-            rejectedIon.RejectionEvent = ionCreated;
+            rejectedIon.RejectionEvent = thresholdEvent;
             RejectedIons.Add(rejectedIon);
         }
     }
@@ -160,20 +160,20 @@ public class ThresholdAggregator(bool diagnosticMode = true) : IThresholdAggrega
     /// <summary>
     /// Get the tally for a event
     /// </summary>
-    /// <param name="ionCreated">The event</param>
+    /// <param name="thresholdEvent">The event</param>
     /// <returns>The number of Ions that passed or failed the event</returns>
-    public int GetCount(ThresholdEvent ionCreated) => _agg[(int)ionCreated];
+    public int GetCount(ThresholdEvent thresholdEvent) => _agg[(int)thresholdEvent];
 
     /// <summary>
     /// Whether the event is at or after the first charge-assigning event.
     /// </summary>
-    /// <param name="ionCreated">The event</param>
+    /// <param name="thresholdEvent">The event</param>
     /// <returns>True if the event happened after Charge detection</returns>
-    public bool GetIsChargeAssignment(ThresholdEvent ionCreated)
+    public bool GetIsChargeAssignment(ThresholdEvent thresholdEvent)
     {
         // The result depends on enum declaration order: everything declared from
         // FailedMinimumCharge on counts as charge assignment.
-        return (int)ionCreated >= (int)_firstChargeAssigningThresholdEvent;
+        return (int)thresholdEvent >= (int)_firstChargeAssigningThresholdEvent;
     }
 
     /// <summary>
