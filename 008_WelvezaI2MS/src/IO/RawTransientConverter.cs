@@ -595,7 +595,7 @@ public class RawTransientConverter
 
         // Same layout as the file path: two bytes per sample, minus the leading points that are
         // skipped.
-        int bytes = (int)(rawData.Length / 2 - numberPointsToIgnore);
+        int bytes = rawData.Length / 2 - numberPointsToIgnore;
         long count = bytes;
 
         if (pad)
