@@ -986,7 +986,7 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
             List<double> ordered_voteratios = new(EvenPoll.Count);
             foreach (var kvp in EvenPoll)
             {
-                ordered_voteratios.Add((double)kvp.Value.ChargeStateArray[0]);
+                ordered_voteratios.Add(kvp.Value.ChargeStateArray[0]);
             }
 
             //remove the outliers...
