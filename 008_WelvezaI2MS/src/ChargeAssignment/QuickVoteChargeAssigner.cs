@@ -462,7 +462,7 @@ public class QuickVoteChargeAssigner : IChargeAssigner
                         int neighborCharge = charge + relZ;
                         // The weight drops with distance in isotope and charge steps. Absolute
                         // values are used because the matrix only stores non-negative offsets.
-                        float score = initialScore * vote2DMatrix[(int)Math.Abs(relZ), (int)Math.Abs(relIsotope)];
+                        float score = initialScore * vote2DMatrix[Math.Abs(relZ), Math.Abs(relIsotope)];
                         // Votes land in the neighbour's Votes dictionary and are tallied only
                         // after every bin has voted, so a round never reads votes cast during that
                         // same round.
@@ -529,7 +529,7 @@ public class QuickVoteChargeAssigner : IChargeAssigner
 
                         int neighborCharge = charge + relZ;
                         var bi = occ[val.Key];
-                        float score = bi.PreviousResults.GetValue(neighborCharge) * bi.IonCount * vote2DMatrix[(int)Math.Abs(relZ), (int)Math.Abs(relIsotope)];
+                        float score = bi.PreviousResults.GetValue(neighborCharge) * bi.IonCount * vote2DMatrix[Math.Abs(relZ), Math.Abs(relIsotope)];
                         // Neighbours offset by an odd number of isotopes or charges count as odd
                         // support. Both offsets must be even for a neighbour to count as even
                         // support.
@@ -808,7 +808,7 @@ public class QuickVoteChargeAssigner : IChargeAssigner
             // The incoming scores are weighted by the ratio of new to existing ions and then
             // renormalised. This keeps each bin's scores in proportion to the ion count on each
             // side.
-            var percentIons = (float)binInfo.IonCount / (float)IonCount; //% of total ions this represents.
+            var percentIons = (float)binInfo.IonCount / IonCount; //% of total ions this represents.
             PreviousResults.MergeIon(binInfo.PreviousResults, percentIons);
             IonCount += binInfo.IonCount;
             PreviousResults.NormalizeScores();
