@@ -134,7 +134,7 @@ public class SlopeChargeDensityMatrix
             for (int j = 0; j < numCoeffsWithCurrCharge; j++)
             {
                 var currCoefficient = currCalibrationCharge.OrderedSlopes[j];
-                double currFractional = (double)j / (double)numCoeffsWithCurrCharge;
+                double currFractional = (double)j / numCoeffsWithCurrCharge;
 
                 // Each column boundary ccfIndex * slopeDelta that this slope exceeds gets
                 // the fraction of slopes below it. The j-- call re-examines the same slope, so one
