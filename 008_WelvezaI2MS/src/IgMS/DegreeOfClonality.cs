@@ -301,7 +301,7 @@ namespace Welveza.I2MS.IgMS
                     }
                 }
             }
-            return ((double)bins.Where(x => x > 0).Count()) / ((double)bins.Length);
+            return ((double)bins.Where(x => x > 0).Count()) / bins.Length;
         }
 
         private int GetBinIndex(double mass, double massLow, double spacing = 1)
