@@ -457,7 +457,7 @@ public partial class HeavisideSectionProcessor
     /// </summary>
     private int[] FC_linear_duration_sequence(TransientInfo transientInfo)
     {
-        double time_factor = (double)HeavisideMatrix.TargetStoriSize * _min_freqshift_duration / transientInfo.AcquisitionTime;
+        double time_factor = HeavisideMatrix.TargetStoriSize * _min_freqshift_duration / transientInfo.AcquisitionTime;
         var sequence = new List<int>();
         while (true)
         {
