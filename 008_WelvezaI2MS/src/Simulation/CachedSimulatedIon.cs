@@ -36,8 +36,7 @@ public class CachedSimulatedIon : ISimulatedIon, IHasMz
             cachedFunction[i] = original.GetSignal(time);
         }
 
-        var result = new CachedSimulatedIon(original, sampleRate, cachedFunction);
-        return result;
+        return new CachedSimulatedIon(original, sampleRate, cachedFunction);
     }
 
     public double GetSignal(double time)
