@@ -62,8 +62,7 @@ public class I2MSProteoformValidator
 
         if (result != null && result.SignaltoNoise >= minimumSignalToNoise && result.BestScore >= minimumRequiredScore)
         {
-            I2MSProteoformValidatorResult proteoformValidatorResult = new I2MSProteoformValidatorResult(isotopicDistribution, result);
-            return proteoformValidatorResult;
+            return new I2MSProteoformValidatorResult(isotopicDistribution, result);
         }
 
         // Returns null when the pattern does not pass, so callers must check.
