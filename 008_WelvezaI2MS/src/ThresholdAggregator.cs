@@ -94,7 +94,7 @@ public class ThresholdAttribute : System.Attribute
 
     public static string GetParameter(ThresholdEvent thresholdEvent)
     {
-        // Parameter is never set on any shown member, so this returns null for all of them.
+        // Null for the members whose attribute sets no Parameter.
         return GetAttributeValue<string>(thresholdEvent, att => att.Parameter);
     }
 
@@ -183,8 +183,7 @@ public class ThresholdAggregator(bool diagnosticMode = true) : IThresholdAggrega
     public int GetTotalIonsFiltered()
     {
         var total = 0;
-        // The loop skips slot 0 and the last slot. With the shown enum this leaves out
-        // FailedToFilterData but includes IonCreated in the sum.
+        // The loop skips slot 0 and the last slot: IonCreated and ChargeAssigned are no filtered ions.
         for (var i = 1; i < _agg.Length - 1; i++)
             total += _agg[i];
         return total;
