@@ -352,13 +352,13 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
 		public double GetMinimumYOverXRange(double startRange, double endRange)
 		{
-			var obj = 0.0;
+			var minimum = 0.0;
 			var i = FindFirstPeak(startRange);
 			if(i<0)
 				return 0.0;
 			if (i < _length && _points[i].X <= endRange)
 			{
-				obj = _points[i].Y;
+				minimum = _points[i].Y;
 				i++;
 			}
 			// The end search stops at the first X >= endRange, so one step is added when that
@@ -372,10 +372,10 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			var points = _points;
 			for (; i < end; i++)
 			{
-				if (points[i].Y < obj)
-					obj = points[i].Y;
+				if (points[i].Y < minimum)
+					minimum = points[i].Y;
 			}
-			return obj;
+			return minimum;
 		}
 	}
 }
