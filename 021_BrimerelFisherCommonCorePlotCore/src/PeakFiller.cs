@@ -220,7 +220,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			}
 			var dataToPixel = (_rect.Right - _rect.Left) / (_endRange - _startRange);
 			var intensityToPixel = (_rect.Top - _rect.Bottom) / (_endIntensity - _startIntensity);
-			var helper4Sunzip = false;
+			var pathShouldBeDrawn = false;
 			// Nothing is drawn when the peak lies wholly outside the visible X range.
 			if (_points.X(first) > _endRange || _points.X(endPeaks) < _startRange)
 			{
@@ -276,7 +276,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 					var xcalc = xCalcPix;
 					var xToPlot = xcalc + _rect.Left;
 					fillLine = AddPointToFillLine(fillLine, firstMarkerY, slopeMarker, ref firstPeak, yToPlot, xToPlot,
-												  markerIntercept, ref aboveBaseline, fillDirection, out helper4Sunzip);
+												  markerIntercept, ref aboveBaseline, fillDirection, out pathShouldBeDrawn);
 				}
 				else
 				{
@@ -309,10 +309,10 @@ namespace BrimerelFisher.CommonCore.PlotCore
 						firstPeak = false;
 					}
 					var markerYPixel = (slopeMarker * xToPlot) + markerIntercept;
-					DrawCompressLineSegment(fillDirection, ref fillLine, out helper4Sunzip, slopeMarker,
+					DrawCompressLineSegment(fillDirection, ref fillLine, out pathShouldBeDrawn, slopeMarker,
 											markerIntercept, ref aboveBaseline, xToPlot, markerYPixel, yToBaseLine);
 					// add point to mark the peak extreme
-					DrawCompressLineSegment(fillDirection, ref fillLine, out helper4Sunzip, slopeMarker,
+					DrawCompressLineSegment(fillDirection, ref fillLine, out pathShouldBeDrawn, slopeMarker,
 											markerIntercept, ref aboveBaseline, xToPlot, markerYPixel, yPosition);
 				}
 			}
@@ -320,7 +320,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			fillLine.PathTo(markerXEndPixel, markerYEndPixel);
 			// The last shape is closed only when its side matches the fill direction. The flag is
 			// set by the most recent segment.
-			if (helper4Sunzip)
+			if (pathShouldBeDrawn)
 			{
 				fillLine.ClosePath(_graphics, null, _brush);
 			}
