@@ -385,15 +385,15 @@ public abstract class TraceBase : DrawnRectangle
             // AutoZero ignores the start and end passed in as absolute values and treats them as
             // percents within the data's own span.
             case NormalMode.AutoZero:
-                var t1 = GetMinimum();
-                var t2 = TraceBaseValue();
-                var t3 = TraceAbsoluteBase();
+                var minimum = GetMinimum();
+                var baseValue = TraceBaseValue();
+                var absoluteBase = TraceAbsoluteBase();
                 // Falls back to 1 when the absolute base is zero or negative, to avoid dividing by
                 // zero.
-                var range = t3 > 0 ? t3 : 1;
+                var range = absoluteBase > 0 ? absoluteBase : 1;
 
-                _startPercent = t1 * 100 / range;
-                _endPercent = t2 * 100 / range;
+                _startPercent = minimum * 100 / range;
+                _endPercent = baseValue * 100 / range;
 
                 // Fraction of the data span per input percent. For example, with min -20, max 80
                 // and absolute base 80, the range is -25% to 100%, so ppp is 1.25, and start=10
