@@ -513,9 +513,9 @@ public abstract class TraceBase : DrawnRectangle
         {
             case NormalMode.PercentBase:
             {
-                var a2 = absoluteBase / 100.0;
-                startIntensity = a2 * _startPercent;
-                endIntensity = a2 * _endPercent;
+                var onePercent = absoluteBase / 100.0;
+                startIntensity = onePercent * _startPercent;
+                endIntensity = onePercent * _endPercent;
                 break;
             }
 
@@ -526,17 +526,17 @@ public abstract class TraceBase : DrawnRectangle
 
             case NormalMode.AutoZero:
             {
-                var a2 = absoluteBase / 100.0;
-                startIntensity = a2 * _startPercent;
-                endIntensity = a2 * _endPercent;
+                var onePercent = absoluteBase / 100.0;
+                startIntensity = onePercent * _startPercent;
+                endIntensity = onePercent * _endPercent;
                 break;
             }
 
             case NormalMode.LocalMaximum:
             {
-                var a2 = MaximumYdataValueInDisplayedRange() / 100.0;
-                startIntensity = a2 * _startPercent;
-                endIntensity = a2 * _endPercent;
+                var onePercent = MaximumYdataValueInDisplayedRange() / 100.0;
+                startIntensity = onePercent * _startPercent;
+                endIntensity = onePercent * _endPercent;
                 break;
             }
         }
