@@ -71,13 +71,13 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // Exponential format with the requested number of decimal digits
             string format = "E" + digits;
 
-            int length2 = 0;
+            int outLength = 0;
             char[] outBuffer = new char[MaxCharacterCount];
 
             // Zero is written as a plain "0" with no mantissa digits or exponent.
             if (baseValue == 0.0)
             {
-                outBuffer[length2++] = '0';
+                outBuffer[outLength++] = '0';
             }
             else
             {
@@ -94,7 +94,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 // Copy the mantissa
                 while (formatPosition < formattedOutputLength && formattedOutput[formatPosition] != 'E')
                 {
-                    outBuffer[length2++] = formattedOutput[formatPosition++];
+                    outBuffer[outLength++] = formattedOutput[formatPosition++];
                 }
 
                 if (formatPosition < formattedOutputLength)
@@ -108,7 +108,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                         formatTrailingZeroPosition--;
                     }
                     this.TrailingZeros = formatPosition - formatTrailingZeroPosition - 1; // the trailing zero count
-                    outBuffer[length2++] = formattedOutput[formatPosition++];
+                    outBuffer[outLength++] = formattedOutput[formatPosition++];
 
                     if (formatPosition < formattedOutputLength)
                     {
@@ -120,7 +120,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                                 break;
 
                             case '-':
-                                outBuffer[length2++] = formattedOutput[formatPosition];
+                                outBuffer[outLength++] = formattedOutput[formatPosition];
                                 formatPosition++;
                                 break;
                         }
@@ -142,21 +142,21 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     if (formatPosition < formattedOutputLength && formattedOutput[formatPosition] == '0')
                     {
                         formatPosition++;
-                        length2--;
+                        outLength--;
                     }
 
                     // Append the remaining exponent digits
                     while (formatPosition < formattedOutputLength)
                     {
-                        outBuffer[length2++] = formattedOutput[formatPosition++];
+                        outBuffer[outLength++] = formattedOutput[formatPosition++];
                     }
                 }
             }
 
             // The buffer is trimmed to the characters actually written, so ValueAsString has no
             // trailing null characters.
-            this._baseArray = new char[length2]; // resize
-            for (int i = 0; i < length2; i++)
+            this._baseArray = new char[outLength]; // resize
+            for (int i = 0; i < outLength; i++)
             {
                 _baseArray[i] = outBuffer[i];
             }
