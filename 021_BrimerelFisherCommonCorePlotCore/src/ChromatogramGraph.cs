@@ -188,13 +188,13 @@ namespace BrimerelFisher.CommonCore.PlotCore
             var tlo = chromatogramToCopy._traceLabelOptions;
             if (tlo != null)
             {
-                var len1 = tlo.Length;
-                _traceLabelOptions = new ChromatogramTraceLabelOptions[len1];
-                for (int i1 = 0; i1 < len1; i1++)
+                var optionCount = tlo.Length;
+                _traceLabelOptions = new ChromatogramTraceLabelOptions[optionCount];
+                for (int i = 0; i < optionCount; i++)
                 {
                     // Each option is cloned so edits to one graph's options do not reach the
                     // other.
-                    _traceLabelOptions[i1] = tlo[i1].TypeSafeClone();
+                    _traceLabelOptions[i] = tlo[i].TypeSafeClone();
                 }
             }
         }
