@@ -40,11 +40,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
             List<ApexLabelCandidate> compactTable = new List<ApexLabelCandidate>();
             double endPosition = startPosition;
             long index = 0;
-            for (int trace = 0; trace < regions; trace++)
+            for (int region = 0; region < regions; region++)
             {
                 localLabelTable.Clear();
                 endPosition += regionSize;
-                if (trace == regions - 1)
+                if (region == regions - 1)
                 {
                     // Extends the last region by 1 so that a label exactly at the final position,
                     // which would otherwise fail the strict less-than, is included.
