@@ -208,8 +208,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
                 // Width is rounded to a whole unit, e.g. readings at 200.0 and 202.0 give 2.
                 // Readings closer than half a unit give 0, and the divide below would then throw.
-                int width1 = (int)(points[1].Position - first + 0.5);
-                width = width1;
+                int roundedWidth = (int)(points[1].Position - first + 0.5);
+                width = roundedWidth;
 
                 //
                 // The first trace starts on or ends on an integer multiple of the
@@ -223,15 +223,15 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 {
                     // Snap the start to the reading grid, e.g. first reading 190, start 205, width
                     // 4: jump 3, whole 202, first band starts at 200.
-                    int jump = diff / width1;
-                    whole = firstWave + (jump * width1);
+                    int jump = diff / roundedWidth;
+                    whole = firstWave + (jump * roundedWidth);
 
                     //
                     // While the graph is plotted from the middle of one trace
                     // to the next, the first trace 'extends' off the graph so
                     // that the plot does not start from the middle of the trace.
                     //
-                    _firstTraceStart = whole - (width1 / 2.0);
+                    _firstTraceStart = whole - (roundedWidth / 2.0);
                 }
                 else
                 {
