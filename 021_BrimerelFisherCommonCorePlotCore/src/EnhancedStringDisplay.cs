@@ -160,7 +160,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// </summary>
         public int GetStringLength(string toMeasure)
         {
-            bool tmp = this._measureOnly;
+            bool previousMeasureOnly = this._measureOnly;
 
             this._measureOnly = true;
             double length;
@@ -176,7 +176,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                                            new PlotStringFormat()).Width;
             }
 
-            this._measureOnly = tmp;
+            this._measureOnly = previousMeasureOnly;
             return (int)Math.Abs(length);
         }
 
