@@ -505,7 +505,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             graphics.DrawText(text, DrawFont, TextBrush, start, tickMarkHeight - charSize.Height * 2.5);
             float left = (float)(start - charSize.Width * 0.5);
             float top = (float)(tickMarkHeight - charSize.Height * 2.5);
-            graphics.DrawRectangle((PlotBrush)brush,
+            graphics.DrawRectangle(brush,
                                    new PlotPen(brush, 1.0), new PlotRectangle((int)left, (int)top, (int)charSize.Width, (int)charSize.Height){CustomDpi = RectangleRegion.CustomDpi});
         }
 

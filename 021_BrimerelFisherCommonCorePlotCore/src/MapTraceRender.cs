@@ -112,7 +112,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 // Screen Y grows downwards, so a point at least 0.5 above bottom has visible
                 // signal.
-                if (bottom - (double)currentPoints[x].Y >= 0.5)             // not all zero (most of drawn quite dark)
+                if (bottom - currentPoints[x].Y >= 0.5)             // not all zero (most of drawn quite dark)
                 {
                     validLineCount++;
                     isLineUsed[x] = true;

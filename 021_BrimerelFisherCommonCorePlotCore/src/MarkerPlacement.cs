@@ -495,7 +495,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 // If the line had to be lifted to the box top, it becomes an elbow only when the
                 // run exceeds 30 pixels and the lift 15. The split then lies a quarter of the way
                 // from the end towards the start.
-                if (this.Attributes.ElbowMarkersPermitted && Math.Abs(_markerEndx - _markerStartx) > 30 && (int)(top - _markerStarty) > 15)
+                if (this.Attributes.ElbowMarkersPermitted && Math.Abs(_markerEndx - _markerStartx) > 30 && (top - _markerStarty) > 15)
                 {
                     _markerHasTwoParts = true;
                     _splitPoint = (3 * _markerEndy + _markerStarty) / 4;

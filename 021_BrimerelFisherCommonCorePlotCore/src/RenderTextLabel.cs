@@ -194,7 +194,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
         {
           heightLeft += (int) _sizes[j].Height;
         }
-        yLine = (int) (labelAreaBottom - heightLeft - renderData.MarginAdjustment);
+        yLine = labelAreaBottom - heightLeft - renderData.MarginAdjustment;
 
         if (_hasFormula)
         {

@@ -171,7 +171,7 @@ public abstract class TiledGraph
         PlotBackgroundGradientColor = toCopy.PlotBackgroundGradientColor;
         PlotBackgroundGradientFill = toCopy.PlotBackgroundGradientFill;
         PlotBackgroundGradientMode = toCopy.PlotBackgroundGradientMode;
-        GraphFont = (PlotFont)toCopy.GraphFont.Clone();
+        GraphFont = toCopy.GraphFont.Clone();
     }
 
     /// <summary>
