@@ -285,7 +285,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 using (var pen = _graphics.CreatePen(currentPen))
                 {
-                    ((PlotSymbol)symbolToDraw).Draw(_graphics, pen, currentPen.Brush, toPlotX, maximumToPlotY);
+                    symbolToDraw.Draw(_graphics, pen, currentPen.Brush, toPlotX, maximumToPlotY);
                 }
             }
             return range;

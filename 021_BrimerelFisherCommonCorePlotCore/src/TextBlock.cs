@@ -405,7 +405,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     PlotPen outlinePen = new PlotPen(fillBrush, 1);
                     using (BrimerelFisher.CommonCore.PlotCore.Interfaces.IRenderPen renderPen = graphics.CreatePen(outlinePen)) {
                         plotSymbol.Diameter = (int)singleChar.Width;
-                        ((PlotSymbol)plotSymbol).Draw(graphics, renderPen, fillBrush, symbolX, lineCenterYPos);
+                        plotSymbol.Draw(graphics, renderPen, fillBrush, symbolX, lineCenterYPos);
                     }
                 }
             }

@@ -847,7 +847,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 
             if (stroke)
             {
-                ConvertPen((IPlotPen)pen);
+                ConvertPen(pen);
             }
 
             if (fill)
@@ -1181,7 +1181,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
             bool stroke;
             if (stroke = pen != null)
             {
-                ConvertPen((IPlotPen)pen);
+                ConvertPen(pen);
             }
 
             // Stroke-only and fill-plus-stroke use short wrappers so repeated ellipses stay small;
@@ -1601,7 +1601,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
         {
             if (pen != null)
             {
-                ConvertPen((IPlotPen)pen);
+                ConvertPen(pen);
                 if (!_drawLinesEmitted)
                 {
                     EmitDrawLines();
@@ -1655,7 +1655,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 
             if (pen != null)
             {
-                ConvertPen((IPlotPen)pen);
+                ConvertPen(pen);
                 _page.AppendLine("c.strokeRect(" + ConvertRectangle(rect) + ");");
             }
         }
