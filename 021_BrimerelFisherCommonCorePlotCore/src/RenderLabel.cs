@@ -1005,10 +1005,10 @@ void AutoPlacePointerLine(IBox box) //Helper method for above, so we can have an
 
             if (Context.ApplyWpfRenderFixes)
             {
-                double boxLeft = BufferedLine.MakeNotAnInteger((double)left);
-                double boxRight = BufferedLine.MakeNotAnInteger((double)right);
-                double boxTop = BufferedLine.MakeNotAnInteger((double)top);
-                double boxBottomY = BufferedLine.MakeNotAnInteger((double)boxBottom);
+                double boxLeft = BufferedLine.MakeNotAnInteger(left);
+                double boxRight = BufferedLine.MakeNotAnInteger(right);
+                double boxTop = BufferedLine.MakeNotAnInteger(top);
+                double boxBottomY = BufferedLine.MakeNotAnInteger(boxBottom);
                 PlotPoint topLeft = new PlotPoint(boxLeft, boxTop);
                 PlotPoint topRight = new PlotPoint(boxRight, boxTop);
                 PlotPoint bottomLeft = new PlotPoint(boxLeft, boxBottomY);

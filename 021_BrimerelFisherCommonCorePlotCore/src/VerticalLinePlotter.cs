@@ -351,7 +351,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			{
 				if (plotY < linesZeroPoint)
 				{
-					LineDraw.MoveTo((double)plotX, thisLineBottomY);
+					LineDraw.MoveTo(plotX, thisLineBottomY);
 					LineDraw.LineToExact(drawPen, plotX, plotY);
 				}
 				else
@@ -369,7 +369,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 				}
 				else
 				{
-					LineDraw.MoveTo((double)plotX, linesZeroPoint);
+					LineDraw.MoveTo(plotX, linesZeroPoint);
 					LineDraw.LineToExact(drawPen, plotX, plotY);
 				}
 			}

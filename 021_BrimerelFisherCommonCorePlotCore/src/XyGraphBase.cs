@@ -489,7 +489,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // The tile size is set before the label gaps, which depend on TopGap having been
             // assigned just above.
             SetTileSize(65, 25);
-            SetLabelGaps((double)2, TopGap + 1);
+            SetLabelGaps(2, TopGap + 1);
 
             var defaultTraceColors = new PlotColor[] {PlotColor.Black, 
                 PlotColor.DarkRed, 
@@ -1747,7 +1747,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             ISymbol symbolToDraw, PlotColor symbolColor, PlotColor fillColor, double sizeOfSymbol)
         {
             this.AddSymbolTrace(dataPeaks, traceId, isSelected, title, symbolToDraw, symbolColor,
-                fillColor, sizeOfSymbol, (double) 0);
+                fillColor, sizeOfSymbol, 0);
         }
         /// <summary>
         /// Adds the specified symbol trace to the list of traces to display.
