@@ -294,7 +294,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
             else    // just draw the outline of the final trace
             {
-                if (DrawPen != null) BufferedLine.DrawLines(DrawOn, DrawPen, currentPoints, (PlotBrush)null);
+                if (DrawPen != null) BufferedLine.DrawLines(DrawOn, DrawPen, currentPoints, null);
                 FillFrontEdge(currentPoints, plotRect, pointsPlotted, trace);
             }
         }
@@ -316,7 +316,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 frontPoints[pointsPlotted].Y = plotRect.Bottom;
                 frontPoints[pointsPlotted + 1].X = currentPoints[0].X;                       // required point on the x-axis below left-most one
                 frontPoints[pointsPlotted + 1].Y = plotRect.Bottom;
-                BufferedLine.DrawLines(DrawOn, (PlotPen)null, frontPoints, brush);
+                BufferedLine.DrawLines(DrawOn, null, frontPoints, brush);
             }
         }
     }
