@@ -759,8 +759,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             {
                 TrailingZeros = 0
             }; // a little hack to remove any following zeros
-            var labelValue = bf.ValueAsString();
-            return labelValue;
+            return bf.ValueAsString();
         }
 
         private string GetScanLabel(IPeakAccess thisPeak)

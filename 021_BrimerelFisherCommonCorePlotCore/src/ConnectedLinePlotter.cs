@@ -535,8 +535,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 }
             }
             currentPeakRef = currentPeak;
-            var range = new Tuple<int, int>(lowestIndex, highestIndex);
-            return range;
+            return new Tuple<int, int>(lowestIndex, highestIndex);
         }
 
         private void ClipAtLeftOfPlot(double plottedX, double largestDataPointY)

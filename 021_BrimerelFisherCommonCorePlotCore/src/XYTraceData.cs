@@ -275,8 +275,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 		//IXYData
 		public XYPoint Point(int index)
 		{
-			var p = new XYPoint {X = _points[index].X, Y = _points[index].Y};
-			return p;
+			return new XYPoint {X = _points[index].X, Y = _points[index].Y};
 		}
 
 		public void Append(XYPoint[] data)

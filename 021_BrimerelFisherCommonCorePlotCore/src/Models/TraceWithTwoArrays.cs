@@ -41,8 +41,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Models
         /// <returns>XYPoint object</returns>
         public XYPoint Point(int index)
         {
-            XYPoint p = new XYPoint {X = Time[index], Y = Intensity[index]};
-            return p;
+            return new XYPoint {X = Time[index], Y = Intensity[index]};
         }
 
         /// <summary>
@@ -544,8 +543,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Models
             get
             {
                 // The base point has no scan or base-peak data; subclasses add those.
-                PeaksPoint peakPoint = new PeaksPoint { Position = Time[point], Intensity = Intensity[point] };
-                return peakPoint;
+                return new PeaksPoint { Position = Time[point], Intensity = Intensity[point] };
             }
         }
     }
