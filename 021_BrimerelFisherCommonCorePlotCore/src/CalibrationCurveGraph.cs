@@ -464,7 +464,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 				int currentY = 1;
 				foreach (string s in subtitleList)
 				{
-					heading.Add(s, -1002.0, currentY, PlotColor.Black, true);
+					heading.Add(s, TextBlock.CenterAlign, currentY, PlotColor.Black, true);
 					currentY++;
 				}
 			}
@@ -473,7 +473,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 				heading = new TextBlock(headingWidth, 1, GraphFont);
 			}
 
-			heading.Add(componentName, -1002.0, 0.0, PlotColor.Red, true);
+			heading.Add(componentName, TextBlock.CenterAlign, 0.0, PlotColor.Red, true);
 
 			SetTopHeader(heading);
 		}

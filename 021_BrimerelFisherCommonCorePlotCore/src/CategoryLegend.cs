@@ -81,7 +81,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 			TextBlock textBlock = new TextBlock(LegendWidth, (float)(lines + titleLine + titleLineGap + TopMargin + LegendLineGap), null);
 			if (titleLine == 1)
 			{
-				textBlock.Add(chartTitle, -1002.0, TopMargin, legendTextColor, true);
+				textBlock.Add(chartTitle, TextBlock.CenterAlign, TopMargin, legendTextColor, true);
 			}
 			if (IncludeSeriesNames)
 			{
@@ -125,7 +125,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
 		{
 			if (currentColumn == 0)
 			{
-				heading.Add(-1002.0, coordinateY, LegendLineLength, series.LineColor, series.LineThickness, series.LineStyle, legendSymbol);
+				heading.Add(TextBlock.CenterAlign, coordinateY, LegendLineLength, series.LineColor, series.LineThickness, series.LineStyle, legendSymbol);
 			}
 			else
 			{

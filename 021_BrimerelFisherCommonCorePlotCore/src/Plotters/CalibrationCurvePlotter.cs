@@ -364,7 +364,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
             heading.ClearMessages();
 
             // Line 0 of the heading holds the compound name.
-            heading.Add(_headingName, -1002, 0, HeadingNameColor, true);
+            heading.Add(_headingName, TextBlock.CenterAlign, 0, HeadingNameColor, true);
 
             AddEquation(heading);
         }
@@ -377,10 +377,10 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
         {
             heading.ClearMessages();
 
-            heading.Add(_headingName, -1002, 0, HeadingNameColor, true);
+            heading.Add(_headingName, TextBlock.CenterAlign, 0, HeadingNameColor, true);
             AddEquation(heading);
             // The RSD uses the equation color on line 2, below the equation line.
-            heading.Add(_rsdString, -1002, 2, HeadingEquationColor, true);
+            heading.Add(_rsdString, TextBlock.CenterAlign, 2, HeadingEquationColor, true);
         }
 
         /// <summary>
@@ -398,12 +398,12 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
                     // value; an empty label starts the line with the value alone.
                     if (token.Label != string.Empty)
                     {
-                        heading.Add(token.Label, -1002, 1, HeadingEquationLabelColor, true);
+                        heading.Add(token.Label, TextBlock.CenterAlign, 1, HeadingEquationLabelColor, true);
                         heading.Append(token.Value, 0.5, HeadingEquationColor, true);
                     }
                     else
                     {
-                        heading.Add(token.Value, -1002, 1, HeadingEquationColor, true);
+                        heading.Add(token.Value, TextBlock.CenterAlign, 1, HeadingEquationColor, true);
                     }
 
                     first = false;

@@ -1136,9 +1136,9 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
                 var normalizeTitle = Resources.NormalizeTitle;
                 if (ScaleFactorRight)
                 {
-                    // With ScaleFactorRight set, the normalize title is placed using a fixed
-                    // offset instead of being appended after the name.
-                    heading.Add(normalizeTitle, -1001, 0, HeadingLabelColor, true);
+                    // With ScaleFactorRight set, the normalize title is right-aligned instead of
+                    // being appended after the name.
+                    heading.Add(normalizeTitle, TextBlock.RightAlign, 0, HeadingLabelColor, true);
                 }
                 else
                 {

@@ -559,9 +559,9 @@ namespace BrimerelFisher.CommonCore.PlotCore.Plotters
             if (LegendPosition != HeadingManager.HeaderPosition.Top && !string.IsNullOrEmpty(chartTitle))
             {
                 TextBlock chart = new TextBlock(50, 1.3F);
-                // Size 50 and height 1.3 give the title block a fixed width; -1002 is passed
-                // through unchanged.
-                chart.Add(chartTitle, -1002, 0.1, legendTextColor, true);
+                // Size 50 and height 1.3 give the title block a fixed width; the title is centred
+                // in it.
+                chart.Add(chartTitle, TextBlock.CenterAlign, 0.1, legendTextColor, true);
                 if (_headerManager != null)
                 {
                     _headerManager.SetHeader(HeadingManager.HeaderPosition.Top, chart, false, false);
