@@ -500,7 +500,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             if (this.RectangleRegion.CustomDpi == 0)
             {
                 // we will be drawing to the screen
-                actualDpi = (float)((DrawFont.Size * 96.0) / 72.0);
+                actualDpi = (float)((DrawFont.Size * PlotRectangle.DefaultDpi) / 72.0);
             }
             else
             {
