@@ -458,9 +458,9 @@ public abstract class TraceBase : DrawnRectangle
         {
             case NormalMode.PercentBase:
             {
-                var r = TraceAbsoluteBase() / 100.0;
-                info.ScaleFrom = r * _startPercent;
-                info.ScaleTo = r * _endPercent;
+                var onePercent = TraceAbsoluteBase() / 100.0;
+                info.ScaleFrom = onePercent * _startPercent;
+                info.ScaleTo = onePercent * _endPercent;
                 break;
             }
 
@@ -471,17 +471,17 @@ public abstract class TraceBase : DrawnRectangle
 
             case NormalMode.AutoZero:
             {
-                var r = TraceAbsoluteBase() / 100.0;
-                info.ScaleFrom = r * _startPercent;
-                info.ScaleTo = r * _endPercent;
+                var onePercent = TraceAbsoluteBase() / 100.0;
+                info.ScaleFrom = onePercent * _startPercent;
+                info.ScaleTo = onePercent * _endPercent;
                 break;
             }
 
             case NormalMode.LocalMaximum:
             {
-                var r = MaximumYdataValueInDisplayedRange() / 100.0;
-                info.ScaleFrom = r * _startPercent;
-                info.ScaleTo = r * _endPercent;
+                var onePercent = MaximumYdataValueInDisplayedRange() / 100.0;
+                info.ScaleFrom = onePercent * _startPercent;
+                info.ScaleTo = onePercent * _endPercent;
                 break;
             }
         }
