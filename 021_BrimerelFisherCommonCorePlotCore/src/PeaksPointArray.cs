@@ -1045,15 +1045,15 @@ namespace BrimerelFisher.CommonCore.PlotCore
 
             peaksPointArray = new PeaksPointArray();
 
-            var neo = new PeaksPoint[peaksTraceData.Length];
+            var points = new PeaksPoint[peaksTraceData.Length];
             for (int i = 0; i < peaksTraceData.Length; i++)
             {
                 // Each point is copied by value through the indexer of the source.
-                neo[i] = peaksTraceData[i];
+                points[i] = peaksTraceData[i];
             }
 
-            peaksPointArray._points = neo;
-            peaksPointArray._length = neo.Length;
+            peaksPointArray._points = points;
+            peaksPointArray._length = points.Length;
             return peaksPointArray;
         }
 
@@ -1064,12 +1064,12 @@ namespace BrimerelFisher.CommonCore.PlotCore
         /// <param name="numberOfDataPoints">Number of points to safely copy.</param>
         internal void CopyFrom(PeaksPointArray data, int numberOfDataPoints)
         {
-            var neo = data._points;
+            var sourcePoints = data._points;
             // Copies no more than either array holds, so a count that is too big is cut down
             // rather than throwing.
-            numberOfDataPoints = Math.Min(numberOfDataPoints, neo.Length);
+            numberOfDataPoints = Math.Min(numberOfDataPoints, sourcePoints.Length);
             numberOfDataPoints = Math.Min(numberOfDataPoints, _points.Length);
-            Array.Copy(neo, _points, numberOfDataPoints);
+            Array.Copy(sourcePoints, _points, numberOfDataPoints);
         }
     }
 }
