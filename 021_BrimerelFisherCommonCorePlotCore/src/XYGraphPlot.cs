@@ -224,9 +224,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // -1 means no trace matches the id, and the method returns null.
             var trace = TraceNumberForSelectedTrace(traceId); // trace, or series
             if (trace != -1) {
-                var loc = GetTrace(trace);
-                if (loc != null) {
-                    return loc.XyData;
+                var xyTrace = GetTrace(trace);
+                if (xyTrace != null) {
+                    return xyTrace.XyData;
                 }
             }
             return null;
