@@ -1259,7 +1259,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             }
 
             // Each slanted label is given 1.6 label heights of spacing along the axis.
-            var label2 = (int)(1.6 * labelHeight);
+            var labelSpacing = (int)(1.6 * labelHeight);
 
             if (LinesForSlantedLabels > 0)
             {
@@ -1272,15 +1272,15 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 else
                 {
                     // Integer division rounds down, and adding 1 makes the label step in
-                    // categories at least cover label2 pixels. For example, 32 pixels over 10
+                    // categories at least cover labelSpacing pixels. For example, 32 pixels over 10
                     // pixels per category gives a step of 4.
-                    rotatedLabelStep = (label2 / xValueForTick) + 1;  //getting rounded
+                    rotatedLabelStep = (labelSpacing / xValueForTick) + 1;  //getting rounded
                 }
                 // The Math.Min keeps the Acos argument within its domain of at most 1. The
                 // resulting angle is halved and negated, slanting the text downward, and the text
                 // is aligned right.
-                var temp = Math.Acos(Math.Min(1, (label2 * 1.3) / (xValueForTick * rotatedLabelStep)));
-                var angle = 90 - (radiansToDegrees * temp); //converting angle from radians to degrees
+                var angleInRadians = Math.Acos(Math.Min(1, (labelSpacing * 1.3) / (xValueForTick * rotatedLabelStep)));
+                var angle = 90 - (radiansToDegrees * angleInRadians); //converting angle from radians to degrees
 
                 textAngle = -angle / 2.0;
                 stringFormat = new PlotStringFormat()
