@@ -2427,11 +2427,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
         {
             // Snaps values within 1e-7 of a nonzero integer to it, e.g. 99.99999999 becomes 100;
             // values near 0 are left as they are.
-            int temp = (int)(value + 0.5);
+            int rounded = (int)(value + 0.5);
             double returnValue = value;
-            if (temp != 0 && Math.Abs(value - temp) <= 0.0000001)
+            if (rounded != 0 && Math.Abs(value - rounded) <= 0.0000001)
             {
-                returnValue = temp;
+                returnValue = rounded;
             }
             return returnValue;
         }
