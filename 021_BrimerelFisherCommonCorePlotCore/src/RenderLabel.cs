@@ -1263,17 +1263,17 @@ void AutoPlacePointerLine(IBox box) //Helper method for above, so we can have an
         {
             if ((_rejected != null) && (_rejected.Length > 0))//if null or empty, return n/a
             {
-                int c = labelPositionX - _rejectStartPixel;
+                int centre = labelPositionX - _rejectStartPixel;
                 // The window spans 21 pixels, from 10 on either side of the centre, clipped to the
                 // array bounds.
-                int left = c - 10;
+                int left = centre - 10;
 
                 if (left < 0)
                 {
                     left = 0;//clip to the left so it doesnt go out of bounds
                 }
 
-                int right = c + 10;
+                int right = centre + 10;
                 if (right > (_rejected.Length - 1))
                 {
                     right = _rejected.Length - 1;//clip to the right so it doesnt go out of bounds
