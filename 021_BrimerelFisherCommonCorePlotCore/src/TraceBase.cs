@@ -436,8 +436,8 @@ public abstract class TraceBase : DrawnRectangle
 
         for (var segmentNr = 0; segmentNr < NumberOfSegments; segmentNr++)
         {
-            var c = bases[segmentNr] > 0 ? max / bases[segmentNr] : 1;
-            this[segmentNr].SetScalingMode(normalMode, yaxisMinimum * c, yaxisMaximum * c);
+            var factor = bases[segmentNr] > 0 ? max / bases[segmentNr] : 1;
+            this[segmentNr].SetScalingMode(normalMode, yaxisMinimum * factor, yaxisMaximum * factor);
         }
     }
 
