@@ -36,19 +36,19 @@ namespace Welveza.Oso
                 Point localPoint = GetPointRelativeTo(e.MousePoint, ModifierSurface);
 
                 // coordinate calculators for the X and Y axes
-                ICoordinateCalculator<double> yCalc = ParentSurface.RenderableSeries.First().XAxis
+                ICoordinateCalculator<double> xCalc = ParentSurface.RenderableSeries.First().XAxis
                     .GetCurrentCoordinateCalculator();
 
                 // Uses the first series' axes, so the surface needs at least one series.
-                ICoordinateCalculator<double> yCalc2 = ParentSurface.RenderableSeries.First().YAxis
+                ICoordinateCalculator<double> yCalc = ParentSurface.RenderableSeries.First().YAxis
                     .GetCurrentCoordinateCalculator();
 
                 // get data values
-                double xVal = yCalc.GetDataValue(localPoint.X);
+                double xVal = xCalc.GetDataValue(localPoint.X);
 
-                double xValue2 = yCalc2.GetDataValue(localPoint.Y);
+                double yVal = yCalc.GetDataValue(localPoint.Y);
 
-                _startPoint = new Point(xVal, xValue2); ;
+                _startPoint = new Point(xVal, yVal); ;
             }
         }
 
@@ -62,18 +62,18 @@ namespace Welveza.Oso
                Point localPoint = GetPointRelativeTo(e.MousePoint, ModifierSurface);
 
                 // coordinate calculators for the X and Y axes
-                ICoordinateCalculator<double> yCalc = ParentSurface.RenderableSeries.First().XAxis
+                ICoordinateCalculator<double> xCalc = ParentSurface.RenderableSeries.First().XAxis
                     .GetCurrentCoordinateCalculator();
 
-                ICoordinateCalculator<double> yCalc2 = ParentSurface.RenderableSeries.First().YAxis
+                ICoordinateCalculator<double> yCalc = ParentSurface.RenderableSeries.First().YAxis
                     .GetCurrentCoordinateCalculator();
 
                 // get data values
-                double xVal = yCalc.GetDataValue(localPoint.X);
+                double xVal = xCalc.GetDataValue(localPoint.X);
 
-                double xValue2 = yCalc2.GetDataValue(localPoint.Y);
+                double yVal = yCalc.GetDataValue(localPoint.Y);
 
-                _endPoint = new Point(xVal, xValue2); ;
+                _endPoint = new Point(xVal, yVal); ;
    
                 // Border and fill share one color at 60 percent opacity so the band stays
                 // see-through.

@@ -30,16 +30,16 @@ namespace Welveza.Oso
                 Point localPoint = GetPointRelativeTo(e.MousePoint, ModifierSurface);
 
                 // coordinate calculators for the X and Y axes
-                ICoordinateCalculator<double> yCalc = ParentSurface.RenderableSeries.First().XAxis
+                ICoordinateCalculator<double> xCalc = ParentSurface.RenderableSeries.First().XAxis
                     .GetCurrentCoordinateCalculator();
 
-                ICoordinateCalculator<double> yCalc2 = ParentSurface.RenderableSeries.First().YAxis
+                ICoordinateCalculator<double> yCalc = ParentSurface.RenderableSeries.First().YAxis
                     .GetCurrentCoordinateCalculator();
 
                 // get data values
-                double xVal = yCalc.GetDataValue(localPoint.X);
+                double xVal = xCalc.GetDataValue(localPoint.X);
 
-                double xValue2 = yCalc2.GetDataValue(localPoint.Y);
+                double yVal = yCalc.GetDataValue(localPoint.Y);
 
 
                 if (ParentSurface.Annotations != null)
@@ -87,7 +87,7 @@ namespace Welveza.Oso
                                 }
                                 if(i == polygonIndex)
                                 {
-                                    x.InitialBasePoints.Add(new ComparablePoint(xVal, xValue2));
+                                    x.InitialBasePoints.Add(new ComparablePoint(xVal, yVal));
                                 }
                                 annotationsCopy.Add(x);
                             }
@@ -98,7 +98,7 @@ namespace Welveza.Oso
                         // With no annotations a new polygon holding just the clicked point is
                         // started.
                         var x = UtilityService.Service.GenerateNewPolygonAnnotation(lineBrush, fillBrush);
-                        x.InitialBasePoints.Add(new ComparablePoint(xVal, xValue2));
+                        x.InitialBasePoints.Add(new ComparablePoint(xVal, yVal));
                         annotationsCopy.Add(x);
                     }
                     
