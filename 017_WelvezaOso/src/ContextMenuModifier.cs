@@ -269,11 +269,11 @@ namespace Welveza.Oso
 
                 // Uses the axes of the first series only, so at least one series must be present
                 // or First throws.
-                ICoordinateCalculator<double> yCalcA = ParentSurface.RenderableSeries.First().XAxis.GetCurrentCoordinateCalculator();
-                ICoordinateCalculator<double> yCalcB = ParentSurface.RenderableSeries.First().YAxis.GetCurrentCoordinateCalculator();
+                ICoordinateCalculator<double> xCalc = ParentSurface.RenderableSeries.First().XAxis.GetCurrentCoordinateCalculator();
+                ICoordinateCalculator<double> yCalc = ParentSurface.RenderableSeries.First().YAxis.GetCurrentCoordinateCalculator();
 
-                var xA = yCalcA.GetDataValue(_startPoint.X);
-                var xB = yCalcA.GetDataValue(_endPoint.X);
+                var xA = xCalc.GetDataValue(_startPoint.X);
+                var xB = xCalc.GetDataValue(_endPoint.X);
 
                 // Despite the names, hiM is the smaller X data value and loM the larger, so X1 is
                 // always at most X2.
@@ -287,8 +287,8 @@ namespace Welveza.Oso
                     hiM = 1;
                 }
 
-                var yA = yCalcB.GetDataValue(_startPoint.Y);
-                var yB = yCalcB.GetDataValue(_endPoint.Y);
+                var yA = yCalc.GetDataValue(_startPoint.Y);
+                var yB = yCalc.GetDataValue(_endPoint.Y);
 
                 AnnotationCollection annotations = ParentSurface.Annotations;
 
