@@ -275,16 +275,15 @@ namespace Welveza.Oso
                 var xA = xCalc.GetDataValue(_startPoint.X);
                 var xB = xCalc.GetDataValue(_endPoint.X);
 
-                // Despite the names, hiM is the smaller X data value and loM the larger, so X1 is
-                // always at most X2.
-                var hiM = xA <= xB ? xA : xB;
-                var loM = xA <= xB ? xB : xA;
+                // minX is the smaller X data value and maxX the larger, so X1 is always at most X2.
+                var minX = xA <= xB ? xA : xB;
+                var maxX = xA <= xB ? xB : xA;
 
                 // Raises the lower edge to at least 1 in data units, e.g. a drag from -3 to 40
                 // gives a box from 1 to 40.
-                if (hiM < 1)
+                if (minX < 1)
                 {
-                    hiM = 1;
+                    minX = 1;
                 }
 
                 var yA = yCalc.GetDataValue(_startPoint.Y);
@@ -298,8 +297,8 @@ namespace Welveza.Oso
                 {
                     Background = new SolidColorBrush(Colors.Transparent),
                     BorderBrush = new SolidColorBrush(Colors.Transparent),
-                    X1 = (double)hiM,
-                    X2 = (double)loM,
+                    X1 = (double)minX,
+                    X2 = (double)maxX,
                     Y1 = 100000000,
                     Y2 = 0,
                     IsEditable = true
