@@ -297,8 +297,8 @@ namespace Welveza.Oso
                 {
                     Background = new SolidColorBrush(Colors.Transparent),
                     BorderBrush = new SolidColorBrush(Colors.Transparent),
-                    X1 = (double)minX,
-                    X2 = (double)maxX,
+                    X1 = minX,
+                    X2 = maxX,
                     Y1 = 100000000,
                     Y2 = 0,
                     IsEditable = true
