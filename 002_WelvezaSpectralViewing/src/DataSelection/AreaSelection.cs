@@ -29,8 +29,8 @@ public class AreaSelection
 
         if (xCalculator is not null)
         {
-            _x1 = (IComparable)xCalculator.GetDataValue(x1);
-            _x2 = (IComparable)xCalculator.GetDataValue(x1 + width);
+            _x1 = xCalculator.GetDataValue(x1);
+            _x2 = xCalculator.GetDataValue(x1 + width);
         }
     }
 
