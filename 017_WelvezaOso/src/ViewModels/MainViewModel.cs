@@ -1712,7 +1712,7 @@ public partial class MainViewModel : ViewModelInitializeBase
             // set before FilteredIonCount. For example, 750 remaining of 1000 gives 0.75, shown
             // through the "P" format as a percentage next to the count. With TotalIonCount at 0,
             // the double division gives NaN rather than throwing.
-            this.RemainingIonPercent = (double)this._filteredIonCount / (double)this.TotalIonCount;
+            this.RemainingIonPercent = (double)this._filteredIonCount / this.TotalIonCount;
 
             this.RemainingIonMessage = $"{this._filteredIonCount} ({this.RemainingIonPercent:P})";
             OnPropertyChanged(FilteredIonCountPropertyName);
