@@ -182,24 +182,24 @@ public sealed class UtilityService
         {
             var parameterGroups = new List<ParameterGroup>();
 
-            var parametersBases1 = new ParametersBase[]
+            var transientProcessorParameters = new ParametersBase[]
             {
                 new I2MS.Transients.StoriTransientProcessor.Parameters(){Name=STORIProcessor }
             };
 
-            var parametersBases2 = new ParametersBase[]
+            var chargeAssignmentParameters = new ParametersBase[]
             {
                 new I2MS.ChargeAssignment.PingsVotingChargeAssignerV3.Parameters(){Name = VotingV3 }
             };
 
             if (overrideParameters != null)
             {
-                overrideParameters(parametersBases1);
-                overrideParameters(parametersBases2);
+                overrideParameters(transientProcessorParameters);
+                overrideParameters(chargeAssignmentParameters);
             }
 
-            AddTransientProcessorParameters(parameterGroups, parametersBases1);
-            AddChargeAssignmentParameters(parameterGroups, parametersBases2);
+            AddTransientProcessorParameters(parameterGroups, transientProcessorParameters);
+            AddChargeAssignmentParameters(parameterGroups, chargeAssignmentParameters);
 
             optionsViewModel.ParameterGroups.AddRange(parameterGroups);
 
@@ -329,17 +329,17 @@ public sealed class UtilityService
     {
         var parameterGroups = new List<ParameterGroup>();
 
-        var parametersBases1 = new ParametersBase[]
+        var transientProcessorParameters = new ParametersBase[]
         {
             new I2MS.Transients.StoriTransientProcessor.Parameters(){Name = STORIProcessor}
         };
-        var parametersBases2 = new ParametersBase[]
+        var chargeAssignmentParameters = new ParametersBase[]
         {
             new I2MS.ChargeAssignment.SingleIonChargeAssigner.Parameters(){Name = NoChargeAssigner},
         };
 
-        AddTransientProcessorParameters(parameterGroups, parametersBases1);
-        AddChargeAssignmentParameters(parameterGroups, parametersBases2);
+        AddTransientProcessorParameters(parameterGroups, transientProcessorParameters);
+        AddChargeAssignmentParameters(parameterGroups, chargeAssignmentParameters);
 
         return parameterGroups;
     }
@@ -348,17 +348,17 @@ public sealed class UtilityService
     {
         var parameterGroups = new List<ParameterGroup>();
 
-        var parametersBases1 = new ParametersBase[]
+        var transientProcessorParameters = new ParametersBase[]
         {
             new I2MS.Transients.StoriTransientProcessor.Parameters(){Name = STORIProcessor}
         };
-        var parametersBases2 = new ParametersBase[]
+        var chargeAssignmentParameters = new ParametersBase[]
         {
             new I2MS.ChargeAssignment.PingsVotingChargeAssignerV3.Parameters() {Name = VotingV3 }
         };
 
-        AddTransientProcessorParameters(parameterGroups, parametersBases1);
-        AddChargeAssignmentParameters(parameterGroups, parametersBases2);
+        AddTransientProcessorParameters(parameterGroups, transientProcessorParameters);
+        AddChargeAssignmentParameters(parameterGroups, chargeAssignmentParameters);
 
         return parameterGroups;
     }
