@@ -683,35 +683,35 @@ public sealed class UtilityService
         }
 
         IChargeAssigner chargeAssigner;
-        var chargeAssigningParameters = (chargeAssignerParameters as I2MS.ChargeAssignment.PingsVotingChargeAssigner.Parameters);
-        if (chargeAssigningParameters != null)
+        var votingParameters = (chargeAssignerParameters as I2MS.ChargeAssignment.PingsVotingChargeAssigner.Parameters);
+        if (votingParameters != null)
         {
-            chargeAssigner = new PingsVotingChargeAssigner(chargeData, chargeAssigningParameters, po, agg);
+            chargeAssigner = new PingsVotingChargeAssigner(chargeData, votingParameters, po, agg);
         }
         else
         {
-            var chargeAssigningParameters2 =
+            var originalParameters =
                     chargeAssignerParameters as OriginalChargeAssigner.Parameters;
-            if (chargeAssigningParameters2 != null)
+            if (originalParameters != null)
             {
                 var multiSampleChargeFinder = new MultiSampleChargeFinder(chargeData);
-                chargeAssigner = new OriginalChargeAssigner(chargeAssigningParameters2, multiSampleChargeFinder, agg);
+                chargeAssigner = new OriginalChargeAssigner(originalParameters, multiSampleChargeFinder, agg);
             }
             else
             {
-                var chargeAssigningParameters3 = (chargeAssignerParameters as PingsVotingChargeAssignerV3.Parameters);
-                if (chargeAssigningParameters3 != null)
+                var votingV3Parameters = (chargeAssignerParameters as PingsVotingChargeAssignerV3.Parameters);
+                if (votingV3Parameters != null)
                 {
-                    chargeAssigner = new PingsVotingChargeAssignerV3(chargeData, chargeAssigningParameters3, po, agg);
+                    chargeAssigner = new PingsVotingChargeAssignerV3(chargeData, votingV3Parameters, po, agg);
                 }
                 else
                 {
-                    var chargeAssigningParameters4 = (chargeAssignerParameters as QuickVoteChargeAssigner.Parameters);
-                    if (chargeAssigningParameters4 != null)
+                    var quickVoteParameters = (chargeAssignerParameters as QuickVoteChargeAssigner.Parameters);
+                    if (quickVoteParameters != null)
                     {
-                        chargeAssigner = new QuickVoteChargeAssigner(chargeData, chargeAssigningParameters4, po, agg);
+                        chargeAssigner = new QuickVoteChargeAssigner(chargeData, quickVoteParameters, po, agg);
                     }
-                    else if (chargeAssignerParameters is SingleIonChargeAssigner.Parameters chargeAssigningParameters5)
+                    else if (chargeAssignerParameters is SingleIonChargeAssigner.Parameters singleIonParameters)
                     {
                         chargeAssigner = new SingleIonChargeAssigner(new BayesianChargeFinder(chargeData));
                     }
