@@ -288,13 +288,13 @@ namespace Welveza.Oso.ViewModels
                 SelectedProcessingWorkflowWizardInputViewModel = processingWorkflowWizardInputFileViewModel
             };
 
-            var containsPreprocessedData1 = processingWorkflowWizardInputFileViewModel.PreprocessedChartData != null;
-            var containsPreprocessedData2 = processingWorkflowWizardInputFileViewModel.PreprocessedChartDataTrend != null;
+            var containsPreprocessedChartData = processingWorkflowWizardInputFileViewModel.PreprocessedChartData != null;
+            var containsPreprocessedChartDataTrend = processingWorkflowWizardInputFileViewModel.PreprocessedChartDataTrend != null;
             var containsPreprocessedSpectralData = processingWorkflowWizardInputFileViewModel.SpectralData != null;
 
             // Cached preprocessed data is copied over only when all three parts are present, so
             // the dialog never starts from a partial set.
-            if (containsPreprocessedData1 && containsPreprocessedData2 && containsPreprocessedSpectralData)
+            if (containsPreprocessedChartData && containsPreprocessedChartDataTrend && containsPreprocessedSpectralData)
             {
                 // Fill in data
                 preTransientProcessingFilterViewModel.PreprocessedChartData = processingWorkflowWizardInputFileViewModel.PreprocessedChartData;
