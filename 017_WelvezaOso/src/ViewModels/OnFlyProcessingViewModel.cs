@@ -500,8 +500,8 @@ public partial class OnFlyProcessingViewModel : ObservableObject
 
         foreach (var c in counts)
         {
-            var c1 = c.Value.Counts;
-            scanIonCounts.Add(new ScanIonCount(1, c.Key, c.Value.RetentionTime, c1[0], c1[0], c1[1], c1[2]));
+            var ionCounts = c.Value.Counts;
+            scanIonCounts.Add(new ScanIonCount(1, c.Key, c.Value.RetentionTime, ionCounts[0], ionCounts[0], ionCounts[1], ionCounts[2]));
         }
 
         loader.LoadScanIonCounts(scanIonCounts);
