@@ -80,10 +80,10 @@ namespace Welveza.Oso
                             if (ParentSurface.Annotations[i] is PolygonAnnotation polygon)
 						    {
                                 var x = UtilityService.Service.GenerateNewPolygonAnnotation(lineBrush, fillBrush);
-                                foreach (var base1 in polygon.InitialBasePoints)
+                                foreach (var basePoint in polygon.InitialBasePoints)
                                 {
                                     x.InitialBasePoints.Add(new ComparablePoint(
-                                        Convert.ToSingle(base1.X), Convert.ToSingle(base1.Y)));
+                                        Convert.ToSingle(basePoint.X), Convert.ToSingle(basePoint.Y)));
                                 }
                                 if(i == polygonIndex)
                                 {
