@@ -353,8 +353,8 @@ public class GenerateCalibrationFileViewModel : ObservableObject
       ParallelOptions po = new() { MaxDegreeOfParallelism = Environment.ProcessorCount - 1 };
       var storiTransientProcessorParameters = new StoriTransientProcessor.Parameters();
       // The matrix is built once, off the UI thread, and shared by the processor for every file.
-      var p = await Task.Run(() => StoriTransientProcessor.BuildMatrix(storiTransientProcessorParameters));
-      var transientProcessor = new StoriTransientProcessor(storiTransientProcessorParameters, p);
+      var matrix = await Task.Run(() => StoriTransientProcessor.BuildMatrix(storiTransientProcessorParameters));
+      var transientProcessor = new StoriTransientProcessor(storiTransientProcessorParameters, matrix);
 
       List<CalibrationInputFileInfo> calibrationInputFileInfos = [];
       int count = 0;
