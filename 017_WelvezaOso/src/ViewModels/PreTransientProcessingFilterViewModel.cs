@@ -1237,8 +1237,8 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
     /// </summary>
     private UtilityService.FilterTemplate GetPreprocessingFilters(ICollection<IFilterViewModel> previewFilters)
     {
-        ScanFilter filter1 = null;
-        MzFilter filter2 = null;
+        ScanFilter scanFilter = null;
+        MzFilter mzFilter = null;
 
         var preprocessingFilters = new List<IStoriGroupFilter>();
         foreach (var filter in previewFilters)
@@ -1261,9 +1261,9 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
                 // All scan-range and ion-count filters merge into one ScanFilter, and all m/z
                 // filters merge into one MzFilter. The include flag ends up as that of the last
                 // filter of each kind, while the ranges of all of them are concatenated.
-                if (filter1 == null)
+                if (scanFilter == null)
                 {
-                    filter1 = new ScanFilter()
+                    scanFilter = new ScanFilter()
                     {
                         Ranges = new List<Range>(),
                     };
@@ -1271,21 +1271,21 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
 
                 if (filter.IsIncludeFilter)
                 {
-                    filter1.IsIncludeFilter = true;
-                    filter1.Ranges.AddRange(filter.Ranges);
+                    scanFilter.IsIncludeFilter = true;
+                    scanFilter.Ranges.AddRange(filter.Ranges);
                 }
                 else
                 {
-                    filter1.IsIncludeFilter = false;
-                    filter1.Ranges.AddRange(filter.Ranges);
+                    scanFilter.IsIncludeFilter = false;
+                    scanFilter.Ranges.AddRange(filter.Ranges);
                 }
 
             }
             else
             {
-                if (filter2 == null)
+                if (mzFilter == null)
                 {
-                    filter2 = new MzFilter()
+                    mzFilter = new MzFilter()
                     {
                         Ranges = new List<Range>(),
                     };
@@ -1293,13 +1293,13 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
 
                 if (filter.IsIncludeFilter)
                 {
-                    filter2.IsIncludeFilter = true;
-                    filter2.Ranges.AddRange(filter.Ranges);
+                    mzFilter.IsIncludeFilter = true;
+                    mzFilter.Ranges.AddRange(filter.Ranges);
                 }
                 else
                 {
-                    filter2.IsIncludeFilter = false;
-                    filter2.Ranges.AddRange(filter.Ranges);
+                    mzFilter.IsIncludeFilter = false;
+                    mzFilter.Ranges.AddRange(filter.Ranges);
                 }
             }
         }
@@ -1313,8 +1313,8 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
         return new UtilityService.FilterTemplate()
         {
             StoriGroupFilters = preprocessingFilters,
-            ScanFilter = filter1,
-            MzFilter = filter2,
+            ScanFilter = scanFilter,
+            MzFilter = mzFilter,
             FilterViewModels = modifiedFilters
         };
     }
