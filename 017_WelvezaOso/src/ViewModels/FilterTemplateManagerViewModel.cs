@@ -347,7 +347,7 @@ namespace Welveza.Oso.ViewModels
                 }
 
                 File.Delete(filterTemplatePath);
-                UtilityService.SerializeFilterTemplate(filterTemplatePath, GetPreprocessingFilters2(preTransientProcessingFilterViewModel.PreviewFilters));
+                UtilityService.SerializeFilterTemplate(filterTemplatePath, GetPreprocessingFilters(preTransientProcessingFilterViewModel.PreviewFilters));
 
                 processingWorkflowWizardInputFileViewModel.PreprocessedChartData = preTransientProcessingFilterViewModel.PreprocessedChartData;
                 processingWorkflowWizardInputFileViewModel.PreprocessedChartDataTrend = preTransientProcessingFilterViewModel.PreprocessedChartDataTrend;
@@ -365,7 +365,7 @@ namespace Welveza.Oso.ViewModels
         /// last filter of that kind. For example, an include scan range followed by an exclude ion
         /// count gives one ScanFilter with both ranges and IsIncludeFilter false.
         /// </summary>
-        private UtilityService.FilterTemplate GetPreprocessingFilters2(ICollection<IFilterViewModel> previewFilters)
+        private UtilityService.FilterTemplate GetPreprocessingFilters(ICollection<IFilterViewModel> previewFilters)
         {
             ScanFilter scanFilter = null;
             
