@@ -2324,12 +2324,12 @@ namespace Welveza.Oso.ViewModels
 
                 XyDataSeries<double, double> xyDataSeries = new();
                 xyDataSeries.Append(fitX, fitY);
-                XyDataSeries<double, double> xyDataSeries1 = new();
-                xyDataSeries1.Append(xListLeft, yListLeft);
-                XyDataSeries<double, double> xyDataSeries2 = new();
-                xyDataSeries2.Append(xListRight, yListRight);
-                XyDataSeries<double, double> xyDataSeries3 = new();
-                xyDataSeries3.Append([vertexX, vertexX], [0, vertexY]);
+                XyDataSeries<double, double> xyDataSeriesLeft = new();
+                xyDataSeriesLeft.Append(xListLeft, yListLeft);
+                XyDataSeries<double, double> xyDataSeriesRight = new();
+                xyDataSeriesRight.Append(xListRight, yListRight);
+                XyDataSeries<double, double> xyDataSeriesVertex = new();
+                xyDataSeriesVertex.Append([vertexX, vertexX], [0, vertexY]);
 
                 // Resets the bounds to the plotted grid, since the tail loops moved xSmallest and
                 // xLargest outward.
@@ -2368,9 +2368,9 @@ namespace Welveza.Oso.ViewModels
 
                 // Series are added in drawing order, so the main fit curve added last is drawn on
                 // top of the tails, the apex marker and the FWHM bar.
-                AddFitLineRenderableSeriesViewModel(xyDataSeries1, this.MainViewModel.SpectrumFitColor, 2, new double[] { 10, 5 });
-                AddFitLineRenderableSeriesViewModel(xyDataSeries2, this.MainViewModel.SpectrumFitColor, 2, new double[] { 10, 5 });
-                AddFitLineRenderableSeriesViewModel(xyDataSeries3, this.MainViewModel.MainColorLight, 3);
+                AddFitLineRenderableSeriesViewModel(xyDataSeriesLeft, this.MainViewModel.SpectrumFitColor, 2, new double[] { 10, 5 });
+                AddFitLineRenderableSeriesViewModel(xyDataSeriesRight, this.MainViewModel.SpectrumFitColor, 2, new double[] { 10, 5 });
+                AddFitLineRenderableSeriesViewModel(xyDataSeriesVertex, this.MainViewModel.MainColorLight, 3);
                 AddFitLineRenderableSeriesViewModel(xyDataSeriesFWHM, this.MainViewModel.FWHMColor, 3);
                 AddFitLineRenderableSeriesViewModel(xyDataSeries, this.MainViewModel.SpectrumFitColor, 5);
             }
