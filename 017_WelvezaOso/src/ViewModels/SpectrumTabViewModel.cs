@@ -1196,11 +1196,11 @@ namespace Welveza.Oso.ViewModels
             {
                 SQLiteI2msReader reader = new(this.MainViewModel.LoadedProjectFullFileName);
 
-                List<ISingleIon> ions1 = new();
-                ions1.AddRange(reader.CreateSingleIons().Where(x => scanNumbers.Contains(x.ScanNumber)));
+                List<ISingleIon> singleIons = new();
+                singleIons.AddRange(reader.CreateSingleIons().Where(x => scanNumbers.Contains(x.ScanNumber)));
                 var chargeAssigner = this._utilityService.GetChargeAssigner(parms, null!, this._chargeDatas, null!, null!, null!);
                 IProgress<double> progress = null!;
-                var results = chargeAssigner.Assign(ions1.ToArray(), progress: progress);
+                var results = chargeAssigner.Assign(singleIons.ToArray(), progress: progress);
 
                 if (results != null)
                 {
