@@ -2309,7 +2309,7 @@ namespace Welveza.Oso.ViewModels
                     FitMass massFit = new()
                     {
                         Center = vertexX,
-                        Top = (double)vertexY,
+                        Top = vertexY,
                         FWHM = realWidth,
                         AUC = aucTotal,
                         XValues = xValues,
