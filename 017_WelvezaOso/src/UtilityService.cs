@@ -751,11 +751,11 @@ public sealed class UtilityService
             }
         }
 
-        if (transientParameters is I2MS.Transients.StoriTransientProcessor.Parameters transientParameters2)
+        if (transientParameters is I2MS.Transients.StoriTransientProcessor.Parameters storiParameters)
         {
 
-            var matrix = await Task.Run(() => I2MS.Transients.StoriTransientProcessor.BuildMatrix(transientParameters2));
-            return new I2MS.Transients.StoriTransientProcessor(transientParameters2, matrix, agg);
+            var matrix = await Task.Run(() => I2MS.Transients.StoriTransientProcessor.BuildMatrix(storiParameters));
+            return new I2MS.Transients.StoriTransientProcessor(storiParameters, matrix, agg);
         }
 
         throw new Exception("Couldn't find parameters for stori processing.");
