@@ -236,23 +236,23 @@ public sealed class UtilityService
             parameters.Add(oldStoriProcessor.CloneAsType<StoriTransientProcessor.Parameters>());
         }
 
-        var originalParameters = parameters.GetParametersOfType<StoriBytesReader.Parameters>();
-        var transientmparameters = parameters.GetParametersOfType<StoriTransientProcessor.Parameters>();
+        var bytesReaderParameters = parameters.GetParametersOfType<StoriBytesReader.Parameters>();
+        var transientParameters = parameters.GetParametersOfType<StoriTransientProcessor.Parameters>();
         var pingParameters = parameters.GetParametersOfType<PingsVotingChargeAssigner.Parameters>();
         var originalChargeAssigningParameters = parameters.GetParametersOfType<OriginalChargeAssigner.Parameters>();
         var pingV3Parameters = parameters.GetParametersOfType<PingsVotingChargeAssignerV3.Parameters>();
-        var paramaterBatchChargeAssigningParameters = parameters.GetParametersOfType<BatchChargeAssigner.Parameters>();
+        var batchParameters = parameters.GetParametersOfType<BatchChargeAssigner.Parameters>();
         var quickVoteParameters = parameters.GetParametersOfType<QuickVoteChargeAssigner.Parameters>();
         var noChargeAssignerParameters = parameters.GetParametersOfType<SingleIonChargeAssigner.Parameters>();
 
-        if (originalParameters != null)
+        if (bytesReaderParameters != null)
         {
-            optionsViewModel.AddGroup("Stori Bytes Reader", [originalParameters]);
+            optionsViewModel.AddGroup("Stori Bytes Reader", [bytesReaderParameters]);
         }
 
-        if (transientmparameters != null)
+        if (transientParameters != null)
         {
-            optionsViewModel.AddGroup(STORIProcessor, [transientmparameters]);
+            optionsViewModel.AddGroup(STORIProcessor, [transientParameters]);
         }
 
 
@@ -317,9 +317,9 @@ public sealed class UtilityService
 
         }
 
-        if (paramaterBatchChargeAssigningParameters != null)
+        if (batchParameters != null)
         {
-            optionsViewModel.AddGroup(BatchChargeAssignment, [paramaterBatchChargeAssigningParameters]);
+            optionsViewModel.AddGroup(BatchChargeAssignment, [batchParameters]);
         }
 
         return optionsViewModel;
