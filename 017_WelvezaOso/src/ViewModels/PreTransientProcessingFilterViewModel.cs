@@ -828,7 +828,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
     private void AddExcludeMZFilter(double startIndex, double endIndex, List<Range> filterRanges)
     {
         var annotationList = new List<BoxAnnotation>();
-        var exlcudeMzRangeAnnotation = new BoxAnnotation()
+        var excludeMzRangeAnnotation = new BoxAnnotation()
         {
             Background = _excludeColor,
             X1 = startIndex,
@@ -836,8 +836,8 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
             Y1 = 1000000000000,
             Y2 = 0
         };
-        SpectrumAnnotations.Add(exlcudeMzRangeAnnotation);
-        annotationList.Add(exlcudeMzRangeAnnotation);
+        SpectrumAnnotations.Add(excludeMzRangeAnnotation);
+        annotationList.Add(excludeMzRangeAnnotation);
 
         var exclude = new ExcludeDoubleFilterViewModel()
         {
@@ -1088,7 +1088,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
             else if (filter.Type == UtilityService.MZ)
             {
                 var annotationList = new List<BoxAnnotation>();
-                var exlcudeMzRangeAnnotation = new BoxAnnotation()
+                var excludeMzRangeAnnotation = new BoxAnnotation()
                 {
                     Background = _excludeColor,
                     X1 = filter.Start,
@@ -1097,8 +1097,8 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
                     Y2 = 0
                 };
                 SpectrumAnnotations.Remove(filter.Annotations.First());
-                SpectrumAnnotations.Add(exlcudeMzRangeAnnotation);
-                annotationList.Add(exlcudeMzRangeAnnotation);
+                SpectrumAnnotations.Add(excludeMzRangeAnnotation);
+                annotationList.Add(excludeMzRangeAnnotation);
 
                 filter.Annotations = annotationList;
                 List<Range> rangeList = new();
@@ -1521,7 +1521,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
     private void AddExcludeMzRangeFilterCommandAux()
     {
         var annotationList = new List<BoxAnnotation>();
-        var exlcudeMzRangeAnnotation = new BoxAnnotation()
+        var excludeMzRangeAnnotation = new BoxAnnotation()
         {
             Background = _excludeColor,
             X1 = 0,
@@ -1529,8 +1529,8 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
             Y1 = 100000000,
             Y2 = 0
         };
-        SpectrumAnnotations.Add(exlcudeMzRangeAnnotation);
-        annotationList.Add(exlcudeMzRangeAnnotation);
+        SpectrumAnnotations.Add(excludeMzRangeAnnotation);
+        annotationList.Add(excludeMzRangeAnnotation);
 
         var filter = new ExcludeDoubleFilterViewModel()
         {
