@@ -556,28 +556,28 @@ namespace Welveza.SpectralViewing.ViewModels
                 // hold at least as many entries as its XValues, or the copy below throws.
                 int totalCountForSeries = annotations.Sum(x => x.XValues.Count);
 
-                var mzds = new double[totalCountForSeries];
-                var intensitydss = new double[totalCountForSeries];
+                var mzs = new double[totalCountForSeries];
+                var intensities = new double[totalCountForSeries];
 
                 int seriesIndex = 0;
                 foreach (var annotation in annotations)
                 {
                     for (int i = 0; i < annotation.XValues.Count; i++)
                     {
-                        mzds[seriesIndex] = annotation.XValues[i];
-                        intensitydss[seriesIndex] = annotation.YValues[i];
+                        mzs[seriesIndex] = annotation.XValues[i];
+                        intensities[seriesIndex] = annotation.YValues[i];
                         seriesIndex++;
                     }
                 }
-                // Sorting with intensitydss as the items array reorders the intensities alongside
-                // the m/z keys, so each pair stays together. After it, mzds is already in
+                // Sorting with intensities as the items array reorders the intensities alongside
+                // the m/z keys, so each pair stays together. After it, mzs is already in
                 // ascending order.
-                Array.Sort(mzds, intensitydss);
-                // This has no effect on the result, since mzds is already sorted by the paired
+                Array.Sort(mzs, intensities);
+                // This has no effect on the result, since mzs is already sorted by the paired
                 // sort above.
-                Array.Sort(mzds);
+                Array.Sort(mzs);
                 var ds = new XyDataSeries<double, double>(totalCountForSeries);
-                ds.Append(mzds, intensitydss);
+                ds.Append(mzs, intensities);
                 RenderableSeries.Add(createViewModel(ds));
                 HasAnnotations = true;
             }
