@@ -388,10 +388,10 @@ namespace Welveza.Oso.Viewers
                             Convert.ToSingle(poly.InitialBasePoints.First().X),
                             Convert.ToSingle(poly.InitialBasePoints.First().Y)));
 
-                    foreach (var ba in poly.InitialBasePoints)
+                    foreach (var basePoint in poly.InitialBasePoints)
                     {
                         bp.InitialBasePoints.Add(new SciChart.Charting.DrawingTools.TradingAnnotations.Models.ComparablePoint(
-                            Convert.ToSingle(ba.X), Convert.ToSingle(ba.Y)));
+                            Convert.ToSingle(basePoint.X), Convert.ToSingle(basePoint.Y)));
                     }
                     targetAnnotations.Add(bp);
                 }
