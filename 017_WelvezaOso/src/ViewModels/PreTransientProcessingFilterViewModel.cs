@@ -577,9 +577,9 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
 
     #region Public Methods
 
-    public void LoadPreviewFilters(IProcessingWorkflowWizardInputViewModel obj)
+    public void LoadPreviewFilters(IProcessingWorkflowWizardInputViewModel input)
     {
-        foreach (var previewFilter in obj.PreviewFilters)
+        foreach (var previewFilter in input.PreviewFilters)
         {
             AddFilter(previewFilter is IncludeFilterViewModel, previewFilter.Type, previewFilter.Start,
                 previewFilter.End,
@@ -1116,14 +1116,14 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
     /// Removes a filter and its boxes. Any filter whose Type contains "Scan" is treated as a
     /// chromatogram filter; everything else is treated as spectrum.
     /// </summary>
-    private void RemovePreviewFilterCommandAux(IFilterViewModel obj)
+    private void RemovePreviewFilterCommandAux(IFilterViewModel filter)
     {
-        PreviewFilters.Remove(obj);
+        PreviewFilters.Remove(filter);
 
         //remove annotation
-        if (obj.Type.Contains("Scan"))
+        if (filter.Type.Contains("Scan"))
         {
-            foreach (var annotation in obj.Annotations)
+            foreach (var annotation in filter.Annotations)
             {
                 ChromatogramAnnotations.Remove(annotation);
             }
@@ -1146,7 +1146,7 @@ public class PreTransientProcessingFilterViewModel : ObservableObject
         }
         else
         {
-            foreach (var annotation in obj.Annotations)
+            foreach (var annotation in filter.Annotations)
             {
                 SpectrumAnnotations.Remove(annotation);
             }
