@@ -187,11 +187,11 @@ namespace Welveza.Oso.ViewModels
             OpenFilterTemplateManagerCommand = new RelayCommand(OpenFilterTemplateManagerCommand_Aux);
         }
         public RelayCommand<IProcessingWorkflowWizardInputViewModel> RemoveInputCommand { get; set; }
-        private void RemoveInputCommand_Aux(IProcessingWorkflowWizardInputViewModel obj)
+        private void RemoveInputCommand_Aux(IProcessingWorkflowWizardInputViewModel input)
         {
-            if (_inputFiles.Contains(obj.FilePath))
-                _inputFiles.Remove(obj.FilePath);
-            ProcessingWorkflowWizardInputs.Remove(obj);
+            if (_inputFiles.Contains(input.FilePath))
+                _inputFiles.Remove(input.FilePath);
+            ProcessingWorkflowWizardInputs.Remove(input);
             ShowMergeOutput = ProcessingWorkflowWizardInputs.Count > 1;
             IsProcessingButtonsEnabled = ProcessingWorkflowWizardInputs.Count > 0;
 
@@ -215,26 +215,26 @@ namespace Welveza.Oso.ViewModels
             optionsDialog.ShowDialog();
         }
         public RelayCommand<IProcessingWorkflowWizardInputViewModel> OpenFilterParametersDialogCommand { get; set; }
-        private async void OpenFilterParametersDialogCommand_Aux(IProcessingWorkflowWizardInputViewModel obj)
+        private async void OpenFilterParametersDialogCommand_Aux(IProcessingWorkflowWizardInputViewModel input)
         {
             var viewModel = new PreTransientProcessingFilterViewModel()
             {
                 InputDirectory = InputDirectory,
-                SelectedProcessingWorkflowWizardInputViewModel = obj,
+                SelectedProcessingWorkflowWizardInputViewModel = input,
             };
 
-            var haveChartData = obj.PreprocessedChartData != null;
-            var haveChartDataTrend = obj.PreprocessedChartDataTrend != null;
-            var haveSpectralData = obj.SpectralData != null;
+            var haveChartData = input.PreprocessedChartData != null;
+            var haveChartDataTrend = input.PreprocessedChartDataTrend != null;
+            var haveSpectralData = input.SpectralData != null;
 
             if (haveChartData && haveChartDataTrend && haveSpectralData)
             {
-                viewModel.PreprocessedChartData = obj.PreprocessedChartData;
-                viewModel.PreprocessedChartDataTrend = obj.PreprocessedChartDataTrend;
-                viewModel.SpectralData = obj.SpectralData;
+                viewModel.PreprocessedChartData = input.PreprocessedChartData;
+                viewModel.PreprocessedChartDataTrend = input.PreprocessedChartDataTrend;
+                viewModel.SpectralData = input.SpectralData;
             }
 
-            viewModel.LoadPreviewFilters(obj);
+            viewModel.LoadPreviewFilters(input);
 
             var window = new PreTransientProcessingFilterDialog
             {
@@ -242,24 +242,24 @@ namespace Welveza.Oso.ViewModels
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 WindowStyle = WindowStyle.SingleBorderWindow,
                 ResizeMode = ResizeMode.NoResize,
-                Title = "Custom Preview Filtering: " + obj.Name
+                Title = "Custom Preview Filtering: " + input.Name
             };
             viewModel.Preview();
 
             if (window.ShowDialog() == true)
             {
-                obj.PreprocessedChartData = viewModel.PreprocessedChartData;
-                obj.PreprocessedChartDataTrend = viewModel.PreprocessedChartDataTrend;
-                obj.SpectralData = viewModel.SpectralData;
+                input.PreprocessedChartData = viewModel.PreprocessedChartData;
+                input.PreprocessedChartDataTrend = viewModel.PreprocessedChartDataTrend;
+                input.SpectralData = viewModel.SpectralData;
 
-                obj.PreviewFilters.Clear();
-                obj.PreviewFilters.AddRange(viewModel.PreviewFilters);
+                input.PreviewFilters.Clear();
+                input.PreviewFilters.AddRange(viewModel.PreviewFilters);
             }
         }
         public RelayCommand<IProcessingWorkflowWizardInputViewModel> ResetFiltersCommand { get; set; }
-        private void ResetFiltersCommand_Aux(IProcessingWorkflowWizardInputViewModel obj)
+        private void ResetFiltersCommand_Aux(IProcessingWorkflowWizardInputViewModel input)
         {
-            obj.PreviewFilters.Clear();            
+            input.PreviewFilters.Clear();            
         }
         public RelayCommand OpenResultFolderCommand { get; set; }
         private void OpenResultFolderCommand_Aux()
