@@ -386,9 +386,9 @@ namespace Welveza.Oso.ViewModels
                 }
 
                 // assignedIons stays null when Assign returned null.
-                var sc = SpectrumUtility.CreateSpectrum<IChargeAssignedIon>(assignedIons, false, 1);
+                var spectrum = SpectrumUtility.CreateSpectrum<IChargeAssignedIon>(assignedIons, false, 1);
 
-                spectralData.Append(sc.GetMz(), sc.GetIntensity());
+                spectralData.Append(spectrum.GetMz(), spectrum.GetIntensity());
             });
 
             try
