@@ -11,7 +11,7 @@ namespace Welveza.Oso.ValueConverters
   /// Looks up a tooltip for a label: values[0] is the key, values[1] a string dictionary of
   /// tooltips.
   /// </summary>
-  public class SummaryTabLabelTooltipConvertererter : IMultiValueConverter
+  public class SummaryTabLabelTooltipConverter : IMultiValueConverter
   {
     public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
     {
