@@ -316,10 +316,10 @@ public class IsotopicDistributionQualityValidator : IsotopicDistributionValidato
             baseMzOffset = (theoreticalPeakMzOffOff + consideredPeakMzOffset) / 2;
         }
 
-        var calibratedTheoreticalIntensities = new double[theoreticalMz.Length];
-        // Despite the name, this array holds m/z values. It starts as the theoretical m/z and is
-        // overwritten with the matched experimental m/z where a peak is found.
-        Array.Copy(theoreticalMz, calibratedTheoreticalIntensities, theoreticalMz.Length);
+        var calibratedMz = new double[theoreticalMz.Length];
+        // It starts as the theoretical m/z and is overwritten with the matched experimental m/z
+        // where a peak is found.
+        Array.Copy(theoreticalMz, calibratedMz, theoreticalMz.Length);
         var predictedPeakIntensities = new double[theoreticalMz.Length];
         var intensityInformationArray = Array.Empty<IndexedPeakScalars>();
         if (!isConvoluted && foundA1 && foundNeighbour)
@@ -331,7 +331,7 @@ public class IsotopicDistributionQualityValidator : IsotopicDistributionValidato
             {
                 if (i == mostIntenseTheoPeakIndex)
                 {
-                    calibratedTheoreticalIntensities[i] = specMzs[consideredPeakIndex];
+                    calibratedMz[i] = specMzs[consideredPeakIndex];
                     predictedPeakIntensities[i] = consideredPeakIntensity;
                 }
                 else
@@ -344,7 +344,7 @@ public class IsotopicDistributionQualityValidator : IsotopicDistributionValidato
                         if (Math.Abs(peakWindowMzs[k] - (theoreticalMz[i] + baseMzOffset)) < subsPpmError * 0.000001 * theoreticalMz[i] &&
                             peakWindowIntensities[k] > predictedPeakIntensities[i])
                         {
-                            calibratedTheoreticalIntensities[i] = peakWindowMzs[k];
+                            calibratedMz[i] = peakWindowMzs[k];
                             predictedPeakIntensities[i] = peakWindowIntensities[k];
                         }
                     }
@@ -364,7 +364,7 @@ public class IsotopicDistributionQualityValidator : IsotopicDistributionValidato
         var windowTheoreticalPeakValues2 = Array.Empty<double>();
 
         // if A1 and A2 were found, the search window contained peaks, so calculate the isotpic distribution intensity support.
-        var cleanedUpWindow = new CentroidSpectrum(calibratedTheoreticalIntensities, predictedPeakIntensities, null,
+        var cleanedUpWindow = new CentroidSpectrum(calibratedMz, predictedPeakIntensities, null,
             new SampledNoise(new[] { 0, double.MaxValue },
                 new[] { noiseLevel, noiseLevel },
                 new[] { averageBaseLine, averageBaseLine }));
