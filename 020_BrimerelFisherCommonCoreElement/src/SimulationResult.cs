@@ -595,9 +595,8 @@ namespace BrimerelFisher.CommonCore.Element {
 
                 int pivotIndex = (left + right) / 2;
                 SimulationResult pivot = input[pivotIndex];
-                // This holds the pivot's abundance even though the name says mass. Items with an
-                // equal abundance go to both sides, alternately.
-                double pivotMass = pivot.Abundance;
+                // Items with an equal abundance go to both sides, alternately.
+                double pivotAbundance = pivot.Abundance;
 
                 // move the pivot out of the way into the high extreme
                 input[pivotIndex] = input[right];
@@ -610,14 +609,14 @@ namespace BrimerelFisher.CommonCore.Element {
                 // stays at or below right-1. The loop after it handles any item left over.
                 for (i = left; i < last; ++i) {
                     // less than (or equal to) the pivot goes to the low side, greater goes to high
-                    if (input[i].Abundance <= pivotMass) {
+                    if (input[i].Abundance <= pivotAbundance) {
                         SimulationResult temp = input[i];
                         input[i] = input[resultIndex];
                         input[resultIndex++] = temp;
                     }
 
                     // unroll for speed; strict less-than sends every other equal item high
-                    if (input[++i].Abundance < pivotMass) {
+                    if (input[++i].Abundance < pivotAbundance) {
                         SimulationResult temp = input[i];
                         input[i] = input[resultIndex];
                         input[resultIndex++] = temp;
@@ -626,7 +625,7 @@ namespace BrimerelFisher.CommonCore.Element {
 
                 for (; i < right; ++i) {
                     // less than (or equal to) the pivot goes to the low side, greater goes to high
-                    if (input[i].Abundance <= pivotMass) {
+                    if (input[i].Abundance <= pivotAbundance) {
                         SimulationResult temp = input[i];
                         input[i] = input[resultIndex];
                         input[resultIndex++] = temp;
