@@ -1420,11 +1420,8 @@ public partial class HeavisideSectionProcessor
             }
         }
 
-        // Despite the name this is the location of the minimum, which get_true_apex uses as a
-        // fractional bin shift.
-        var minimum_function_value = xf;
-
-        return minimum_function_value;
+        // xf is the location of the minimum, which get_true_apex uses as a fractional bin shift.
+        return xf;
 
     }
 }
