@@ -26,6 +26,19 @@ public class KdeTests
     }
 
     [Fact]
+    public void DataWithoutSpreadGivesOneBumpOfTheGivenBandwidth()
+    {
+        // Identical values and a single value have no spread; the grid then still spans the kernel in 100 steps.
+        foreach (var data in new[] { new[] { 3.0, 3.0, 3.0 }, new[] { 3.0 } })
+        {
+            var kde = KdeCreator.CreateKde(data, bandwidth: 0.5);
+            Assert.Equal(100, kde.X.Length);
+            Assert.Equal(3.0, kde.X[Array.IndexOf(kde.Y, kde.Y.Max())], 6);
+            Assert.Equal(1 / (0.5 * Math.Sqrt(2 * Math.PI)), kde.Y.Max(), 6);
+        }
+    }
+
+    [Fact]
     public void FixedSampleRateBinnerIgnoresKernelsOutsideItsRange()
     {
         var binner = new FixedSampleRateBinner(0.1, 0, 10, 4);

@@ -17,7 +17,8 @@ namespace Welveza.KernelDensityEstimation
             (var stdDev, var min, var max) = GetStats(data);
 
             // Needs at least two points; with one point the variance divides by zero and the
-            // standard deviation comes out NaN.
+            // standard deviation comes out NaN. Identical values give a zero bandwidth, and both
+            // cases give an empty KDE.
             bandwidth ??= SilvermanBandwidth(stdDev, data.Length);
 
             var kernelFunction = (double x) => new NormalKernel(x, bandwidth.Value);
@@ -25,8 +26,9 @@ namespace Welveza.KernelDensityEstimation
             var lowerBound = kernelFunction(min).GetLowerBound(cutOffSigma);
             var upperBound = kernelFunction(max).GetUpperBound(cutOffSigma);
             // The step is the smaller of one hundredth of the range and 0.15 standard deviations,
-            // giving at least about 100 bins.
-            var binner = new FixedSampleRateBinner(Math.Min((upperBound - lowerBound) / 100, stdDev * 3 / 20), lowerBound, upperBound, cutOffSigma);
+            // giving at least about 100 bins; data with no spread (identical values or a single
+            // point) take one hundredth of the range.
+            var binner = new FixedSampleRateBinner(Math.Min((upperBound - lowerBound) / 100, stdDev > 0 ? stdDev * 3 / 20 : double.MaxValue), lowerBound, upperBound, cutOffSigma);
 
             return CreateKde(data, binner, kernelFunction, normalizeByDatapoints);
         }
