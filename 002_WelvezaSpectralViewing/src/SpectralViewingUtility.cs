@@ -189,6 +189,7 @@ public static class SpectralViewingUtility
             // save original values
             var originalXRange = new DoubleRange(surface.XAxis.VisibleRange.Min,
                 surface.XAxis.VisibleRange.Max);
+            var originalXRangeLimit = surface.XAxis.VisibleRangeLimit;
             // Y-axis state is keyed by axis Id; a new Y axis added during the export gets no entry
             // and is left as it is on restore.
             var yRangeInfos = new List<AxisRangeInfo>();
@@ -217,7 +218,7 @@ public static class SpectralViewingUtility
 
             // set Range values
             if (xRange != null || yRange != null)
-                SetAxesRanges(surface, originalXRange, yRangeInfos, xRange, yRange);
+                SetAxesRanges(surface, originalXRange, originalXRangeLimit, yRangeInfos, xRange, yRange);
 
             // do export
             await ExportSciChartSurfaceShared(surface,
@@ -227,7 +228,7 @@ public static class SpectralViewingUtility
 
             // revert Range values 
             if (xRange != null || yRange != null)
-                SetAxesRanges(surface, originalXRange, yRangeInfos, null, null);
+                SetAxesRanges(surface, originalXRange, originalXRangeLimit, yRangeInfos, null, null);
 
             // revert new draw bands values 
             if (hideBands)
@@ -257,6 +258,7 @@ public static class SpectralViewingUtility
         // save original values
         var originalXRange = new DoubleRange(surface.XAxis.VisibleRange.Min,
             surface.XAxis.VisibleRange.Max);
+        var originalXRangeLimit = surface.XAxis.VisibleRangeLimit;
         var yRangeInfos = new List<AxisRangeInfo>();
         foreach (var yAxis in surface.YAxes)
             yRangeInfos.Add(new(yAxis.Id,
@@ -266,14 +268,14 @@ public static class SpectralViewingUtility
 
         // set range values
         if (xRange != null || yRange != null)
-            SetAxesRanges(surface, originalXRange, yRangeInfos, xRange, yRange);
+            SetAxesRanges(surface, originalXRange, originalXRangeLimit, yRangeInfos, xRange, yRange);
 
         // do export
         await exportSciChartSurface();
 
         // revert Range values 
         if (xRange != null || yRange != null)
-            SetAxesRanges(surface, originalXRange, yRangeInfos, null, null);
+            SetAxesRanges(surface, originalXRange, originalXRangeLimit, yRangeInfos, null, null);
     }
 
     /// <summary>
@@ -283,6 +285,7 @@ public static class SpectralViewingUtility
     /// </summary>
     private static void SetAxesRanges(SciChartSurface? surface,
         IRange? originalXRange,
+        IRange? originalXRangeLimit,
         List<AxisRangeInfo> axisRangeInfos,
         DoubleRange? xRange, 
         DoubleRange? yRange)
@@ -300,7 +303,7 @@ public static class SpectralViewingUtility
             }
             else
             {
-                surface.XAxis.VisibleRangeLimit = originalXRange;
+                surface.XAxis.VisibleRangeLimit = originalXRangeLimit;
                 surface.XAxis.VisibleRange = originalXRange;
             }
             
