@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Welveza.SpectralProcessing.PeakPicking;
 using Xunit;
 
@@ -45,6 +46,21 @@ namespace Welveza.SpectralProcessing.Tests
 
             var empty = new TimeScanIntensityData(Array.Empty<double>(), Array.Empty<int>(), Array.Empty<double>(), ChromatogramTraceType.TIC);
             Assert.Empty(new PwizPeakFinder().GetPeaks(empty));
+        }
+
+        [Fact]
+        public void ASlicedPeakKeepsItsUncorrectedAreaAsRawArea()
+        {
+            // The peak class is internal, so it is built and sliced through reflection.
+            var type = typeof(PwizPeakFinder).Assembly.GetType("Welveza.SpectralProcessing.PeakPicking.PwizInferredChromatogramPeak")!;
+            var trace = new TimeScanIntensityData(new double[] { 0, 1, 2, 3, 4 }, new[] { 1, 2, 3, 4, 5 }, new double[] { 10, 20, 60, 20, 10 }, ChromatogramTraceType.TIC);
+            var peak = Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public, null,
+                new object[] { 0, 4, trace, trace, 0.0, 4.0, 1.0, 2.0, 0.0, 1.0, 1.0, 1.0, false }, null);
+            var slice = type.GetMethod("GetSlice")!.Invoke(peak, new object[] { 1, 3 });
+
+            // Slice 20, 60, 20: trapezoid area 80, less its minimum 20.
+            Assert.Equal(80.0, (double)type.GetProperty("RawArea")!.GetValue(slice)!);
+            Assert.Equal(60.0, (double)type.GetProperty("Area")!.GetValue(slice)!);
         }
     }
 }

@@ -115,6 +115,7 @@ internal class PwizInferredChromatogramPeak : IInferredChromatogamPeak
 
         // The trapezoid area of the slice reflects the size of the peak.
         double newArea = newSlicedChromatogram.GetTrapezoidArea();
+        double newRawArea = newArea;
 
         // Area that reflects how big the overall background is.
         double[] slicedIntenistyArray = newSlicedChromatogram.GetIntensities();
@@ -122,7 +123,6 @@ internal class PwizInferredChromatogramPeak : IInferredChromatogamPeak
         double minimumPoint = slicedIntenistyArray.Min();
         // Apply the constant instrumental noise offset.
         newArea = newArea - minimumPoint;
-        double newRawArea = newArea;
         double newBackgroundArea = minimumPoint;
         double newApexHeight = newSlicedChromatogram.GetApexHeight();
         double newRawHeight = newApexHeight - minimumPoint;
