@@ -94,5 +94,34 @@ namespace Welveza.SpectralProcessing.Tests
             Assert.All(results, r => Assert.Equal(1, r.IsotopicValidationResults.Single().Charge));
             Assert.All(results, r => Assert.True(r.IsotopicValidationResults.Single().IsotopicValidationResult.FitScore > 0.9));
         }
+
+        [Fact]
+        public void AResultTheFitGivesNoWeightGetsNoShareOfTheSharedSignal()
+        {
+            // A (100, 101) and B (101, 102) share the peak at 101. Observed 100, 50, 1 is best fitted
+            // by A alone, so B's weight is 0 and no result has fitted intensity at 102.
+            IIsotopicValidationResult Result(double[] mz, double[] observed)
+            {
+                var peaks = new MzIntensityData(mz, observed);
+                return new IsotopicValidationResult(1, 1, 0, observed.Sum(), 0.5, 1, peaks, peaks, peaks, 0, 0, 0, new ChargedIsotopicDistribution(mz[0], mz, new[] { 1.0, 1.0 }, 1, 1.007276466));
+            }
+            var validator = new RecordingValidator();
+            new FragmentConvolutionChecker().CheckConvolutionsAndReValidate(new[] { Result(new[] { 100.0, 101.0 }, new[] { 100.0, 50.0 }), Result(new[] { 101.0, 102.0 }, new[] { 50.0, 1.0 }) }, validator);
+
+            // The combined distribution keeps 102's own m/z, and B's split signal falls to the noise.
+            Assert.Equal(new[] { 100.0, 101.0, 102.0 }, validator.Calls[0].Theoretical.GetMz());
+            Assert.Equal(new[] { 100.0, 0.5, 0.5 }, validator.Calls[2].Spectrum.Intensity);
+        }
+
+        private class RecordingValidator : IIsotopicDistributionQualityValidator
+        {
+            public List<(ICentroidSpectrumFullData Spectrum, IChargedIsotopicDistribution Theoretical)> Calls { get; } = new();
+
+            public IIsotopicValidationResult? Validate(ICentroidSpectrumFullData spectrum, IChargedIsotopicDistribution theoreticalDistribution, int spectrumStartIndex = 0)
+            {
+                Calls.Add((spectrum, theoreticalDistribution));
+                return null;
+            }
+        }
     }
 }

@@ -205,9 +205,9 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
 
             for (int i = 0; i < theoMzFinal.Length; i++)
             {
-                // This divides by zero, giving NaN, when the fit weights are zero for every result
-                // touching a position.
-                theoMzFinal[i] /= theoIntensityNotMultFinal[i];
+                // Where the fit weights are zero for every result touching a position, the position
+                // keeps its own m/z.
+                theoMzFinal[i] = theoIntensityNotMultFinal[i] > 0 ? theoMzFinal[i] / theoIntensityNotMultFinal[i] : fullMz[i];
             }
 
             // The combined distribution is built at charge 1 with a proton carrier, and its first
@@ -236,8 +236,8 @@ namespace Welveza.SpectralProcessing.ProteoformValidation
                     var pos = mzToPos[expMzv];
                     // This is the fraction of fitted intensity at this position that belongs to
                     // this result. For example, with weights giving 30 and 10 at one peak, the
-                    // first result gets 0.75.
-                    var theoIntenCalc = (theoInten[i] * output.Weights[resultIdx]) / (theoIntensityFinal[pos]);
+                    // first result gets 0.75. Where no result has fitted intensity, this one's share is 0.
+                    var theoIntenCalc = theoIntensityFinal[pos] > 0 ? (theoInten[i] * output.Weights[resultIdx]) / (theoIntensityFinal[pos]) : 0;
                     // Only the signal above noise is split. With observed 1000, noise 100 and a
                     // share of 0.75, the value becomes 900 × 0.75 + 100 = 775.
                     if (subtractedObservedInten[pos] > averageNoise)
