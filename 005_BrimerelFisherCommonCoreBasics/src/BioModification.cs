@@ -72,16 +72,16 @@ namespace BrimerelFisher.CommonCore.Basics
                 // position fail construction.
                 _modInfoList.Add(modifications[i].Position, modifications[i]);
 
-                // The N-terminus (-1) and residue 0 both map to index 0, but only the first of
-                // them adds it; a second one falls through and adds its own raw position.
+                // The N-terminus (-1) and residue 0 both map to index 0, and only the first of
+                // them adds it.
                 if (modifications[i].Position == -1 || modifications[i].Position == 0)
                 {
                     if (!commonNTera)
                     {
                         _modIndexList.Add(0);
                         commonNTera = true;
-                        continue;
                     }
+                    continue;
                 }
 
                 // The same applies at the C-terminal end: Length and Length-1 both map to Length-1

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using BrimerelFisher.CommonCore.Basics;
 using Xunit;
 
@@ -23,6 +24,20 @@ namespace BrimerelFisher.CommonCore.Basics.Tests
             Assert.Equal(0.0, Calculator.MtozToMass(0.0, 3, true));
             Assert.Equal(1234.5, Calculator.MassToMtoz(1234.5, 0, true));
             Assert.Equal(0, Calculator.ChargeByMassMz(1000.0, Formula.ProtonMass, true));
+        }
+
+        [Fact]
+        public void AModifiedTerminusAndItsEndResidueShareOneIndex()
+        {
+            // N-terminal acetyl (-1) and an oxidation on residue 0 both sit on index 0
+            var mods = new BioModification("PEPTIDE", new ReadOnlyCollection<BioModInfo>(new[]
+            {
+                new BioModInfo { Position = 0, DeltaMassChange = 16 },
+                new BioModInfo { Position = -1, DeltaMassChange = 42 },
+            }));
+            Assert.Equal(new[] { 0 }, mods.ModIndexList);
+            Assert.Equal(2, mods.GetModInfoByPosition(0).Count);
+            Assert.Equal(58, mods.GetModDeltaMassByPosition(0));
         }
     }
 }
