@@ -85,15 +85,15 @@ namespace BrimerelFisher.CommonCore.Basics
                 }
 
                 // The same applies at the C-terminal end: Length and Length-1 both map to Length-1
-                // only once. Example: length 5, positions 4 and 5 give 4 and then 5.
+                // only once. Example: length 5, positions 4 and 5 give 4 once.
                 if (modifications[i].Position == _sequenceLength || modifications[i].Position == _sequenceLength - 1)
                 {
                     if (!commonCTera)
                     {
                         _modIndexList.Add(_sequenceLength - 1);
                         commonCTera = true;
-                        continue;
                     }
+                    continue;
                 }
 
                 _modIndexList.Add(modifications[i].Position);

@@ -38,6 +38,16 @@ namespace BrimerelFisher.CommonCore.Basics.Tests
             Assert.Equal(new[] { 0 }, mods.ModIndexList);
             Assert.Equal(2, mods.GetModInfoByPosition(0).Count);
             Assert.Equal(58, mods.GetModDeltaMassByPosition(0));
+
+            // an amidated C-terminus (Length) and an oxidation on the last residue both sit on index Length-1
+            mods = new BioModification("PEPTIDE", new ReadOnlyCollection<BioModInfo>(new[]
+            {
+                new BioModInfo { Position = 6, DeltaMassChange = 16 },
+                new BioModInfo { Position = 7, DeltaMassChange = -1 },
+            }));
+            Assert.Equal(new[] { 6 }, mods.ModIndexList);
+            Assert.Equal(2, mods.GetModInfoByPosition(6).Count);
+            Assert.Equal(15, mods.GetModDeltaMassByPosition(6));
         }
     }
 }
