@@ -213,8 +213,8 @@ namespace BrimerelFisher.CommonCore.Element
                 // Unlike Formula parser, we don't need the format of the bracket
                 // so skip over i+2
                 workingString = workingString.Substring(formulaLength+2);
-                workingLength = workingString.Length;
                 if (!FindCounter(ref workingString, out int multiplier)) { return null; }
+                workingLength = workingString.Length;
 
                 if (formulaLength != 0) 
                 {

@@ -24,6 +24,8 @@ namespace BrimerelFisher.CommonCore.Element.Tests
             Assert.Equal(34 * C + 51 * H + 7 * N + 14 * O, parser.Parse("PEPTIDE").MonoisotopicMass, 6);
             // Gly + 3 Ala + Lys residues: C2H3NO + 3 C3H5NO + C6H12N2O = C17H30N6O5
             Assert.Equal(17 * C + 30 * H + 6 * N + 5 * O, parser.Parse("GlyAla3K").MonoisotopicMass, 6);
+            // a counted bracket may end the peptide: K residue C6H12N2O + 2 CH2
+            Assert.Equal(8 * C + 16 * H + 2 * N + O, parser.Parse("K(CH2)2").MonoisotopicMass, 6);
 
             // a mixture written under a comma-decimal culture parses back with its multiplier
             var culture = CultureInfo.CurrentCulture;
