@@ -1,6 +1,7 @@
 using Welveza.Biochemistry;
 using Welveza.IO;
 using Welveza.IO.Fasta;
+using Welveza.IO.UniProt;
 using Welveza.Proteomics;
 using Xunit;
 
@@ -143,6 +144,23 @@ public class ProteinDatabaseTests
 
         Assert.Throws<TopDownException>(() => new ProteinDatabaseParser().ParseText("ID   TEST", Info, new Mapper(), false).ToList());
         Assert.Throws<TopDownException>(() => new ProteinDatabaseParser().GetEntryCountText("ID   TEST"));
+    }
+
+    [Fact]
+    public void UniProt_entry_keeps_every_component_and_domain_name_group()
+    {
+        // A polyprotein names each chain in its own component group.
+        var xml = UniProtXml.Replace("</protein>", """
+            <component><recommendedName><fullName>Peptide A</fullName></recommendedName></component>
+            <component><recommendedName><fullName>Peptide B</fullName></recommendedName></component>
+            <domain><recommendedName><fullName>Domain A</fullName></recommendedName></domain>
+            <domain><recommendedName><fullName>Domain B</fullName></recommendedName></domain>
+            </protein>
+            """);
+        var entry = new UniProtXmlParser().ParseText(xml).Single();
+
+        Assert.Equal(["Peptide A", "Peptide B"], entry.NameComponents.Select(x => x.RecommendedName.Full));
+        Assert.Equal(["Domain A", "Domain B"], entry.NameDomains.Select(x => x.RecommendedName.Full));
     }
 
     [Fact]

@@ -33,8 +33,8 @@ public class UniProtEntry
     public UniProtNamePair RecommendedName { get; set; } = new();
     public IList<UniProtNamePair> AlternativeNames { get; set; }
     public UniProtNamePair SubmittedName { get; set; } = new();
-    public UniProtProteinNameGroup NameComponents { get; set; }
-    public UniProtProteinNameGroup NameDomains { get; set; }
+    public IList<UniProtProteinNameGroup> NameComponents { get; set; }
+    public IList<UniProtProteinNameGroup> NameDomains { get; set; }
 
     public UniProtOrganism Organism { get; set; } = new();
     public UniprotProteinEvidence Evidence { get; set; }

@@ -366,11 +366,13 @@ public class UniProtXmlParser : IProteinEntryFileParser<UniProtEntry>
                     }
                     else if (reader.Name == "component")
                     {
-                        entry.NameComponents = this.ParseProteinNameGroup(reader, "component");
+                        entry.NameComponents ??= new List<UniProtProteinNameGroup>();
+                        entry.NameComponents.Add(this.ParseProteinNameGroup(reader, "component"));
                     }
                     else if (reader.Name == "domain")
                     {
-                        entry.NameDomains = this.ParseProteinNameGroup(reader, "domain");
+                        entry.NameDomains ??= new List<UniProtProteinNameGroup>();
+                        entry.NameDomains.Add(this.ParseProteinNameGroup(reader, "domain"));
                     }
                     else if (reader.Name == "submittedName")
                     {
