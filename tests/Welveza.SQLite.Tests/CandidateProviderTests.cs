@@ -124,6 +124,8 @@ public class CandidateProviderTests
         Assert.Equal(PhosphoPeptide, candidate.GetMass(MassType.Monoisotopic), 4);
         var isoform = candidate.Proteoform.BiologicalProteoform.Isoform;
         Assert.Equal(("P12345", "P12345-2"), (isoform.ProteinEntry.AccessionNumber, isoform.AccessionNumber));
+        // The description splits at " in ": the entry's part before it, the isoform's after.
+        Assert.Equal(("Kinase", "Mouse"), (isoform.ProteinEntry.Description, isoform.Description));
         Assert.Equal(1, candidate.Proteoform.BiologicalProteoform.StartIndex);
         Assert.Equal(2, provider.GetCandidates(null, null).Count());
 

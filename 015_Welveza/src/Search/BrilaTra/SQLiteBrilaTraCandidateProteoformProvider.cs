@@ -968,9 +968,9 @@ INNER JOIN protein_sequence s on s.id = G.ProteinSequenceid
                                           monoIsotopicMass,
                                           averageMass,
                                           entryAccessionNumber,
-                                          isoformDescription,
-                                          dbAcc,
                                           entryDescription,
+                                          dbAcc,
+                                          isoformDescription,
                                           geneId,
                                           fullSequence.IndexOf(sequenceString));
         }
