@@ -37,4 +37,17 @@ public class ProteoformTests
         Assert.Equal(1000, ProteomicsUtility.ConvertMzToMass(501.007276466, 2), 9);
         Assert.Equal(2, ProteomicsUtility.FindCharge(1000, 501.007276466), 9);
     }
+
+    [Fact]
+    public void ModificationKeyReadsBackACustomFormulaModification()
+    {
+        // The key holds the formula text in place of an id: "CustomFormula:C2H2O@3".
+        var acetyl = new CustomFormulaModification(ChemicalFormula.ParseString("C2H2O", Info));
+        string key = ProteomicsUtility.CreateHashFromModifications([new IndexedModification(acetyl, 3)]);
+
+        var read = Assert.Single(ProteomicsUtility.CreateModificationsFromHash(key));
+        Assert.True(read.TryGetModification(out var modification));
+        Assert.Equal((3, 42.01056), (read.Index, Math.Round(modification.GetDeltaMass(MassType.Monoisotopic), 5)));
+        Assert.Equal(key, ProteomicsUtility.CreateHashFromModifications([read]));
+    }
 }

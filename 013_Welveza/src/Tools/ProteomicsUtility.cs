@@ -17,6 +17,9 @@ namespace Welveza.Tools
     /// </summary>
     public static class ProteomicsUtility
     {
+        // The elements that a CustomFormula key's formula text is read back with.
+        private static readonly Lazy<IElementProvider> EmbeddedElements = new(InMemoryCoreInformationProvider.CreateFromEmbedded);
+
         /// <summary>
         /// The default charge carrier is 1.007276466 per charge. Callers pass another value for
         /// other carriers.
@@ -121,14 +124,17 @@ namespace Welveza.Tools
                 // Everything after the '@' is the residue index.
                 int index = Convert.ToInt32(items[i].Substring(atIndex + 1));
                 string modSetId = items[i].Substring(0, idIndex);
-                // The text between ':' and '@' is read as a double. It becomes a mass for
-                // CustomMass and DeltaM sets and is truncated to an integer id for any other set.
-                double massToInt = Convert.ToDouble(items[i].Substring(idIndex + 1, atIndex - idIndex - 1));
+                string text = items[i].Substring(idIndex + 1, atIndex - idIndex - 1);
+                // The text between ':' and '@' is a formula for the CustomFormula set. Otherwise it
+                // is read as a double. It becomes a mass for CustomMass and DeltaM sets and is
+                // truncated to an integer id for any other set.
+                double massToInt = modSetId == "CustomFormula" ? 0 : Convert.ToDouble(text);
 
                 IModificationIdentifier modificationIdentifier = modSetId switch
                 {
                     "CustomMass" => new CustomMassModification(massToInt),
                     "DeltaM" => new DeltaMModification(massToInt),
+                    "CustomFormula" => new CustomFormulaModification(ChemicalFormula.ParseString(text, EmbeddedElements.Value)),
                     _ => new ModificationIdentifier(modSetId, (int)massToInt)
                 };
 
