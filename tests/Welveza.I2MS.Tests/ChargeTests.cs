@@ -79,6 +79,17 @@ public class ChargeTests
     }
 
     [Fact]
+    public void Empirical_charge_data_gives_the_share_of_slopes_in_the_tails()
+    {
+        // Mean 250: only 100 and 400 lie farther from it than 320 does, and none farther than 500.
+        var empirical = new EmpiricalSingleChargeData(10, [100, 200, 300, 400]);
+        Assert.Equal(1.0, empirical.TwoSidedTest(250), 1e-12);
+        Assert.Equal(0.5, empirical.TwoSidedTest(320), 1e-12);
+        Assert.Equal(0.0, empirical.TwoSidedTest(500), 1e-12);
+        Assert.Equal(0.25, empirical.OneSidedTest(320), 1e-12);
+    }
+
+    [Fact]
     public void Autocalibration_finds_the_slope_per_charge()
     {
         var ions = Ions(coefficient: 52000);

@@ -44,10 +44,16 @@ public class EmpiricalSingleChargeData : ISingleChargeData
         var startSlope = this.Mean - delta;
         var endSlope = this.Mean + delta;
 
+        // As in OneSidedTest, a slope not found exactly gives the complement of the insertion
+        // index. The two tails are the slopes outside startSlope..endSlope.
         var countBelow = Array.BinarySearch(OrderedSlopes, startSlope);
+        if (countBelow < 0)
+            countBelow = ~countBelow;
         var countBetween = Array.BinarySearch(OrderedSlopes, endSlope);
+        if (countBetween < 0)
+            countBetween = ~countBetween;
 
-        return (countBetween - countBelow / (double)OrderedSlopes.Length);
+        return 1 - ((countBetween - countBelow) / (double)OrderedSlopes.Length);
     }
 
     public double OneSidedTest(double slope)
