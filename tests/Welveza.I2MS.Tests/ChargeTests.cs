@@ -136,6 +136,29 @@ public class ChargeTests
     }
 
     [Fact]
+    public void Pings_voting_v3_starts_each_bin_on_its_ions_charge_window()
+    {
+        var data = AutocalibrationChargeData.FromCalibrationCoefficientFixedRatio(50000, 60);
+        var po = new ParallelOptions { MaxDegreeOfParallelism = 2 };
+        // Before any vote, two ions of charge 10 spread their bin over the window 8..12 (1.01 on 10, 1 elsewhere),
+        // not over charges 0..12.
+        var start = new PingsVotingChargeAssignerV3.Parameters();
+        start.SetParameter(PingsVotingChargeAssignerV3.Parameters.NVoteRounds, 0);
+        var pair = new ISingleIon[] { new SingleIon(1, 1, 1, 1000, 10 * 50000, 0.999, 0, 1), new SingleIon(1, 1, 2, 1000, 10 * 50000, 0.999, 0, 1) };
+        Assert.All(new PingsVotingChargeAssignerV3(data, start, po, new ThresholdAggregator()).Assign(pair),
+            x => Assert.Equal(1.01 / 5.01, x.ChargeScore, 1e-6));
+
+        // After the votes every ion of a three-isotope envelope at charge 10 keeps its charge.
+        var envelope = Enumerable.Range(0, 6).Select(n => (ISingleIon)new SingleIon(1, 1, n + 1, (12000 + n / 2 * 1.00235 + 10 * Proton) / 10, 10 * 50000, 0.999, 0, 1)).ToArray();
+        var voted = new PingsVotingChargeAssignerV3.Parameters();
+        voted.SetParameter(PingsVotingChargeAssignerV3.Parameters.IsolatedIonFilter, false);
+        voted.SetParameter(PingsVotingChargeAssignerV3.Parameters.DoubleIonFilter, false);
+        var assigned = new PingsVotingChargeAssignerV3(data, voted, po, new ThresholdAggregator()).Assign(envelope);
+        Assert.Equal(6, assigned.Length);
+        Assert.All(assigned, x => Assert.Equal(10, x.Charge));
+    }
+
+    [Fact]
     public void Rolling_kde_assigner_gives_back_the_charges()
     {
         var ions = Ions();

@@ -1477,7 +1477,7 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
         private void updateArray(int[] newChargeStateArray, int newArrayStartCharge)
         {
             var OldChargeStateArray = ChargeStateArray;
-            var OldArrayStartCharge = ArrayStartCharge;
+            var OldArrayStartCharge = OldChargeStateArray.Length == 0 ? newArrayStartCharge : ArrayStartCharge;
 
             var newstart = newArrayStartCharge < OldArrayStartCharge ? newArrayStartCharge : OldArrayStartCharge;
             var newSize = newArrayStartCharge - newstart + newChargeStateArray.Length > OldArrayStartCharge - newstart + OldChargeStateArray.Length ?
@@ -1544,14 +1544,14 @@ public class PingsVotingChargeAssignerV3 : IChargeAssigner
         /// <summary>
         /// Merges two sparse charge ranges into one array that spans both, adding values where the
         /// charges overlap. Example: a=[1,1] at z=5 and b=[2] at z=6 give [1,3] at z=5. A default
-        /// Counter has an empty array, so its ArrayStartCharge of 0 becomes the start of the sum.
-        /// The result then spans from charge 0 and holds zeros below the real charges.
+        /// Counter has an empty array and holds no charges, so adding to it gives b unchanged
+        /// rather than a span from its ArrayStartCharge of 0.
         /// </summary>
         public static Counter operator +(Counter a, Counter b)
         {
-            // The constructors always set ChargeStateArray, so this branch only matters for a
-            // counter whose public field was set to null.
-            if (a.ChargeStateArray == null)
+            // A null array (a public field set from outside) and the empty array of a default
+            // Counter both hold no charges.
+            if (a.ChargeStateArray == null || a.ChargeStateArray.Length == 0)
                 return b;
             var OldChargeStateArray = a.ChargeStateArray;
             var OldArrayStartCharge = a.ArrayStartCharge;
