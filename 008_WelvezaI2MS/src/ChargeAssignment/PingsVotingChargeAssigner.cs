@@ -1077,7 +1077,7 @@ public class PingsVotingChargeAssigner : IChargeAssigner
         void updateArray(int[] newChargeStateArray, int newArrayStartCharge)
         {
             var originalChargeStateArray = this.ChargeStateArray;
-            var originalArrayStartCharge = this.ArrayStartCharge;
+            var originalArrayStartCharge = originalChargeStateArray.Length == 0 ? newArrayStartCharge : this.ArrayStartCharge;
 
             var lowCharge = newArrayStartCharge >= originalArrayStartCharge ? originalArrayStartCharge : newArrayStartCharge;
             var outputArrayLength = newArrayStartCharge - lowCharge + newChargeStateArray.Length >= originalArrayStartCharge - lowCharge + originalChargeStateArray.Length ? newArrayStartCharge - lowCharge + newChargeStateArray.Length : originalArrayStartCharge - lowCharge + originalChargeStateArray.Length;
@@ -1123,10 +1123,9 @@ public class PingsVotingChargeAssigner : IChargeAssigner
 
         public static Counter operator +(Counter a, Counter b)
         {
-            // The ChargeStateArray field is initialised to an empty array, not null, so this
-            // shortcut needs a null set from outside. Adding to an empty counter still yields b's
-            // values, through the general path.
-            if (a.ChargeStateArray == null)
+            // A null array (set from outside) and the empty array of a default Counter both hold
+            // no charges, so b is returned rather than a span from the default start of 0.
+            if (a.ChargeStateArray == null || a.ChargeStateArray.Length == 0)
                 return b;
             var aarray = a.ChargeStateArray;
             var arangeStart = a.ArrayStartCharge;
