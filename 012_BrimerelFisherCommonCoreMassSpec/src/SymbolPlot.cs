@@ -336,9 +336,6 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot {
 		private void InitializeSymbolPlot() {
 			this.m_curveData = new PeaksPointArray();
 			this.m_symbolTrace.SetPeaks(this.m_curveData);
-			// This replaces the symbol with a new Box in every case, discarding the symbol type or
-			// custom symbol given to the constructor.
-			this.m_symbolTrace.SymbolType = Symbol.SymbolType.Box;
 			this.m_traceList = new List<TraceBase>(1);
 			this.m_traceList.Add(this.m_symbolTrace);
 

@@ -77,6 +77,15 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
         }
 
         [Fact]
+        public void SymbolPlotDrawsTheSymbolItWasMadeWith()
+        {
+            Assert.Equal(Symbol.SymbolType.Asterisk, new SymbolPlot(Symbol.SymbolType.Asterisk).DrawSymbolType);
+            var custom = new Symbol(Symbol.SymbolType.Asterisk);
+            Assert.Same(custom, new SymbolPlot(custom).CustomSymbol);
+            Assert.Equal(Symbol.SymbolType.Box, new SymbolPlot().DrawSymbolType);
+        }
+
+        [Fact]
         public void AppendedPointsFollowTheEarlierOnes()
         {
             var data = new XYTraceData();
