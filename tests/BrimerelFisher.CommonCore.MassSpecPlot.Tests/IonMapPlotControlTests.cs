@@ -70,7 +70,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
 
             public override double Bandwidth { get; set; } = 1;
 
-            public override bool PassesFilter(int scan) => true;
+            public Func<int, bool> Filter { get; set; } = scan => true;
+
+            public override bool PassesFilter(int scan) => Filter(scan);
 
             public override GraphicsScan GetIndex(int scan) => GetScan(scan);
 
@@ -101,6 +103,16 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
             Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
             // Each band shown, from the start up, is a trace; only the peak's band has a base.
             Assert.Equal(new[] { band }, Enumerable.Range(0, 20).Where(trace => map.BaseForTrace(trace) > 0));
+        }
+
+        [Fact]
+        public void FileMapOfAnUnfilteredSourceShowsOnlyTheScansThatPassItsFilter()
+        {
+            var map = new FileMapPlot();
+            map.PrepareData(new Peak105(100) { Filter = scan => scan < 10 });
+            Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
+            // The peak rises by 100 a scan, so its band's base is that of scan 9, the last that passes.
+            Assert.Equal(900, map.BaseForTrace(5));
         }
 
         [Fact]
