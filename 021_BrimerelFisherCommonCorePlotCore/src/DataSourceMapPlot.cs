@@ -152,7 +152,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 // A reset forces every scan to be read again on the next pass.
                 _scanRead[scan] = false;
 
-                if (!ignoreFilter)
+                if (ignoreFilter)
                 {
                     //
                     // Stored data just creates a list of scan times that were collected.

@@ -35,6 +35,17 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             Assert.Equal(new[] { bands - 1 - band }, pixels.Set.Select(p => p.Y).Distinct());
         }
 
+        [Fact]
+        public void MapOfAnUnfilteredSourceShowsOnlyTheScansThatPassItsFilter()
+        {
+            var map = new MapPlotter();
+            map.Map.PrepareData(new Source { Filter = scan => scan != 10 });
+            map.Map.ImageCreator = new Pixels();
+            map.RenderSvgString(500, 400, new CrudeTextMetricProvider());
+            // The peak is highest at scan 10; without it, its band's base is that of scans 9 and 11.
+            Assert.Equal(1000 * Math.Exp(-1.0 / 9), map.Map.BaseForTrace(5), 0.01);
+        }
+
         /// <summary>
         /// Twenty scans 0.1 min apart of m/z 100 (or a given low mass) to 110 with a peak at 105 that
         /// rises to scan 10.
@@ -52,7 +63,9 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
 
             public override double Bandwidth { get; set; } = 1;
 
-            public override bool PassesFilter(int scan) => true;
+            public Func<int, bool> Filter { get; set; } = scan => true;
+
+            public override bool PassesFilter(int scan) => Filter(scan);
 
             public override GraphicsScan GetIndex(int scan) => GetScan(scan);
 
