@@ -96,13 +96,20 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
         [InlineData(2, 100, 104, 0)]
         [InlineData(3, 100, 103, 0)]
         [InlineData(10, 80, 90, 1)]
+        // A fractional bandwidth of 0.35 fits 29 bands of 10/29 in 100 to 110; 103 is in band 8, 105 in band 14.
+        [InlineData(0.35, 100, 100, 14)]
+        [InlineData(0.35, 100, 103, 6)]
         public void FileMapDrawsTheBandOfItsPeak(double bandwidth, double lowMass, double start, int band)
         {
             var map = new FileMapPlot { MassRange = new DoubleRange(start, 110) };
             map.PrepareData(new Peak105(lowMass) { Bandwidth = bandwidth });
-            Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
-            // Each band shown, from the start up, is a trace; only the peak's band has a base.
-            Assert.Equal(new[] { band }, Enumerable.Range(0, 20).Where(trace => map.BaseForTrace(trace) > 0));
+            // Drawn twice, as a control redraws: the second draw shows the same bands.
+            for (int draw = 0; draw < 2; draw++)
+            {
+                Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
+                // Each band shown, from the start up, is a trace; only the peak's band has a base.
+                Assert.Equal(new[] { band }, Enumerable.Range(0, 20).Where(trace => map.BaseForTrace(trace) > 0));
+            }
         }
 
         [Fact]
