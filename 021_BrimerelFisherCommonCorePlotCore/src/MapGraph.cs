@@ -273,9 +273,14 @@ namespace BrimerelFisher.CommonCore.PlotCore
       // in the range; at a whole bandwidth of 2 or more the middle of the start's band lies above
       // the start, so the range reaches one band further.
       bool wholeStep = MassBandwidth >= 2 && Math.Abs((int)(MassBandwidth + 0.5) - MassBandwidth) <= 0.0001;
+      // NumberOfTraces refits a fractional step to the span it counts, so both counts start from
+      // the step the data rows were built with and it is put back after each.
+      double rowStep = _massStep;
       int firstDisplayed = Math.Max(0, NumberOfTraces(new DoubleRange(lowestMass, wholeStep ? _startMass + MassBandwidth : _startMass)) - 1);
+      _massStep = rowStep;
 
       int nTraces = NumberOfTraces(new DoubleRange(startMassValue, endMassValue));
+      _massStep = rowStep;
       // The trace count is capped so it never reads past the end of the data rows.
       nTraces = Math.Min(nTraces, dataForEachScan.Length - firstDisplayed);
       InitTraceList(scanCount, nTraces, startMassValue, endMassValue, scanTime);

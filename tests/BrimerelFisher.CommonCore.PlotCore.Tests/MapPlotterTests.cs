@@ -36,6 +36,20 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void MapZoomedAtAFractionalBandwidthShowsOnlyTheBandsOfItsRange()
+        {
+            var map = new MapPlotter();
+            map.Map.MassRange = new DoubleRange(100.1, 102);
+            map.Map.PrepareData(new Source { Bandwidth = 0.35 });
+            var pixels = new Pixels();
+            map.Map.ImageCreator = pixels;
+            map.RenderSvgString(500, 400, new CrudeTextMetricProvider());
+            // 29 bands of 10/29 fit 100 to 110; the zoom shows bands 0 to 5, below the peak's band 14.
+            Assert.Equal(6, pixels.Height);
+            Assert.Empty(pixels.Set);
+        }
+
+        [Fact]
         public void MapOfAnUnfilteredSourceShowsOnlyTheScansThatPassItsFilter()
         {
             var map = new MapPlotter();
