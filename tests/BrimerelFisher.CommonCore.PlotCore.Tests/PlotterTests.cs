@@ -177,6 +177,20 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void AnSvgImageSerializesItsHeightUnderTheShortCodeForHeight()
+        {
+            var render = new SvgRender(100, 100, Metrics);
+            render.DrawPng(new byte[] { 1, 2, 3 }, new PlotRectangle(5, 6, 30, 40));
+            var image = render.GetSvgData().RootGroup.Children.Single(c => c.ElementTypeCode == "Png");
+            var stream = new MemoryStream();
+            new System.Runtime.Serialization.Json.DataContractJsonSerializer(image.GetType()).WriteObject(stream, image);
+            string json = System.Text.Encoding.UTF8.GetString(stream.ToArray());
+
+            // Like a rectangle, "w" is the width and "h" the height.
+            Assert.Contains("\"w\":30,\"h\":40", json);
+        }
+
+        [Fact]
         public void SpectrumDrawsSticksInProportionAndLabelsThem()
         {
             var points = PeaksPointArray.FromArrays(new double[] { 50000, 100000 }, new double[] { 300.0, 500.0 });

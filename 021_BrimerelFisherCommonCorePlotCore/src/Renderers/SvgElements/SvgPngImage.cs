@@ -28,10 +28,10 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers.SvgElements
         [DataMember( Name = "w", Order = 22 )]
         public double Width { get; set; }
 
-        [DataMember( Order = 38 )]
+        [DataMember( Name = "h", Order = 23 )]
         public double Height { get; set; }
 
-        [DataMember( Name = "h", Order = 23 )]
+        [DataMember( Order = 38 )]
         public byte[] Data { get; }
         
         /// <summary>
