@@ -56,7 +56,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
 
         /// <summary>
         /// A host's map source: twenty scans 0.1 min apart of m/z 100 (or a given low mass) to 110
-        /// with a peak at 105 that rises scan by scan.
+        /// with a peak at 105 that rises scan by scan; with a reading step, each scan reads every
+        /// step from 100 to 110, zero but at 105.
         /// </summary>
         private sealed class Peak105 : MapDataSourceBase
         {
@@ -76,12 +77,15 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
 
             public override GraphicsScan GetIndex(int scan) => GetScan(scan);
 
+            public double ReadingStep { get; set; }
+
             public override GraphicsScan GetScan(int scan)
             {
                 var peaks = new PeaksPointArray();
-                peaks.PointsArray(new[] { new PeaksPoint { Position = 105, Intensity = 100 * scan } });
+                IEnumerable<double> positions = ReadingStep > 0 ? Enumerable.Range(0, (int)(10 / ReadingStep) + 1).Select(i => 100 + i * ReadingStep) : new[] { 105.0 };
+                peaks.PointsArray(positions.Select(position => new PeaksPoint { Position = position, Intensity = position == 105 ? 100 * scan : 0 }).ToArray());
                 var graphicsScan = new GraphicsScan(1) { StartTime = scan * 0.1, BasePeakIntensity = 100 * scan };
-                graphicsScan.SetReadings(peaks, 1, 0);
+                graphicsScan.SetReadings(peaks, peaks.Length, 0);
                 graphicsScan.SetSegmentMassRange(LowMass, 110, 0);
                 return graphicsScan;
             }
@@ -110,6 +114,16 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                 // Each band shown, from the start up, is a trace; only the peak's band has a base.
                 Assert.Equal(new[] { band }, Enumerable.Range(0, 20).Where(trace => map.BaseForTrace(trace) > 0));
             }
+        }
+
+        [Fact]
+        public void FileMapOfPdaReadingsCloserThanHalfAUnitDrawsBandsOneUnitWide()
+        {
+            var map = new FileMapPlot();
+            // Asked for from 102 up, readings every 0.25 from 100: bands one unit wide from 101.5, so 105 is in band 3.
+            map.PrepareData(new Peak105(102) { MassSpecData = false, ReadingStep = 0.25 });
+            Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
+            Assert.Equal(new[] { 3 }, Enumerable.Range(0, 20).Where(trace => map.BaseForTrace(trace) > 0));
         }
 
         [Fact]
