@@ -207,8 +207,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
                 double first = points[0].Position;
 
                 // Width is rounded to a whole unit, e.g. readings at 200.0 and 202.0 give 2.
-                // Readings closer than half a unit give 0, and the divide below would then throw.
-                int roundedWidth = (int)(points[1].Position - first + 0.5);
+                // Readings closer than half a unit take width 1, as the divide below needs one.
+                int roundedWidth = Math.Max(1, (int)(points[1].Position - first + 0.5));
                 width = roundedWidth;
 
                 //

@@ -50,6 +50,19 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void MapOfPdaReadingsCloserThanHalfAUnitDrawsBandsOneUnitWide()
+        {
+            var map = new MapPlotter();
+            // Asked for from 102 up, readings every 0.25 from 100: bands one unit wide from 101.5, so 105 is in band 3.
+            map.Map.PrepareData(new Source(102) { MassSpecData = false, ReadingStep = 0.25 });
+            var pixels = new Pixels();
+            map.Map.ImageCreator = pixels;
+            map.RenderSvgString(500, 400, new CrudeTextMetricProvider());
+            Assert.Equal(9, pixels.Height);
+            Assert.Equal(new[] { 9 - 1 - 3 }, pixels.Set.Select(p => p.Y).Distinct());
+        }
+
+        [Fact]
         public void MapOfAnUnfilteredSourceShowsOnlyTheScansThatPassItsFilter()
         {
             var map = new MapPlotter();
@@ -62,7 +75,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
 
         /// <summary>
         /// Twenty scans 0.1 min apart of m/z 100 (or a given low mass) to 110 with a peak at 105 that
-        /// rises to scan 10.
+        /// rises to scan 10; with a reading step, each scan reads every step from 100 to 110, zero
+        /// but at 105.
         /// </summary>
         private sealed class Source : MapDataSourceBase
         {
@@ -83,10 +97,13 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
 
             public override GraphicsScan GetIndex(int scan) => GetScan(scan);
 
+            public double ReadingStep { get; set; }
+
             public override GraphicsScan GetScan(int scan)
             {
                 double height = 1000 * Math.Exp(-Math.Pow((scan - 10) / 3.0, 2));
-                var points = PeaksPointArray.FromArrays(new[] { height }, new[] { 105.0 });
+                double[] positions = ReadingStep > 0 ? Enumerable.Range(0, (int)(10 / ReadingStep) + 1).Select(i => 100 + i * ReadingStep).ToArray() : new[] { 105.0 };
+                var points = PeaksPointArray.FromArrays(positions.Select(position => position == 105 ? height : 0).ToArray(), positions);
                 var graphicsScan = new GraphicsScan(1) { StartTime = scan * 0.1, BasePeakIntensity = height };
                 graphicsScan.SetReadings(points, points.Length, 0);
                 graphicsScan.SetSegmentMassRange(LowMass, 110, 0);
