@@ -482,7 +482,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
       {
         if (this.FixedScale || this.BaseOfFile)
         {
-          for (int iTrace = 0; iTrace < _nTraces; iTrace++)
+          for (int iTrace = 0; iTrace < _traces.Count; iTrace++)
           {
             _traces[iTrace].LockBase(dScale);
           }

@@ -10,15 +10,18 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
     {
         /// <summary>
         /// Three MS2 scans, precursors 400, 500 and 600, each with a product at 150 and one 100
-        /// below its precursor (a neutral loss of 100).
+        /// below its precursor (a neutral loss of 100); with a last order of 3, the last scan is
+        /// MS3 with products up to 900.
         /// </summary>
         private sealed class ThreePrecursors : IonMapDataSourceBase
         {
             private static readonly double[] Precursors = { 400, 500, 600 };
             private readonly GraphicsScan[] _scans = new GraphicsScan[3];
+            private readonly int _lastOrder;
 
-            public ThreePrecursors()
+            public ThreePrecursors(int lastOrder = 2)
             {
+                _lastOrder = lastOrder;
                 for (int i = 0; i < 3; i++)
                 {
                     var peaks = new PeaksPointArray();
@@ -27,7 +30,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
                         new PeaksPoint { Position = 150, Intensity = 10 * (i + 1) },
                         new PeaksPoint { Position = Precursors[i] - 100, Intensity = 1000 },
                     });
-                    _scans[i] = new GraphicsScan(1) { ScanNumber = i + 1, StartTime = i, LowMass = 100, HighMass = 600, BasePeakIntensity = 1000 };
+                    _scans[i] = new GraphicsScan(1) { ScanNumber = i + 1, StartTime = i, LowMass = 100, HighMass = i == 2 && lastOrder == 3 ? 900 : 600, BasePeakIntensity = 1000 };
                     _scans[i].SetReadings(peaks, 2, 0);
                     _scans[i].SetSegmentMassRange(100, 600, 0);
                 }
@@ -48,8 +51,9 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
 
             public override PrecursorMasses GetPrecursorMasses(GraphicsScan scan)
             {
-                var masses = new PrecursorMasses { MSOrder = 2 };
-                masses.SetPrecursorMassTable(new ReadOnlyCollection<double>(new[] { Precursors[Array.IndexOf(_scans, scan)] }));
+                int i = Array.IndexOf(_scans, scan);
+                var masses = new PrecursorMasses { MSOrder = i == 2 ? _lastOrder : 2 };
+                masses.SetPrecursorMassTable(new ReadOnlyCollection<double>(new[] { Precursors[i], Precursors[i] }));
                 return masses;
             }
         }
@@ -134,6 +138,19 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
             Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
             // The peak rises by 100 a scan, so its band's base is that of scan 9, the last that passes.
             Assert.Equal(900, map.BaseForTrace(5));
+        }
+
+        [Fact]
+        public void IonMapAtAFixedScaleDrawsAnOrderChosenBeforeItsDataIsRead()
+        {
+            var map = new IonMapPlot { FixedScale = true, NormalizeTo = 1000 };
+            var source = new ThreePrecursors(lastOrder: 3);
+            map.PrepareData(source);
+            // The rows read are MS2's; MS3's wider product range does not fit them, so no trace is made.
+            map.MSOrder = 3;
+            Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); });
+            map.PrepareData(source);
+            Assert.True(Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); }) > 1000);
         }
 
         [Fact]
