@@ -148,7 +148,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             if (_order < SFms2 || _order - SFms2 >= _massLimits.Length)
                 return;
             RangeInfo massLimits = _massLimits[_order - SFms2];
-            if (_productStartMass < massLimits._minProduct)
+            if (_productStartMass < massLimits._minProduct || _productStartMass > massLimits._maxProduct)
                 _productStartMass = massLimits._minProduct;
             if (_productEndMass > massLimits._maxProduct)
                 _productEndMass = massLimits._maxProduct;

@@ -154,6 +154,20 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
         }
 
         [Fact]
+        public void IonMapOfAProductRangeAboveItsDataDrawsTheWholeRange()
+        {
+            using (var control = new IonMapPlotControl())
+            {
+                control.Map.PrepareData(new ThreePrecursors());
+                // As a zoom on a file with heavier products leaves it.
+                control.Map.SetProductMassRange(new DoubleRange(700, 800));
+                Assert.True(Plot.DrawnPixels(control.Draw) > 1000);
+                Assert.Equal(100.0, control.Map.ProductMassRange.Low);
+                Assert.Equal(600.0, control.Map.ProductMassRange.High);
+            }
+        }
+
+        [Fact]
         public void SettingsSendTheMassShownUnderACommaCulture()
         {
             CultureInfo culture = Thread.CurrentThread.CurrentCulture;
