@@ -142,6 +142,11 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
       {
         _fillEdges = value;
       }
+
+      get
+      {
+        return _fillEdges;
+      }
     }
 
     public int MaxEnlargement { get; set; }

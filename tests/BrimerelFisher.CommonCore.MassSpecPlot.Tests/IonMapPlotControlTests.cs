@@ -131,6 +131,18 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
         }
 
         [Fact]
+        public void FileMapCopyDrawsWithTheEnhancedSizeAndKeepsItsOwnGrayscale()
+        {
+            var map = new FileMapPlot { EnhanceSize = true };
+            map.PrepareData(new Peak105(100));
+            int drawn = Plot.DrawnPixels((rect, graphics) => { map.RectangleRegion = rect; map.Draw(graphics); });
+            var copy = new FileMapPlot(map);
+            Assert.Equal(drawn, Plot.DrawnPixels((rect, graphics) => { copy.RectangleRegion = rect; copy.Draw(graphics); }));
+            copy.IsGrayscale = true;
+            Assert.False(map.IsGrayscale);
+        }
+
+        [Fact]
         public void FileMapOfAnUnfilteredSourceShowsOnlyTheScansThatPassItsFilter()
         {
             var map = new FileMapPlot();
