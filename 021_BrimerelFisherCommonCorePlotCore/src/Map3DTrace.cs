@@ -147,6 +147,11 @@ namespace BrimerelFisher.CommonCore.PlotCore
       {
         _fillEdges = value;
       }
+
+      get
+      {
+        return _fillEdges;
+      }
     }
 
     public int MaxEnlargement { get; set; }

@@ -96,8 +96,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         _backdrop = mapPlotToCopy._backdrop;
         this.BackdropColor = mapPlotToCopy.BackdropColor;
         this.LineColor = mapPlotToCopy.LineColor;
-        // Clone copies the color array, but the traces, time mapping and 3-D renderer below are
-        // shared with the copied plot.
+        // Clone copies the color array, but the traces and time mapping below are shared with the
+        // copied plot.
         _heatMapColors = mapPlotToCopy._heatMapColors.Clone() as PlotColor[] ?? new PlotColor[6];
 
         this.SolidColor = mapPlotToCopy.SolidColor;
@@ -111,15 +111,17 @@ namespace BrimerelFisher.CommonCore.PlotCore
         _nTraces = mapPlotToCopy._nTraces;
         _indexToTime = mapPlotToCopy._indexToTime;
         _traces = mapPlotToCopy._traces;
+        _enhanceSize = mapPlotToCopy._enhanceSize;
 
-        // This object is the same as the source's, so the assignments that follow set the settings
-        // onto themselves.
-        _plot3d = mapPlotToCopy._plot3d;
+        // The copy draws with a renderer of its own, given the source renderer's settings.
+        _plot3d = new Map3DTrace();
         _plot3d.IsGrayScale = mapPlotToCopy._plot3d.IsGrayScale;
         _plot3d.SmoothDensity = mapPlotToCopy._plot3d.SmoothDensity;
         _plot3d.EnhaceFactor = mapPlotToCopy._plot3d.EnhaceFactor;
         _plot3d.EnhanceSize = mapPlotToCopy._plot3d.EnhanceSize;
         _plot3d.MaxEnlargement = mapPlotToCopy._plot3d.MaxEnlargement;
+        _plot3d.FillEdges = mapPlotToCopy._plot3d.FillEdges;
+        _plot3d.ImageCreator = mapPlotToCopy._plot3d.ImageCreator;
         return;
       }
       _plot3d = new Map3DTrace();

@@ -63,6 +63,25 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void MapCopyDrawsWithTheEnhancedSizeIntoItsOwnImage()
+        {
+            var map = new MapPlotter { EnhancePointSize = true };
+            map.Map.PrepareData(new Source());
+            var pixels = new Pixels();
+            map.Map.ImageCreator = pixels;
+            map.RenderSvgString(500, 400, new CrudeTextMetricProvider());
+            var copy = (MapGraph)map.Map.Clone();
+            var copyPixels = new Pixels();
+            copy.ImageCreator = copyPixels;
+            copy.Draw(new SvgRender(500, 400, new CrudeTextMetricProvider()));
+            Assert.Equal(pixels.Set, copyPixels.Set);
+            // Drawing the map again leaves the copy's image alone.
+            int copied = copyPixels.Set.Count;
+            map.RenderSvgString(500, 400, new CrudeTextMetricProvider());
+            Assert.Equal(copied, copyPixels.Set.Count);
+        }
+
+        [Fact]
         public void MapOfAnUnfilteredSourceShowsOnlyTheScansThatPassItsFilter()
         {
             var map = new MapPlotter();
