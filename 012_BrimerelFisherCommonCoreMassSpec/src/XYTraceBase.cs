@@ -1146,7 +1146,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
 				int countAdditionalPoints = XYData.CountAdditionalPoints;
 				if (countAdditionalPoints > 0 && endPeakCounter - countAdditionalPoints >= 0)
 				{
-					first = endPeakCounter - countAdditionalPoints - 1;
+					first = Math.Max(endPeakCounter - countAdditionalPoints - 1, 0);
 					XYData.CountAdditionalPoints = 0;
 				}
 				return first;

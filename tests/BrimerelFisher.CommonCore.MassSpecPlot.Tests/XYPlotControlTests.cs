@@ -57,6 +57,33 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot.Tests
         }
 
         [Fact]
+        public void DrawsATraceWhosePointsWereAllAppended()
+        {
+            int Drawn(bool appended)
+            {
+                using (var control = new XYPlotControl())
+                {
+                    var points = new[] { new XYPoint { X = 0, Y = 1 }, new XYPoint { X = 5, Y = 4 }, new XYPoint { X = 10, Y = 1 } };
+                    var data = new XYTraceData();
+                    if (appended)
+                    {
+                        data.Append(points);
+                    }
+                    else
+                    {
+                        data.PointsArray(points);
+                    }
+                    control.XYPlot.AddTrace(data, false, string.Empty);
+                    control.DataUpdateComplete();
+                    return Plot.DrawnPixels(control.Draw);
+                }
+            }
+
+            // The appended points are drawn from the first one, as the same points set at once.
+            Assert.Equal(Drawn(false), Drawn(true));
+        }
+
+        [Fact]
         public void DrawsMoreCategoriesThanPixels()
         {
             using (var control = new XYPlotControl())
