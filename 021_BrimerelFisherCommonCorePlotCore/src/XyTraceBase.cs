@@ -1797,7 +1797,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             int additionalOffscreenPoints = XyData.CountAdditionalPoints;
             if ((additionalOffscreenPoints > 0) && (endPeakCounter - additionalOffscreenPoints >= 0))
             {
-                first = endPeakCounter - additionalOffscreenPoints - 1;
+                first = Math.Max(endPeakCounter - additionalOffscreenPoints - 1, 0);
                 XyData.CountAdditionalPoints = 0;
             }
             return first;

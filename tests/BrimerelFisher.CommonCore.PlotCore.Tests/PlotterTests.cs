@@ -357,6 +357,21 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void XyPlotterDrawsATraceWhosePointsWereAllAppended()
+        {
+            var data = new XYTraceData();
+            data.Append(new[] { new XYPoint { X = 1, Y = 10 }, new XYPoint { X = 2, Y = 40 }, new XYPoint { X = 3, Y = 20 } });
+            var plotter = new XyPlotter();
+            plotter.XYPlot.AddTrace(data, false, string.Empty);
+            plotter.DataUpdateComplete();
+            var recorder = new RenderRecorder(400, 300, Metrics);
+            plotter.Draw(recorder, 400, 300);
+
+            // The line runs through all three points, from the first one.
+            Assert.Equal(3, recorder.RenderList.OfType<FastFigureRender>().Max(f => f.Points.Length));
+        }
+
+        [Fact]
         public void XyPlotterZoomsAboutTheCentrePansAndResets()
         {
             var plotter = new XyPlotter();
