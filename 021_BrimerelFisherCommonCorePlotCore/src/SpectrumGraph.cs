@@ -591,7 +591,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
                     // if related, and the same number of segments in each scan, and if the range is currently greater than what we
                     // have then there is no reason to fix the ranges.  Also the ranges were previously defined by the data, so
                     // fixing has no point anyway.
-                    bool displayMode = _segmentedScansTheSame && scans[0].Segments > 1
+                    bool displayMode = _segmentedScansTheSame && scans[0] != null && scans[0].Segments > 1
                                                               && XAxisDataMin >= XAxisDataStart
                                                               && XAxisDataMax <= XAxisDataEnd;
 
@@ -1114,8 +1114,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
         }
 
         /// <summary>
-        /// A null scan adds no trace, so later traces are inserted at their scan index; TraceList
-        /// then has fewer entries than scans.
+        /// A null scan adds no trace, so TraceList then has fewer entries than scans and a later
+        /// trace whose scan index lies past the end of the list is added at the end.
         /// </summary>
         private void AddScan(GraphicsScan[] scans, int scanIndex, int highlightIndex, PlotColor[] bioPeakColors, BioPeak[] bioPeakInformation, string[] title, string[] topTitle = null)
         {
@@ -1219,9 +1219,9 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // TraceId holds the position in the scans array.
             trace.TraceId = scanIndex; // helps match it up later.
 
-            // Insert at scanIndex assumes TraceList already holds at least scanIndex entries;
-            // skipped null scans reduce that count.
-            TraceList.Insert(scanIndex, trace);
+            // Insert at scanIndex when TraceList already holds that many entries; skipped null
+            // scans reduce that count, and then the trace goes at the end.
+            TraceList.Insert(Math.Min(scanIndex, TraceList.Count), trace);
         }
 
         /// <summary>

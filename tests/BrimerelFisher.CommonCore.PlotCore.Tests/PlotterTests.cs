@@ -232,6 +232,26 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void SpectrumWhoseFirstScanIsMissingDrawsTheOthers()
+        {
+            GraphicsScan Scan(double mass)
+            {
+                var points = PeaksPointArray.FromArrays(new double[] { 1000 }, new[] { mass });
+                var scan = new GraphicsScan(1) { IsCentroid = true };
+                scan.SetReadings(points, points.Length, 0);
+                scan.SetSegmentMassRange(200, 600, 0);
+                return scan;
+            }
+
+            var plotter = new SpectrumPlotter();
+            plotter.CreateSpectrum(new[] { null, Scan(300), Scan(500) });
+
+            // Each of the two scans is drawn with its own intensity axis and scale.
+            string svg = plotter.RenderSvgString(400, 300, Metrics);
+            Assert.Equal(2, Regex.Matches(svg, ">NL: 1.00E3</text>").Count);
+        }
+
+        [Fact]
         public void ProfileSpectrumColouredByABioPeakIsOneUnbrokenLine()
         {
             var masses = Enumerable.Range(0, 41).Select(i => 300.0 + i * 5).ToArray();
