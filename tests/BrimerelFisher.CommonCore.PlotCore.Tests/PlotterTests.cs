@@ -191,6 +191,16 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void AnSvgHalfTransparentFillWritesItsAlphaAsAFraction()
+        {
+            var render = new SvgRender(100, 100, Metrics);
+            render.DrawFilledRectangle(PlotColor.FromArgb(128, 255, 0, 0), new PlotRectangle(5, 6, 30, 40));
+
+            // CSS rgba takes alpha from 0 to 1, so 128 of 255 is about a half.
+            Assert.Contains("fill=\"rgba(255,0,0,0.502)\"", render.GetSvgData().CreateSvgDocument().ToString());
+        }
+
+        [Fact]
         public void SpectrumDrawsSticksInProportionAndLabelsThem()
         {
             var points = PeaksPointArray.FromArrays(new double[] { 50000, 100000 }, new double[] { 300.0, 500.0 });

@@ -126,7 +126,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Renderers
 			// because their opacity goes into stop-opacity instead.
 			if (includeAlpha && color.A != 255)
 			{
-				return $"rgba({color.R},{color.G},{color.B},{color.A})";
+				return $"rgba({color.R},{color.G},{color.B},{(color.A / 255.0).ToString("F3", CultureInfo.InvariantCulture)})";
 			}
 			var red = color.R;
 			var green = color.G;
