@@ -962,6 +962,8 @@ namespace BrimerelFisher.CommonCore.PlotCore
             // into new collections.
             _graphicScans = plotToCopy._graphicScans;
             _numberOfScans = plotToCopy._numberOfScans;
+            _startScanNumber = plotToCopy._startScanNumber;
+            _endScanNumber = plotToCopy._endScanNumber;
 
             Collection<PlotColor> colorItems = plotToCopy._regularPerTraceColor;
             _regularPerTraceColor = new Collection<PlotColor>();
@@ -1003,6 +1005,7 @@ namespace BrimerelFisher.CommonCore.PlotCore
             ExtraMassLabelValue = plotToCopy.ExtraMassLabelValue;
 
             RangeExtension = plotToCopy.RangeExtension;
+            RelatedScans = plotToCopy.RelatedScans;
 
             TopFixedScaleValue = plotToCopy.TopFixedScaleValue;
             ShowScalingPerTrace = plotToCopy.ShowScalingPerTrace;

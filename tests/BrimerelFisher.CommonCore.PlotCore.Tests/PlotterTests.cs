@@ -262,6 +262,35 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         }
 
         [Fact]
+        public void AClonedSpectrumOfRelatedScansDrawsLikeItsSource()
+        {
+            GraphicsScan Scan(double mass)
+            {
+                var points = PeaksPointArray.FromArrays(new double[] { 1000 }, new[] { mass });
+                var scan = new GraphicsScan(1) { IsCentroid = true };
+                scan.SetReadings(points, points.Length, 0);
+                scan.SetSegmentMassRange(200, 600, 0);
+                return scan;
+            }
+
+            string Svg(SpectrumGraph graph)
+            {
+                var render = new SvgRender(400, 300, Metrics);
+                graph.Draw(render);
+                return Regex.Replace(render.GetSvgData().CreateSvgDocument().ToString(), @"U-\w+", "");
+            }
+
+            var graph = new SpectrumGraph { RectangleRegion = new PlotRectangle(0, 0, 400, 300) };
+            graph.SetScans(new[] { Scan(300), Scan(500) }, 10, 11, true, 0, null, (PlotColor[])null, (string[])null);
+            string svg = Svg(graph);
+
+            // Scans 10 and 11 are marked on the scan axis, and the clone pads its mass range the same way.
+            Assert.Contains(">10</text>", svg);
+            Assert.Contains(">11</text>", svg);
+            Assert.Equal(svg, Svg((SpectrumGraph)graph.Clone()));
+        }
+
+        [Fact]
         public void ProfileSpectrumColouredByABioPeakIsOneUnbrokenLine()
         {
             var masses = Enumerable.Range(0, 41).Select(i => 300.0 + i * 5).ToArray();
