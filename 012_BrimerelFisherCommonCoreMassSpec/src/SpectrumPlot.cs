@@ -101,6 +101,8 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             _graphicScans = plotToCopy._graphicScans; // will not change
 
             _numberOfScans = plotToCopy._numberOfScans; // int - will not change
+            _startScanNumber = plotToCopy._startScanNumber;
+            _endScanNumber = plotToCopy._endScanNumber;
 
             // color profile for Spectrum Overlay Plot (collections of Colors)
             Collection<Color> regularPerTraceColor = plotToCopy._regularPerTraceColor;
@@ -138,6 +140,7 @@ namespace BrimerelFisher.CommonCore.MassSpecPlot
             LabelMass = plotToCopy.LabelMass; // bool
             PercentAdjust = plotToCopy.PercentAdjust; // double
             RangeExtension = plotToCopy.RangeExtension; // double
+            RelatedScans = plotToCopy.RelatedScans;
             TopFixedScaleValue = plotToCopy.TopFixedScaleValue; // double
             ShowScalingPerTrace = plotToCopy.ShowScalingPerTrace; // bool
         }
