@@ -69,4 +69,14 @@ public class InstrumentFileTests
             { new ScanFilterPrecursor(FragmentationMethod.HCD, 800, 30), new ScanFilterPrecursor(FragmentationMethod.EThcD, 400, 25, 50) });
         Assert.Equal("ms3 800.0000@hcd30.00 400.0000@etd50.00@hcd25.00", filter.WriteString());
     }
+
+    [Fact]
+    public void AScanFilterFailsAMissingCompensationVoltage()
+    {
+        var comparer = new ScanFilterEqualityComparer();
+        var faims = new ScanFilterRules(1, compensationVoltage: -45);
+        Assert.True(comparer.Equals(faims, new ScanFilterRules(1, compensationVoltage: -45.05)));
+        Assert.False(comparer.Equals(faims, new ScanFilterRules(1, compensationVoltage: -60)));
+        Assert.False(comparer.Equals(faims, new ScanFilterRules(1)));
+    }
 }

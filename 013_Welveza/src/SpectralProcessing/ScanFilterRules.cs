@@ -264,14 +264,11 @@ namespace Welveza.SpectralProcessing
                     return false;
                 }
             }
-            // A compensation voltage rule passes a scan that has no voltage, unlike the source
-            // fragmentation energy rule above it.
             if (CompensationVoltage.HasValue)
             {
                 if (!compensationVoltage.HasValue)
                 {
-                    // Returning here ends the checks, because this is the last rule.
-                    return true;
+                    return false;
                 }
                 if (_otherTolerances.IsWithinTolerance(compensationVoltage.Value, CompensationVoltage.Value) != 0)
                 {
