@@ -71,12 +71,15 @@ public class InstrumentFileTests
     }
 
     [Fact]
-    public void AScanFilterFailsAMissingCompensationVoltage()
+    public void AScanFilterKeepsTheScansThatPassItAndFailsAMissingCompensationVoltage()
     {
         var comparer = new ScanFilterEqualityComparer();
         var faims = new ScanFilterRules(1, compensationVoltage: -45);
         Assert.True(comparer.Equals(faims, new ScanFilterRules(1, compensationVoltage: -45.05)));
         Assert.False(comparer.Equals(faims, new ScanFilterRules(1, compensationVoltage: -60)));
         Assert.False(comparer.Equals(faims, new ScanFilterRules(1)));
+
+        var scans = new List<IScanInfo> { new ScanInfo(1, 0.1) { Level = 1 }, new ScanInfo(2, 0.2) { Level = 2 } };
+        Assert.Equal(new[] { 1 }, new ScanFilterRules(1).FilterScans(scans).Select(s => s.ScanNumber));
     }
 }

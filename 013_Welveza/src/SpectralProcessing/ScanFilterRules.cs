@@ -384,8 +384,7 @@ namespace Welveza.SpectralProcessing
             ICollection<IScanInfo> filteredScans = new List<IScanInfo>();
             foreach (var scan in scans)
             {
-                // This list receives the scans that do not pass the filter.
-                if (!PassesFilter(scan))
+                if (PassesFilter(scan))
                 {
                     filteredScans.Add(scan);
                 }
