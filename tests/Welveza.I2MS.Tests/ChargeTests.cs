@@ -2,6 +2,7 @@ using Welveza.I2MS.ChargeAssignment;
 using Welveza.I2MS.ChargeFinder;
 using Welveza.I2MS.IO;
 using Welveza.I2MS.Kernel;
+using Welveza.SpectralProcessing;
 using Xunit;
 
 namespace Welveza.I2MS.Tests;
@@ -156,6 +157,23 @@ public class ChargeTests
         var assigned = new PingsVotingChargeAssignerV3(data, voted, po, new ThresholdAggregator()).Assign(envelope);
         Assert.Equal(6, assigned.Length);
         Assert.All(assigned, x => Assert.Equal(10, x.Charge));
+    }
+
+    [Fact]
+    public void Kde_assigner_takes_the_charge_from_the_tallest_slope_peak()
+    {
+        // Eight ions of charge 12 and three double-ion events at twice their slope share m/z 1000; their mean
+        // slope (763636) would give charge 15. The ions at m/z 1010 close the m/z 1000 peak.
+        var slopes = new double[] { 598000, 599000, 600000, 600000, 601000, 602000, 600500, 599500, 1200000, 1201000, 1199000 };
+        var ions = slopes.Select((s, n) => (ISingleIon)new SingleIon(1, 1, n + 1, 1000, s, 0.999, 0, 1))
+            .Concat(Enumerable.Range(20, 4).Select(n => new SingleIon(1, 1, n, 1010, 800000, 0.999, 0, 1))).ToList();
+        var assigner = new KdeChargeAssigner(new KdeChargeAssigner.Parameters(),
+            AutocalibrationChargeData.FromCalibrationCoefficientFixedRatio(50000, 60), new Centroider(), new ParallelOptions());
+
+        var assigned = assigner.Assign(ions).Where(x => x.Mz == 1000).ToList();
+
+        Assert.Equal(11, assigned.Count);
+        Assert.All(assigned, x => Assert.Equal(12, x.Charge));
     }
 
     [Fact]

@@ -123,7 +123,7 @@ public class KdeChargeAssigner : IChargeAssigner
         {
             var peak = peaks[i];
             var slopeKde = CreateKde(
-                peak.IonsInPeak.Select(x => x.Slope).ToArray(), slopeBandwidth, 0.0001, slopeSampleRate, _po);
+                peak.IonsInPeak.Select(x => x.Slope).ToArray(), slopeBandwidth, 1e-7, slopeSampleRate, _po);
 
             // Takes the tallest surviving slope peak; a null KDE or no slope peaks falls back to
             // the plain mean slope of the peak's ions.
