@@ -119,6 +119,24 @@ public class TransientProcessingTests
     }
 
     [Fact]
+    public void A_double_ion_event_is_split_into_two_ions_in_place_of_the_original()
+    {
+        // Eight ions at slope 600000 and one double-ion event at 1200000 share m/z 1000; the ions at m/z 1010
+        // close the m/z 1000 peak.
+        var slopes = new double[] { 598000, 599000, 600000, 600000, 601000, 602000, 600500, 599500, 1200000 };
+        var ions = slopes.Select((s, n) => (ISingleIon)new SingleIon(1, 1, n + 1, 1000, s, 0.999, 0, 1))
+            .Concat(Enumerable.Range(10, 4).Select(n => new SingleIon(1, 1, n, 1010, 800000, 0.999, 0, 1))).ToArray();
+
+        var result = new MultiIonEventFilter(new MultiIonEventFilter.Parameters()).FindAndFixMultiIonEvents(ions, new ParallelOptions());
+
+        Assert.Equal(14, result.Length);
+        var split = result.Where(x => x.IsMultiIonProduct).ToList();
+        Assert.Equal([9, 14], split.Select(x => x.IonNumber));
+        Assert.All(split, x => Assert.Equal(600000, x.Slope, 600000 * 0.01));
+        Assert.All(result.Where(x => x.Mz == 1000), x => Assert.True(x.Slope < 900000));
+    }
+
+    [Fact]
     public async Task A_source_is_processed_scan_by_scan_with_the_scan_filter_and_preview()
     {
         var dir = TestData.TempDirectory();

@@ -109,10 +109,13 @@ namespace Welveza.I2MS.Transients
             }
 
             // The result is the original ions followed by the newly created ones. Rewrites made
-            // inside FindMultiIonEvents went into copies, so they reach only the loader and not
-            // this array.
+            // inside FindMultiIonEvents went into copies, so each takes its original's place here.
             var finalIons = new ISingleIon[singleIons.Length + eventsFound.Count];
             Array.Copy(singleIons, finalIons, singleIons.Length);
+            var rewritten = new Dictionary<(int, int, int), ISingleIon>();
+            foreach (var ion in ionsToUpdate) rewritten[(ion.StoriGroupId, ion.ScanNumber, ion.IonNumber)] = ion;
+            for (int j = 0; j < singleIons.Length; j++)
+                if (rewritten.TryGetValue((singleIons[j].StoriGroupId, singleIons[j].ScanNumber, singleIons[j].IonNumber), out var newIon)) finalIons[j] = newIon;
 
             Array.Copy(eventsFound.ToArray(), 0, finalIons, singleIons.Length, eventsFound.Count);
 
