@@ -106,18 +106,18 @@ namespace Welveza.SpectralProcessing
 
                     double mass = deconResults[k].Mass;
                     // Heavier masses need more charge states above the cutoff. Example: a mass of
-                    // 20000 passes with 4 DeconChargeState hits or with 5 hits of any kind. The
-                    // two lowest-mass branches both ask for 2 DeconChargeState hits, so any mass
-                    // with two such hits passes whatever its value.
+                    // 20000 passes with 4 DeconChargeState hits or with 5 hits of any kind. Each
+                    // branch holds only its own mass band, so a heavy mass cannot pass on the
+                    // smaller count of a lighter band.
                     if (mass > 30000 && goodChargeStateScore >= 5 ||
-                        mass > 18000 && goodChargeStateScore >= 4 ||
-                        mass > 13000 && goodChargeStateScore >= 3 ||
-                        mass >= 5000 && goodChargeStateScore >= 2 ||
+                        mass > 18000 && mass <= 30000 && goodChargeStateScore >= 4 ||
+                        mass > 13000 && mass <= 18000 && goodChargeStateScore >= 3 ||
+                        mass >= 5000 && mass <= 13000 && goodChargeStateScore >= 2 ||
                         mass < 5000 && goodChargeStateScore >= 2 ||
                         mass > 30000 && goodScore >= 6 ||
-                        mass > 18000 && goodScore >= 5 ||
-                        mass > 13000 && goodScore >= 4 ||
-                        mass >= 5000 && goodScore >= 3 ||
+                        mass > 18000 && mass <= 30000 && goodScore >= 5 ||
+                        mass > 13000 && mass <= 18000 && goodScore >= 4 ||
+                        mass >= 5000 && mass <= 13000 && goodScore >= 3 ||
                         mass < 5000 && goodScore >= 2)
                     {
                         // Only DeconInferredMass instances get the geometric mean stored. Other

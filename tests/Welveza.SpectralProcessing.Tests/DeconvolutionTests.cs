@@ -22,12 +22,15 @@ namespace Welveza.SpectralProcessing.Tests
         internal static ProfileSpectrum AveragineProfile(params (int Charge, double Height)[] charges) => AveragineProfile(0, charges);
 
         /// <summary>As above, every m/z moved by <paramref name="mzShift"/> (-2 protons gives the negative-mode envelope).</summary>
-        internal static ProfileSpectrum AveragineProfile(double mzShift, params (int Charge, double Height)[] charges)
+        internal static ProfileSpectrum AveragineProfile(double mzShift, params (int Charge, double Height)[] charges) => AveragineProfile(Mass, mzShift, charges);
+
+        /// <summary>As above, for the averagine of <paramref name="mass"/>.</summary>
+        private static ProfileSpectrum AveragineProfile(double mass, double mzShift, params (int Charge, double Height)[] charges)
         {
             var points = new SortedDictionary<double, double>();
             foreach (var (charge, height) in charges)
             {
-                IChargedIsotopicDistribution distribution = new Mercury7(1e-6).GetAveragineDistribution(Mass, charge, Provider);
+                IChargedIsotopicDistribution distribution = new Mercury7(1e-6).GetAveragineDistribution(mass, charge, Provider);
                 double max = distribution.GetIntensity().Max();
                 for (int i = 0; i < distribution.Length; i++)
                 {
@@ -37,7 +40,7 @@ namespace Welveza.SpectralProcessing.Tests
                         points[Math.Round(distribution.GetMz()[i] + mzShift + k * 0.001, 6)] = Math.Abs(k) == 8 ? 0 : peak * Math.Exp(-k * k / 8.0);
                 }
             }
-            var noise = new SampledNoise(new[] { 500.0, 1500.0 }, new[] { 100.0, 100.0 }, new[] { 0.0, 0.0 });
+            var noise = new SampledNoise(new[] { 300.0, 3000.0 }, new[] { 100.0, 100.0 }, new[] { 0.0, 0.0 });
             return new ProfileSpectrum(points.Keys.ToArray(), points.Values.ToArray(), noise);
         }
 
@@ -126,6 +129,21 @@ namespace Welveza.SpectralProcessing.Tests
             Assert.Equal(Enumerable.Range(4, 6), found.ChargeStates.Select(c => c.Charge).Order());
 
             Assert.Empty(new DeconEma().InferMass(new ProfileSpectrum(Array.Empty<double>(), Array.Empty<double>())));
+        }
+
+        [Fact]
+        public void DeconEmaAsksMoreChargeStatesOfAHeavierMass()
+        {
+            bool Finds(double mass, params int[] charges) => new DeconEma(new DeconParameters())
+                .InferMass(AveragineProfile(mass, 0, charges.Select(z => (z, 100_000.0)).ToArray())).Any(m => Math.Abs(m.Mass - mass) < 50);
+
+            // Two charge states carry a mass of 5000, but not one of 15000 (three needed).
+            Assert.True(Finds(5000, 5, 6));
+            Assert.False(Finds(15000, 11, 12));
+
+            // Above 30000 it takes five charge states.
+            Assert.False(Finds(40000, 30, 31, 32, 33));
+            Assert.True(Finds(40000, 30, 31, 32, 33, 34));
         }
     }
 }
