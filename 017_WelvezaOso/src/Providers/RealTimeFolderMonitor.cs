@@ -369,6 +369,8 @@ namespace Welveza.Oso.Providers
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                WeakReferenceMessenger.Default.Send(new BusyMessage(false));
+                System.Windows.MessageBox.Show(ex.Message);
             }
         }
 
