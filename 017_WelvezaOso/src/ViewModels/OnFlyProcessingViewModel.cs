@@ -345,7 +345,11 @@ public partial class OnFlyProcessingViewModel : ObservableObject
 
                 try
                 {
-                    scanIonNumber.Add(Tuple.Create<IChargeAssignedIon[]?, double?>(processingInfo.Ions, 0.0));
+                    while (scanIonNumber.Count < processingInfo.ScanNumber)
+                    {
+                        scanIonNumber.Add(Tuple.Create<IChargeAssignedIon[]?, double?>(null, null));
+                    }
+                    scanIonNumber[processingInfo.ScanNumber - 1] = Tuple.Create<IChargeAssignedIon[]?, double?>(processingInfo.Ions, 0.0);
 
                     foreach (var chargeAssignedIon in processingInfo.ChargeAssignedIons)
                     {
@@ -427,6 +431,10 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         for (int i = 0; i < scanIonNumber.Count; i++)
         {
             var ions = scanIonNumber[i].Item1;
+            if (ions == null)
+            {
+                continue;
+            }
             var raw = ions.Where(x => x.Slope != 0 || x.TimeOfBirth != 0 || x.TimeOfDeath != 0).Count();
             var charged = ions.Where(x => x.Charge != 0).Count();
 
@@ -600,7 +608,8 @@ public partial class OnFlyProcessingViewModel : ObservableObject
                 singleIons.Length,
                 assignedIons.Count(x => x.PreviousCharge == null),
                 ions,
-                assignedIons);
+                assignedIons,
+                info.ScanNumber);
         });
     }
 
@@ -767,7 +776,8 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         int Processed,
         int ChargeAssigned,
         IChargeAssignedIon[] Ions,
-        IChargeDeltaIon[] ChargeAssignedIons);
+        IChargeDeltaIon[] ChargeAssignedIons,
+        int ScanNumber);
 
 
     public string InputDirectory
