@@ -240,6 +240,14 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         {
             _queue?.Add(new FileInfo(e.FullPath));
         };
+        _watcher.Created += (_, e) =>
+        {
+            _queue?.Add(new FileInfo(e.FullPath));
+        };
+        _watcher.Renamed += (_, e) =>
+        {
+            _queue?.Add(new FileInfo(e.FullPath));
+        };
 
         ShowProcessingMessage = false;
         ShowOriginalQueueProcessing = true;
