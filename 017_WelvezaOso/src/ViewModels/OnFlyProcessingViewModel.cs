@@ -126,6 +126,7 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         ChromatogramRenderableSeries.Clear(); // Bottom Graph
         _ions.Clear();
 
+        _watcher?.Dispose();
         if (_queue != null)
         {
             _queue.CompleteAdding();
@@ -307,7 +308,8 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         var scanIonNumber = new List<Tuple<IChargeAssignedIon[]?, double?>>();
 
         var storiGroupId = 1;
-        while (_queue.IsCompleted == false)
+        var queue = _queue;
+        while (queue.IsAddingCompleted == false)
         {
             var token = _cancellationTokenSource.Token;
             if (token.IsCancellationRequested)
@@ -317,7 +319,7 @@ public partial class OnFlyProcessingViewModel : ObservableObject
 
             FileInfo? fileInfo = null;
 
-            OriginalQueueProcessingProgress = ((OriginalQueueSize - _queue.Count) / OriginalQueueSize);
+            OriginalQueueProcessingProgress = ((OriginalQueueSize - queue.Count) / OriginalQueueSize);
 
             // Until we catch up to the original queue size, TotalFilesCount doesn't increase 
             if(TotalProcessedCount >= OriginalQueueSize)
@@ -327,7 +329,7 @@ public partial class OnFlyProcessingViewModel : ObservableObject
 
             try
             {
-                fileInfo = await Task.Run(() => _queue.Take());
+                fileInfo = await Task.Run(() => queue.Take());
             }
             catch (InvalidOperationException)
             {
