@@ -407,8 +407,9 @@ public partial class OnFlyProcessingViewModel : ObservableObject
 
                     _scanCounts = GenerateScanCounts(scanIonNumber);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessageBox.Show(ex.Message);
                 }
 
 
