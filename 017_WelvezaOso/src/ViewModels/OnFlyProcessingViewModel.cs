@@ -446,10 +446,10 @@ public partial class OnFlyProcessingViewModel : ObservableObject
             {
                 continue;
             }
-            var raw = ions.Where(x => x.Slope != 0 || x.TimeOfBirth != 0 || x.TimeOfDeath != 0).Count();
-            var charged = ions.Where(x => x.Charge != 0).Count();
+            var raw = ions.Where(x => x != null && (x.Slope != 0 || x.TimeOfBirth != 0 || x.TimeOfDeath != 0)).Count();
+            var charged = ions.Where(x => x != null && x.Charge != 0).Count();
 
-            counts.Add(i + 1, new ScanCountsInfo([ions.Length, raw, charged], scanIonNumber[i].Item2));
+            counts.Add(i + 1, new ScanCountsInfo([ions.Count(x => x != null), raw, charged], scanIonNumber[i].Item2));
         }
 
         return counts;
@@ -542,7 +542,8 @@ public partial class OnFlyProcessingViewModel : ObservableObject
         {
             var info = reader.ReadFlatBuffer(filePath);
 
-            var ions = new IChargeAssignedIon[info.Peaks.Count];
+            // Ion numbers keep the gaps of the m/z filter, so the array spans the unfiltered ions.
+            var ions = new IChargeAssignedIon[info.UnfilteredPeakCount];
 
             foreach (var peak in info.Peaks)
             {
