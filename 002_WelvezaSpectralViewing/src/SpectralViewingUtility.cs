@@ -347,13 +347,13 @@ public static class SpectralViewingUtility
             return;
 
         // The extension chosen in the save dialog decides the format, and the match ignores case.
-        // ".jpg" is not accepted, only ".jpeg".
+        // ".jpg" is accepted as JPEG, like ".jpeg".
         var extension = Path.GetExtension(targetPath).ToLower();
 
         SciChart.Core.ExportType exportType = extension switch
         {
             ".png" => SciChart.Core.ExportType.Png,
-            ".jpeg" => SciChart.Core.ExportType.Jpeg,
+            ".jpeg" or ".jpg" => SciChart.Core.ExportType.Jpeg,
             ".bmp" => SciChart.Core.ExportType.Bmp,
             ".svg" => SciChart.Core.ExportType.Xps,
             _ => throw new NotImplementedException("Extension not recognized."),
