@@ -282,7 +282,7 @@ public abstract class ChartViewModel : ObservableObject
 				{
 					var extension = Path.GetExtension(dialog.FileName).ToLower();
 
-					if (extension is ".png" or ".jpeg" or ".bmp" or ".svg")
+					if (extension is ".png" or ".jpeg" or ".jpg" or ".bmp" or ".svg")
 					{
 						await ExportChartViewer(viewer, chart, dialog.FileName, extension, transparentBackground, includeBandsAndGridLines, xRange, yRange);
 						break;
