@@ -444,10 +444,10 @@ public abstract class ChartViewModel : ObservableObject
 
 			// dataPoints is shared across all charts, so this fallback only fires when no chart so
 			// far has contributed a point, not once per chart.
-			if (!dataPoints.Any())
+			if (!dataPoints.Any() && xValues.Length > 0)
 			{
 				// With no point inside the range, the point at the start index is reported
-				// instead, so a non-empty selection always yields at least one point.
+				// instead; a chart with no points has none to report.
 				dataPoints.Add(new SelectedChartDataPoint(key, xValues[index], yValues[index]));
 			}
 		}
