@@ -201,9 +201,8 @@ public class ChromatogramChartViewModel : ChartViewModel
 
             // selectedData is shared across all series, so this fallback adds a point only when no
             // series so far has produced one. With a range that holds no points it adds the point
-            // nearest the start for that series alone. An empty Times array would make this
-            // indexing throw.
-            if (!selectedData.Any())
+            // nearest the start for that series alone; a series with no points has none to add.
+            if (!selectedData.Any() && spectrum.Times.Length > 0)
             {
                 // Scans may be null, in which case the selected point carries no scan number.
                 selectedData.Add(new SelectedChromatogramDataPoint(series.Key, spectrum.Scans?[startIndex], spectrum.Times[startIndex], spectrum.Intensities[startIndex]));
