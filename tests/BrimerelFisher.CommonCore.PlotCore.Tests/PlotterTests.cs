@@ -29,6 +29,18 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         private static PlotPoint[] TracePoints(RenderRecorder recorder) =>
             recorder.RenderList.OfType<FastFigureRender>().OrderByDescending(f => f.Points.Length).First().Points;
 
+        /// <summary>
+        /// A centroid scan of m/z 200 to 600 with one peak of 1000 at <paramref name="mass"/>.
+        /// </summary>
+        private static GraphicsScan CentroidScan(double mass)
+        {
+            var points = PeaksPointArray.FromArrays(new double[] { 1000 }, new[] { mass });
+            var scan = new GraphicsScan(1) { IsCentroid = true };
+            scan.SetReadings(points, points.Length, 0);
+            scan.SetSegmentMassRange(200, 600, 0);
+            return scan;
+        }
+
         [Fact]
         public void ChromatogramDrawsTraceAxisTitlesAndApexLabelToSvg()
         {
@@ -244,17 +256,8 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         [Fact]
         public void SpectrumWhoseFirstScanIsMissingDrawsTheOthers()
         {
-            GraphicsScan Scan(double mass)
-            {
-                var points = PeaksPointArray.FromArrays(new double[] { 1000 }, new[] { mass });
-                var scan = new GraphicsScan(1) { IsCentroid = true };
-                scan.SetReadings(points, points.Length, 0);
-                scan.SetSegmentMassRange(200, 600, 0);
-                return scan;
-            }
-
             var plotter = new SpectrumPlotter();
-            plotter.CreateSpectrum(new[] { null, Scan(300), Scan(500) });
+            plotter.CreateSpectrum(new[] { null, CentroidScan(300), CentroidScan(500) });
 
             // Each of the two scans is drawn with its own intensity axis and scale.
             string svg = plotter.RenderSvgString(400, 300, Metrics);
@@ -264,15 +267,6 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
         [Fact]
         public void AClonedSpectrumOfRelatedScansDrawsLikeItsSource()
         {
-            GraphicsScan Scan(double mass)
-            {
-                var points = PeaksPointArray.FromArrays(new double[] { 1000 }, new[] { mass });
-                var scan = new GraphicsScan(1) { IsCentroid = true };
-                scan.SetReadings(points, points.Length, 0);
-                scan.SetSegmentMassRange(200, 600, 0);
-                return scan;
-            }
-
             string Svg(SpectrumGraph graph)
             {
                 var render = new SvgRender(400, 300, Metrics);
@@ -281,7 +275,7 @@ namespace BrimerelFisher.CommonCore.PlotCore.Tests
             }
 
             var graph = new SpectrumGraph { RectangleRegion = new PlotRectangle(0, 0, 400, 300) };
-            graph.SetScans(new[] { Scan(300), Scan(500) }, 10, 11, true, 0, null, (PlotColor[])null, (string[])null);
+            graph.SetScans(new[] { CentroidScan(300), CentroidScan(500) }, 10, 11, true, 0, null, (PlotColor[])null, (string[])null);
             string svg = Svg(graph);
 
             // Scans 10 and 11 are marked on the scan axis, and the clone pads its mass range the same way.
